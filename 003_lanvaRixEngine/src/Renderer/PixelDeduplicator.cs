@@ -1,0 +1,276 @@
+// PixelDeduplicator.cs
+using lanvaRix.Data;
+using System;
+using System.Collections.Generic;
+
+namespace lanvaRix.Engine.Renderer
+{
+    /// <summary>A lightweight point substitute carrying only the data needed for a scatter chart.</summary>
+    internal sealed class ChartDataPoint
+    {
+        public object Arg { get; init; }
+        public double Val { get; init; }
+    }
+
+    /// <summary>
+    /// Reduces the number of points before they are passed to the chart.
+    ///
+    /// Stage 1 — Percentile range:
+    ///   A histogram gives the 1st–99th percentile of the Y values. Values outside
+    ///   this range are mapped into thin strips at the bottom and top of the canvas,
+    ///   so stray readings stay visible without squeezing the main range.
+    ///
+    /// Stage 2 — One point per pixel cell:
+    ///   Only the first point that falls into each pixel cell is kept.
+    ///   Points with a non-numeric argument or value are always kept.
+    ///
+    /// Stage 3 — Column extremes (if more than MaxRenderPoints remain):
+    ///   For each pixel column the minimum and maximum points are kept; the
+    ///   remaining points are sampled evenly to fill the budget.
+    /// </summary>
+    internal static class PixelDeduplicator
+    {
+        /// <summary>
+        /// Lists of this size or smaller are returned untouched, as the same instance.
+        /// </summary>
+        internal const int DeduplicationThreshold = 10_000;
+        /// <summary>
+        /// Budget for stage 3; stage 2 results at or under it are returned directly.
+        /// </summary>
+        internal const int MaxRenderPoints        = 50_000;
+
+        // ── Public API ────────────────────────────────────────────────────────
+        internal static List<ChartDataPoint> Deduplicate(
+            List<ChartDataPoint> points,
+            double canvasW,
+            double canvasH,
+            Func<double, double> yTransform = null,
+            Func<double, double> xTransform = null)
+        {
+            if (points.Count <= DeduplicationThreshold) return points;
+
+            // A failing conversion yields NaN, so the point is treated as non-numeric and kept.
+            static double TryConvert(IConvertible c)
+            {
+                try { return Convert.ToDouble(c); } catch { return double.NaN; }
+            }
+
+            // Transform values BEFORE clipping so percentile range, slot counts,
+            // and bucket lookups all operate on display-space values.
+            static double ArgToDouble(object arg) => arg switch
+            {
+                double d                   => d,
+                float f                    => (double)f,
+                decimal m                  => (double)m,
+                int i                      => (double)i,
+                long l                     => (double)l,
+                DateTime dt                => (double)dt.Ticks,
+                string                     => double.NaN,
+                IConvertible c             => TryConvert(c),
+                _                          => double.NaN,
+            };
+            double XV(double v) => xTransform != null ? xTransform(v) : v;
+            double YV(double v) => yTransform != null ? yTransform(v) : v;
+
+            // ── Stage 1: Range via percentile clipping ────────────────────────
+            //
+            // For logarithmic axes all arithmetic (clip range, slot sizes, bucket
+            // lookups) runs in log10 space so every aspect of rendering is
+            // consistent with how the axis will actually draw the data.
+            //
+            // For linear axes yTransform is null and all functions are identity.
+
+            double minArg = double.MaxValue;
+            double maxArg = double.MinValue;
+            double minVal = double.MaxValue;   // transformed
+            double maxVal = double.MinValue;   // transformed
+
+            foreach (var p in points)
+            {
+                double arg = XV(ArgToDouble(p.Arg));
+                double val = YV(p.Val);
+                if (!double.IsNaN(arg)) { if (arg < minArg) minArg = arg; if (arg > maxArg) maxArg = arg; }
+                if (!double.IsNaN(val)) { if (val < minVal) minVal = val; if (val > maxVal) maxVal = val; }
+            }
+            // Returns the input when either axis has no spread, including when no value is numeric
+            // at all. This also keeps argRange and yTotalRange nonzero for the divisions below.
+            if (maxArg <= minArg || maxVal <= minVal) return points;
+
+            double argRange = maxArg - minArg;
+            double yTotalRange = maxVal - minVal;
+
+            int w = Math.Max(1, (int)canvasW);
+            int h = Math.Max(1, (int)canvasH);
+
+            // Fast Percentile Search via 2000-bin O(N) Histogram
+            const int BINS = 2000;
+            int[] histogram = new int[BINS];
+            foreach (var p in points)
+            {
+                double val = YV(p.Val);
+                if (double.IsNaN(val)) continue;
+                // Maps minVal to bin 0 and maxVal to bin 1999; the clamp absorbs rounding at both
+                // ends.
+                int bin = (int)Math.Clamp(((val - minVal) / yTotalRange) * (BINS - 1), 0, BINS - 1);
+                histogram[bin]++;
+            }
+
+            double yP01 = minVal, yP99 = maxVal;
+            // Targets count every point, but NaN values never enter the histogram. With 20,000
+            // points the targets are 200 and 19,800. If the running count never reaches targetP99,
+            // yP99 stays at maxVal.
+            long countP01 = 0, targetP01 = (long)(points.Count * 0.01);
+            long targetP99 = (long)(points.Count * 0.99);
+            bool foundP01 = false;
+
+            for (int i = 0; i < BINS; i++)
+            {
+                countP01 += histogram[i];
+                if (!foundP01 && countP01 >= targetP01)
+                {
+                    yP01 = minVal + ((i / (double)(BINS - 1)) * yTotalRange);
+                    foundP01 = true;
+                }
+                if (countP01 >= targetP99)
+                {
+                    yP99 = minVal + ((i / (double)(BINS - 1)) * yTotalRange);
+                    break;
+                }
+            }
+
+            // Floored at 1.0 in transformed units so a flat core band cannot divide by zero.
+            double yVisSpan = Math.Max(1.0, yP99 - yP01);
+            bool   hasLowOut  = yP01 > minVal;
+            bool   hasHighOut = yP99 < maxVal;
+
+            // Strip height is a twentieth of the canvas and at least 5 pixels, so h = 600 gives
+            // 30. Both strips use the same height.
+            int strip = (hasLowOut || hasHighOut)
+                ? Math.Max(5, h / 20)
+                : 0;
+
+            int stripLoH      = hasLowOut  ? strip : 0;
+            int stripHiH      = hasHighOut ? strip : 0;
+            int activeCanvasH = Math.Max(1, h - stripLoH - stripHiH);
+
+            // ── Stage 2: One point per pixel cell ───────────────────────────────
+            var bucketBins = new bool[w * h];
+            var validPoints = new List<ChartDataPoint>();
+            var validOriginalIndices = new List<int>();
+
+            foreach (var p in points)
+            {
+                double argLocal = XV(ArgToDouble(p.Arg));
+                double valLocal = YV(p.Val);
+
+                // Non-numeric points skip bucketing and are all kept; -1 marks them for stage 3.
+                if (double.IsNaN(argLocal) || double.IsNaN(valLocal))
+                {
+                    validPoints.Add(p);
+                    validOriginalIndices.Add(-1);
+                    continue;
+                }
+
+                int bucketX = (int)((argLocal - minArg) / argRange * (w - 1));
+
+                // Row 0 holds the lowest values. Low outliers fill rows 0 to stripLoH - 1, the
+                // core band follows, and high outliers fill the top stripHiH rows.
+                int sy;
+                if (hasLowOut && valLocal < yP01)
+                    sy = (int)Math.Clamp((valLocal - minVal) / (yP01 - minVal) * (stripLoH - 1), 0, stripLoH - 1);
+                else if (hasHighOut && valLocal > yP99)
+                    sy = (h - stripHiH) + (int)Math.Clamp((valLocal - yP99) / (maxVal - yP99) * (stripHiH - 1), 0, stripHiH - 1);
+                else
+                    sy = stripLoH + (int)(((valLocal - yP01) / yVisSpan) * (activeCanvasH - 1));
+
+                int bIdx = (sy * w) + bucketX;
+
+                // The first point reaching a cell wins, so input order decides which duplicate
+                // survives.
+                if (!bucketBins[bIdx])
+                {
+                    bucketBins[bIdx] = true;
+                    validPoints.Add(p);
+                    validOriginalIndices.Add(bucketX);
+                }
+            }
+
+            if (validPoints.Count <= MaxRenderPoints) return validPoints;
+
+            // ── Stage 3: Extract Extremes Per Pixel-Column ──────────────────────
+            var dropLo_Idx = new int[w];
+            var dropLo_Val = new double[w];
+
+            var dropHi_Idx = new int[w];
+            var dropHi_Val = new double[w];
+
+            for (int i = 0; i < w; i++)
+            {
+                dropLo_Idx[i] = -1; dropHi_Idx[i] = -1;
+                dropLo_Val[i] = double.MaxValue; dropHi_Val[i] = double.MinValue;
+            }
+
+            for (int i = 0; i < validPoints.Count; i++)
+            {
+                int bx = validOriginalIndices[i];
+                if (bx < 0) continue; // Non-numeric rows excluded from scan columns
+
+                double v = YV(validPoints[i].Val);
+
+                // Strict comparisons keep the earliest point on ties. A column with one point
+                // yields the same index twice, which the set below merges.
+                if (v > dropHi_Val[bx])
+                {
+                    dropHi_Val[bx] = v;
+                    dropHi_Idx[bx] = i;
+                }
+                if (v < dropLo_Val[bx])
+                {
+                    dropLo_Val[bx] = v; dropLo_Idx[bx] = i;
+                }
+            }
+
+            var dropSet = new HashSet<int>();
+            for (int bx = 0; bx < w; bx++)
+            {
+                if (dropHi_Idx[bx] >= 0) dropSet.Add(dropHi_Idx[bx]);
+                if (dropLo_Idx[bx] >= 0) dropSet.Add(dropLo_Idx[bx]);
+            }
+
+            // Kept points come first in stage-2 order and sampled interior points are appended
+            // after them, so the result is not in input order overall.
+            var sortedOutput = new List<ChartDataPoint>();
+            var interiorPool = new List<ChartDataPoint>();
+
+            for (int i = 0; i < validPoints.Count; i++)
+            {
+                if (dropSet.Contains(i) || validOriginalIndices[i] < 0)
+                    sortedOutput.Add(validPoints[i]);
+                else
+                    interiorPool.Add(validPoints[i]);
+            }
+
+            // Extremes and non-numeric points are never dropped; if they fill the budget, no
+            // interior point is added.
+            int remainingSlots = MaxRenderPoints - sortedOutput.Count;
+
+            if (remainingSlots < interiorPool.Count)
+            {
+                if (remainingSlots > 0)
+                {
+                    // Takes an even stride through the pool: 90,000 interior points and 30,000
+                    // slots give a step of 3, taking indices 0, 3, 6 and so on.
+                    double step = (double)interiorPool.Count / remainingSlots;
+                    for (int k = 0; k < remainingSlots; k++)
+                        sortedOutput.Add(interiorPool[(int)(k * step)]);
+                }
+            }
+            else
+            {
+                sortedOutput.AddRange(interiorPool);
+            }
+
+            return sortedOutput;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace ApplicationLogic.Events
+{
+    /// <summary>
+    /// Name clashes with System.EventHandler; qualify it wherever both namespaces are imported.
+    /// </summary>
+    public class EventHandler
+    {
+        public EventHandler()
+        {
+ 
+        }
+
+
+    }
+}

@@ -1,0 +1,31 @@
+using System.Text.Json.Serialization;
+
+namespace TelraDor.Contracts;
+
+// Antwort-Verträge für zopen (ADR-006 Schnitt I).
+//
+// Einmal typed hier, serialisiert einheitlich über OaxContractSerializer —
+// kein JsonObject an den Serverkanten (ADR-009). Null-Felder werden NICHT
+// gestripped (OAX-zopen-Interface-Spec): explizit null trägt Semantik.
+
+/// <summary>zopen.instance.info (M0): versioniertes Instanz-Handshake (ADR-006).</summary>
+public sealed record OaxInstanceInfoContract(
+    string Application,
+    string InstanceId,
+    string Version,
+    string Mode,
+    string Language,
+    string ProjectTitle,
+    int AppCount,
+    string StructureAccess,
+    string StructureHint,
+    string Pairing,
+    [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    string? AppSource = null);
+
+/// <summary>zopen.pairing.info (ADR-006 Pairing-v2). <c>attemptsLeft</c> ist ein diagnostischer Hinweis.</summary>
+public sealed record OaxPairingContract(
+    string Status,
+    bool Paired,
+    int AttemptsLeft,
+    string Hint);

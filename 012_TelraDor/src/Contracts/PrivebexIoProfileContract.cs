@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+
+namespace TelraDor.Contracts;
+
+/// <summary>
+/// Record equality compares ColumnRequirements by list reference, not by the strings inside it.
+/// </summary>
+public sealed record PrivebexIoProfileContract(
+    int RequiredTableInputs,
+    int OptionalTableInputs,
+    int MaxTableInputs,
+    bool NeedsColumnMapping,
+    bool NeedsChartInput,
+    bool NeedsFileInput,
+    bool NeedsFolderInput,
+    bool NeedsObjectInput,
+    bool NeedsTableLayout,
+    List<string> ColumnRequirements);

@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using OAAppFrames.Apps.Contracts;
+
+namespace TelraDor.Contracts;
+
+/// <summary>
+/// Equal hits must share the same MatchedIn list instance; copies compare unequal.
+/// </summary>
+public sealed record PrivebexSearchHitContract(
+    PrivebexAppId GlobalId,
+    string Name,
+    string Category,
+    string Role,
+    string Version,
+    string ShortDescription,
+    int Score,
+    List<string> MatchedIn);

@@ -1,0 +1,9 @@
+namespace TelraDor.Contracts;
+
+/// <summary>
+/// Positional parameters become the JSON property names, so renaming one changes the serialized
+/// shape.
+/// </summary>
+public sealed record PrivebexValueListItemContract(
+    string Value,
+    string DisplayValue);

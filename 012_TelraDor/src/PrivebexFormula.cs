@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace TelraDor;
+
+/// <summary>
+/// A Formula node's parsed script reading: the new columns it creates,
+/// the columns it overwrites and the columns its script refers to.
+/// </summary>
+public sealed record PrivebexFormula(
+    int NewColumnCount,
+    IReadOnlyList<PrivebexFormulaColumn> NewColumns,
+    IReadOnlyList<string> OverwrittenColumns,
+    IReadOnlyList<string> ColumnsInScript);

@@ -779,7 +779,7 @@ namespace dorlaVik
 				}
 
 				foreach (FileSignature o in moFileList)
-					s = s + o.Filename + "=" + o.a + ",";
+					s = s + o.Filename + "=" + o.SignatureString + ",";
 
 
 				foreach (LicenseBinding o in moBindings)

@@ -36,7 +36,7 @@ namespace evviRio
         {
             // This runs once per instance, so AddVendorKey can always refer to the signatures
             // block.
-            _moSignatures = _moStore.AddDataBlock(DataBlockId.Signatures);
+            _moSignatures = _moStore.AddDataBlock(DataBlockId.HFPv1_OALegacyAppSignatures);
         }
 
         /// <summary>Anzahl der eindeutigen Signaturen in der Liste.</summary>
@@ -58,7 +58,7 @@ namespace evviRio
 
             string lsNormalizedKey = KeyText.NormalizePublicKey(psPublicKeyXml, "psPublicKeyXml");
 
-            _moStore.AddIdentifierEntry(DataBlockType.VendorKeys, pgVendorGuid.ToString("D"), lsNormalizedKey, DataBlockId.Signatures);
+            _moStore.AddIdentifierEntry(DataBlockType.OAApps, pgVendorGuid.ToString("D"), lsNormalizedKey, DataBlockId.HFPv1_OALegacyAppSignatures);
 
             _moVendorGuids.Add(pgVendorGuid);
             _moVendorKeys.Add(lsNormalizedKey);
@@ -152,7 +152,7 @@ namespace evviRio
         // unter jeder Hersteller-GUID auffindbar sein und StoreMeta muss dem Geschriebenen entsprechen.
         private void Verify(ItemStore poWritten)
         {
-            DataBlock loSignatures = poWritten.GetDataBlock(DataBlockId.Signatures);
+            DataBlock loSignatures = poWritten.GetDataBlock(DataBlockId.HFPv1_OALegacyAppSignatures);
             // A missing block and a wrong count fail in the same way.
             if (loSignatures == null || loSignatures.Count != _moSignatures.Count)
                 throw new InvalidDataException("Probe der Legacy-Liste: Die Anzahl der Signaturen stimmt nicht.");
@@ -163,7 +163,7 @@ namespace evviRio
                 string lsGuid = loGuid.ToString("D");
                 foreach (CollectionItem loSignature in _moSignatures.Items)
                 {
-                    if (!poWritten.ContainsItem(DataBlockType.VendorKeys, lsGuid, loSignature.Key))
+                    if (!poWritten.ContainsItem(DataBlockType.OAApps, lsGuid, loSignature.Key))
                         throw new InvalidDataException(
                             "Probe der Legacy-Liste: Eine Signatur ist über die Hersteller-GUID " + lsGuid + " nicht auffindbar.");
                 }

@@ -230,7 +230,7 @@ namespace evviRio
             ItemStore loStore = new ItemStore();
 
             // Datenblock: Hersteller-GUID -> Eintrag mit Status, Familie, Generation, Mindestversion und Schlüssel.
-            DataBlock loKeys = loStore.AddDataBlock(DataBlockId.VendorKeyRegister);
+            DataBlock loKeys = loStore.AddDataBlock(DataBlockId.DORVITEC_OAVendorKeys);
             // The entries are added in the order they were created. GUIDs are unique, so the item
             // keys never collide.
             foreach (VendorKeyEntry loE in _moEntries)
@@ -239,7 +239,7 @@ namespace evviRio
                 loKeys.AddItem(loE.VendorGuid.ToString("D"), FormatEntry(loE));
             }
 
-            DataBlock loMeta = loStore.AddDataBlock(DataBlockId.VendorKeyRegisterMeta);
+            DataBlock loMeta = loStore.AddDataBlock(DataBlockId.DORVITEC_OAVendorKeyInfos);
             // The Version item is left out when the property is null or blank.
             if (!string.IsNullOrWhiteSpace(Version))
                 loMeta.AddItem("Version", Version.Trim());

@@ -68,11 +68,11 @@ namespace evviRio
         public void WriteTo(ItemStore poStore, IEnumerable<KeyValuePair<string, string>> poStandard)
         {
             // Ein vorhandener Block wird erst entfernt, damit erneutes Schreiben die Angaben nicht doppelt ablegt.
-            poStore.RemoveDataBlock(DataBlockId.IdentifierInfo);
+            poStore.RemoveDataBlock(DataBlockId.StoreMeta);
             // Add throws on a duplicate name. Standard and free names never overlap, because Set
             // refuses every reserved name.
             Dictionary<string, string> loWritten = new Dictionary<string, string>(StringComparer.Ordinal);
-            DataBlock loMeta = poStore.AddDataBlock(DataBlockId.IdentifierInfo);
+            DataBlock loMeta = poStore.AddDataBlock(DataBlockId.StoreMeta);
             // The standard fields come first, followed by the free fields in dictionary order.
             foreach (KeyValuePair<string, string> loPair in poStandard.Concat(_moValues))
             {
@@ -87,7 +87,7 @@ namespace evviRio
         // Die Probe: Gelesene Angaben werden mit den geschriebenen abgeglichen.
         public void Verify(ItemStore poWritten, string psWhat)
         {
-            IReadOnlyDictionary<string, string> loWritten = poWritten.GetItemValues(DataBlockId.IdentifierInfo);
+            IReadOnlyDictionary<string, string> loWritten = poWritten.GetItemValues(DataBlockId.StoreMeta);
             // The counts must match, so an extra field in the file also fails. Values are compared
             // exactly and ordinally.
             if (loWritten.Count != _moWritten.Count || _moWritten.Any(

@@ -1,5 +1,3 @@
-using dorlaVik_Core;
-using dorlaVik_Core.Encryption;
 using System;
 
 namespace OAAppFrame.Customizing

@@ -1,10 +1,10 @@
 namespace OAAppFrame.Handlers
 {
-    public class LanguageHandler
+    public partial class LanguageHandler
     {
-        public class C_AllText
+        public partial class C_AllText
         {
-            public class C_AllMessages
+            public partial class C_AllMessages
             {
                 /// <summary>
                 /// German message texts, one public field per message. In every name here that

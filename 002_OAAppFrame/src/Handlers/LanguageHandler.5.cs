@@ -8,7 +8,7 @@ namespace OAAppFrame.Handlers {
         /// default. Every default starts with '@', and new entries should keep that prefix to match
         /// the others.
         /// </summary>
-        public class C_AllText {
+        public partial class C_AllText {
 
             public class C_AllItemProperties {
 

@@ -1,5 +1,4 @@
 using Microsoft.VisualBasic;
-using SignedStoreHandler_Core;
 using System;
 using System.Collections.Generic;
 using System.Reflection;

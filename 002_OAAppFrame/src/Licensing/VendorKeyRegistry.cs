@@ -192,7 +192,7 @@ namespace OAAppFrame.Licensing
         Volatile.Write(ref _masterPublicKeyXml, masterPublicKeyXml);
         _keys = keys;
         // The store is non-null whenever ReadRegister returned 0.
-        var info = store!.GetDataBlock(SignedStoreHandler.DataBlockId.Registry);
+        var info = store!.GetDataBlock(SignedStoreHandler.DataBlockId.DORVITEC_OAVendorKeyInfos);
         _Logger.Info($"Loaded '{path}': version {info?.GetItem("Version")?.Value ?? "-"}, created {info?.GetItem("CreatedAt")?.Value ?? "-"}.");
       }
     }
@@ -265,7 +265,7 @@ namespace OAAppFrame.Licensing
                         : ReadRegister(path, masterPublicKeyXml, out keys, out store);
       if (errorCode != 0) return new RegisterFileInfo(errorCode, [], null, null, null, null, null);
 
-      var info = store!.GetDataBlock(SignedStoreHandler.DataBlockId.Registry);
+      var info = store!.GetDataBlock(SignedStoreHandler.DataBlockId.DORVITEC_OAVendorKeyInfos);
       // Entries keep the order in which they are stored in the file.
       var entries = keys!.Select(k => new RegisterEntry(k.Status, k.Name, k.Family, k.Generation, k.MinApplicationVersion, k.VendorGuid, k.PublicKeyXml)).ToArray();
       return new RegisterFileInfo(0, entries, info?.GetItem("Version")?.Value, info?.GetItem("CreatedAt")?.Value, info?.GetItem("CreatedBy")?.Value, store.KeyName, store.SignedAt);
@@ -299,7 +299,7 @@ namespace OAAppFrame.Licensing
     /// </summary>
     private static TrustedVendorKey[] ReadKeys(SignedStoreHandler.ItemStore store)
     {
-      var block = store.GetDataBlock(SignedStoreHandler.DataBlockId.VendorKeys)
+      var block = store.GetDataBlock(SignedStoreHandler.DataBlockId.DORVITEC_OAVendorKeys)
                     ?? throw new InvalidDataException("The register holds no vendor keys.");
       var keys = new List<TrustedVendorKey>();
       foreach (SignedStoreHandler.CollectionItem collectionItem in block.Items)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Xml.Serialization;
-using dorlaVik_Core;
 using OAAppFrame.GeneralTypes;
 
 namespace OAAppFrame.Settings

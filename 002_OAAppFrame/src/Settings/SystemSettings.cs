@@ -8,7 +8,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Xml.Serialization;
-using dorlaVik_Core.Encryption;
 using NLog;
 
 namespace OAAppFrame.Settings

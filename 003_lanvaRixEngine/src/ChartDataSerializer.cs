@@ -151,9 +151,9 @@ internal static class ChartDataSerializer
     private static DataSeries<T> ParseSeries<T>(
         string name, JsonElement vals, Func<JsonElement, T> parse)
     {
-        var list = new List<T>(vals.GetArrayLength());
+        var series = new DataSeries<T>(name);
         foreach (var v in vals.EnumerateArray())
-            list.Add(v.ValueKind == JsonValueKind.Null ? default! : parse(v));
-        return new DataSeries<T>(name, list);
+            if (v.ValueKind == JsonValueKind.Null) series.AddNull(); else series.Add(parse(v));
+        return series;
     }
 }

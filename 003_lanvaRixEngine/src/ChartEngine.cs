@@ -1303,7 +1303,7 @@ namespace lanvaRix.Engine
         // --- Daten-Anforderungen ---
 
         private static readonly IReadOnlyList<SeriesDataType> ArgumentTypes =
-            new[] { SeriesDataType.String, SeriesDataType.Int, SeriesDataType.Float,
+            new[] { SeriesDataType.String, SeriesDataType.Int32, SeriesDataType.Float,
                     SeriesDataType.Double, SeriesDataType.Decimal, SeriesDataType.DateTime };
 
         /// <summary>
@@ -1312,7 +1312,7 @@ namespace lanvaRix.Engine
         /// these two shared lists.
         /// </summary>
         private static readonly IReadOnlyList<SeriesDataType> ValueTypes =
-            new[] { SeriesDataType.Int, SeriesDataType.Float, SeriesDataType.Double,
+            new[] { SeriesDataType.Int32, SeriesDataType.Float, SeriesDataType.Double,
                     SeriesDataType.Decimal, SeriesDataType.TimeSpan };
 
         /// <summary>

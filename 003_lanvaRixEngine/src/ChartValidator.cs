@@ -58,7 +58,7 @@ public static class ChartValidator
                 result.Add($"{prefix}: Text darf nicht leer sein.");
 
             // Text is checked for every mode; coordinates only for manually placed annotations.
-            if (ann.Position.Mode != AnnotationPositionMode.Manual)
+            if (ann.Position.Mode != AnnotationPositionMode.Custom)
                 continue;
 
             var pos = ann.Position;
@@ -96,12 +96,12 @@ public static class ChartValidator
 
         // Exactly one of these two rules applies. Horizontal charts also get the bar-only rule
         // below. A full-stacked horizontal chart therefore accepts only FullStackedBar.
-        if (template.ChartType is ChartTemplateType.FullStackedAxisChart or ChartTemplateType.FullStackedHorizontalBarChart)
+        if (template.ChartType is ChartTemplateType.FullStackedAxis or ChartTemplateType.HorizontalFullStackedAxis)
             ValidateFullStackedChart(template, effective, result);
         else
             ValidateAbsoluteChart(template, effective, result);
 
-        if (template.ChartType is ChartTemplateType.HorizontalBarChart or ChartTemplateType.FullStackedHorizontalBarChart)
+        if (template.ChartType is ChartTemplateType.HorizontalAxis or ChartTemplateType.HorizontalFullStackedAxis)
             ValidateHorizontalBarChart(template, effective, result);
     }
 
@@ -123,7 +123,7 @@ public static class ChartValidator
 
         // FullStacked charts lock the Y axis to 0–100 internally;
         // manual Min/Max would be silently ignored by the renderer.
-        if (template.ChartType is ChartTemplateType.FullStackedAxisChart or ChartTemplateType.FullStackedHorizontalBarChart) {
+        if (template.ChartType is ChartTemplateType.FullStackedAxis or ChartTemplateType.HorizontalFullStackedAxis) {
             // Even a single bound is rejected here, not only a pair.
             if (yAxis.Min.HasValue || yAxis.Max.HasValue)
                 result.Add("Y-Achse: Min/Max kann bei 100%-Diagrammen nicht verwendet werden – der Y-Bereich ist fest 0–100 %.");
@@ -212,7 +212,7 @@ public static class ChartValidator
             result.Add($"{prefix} Anzahl Datenpunkte ({setup.PointCount}) muss zwischen 3 und 1000 liegen.");
 
         // Equal values fail here, e.g. min 10 and max 10.
-        if (setup.SeriesType == PreviewXSeriesType.Numeric
+        if (setup.SeriesType == PreviewXSeriesType.Numerisch
             && setup.NumericMin.HasValue && setup.NumericMax.HasValue
             && setup.NumericMin.Value >= setup.NumericMax.Value)
             result.Add($"{prefix} X-Minimum ({setup.NumericMin.Value:G}) muss kleiner als X-Maximum ({setup.NumericMax.Value:G}) sein.");
@@ -231,7 +231,7 @@ public static class ChartValidator
     private static void ValidateRadialChart(RadialChartTemplate template, ChartValidationResult result) {
         // Other radial types have no series limit here. An empty series list is already reported
         // by the general rule.
-        if (template.ChartType is ChartTemplateType.PieChart or ChartTemplateType.DoughnutChart or ChartTemplateType.FunnelChart) {
+        if (template.ChartType is ChartTemplateType.Pie or ChartTemplateType.Donut or ChartTemplateType.Funnel) {
             if (template.Series.Count > 1)
                 result.Add($"{template.ChartType}-Diagramme dürfen nur eine Serie enthalten (vorhanden: {template.Series.Count}).");
         }
@@ -270,14 +270,14 @@ public static class ChartValidator
         type is SeriesChartType.Bar or SeriesChartType.StackedBar or SeriesChartType.FullStackedBar;
 
     private static bool IsFullStacked(SeriesChartType type) =>
-        type is SeriesChartType.FullStackedBar or SeriesChartType.FullStackedArea or SeriesChartType.FullStackedArea3D
-            or SeriesChartType.FullStackedSplineArea or SeriesChartType.FullStackedSplineArea3D;
+        type is SeriesChartType.FullStackedBar or SeriesChartType.FullStackedLine or SeriesChartType.FullStackedArea
+            or SeriesChartType.FullStackedSplineArea or SeriesChartType.FullStackedStepArea;
 
     // Klassisch gestapelt – geteilte Y-Skala, nicht FullStacked (100%)
     private static bool IsRegularStacked(SeriesChartType type) =>
         type is SeriesChartType.StackedBar
-                or SeriesChartType.StackedArea or SeriesChartType.StackedArea3D
-                or SeriesChartType.StackedSplineArea or SeriesChartType.StackedSplineArea3D;
+                or SeriesChartType.StackedArea
+                or SeriesChartType.StackedSplineArea;
 
     /// <summary>
     /// Returnt immer einen nicht-leeren Display-String für Fehlermeldungen.

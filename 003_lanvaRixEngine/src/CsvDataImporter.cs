@@ -47,7 +47,8 @@ namespace lanvaRix.Engine
 				if (headers == null)
 					headers = Enumerable.Range(1, row.Length).Select(j => $"Spalte {j}").ToArray();
 
-				buffered.Add(row);
+				// The reader reuses its row array, so each preview row is copied.
+				buffered.Add((string[])row.Clone());
 			}
 
 			// An empty file without a header row yields no headers at all.
@@ -209,8 +210,8 @@ namespace lanvaRix.Engine
 		/// </summary>
 		private static IDataSeries CreateSeries(string name, SeriesDataType type) => type switch
 		{
-			SeriesDataType.Date => new DataSeries<DateTime>(name),
-			SeriesDataType.Integer => new DataSeries<long>(name),
+			SeriesDataType.DateTime => new DataSeries<DateTime>(name),
+			SeriesDataType.Int64 => new DataSeries<long>(name),
 			SeriesDataType.Decimal => new DataSeries<decimal>(name),
 			_ => new DataSeries<string>(name)
 		};
@@ -224,7 +225,7 @@ namespace lanvaRix.Engine
 		{
 			switch (type)
 			{
-				case SeriesDataType.Date:
+				case SeriesDataType.DateTime:
 				{
 					DateTime d = (!string.IsNullOrWhiteSpace(raw)
 						&& DateTime.TryParseExact(raw, DateFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsed))
@@ -233,7 +234,7 @@ namespace lanvaRix.Engine
 					((DataSeries<DateTime>)series).Add(d);
 					break;
 				}
-				case SeriesDataType.Integer:
+				case SeriesDataType.Int64:
 				{
 					long v = (!string.IsNullOrWhiteSpace(raw) && long.TryParse(raw, NumberStyles.Integer, culture, out var parsed))
 						? parsed

@@ -68,8 +68,8 @@ public static class OaxJsonImporter
 
     private static string OaxTypeName(SeriesDataType type) => type switch
     {
-        SeriesDataType.Int => "Int32",
-        SeriesDataType.Long => "Int64",
+        SeriesDataType.Int32 => "Int32",
+        SeriesDataType.Int64 => "Int64",
         SeriesDataType.Decimal => "Decimal",
         SeriesDataType.Float => "Float",
         SeriesDataType.DateTime => "DateTime",
@@ -86,8 +86,8 @@ public static class OaxJsonImporter
         {
             // The "O" format keeps DateTime.Kind, which the import restores with RoundtripKind.
             case SeriesDataType.DateTime: writer.WriteStringValue(((DateTime)value).ToString("O", CultureInfo.InvariantCulture)); break;
-            case SeriesDataType.Long: writer.WriteNumberValue((long)value); break;
-            case SeriesDataType.Int: writer.WriteNumberValue((int)value); break;
+            case SeriesDataType.Int64: writer.WriteNumberValue((long)value); break;
+            case SeriesDataType.Int32: writer.WriteNumberValue((int)value); break;
             case SeriesDataType.Decimal: writer.WriteNumberValue((decimal)value); break;
             case SeriesDataType.Float: writer.WriteNumberValue((float)value); break;
             case SeriesDataType.Boolean: writer.WriteBooleanValue((bool)value); break;

@@ -150,7 +150,7 @@ internal static class CsvWriter
             SeriesDataType.Int64    => ((long)value).ToString(CultureInfo.InvariantCulture),
             SeriesDataType.Int32    => ((int)value).ToString(CultureInfo.InvariantCulture),
             SeriesDataType.Decimal  => ((decimal)value).ToString(culture),
-            SeriesDataType.Single   => ((float)value).ToString(culture),
+            SeriesDataType.Float   => ((float)value).ToString(culture),
             SeriesDataType.Boolean  => ((bool)value).ToString(CultureInfo.InvariantCulture),
             _                       => value.ToString() ?? ""
         };

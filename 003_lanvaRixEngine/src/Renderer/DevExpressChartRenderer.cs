@@ -7,9 +7,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using DevExpress.Xpf.Charts;
 using lanvaRix.Data;
-using lanvaRix.Data.Generation;
-using lanvaRix.Engine.Statistics;
-using lanvaRix.Engine.Visual;
 using lanvaRix.Template;
 using lanvaRix.Template.Settings;
 
@@ -403,7 +400,7 @@ public class DevExpressChartRenderer : IChartRenderer
         // other type is treated as categories.
         ScaleType argType = argSeries?.DataType switch
         {
-            null or SeriesDataType.Int or SeriesDataType.Long or SeriesDataType.UInt or SeriesDataType.ULong => ScaleType.Numerical,
+            null or SeriesDataType.Int32 or SeriesDataType.Int64 or SeriesDataType.UInt or SeriesDataType.ULong => ScaleType.Numerical,
             SeriesDataType.DateTime => ScaleType.DateTime,
             _ => ScaleType.Qualitative,
         };

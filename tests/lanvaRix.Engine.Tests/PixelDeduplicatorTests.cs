@@ -1,0 +1,20 @@
+using lanvaRix.Engine.Renderer;
+
+namespace lanvaRix.Engine.Tests;
+
+public class PixelDeduplicatorTests
+{
+    [Fact]
+    public void LargeSeries_IsCappedAtTheRenderBudget_SmallOnesPassUntouched()
+    {
+        var rnd = new Random(7);
+        var points = Enumerable.Range(0, 200_000)
+            .Select(i => new ChartDataPoint { Arg = i, Val = rnd.NextDouble() * 1000 }).ToList();
+
+        var reduced = PixelDeduplicator.Deduplicate(points, 1280, 800);
+        Assert.InRange(reduced.Count, 1, PixelDeduplicator.MaxRenderPoints);
+
+        var small = points.Take(PixelDeduplicator.DeduplicationThreshold).ToList();
+        Assert.Same(small, PixelDeduplicator.Deduplicate(small, 1280, 800));
+    }
+}

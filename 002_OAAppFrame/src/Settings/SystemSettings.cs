@@ -201,7 +201,7 @@ namespace OAAppFrame.Settings
         /// Like <see cref="System.Environment.ExpandEnvironmentVariables"/>; on platforms other than
         /// Windows the <c>$VAR</c> and <c>${VAR}</c> syntax is expanded as well.
         /// </summary>
-        private static string ExpandEnvVarsXPlat(string input)
+        internal static string ExpandEnvVarsXPlat(string input)
         {
             if (string.IsNullOrWhiteSpace(input))
                 return input;

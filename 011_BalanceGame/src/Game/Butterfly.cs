@@ -47,7 +47,7 @@ internal sealed class Butterfly
         Saturation = 0.6 + rng.NextDouble() * SheepChance;
         Size = 0.9 + rng.NextDouble() * 0.3;
         // She enters 30 px beyond her starting side, somewhere from flightTop to flightTop + 110.
-        path = new Point(fromLeft ? -30 : GameEngine.Width + 30, flightTop + rng.NextDouble() * 110);
+        path = new Point(fromLeft ? -30 : GameWorld.Width + 30, flightTop + rng.NextDouble() * 110);
         Position = path;
         Velocity = new Vector(fromLeft ? Speed : -Speed, 0);
         Facing = fromLeft ? 1 : -1;
@@ -140,7 +140,7 @@ internal sealed class Butterfly
         Position = path + new Vector(0, -bob);
 
         // The exit lies 70 px out, so she is finished after passing 50 px, before she reaches it.
-        if (State == ButterflyState.Leaving && (path.X < -50 || path.X > GameEngine.Width + 50))
+        if (State == ButterflyState.Leaving && (path.X < -50 || path.X > GameWorld.Width + 50))
             Finished = true;
     }
 
@@ -161,7 +161,7 @@ internal sealed class Butterfly
     /// Choosing needs 150 px of room, staying only 60 px, so a chosen sheep can walk a while before
     /// it counts as gone.
     /// </summary>
-    private static bool SheepStillThere(Sheep s, double margin) => !s.Finished && s.X > margin && s.X < GameEngine.Width - margin;
+    private static bool SheepStillThere(Sheep s, double margin) => !s.Finished && s.X > margin && s.X < GameWorld.Width - margin;
 
     /// <summary>A flower is not free while a sheep no nearer than her plane covers its head.</summary>
     private bool FlowerFree(MeadowFlower flower, double worldTime, double wind)
@@ -217,7 +217,7 @@ internal sealed class Butterfly
         sheepTarget = null;
         // The exit side is drawn again, apart from the entry side. Its Y lies from flightTop − 70
         // to flightTop + 60.
-        exit = new Point(rng.NextDouble() < 0.5 ? -70 : GameEngine.Width + 70, flightTop - 70 + rng.NextDouble() * 130);
+        exit = new Point(rng.NextDouble() < 0.5 ? -70 : GameWorld.Width + 70, flightTop - 70 + rng.NextDouble() * 130);
         State = ButterflyState.Leaving;
     }
 

@@ -105,7 +105,7 @@ internal sealed class DivingBeetle
         var x = Position.X + Math.Cos(Heading) * step;
         var y = Position.Y + Math.Sin(Heading) * step;
         // She stays below the surface and above the ground.
-        const double minY = PondSection.WaterTop + 7;
+        const double minY = PondSection.Surface + 7;
         // Math.Max keeps the upper bound at least minY where the ground is high, since Math.Clamp
         // needs min ≤ max.
         Position = new Point(x, Math.Clamp(y, minY, Math.Max(minY, section.GroundY(x) - 6)));
@@ -127,7 +127,7 @@ internal sealed class DivingBeetle
 
     private void ChooseGoal()
     {
-        const double surfaceY = PondSection.WaterTop + 7;
+        const double surfaceY = PondSection.Surface + 7;
 
         // Out of air: head for the surface.
         if (airTimer <= 0)

@@ -623,7 +623,7 @@ internal sealed class GameWorld
             if (Butterflies.Count < 2 && Flowers.Count > 0)
             {
                 // Some land: on a sheep's back, or just above the lawn to rest
-                double? resting = Sheep.Count > 0 && rng.NextDouble() < 0.5
+                double resting = Sheep.Count > 0 && rng.NextDouble() < 0.5
                     ? Sheep[rng.Next(Sheep.Count)].GroundY + (rng.NextDouble() - 0.5) * 6
                     : 645 + rng.NextDouble() * 67;
                 Butterflies.Add(new Butterfly(rng, Flowers, Sheep, rng.NextDouble() < 0.5, resting, 470));

@@ -4,20 +4,10 @@ using System.Windows.Media;
 namespace BalanceGame.Game;
 
 /// <summary>Kind of an underwater plant.</summary>
-enum PlantKind { Ribbon, Waterweed, TwoStem, ThreeStem, SevenStem, Foliage, WaterLily, Fan }
+enum PlantKind { Ribbon, Waterweed, Milfoil }
 
 /// <summary>One decorative plant's footprint on the section's lake bed.</summary>
 sealed record PlantStand(double X, double HalfWidth);
-
-/// <summary>
-/// An underwater stone: an ellipse lying on the lake bed, rotated by
-/// <see cref="Rotation"/> degrees.
-/// </summary>
-sealed record Stone(double X, double Y, double RadiusX, double RadiusY,
-	double Rotation, double BumpX)
-{
-	public Point Center => new Point(X, Y);
-}
 
 /// <summary>A lily pad floating on the surface, anchored by a stem to its root.</summary>
 sealed class SectionPad

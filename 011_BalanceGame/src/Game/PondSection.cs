@@ -666,7 +666,7 @@ internal sealed class PondSection : IDrinkingWater
             {
                 var x = stand.X + (rng.NextDouble() * 2 - 1) * stand.HalfWidth;
                 var r = rng.NextDouble();
-                var kind = r < 0.4 ? PlantKind.Reed : r < 0.75 ? PlantKind.Elodea : PlantKind.Cabomba;
+                var kind = r < 0.4 ? PlantKind.Ribbon : r < 0.75 ? PlantKind.Waterweed : PlantKind.Milfoil;
                 AddPlant(x, kind, true);
             }
         }
@@ -675,8 +675,8 @@ internal sealed class PondSection : IDrinkingWater
 
     private void AddPlant(double x, PlantKind kind, bool front)
     {
-        // Cabomba grows as 3 to 5 clumps within 7 px of x; other kinds are a single stem.
-        var clumps = kind == PlantKind.Cabomba ? 3 + rng.Next(3) : 1;
+        // Milfoil grows as 3 to 5 clumps within 7 px of x; other kinds are a single stem.
+        var clumps = kind == PlantKind.Milfoil ? 3 + rng.Next(3) : 1;
         for (var c = 0; c < clumps; c++)
         {
             var cx = x + (clumps > 1 ? (rng.NextDouble() - 0.5) * 14 : 0);
@@ -686,7 +686,7 @@ internal sealed class PondSection : IDrinkingWater
             if (room < 60) continue;
             // E.g. a room of 80 gives 64; a room of 300 gives 100 to 300. Heights never exceed
             // 380.
-            var height = kind == PlantKind.Cabomba ? room * (0.55 + rng.NextDouble() * 0.4)
+            var height = kind == PlantKind.Milfoil ? room * (0.55 + rng.NextDouble() * 0.4)
                 : room < 100 ? room * 0.8
                 : 100 + rng.NextDouble() * (Math.Min(room, 380) - 100);
             Plants.Add(new WaterPlant(rng, kind, new Point(cx, floor + 3), height, front));

@@ -218,8 +218,8 @@ internal sealed class GameView : FrameworkElement
         // Slide volume scales linearly with speed, so 350 gives 0.5 and anything at or above 700
         // gives 1. Tilt is position / 390, so 195 gives 0.5.
         a.Update((float)world.Wind.Value,
-            slide: live ? (float)Math.Min(1, Math.Abs(seesaw.WeightVelocity) / SlideSoundFullSpeed) : 0,
-            tilt: (float)(seesaw.WeightPosition / 390.0));
+            weightSpeed: live ? (float)Math.Min(1, Math.Abs(seesaw.WeightVelocity) / SlideSoundFullSpeed) : 0,
+            weightPosition: (float)(seesaw.WeightPosition / 390.0));
         // When the meadow rests and a section exists, its bees are heard instead of the world's.
         var bees = world.MeadowRests && world.Section is not null ? world.Section.Bees : world.Bees;
         for (var i = 0; i < AudioEngine.BeeSlots; i++)

@@ -577,66 +577,66 @@ internal sealed partial class SceneRenderer
 
     private void DrawHud(DrawingContext dc, GameWorld world, bool muted)
     {
-        if (world.Phase != GamePhase.Title)
+        if (world.Phase != GamePhase.Ready)
         {
             DrawText(dc, $"Zeit {world.SurvivalTime:0.0} s", 24, 24, 14, 0);
             DrawText(dc, $"Ausgewichen {world.Dodged}", 18, 24, 46, 0, null, false);
         }
         if (world.BestTime > 0)
         {
-            DrawText(dc, $"Bestzeit {world.BestTime:0.0} s", 18, Width - 100, 18, 1);
+            DrawText(dc, $"Bestzeit {world.BestTime:0.0} s", 18, W - 100, 18, 1);
         }
         if (muted)
         {
-            DrawText(dc, "Ton aus (M)", 15, Width - 24, 688, 1, null, false);
+            DrawText(dc, "Ton aus (M)", 15, W - 24, 688, 1, null, false);
         }
 
         switch (world.Phase)
         {
-            case GamePhase.Title:
+            case GamePhase.Ready:
                 DrawPanel(dc, 60, 290);
-                DrawText(dc, "Balance Game", 40, Width / 2, 76, 0.5);
-                DrawText(dc, "Schiebe das Gewicht mit der Maus oder den Pfeiltasten.", 18, Width / 2, 138, 0.5, null, false);
-                DrawText(dc, "Die Wippe kippt, die Seifenblase rollt hinterher.", 18, Width / 2, 162, 0.5, null, false);
-                DrawText(dc, "Weiche den fallenden Blättern aus -", 18, Width / 2, 186, 0.5, null, false);
-                DrawText(dc, "und lass die Blase nicht von der Wippe fallen.", 18, Width / 2, 210, 0.5, null, false);
+                DrawText(dc, "Balance Game", 40, W / 2, 76, 0.5);
+                DrawText(dc, "Schiebe das Gewicht mit der Maus oder den Pfeiltasten.", 18, W / 2, 138, 0.5, null, false);
+                DrawText(dc, "Die Wippe kippt, die Seifenblase rollt hinterher.", 18, W / 2, 162, 0.5, null, false);
+                DrawText(dc, "Weiche den fallenden Blättern aus -", 18, W / 2, 186, 0.5, null, false);
+                DrawText(dc, "und lass die Blase nicht von der Wippe fallen.", 18, W / 2, 210, 0.5, null, false);
                 DrawText(dc, "Fang den PRIVEBEX-Zettel - er schützt die Blase 15 Sekunden lang.",
-                         18, Width / 2, 236, 0.5, null, false);
+                         18, W / 2, 236, 0.5, null, false);
                 Matrix noteScale = Matrix.Identity;
                 noteScale.Scale(0.8, 0.8);
                 noteScale.Rotate(-10);
                 noteScale.Translate(332, 248);
                 DrawNoteSheet(dc, noteScale);
-                DrawText(dc, "Klicken oder Pfeiltaste zum Starten", 26, Width / 2, 268, 0.5, accent);
+                DrawText(dc, "Klicken oder Pfeiltaste zum Starten", 26, W / 2, 268, 0.5, accent);
                 DrawText(dc, "M: Ton an/aus     P: Pause     B: Pause im Grünen     Esc: Schließen",
-                         15, Width / 2, 312, 0.5, null, false);
+                         15, W / 2, 312, 0.5, null, false);
                 break;
 
             // Playing without a pause matches no case and draws no panel.
             case GamePhase.Playing when world.Paused:
                 DrawPanel(dc, 60, 140);
-                DrawText(dc, "Pause", 40, Width / 2, 76, 0.5);
-                DrawText(dc, "P zum Fortsetzen", 20, Width / 2, 142, 0.5, null, false);
+                DrawText(dc, "Pause", 40, W / 2, 76, 0.5);
+                DrawText(dc, "P zum Fortsetzen", 20, W / 2, 142, 0.5, null, false);
                 break;
 
             case GamePhase.GameOver:
                 DrawPanel(dc, 60, 250);
-                DrawText(dc, "Geplatzt!", 40, Width / 2, 76, 0.5);
-                // Every cause other than Falling is reported as a leaf hit.
-                string cause = world.Cause == BurstCause.Falling
+                DrawText(dc, "Geplatzt!", 40, W / 2, 76, 0.5);
+                // Every cause other than Ground is reported as a leaf hit.
+                string cause = world.Cause == PopCause.Ground
                     ? "Die Seifenblase ist von der Wippe gefallen."
                     : "Ein Blatt hat die Seifenblase getroffen.";
-                DrawText(dc, cause, 19, Width / 2, 140, 0.5, null, false);
+                DrawText(dc, cause, 19, W / 2, 140, 0.5, null, false);
                 DrawText(dc, $"Zeit {world.SurvivalTime:0.0} s  -  {world.Dodged} Blättern ausgewichen",
-                         19, Width / 2, 172, 0.5, null, false);
+                         19, W / 2, 172, 0.5, null, false);
                 if (world.NewBest)
                 {
-                    DrawText(dc, "Neue Bestzeit!", 22, Width / 2, 210, 0.5, accent);
+                    DrawText(dc, "Neue Bestzeit!", 22, W / 2, 210, 0.5, accent);
                 }
                 if (world.CanRestart)
                 {
                     DrawText(dc, "Klicken oder Pfeiltaste für ein neues Spiel",
-                             24, Width / 2, 256, 0.5, accent);
+                             24, W / 2, 256, 0.5, accent);
                 }
                 break;
         }

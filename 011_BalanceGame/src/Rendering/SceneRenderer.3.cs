@@ -21,8 +21,6 @@ internal sealed partial class SceneRenderer
         return y;
     }
 
-    private readonly Pen troughPen;
-
     private static Geometry Arc(double radius, double fromDegrees, double toDegrees)
     {
         Point At(double c, double degrees) =>

@@ -1,0 +1,4 @@
+namespace BalanceGame.Game;
+
+/// <summary>What a sheep is doing.</summary>
+internal enum SheepState { Walking, Grazing, Drinking }

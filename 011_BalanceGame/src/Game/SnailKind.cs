@@ -1,0 +1,4 @@
+namespace BalanceGame.Game;
+
+/// <summary>Kinds of water snail.</summary>
+internal enum SnailKind { Snail, Limpet, RamsHorn }

@@ -125,7 +125,7 @@ namespace lanvaRix.Engine
             AxisChartTemplate template = new()
             {
                 Name = name,
-                ChartType = ChartTemplateType.FullStackedBar,
+                ChartType = ChartTemplateType.FullStackedAxis,
                 DefaultSeriesType = SeriesChartType.FullStackedBar
             };
             ApplyDefaultPalette(template);
@@ -139,7 +139,7 @@ namespace lanvaRix.Engine
             AxisChartTemplate template = new()
             {
                 Name = name,
-                ChartType = ChartTemplateType.HorizontalBar,
+                ChartType = ChartTemplateType.HorizontalAxis,
                 DefaultSeriesType = SeriesChartType.Bar
             };
             ApplyDefaultPalette(template);
@@ -153,7 +153,7 @@ namespace lanvaRix.Engine
             AxisChartTemplate template = new()
             {
                 Name = name,
-                ChartType = ChartTemplateType.HorizontalFullStackedBar,
+                ChartType = ChartTemplateType.HorizontalFullStackedAxis,
                 DefaultSeriesType = SeriesChartType.FullStackedBar
             };
             ApplyDefaultPalette(template);
@@ -167,7 +167,7 @@ namespace lanvaRix.Engine
             AxisChartTemplate template = new()
             {
                 Name = name,
-                ChartType = ChartTemplateType.FullStackedBar,
+                ChartType = ChartTemplateType.FullStackedAxis,
                 DefaultSeriesType = SeriesChartType.FullStackedLine
             };
             ApplyDefaultPalette(template);
@@ -181,7 +181,7 @@ namespace lanvaRix.Engine
             AxisChartTemplate template = new()
             {
                 Name = name,
-                ChartType = ChartTemplateType.FullStackedBar,
+                ChartType = ChartTemplateType.FullStackedAxis,
                 DefaultSeriesType = SeriesChartType.FullStackedArea
             };
             ApplyDefaultPalette(template);

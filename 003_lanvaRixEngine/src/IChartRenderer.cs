@@ -20,12 +20,12 @@ namespace lanvaRix.Engine
 		void ExportToPng(FrameworkElement chartControl, string filePath, int width, int height);
 		event EventHandler<Exception> RenderFailed;
 		/// <summary>
-		/// Deserialises both inputs and then delegates to the typed overload. A null template
-		/// raises ArgumentException.
+		/// Deserialises both inputs and then delegates to the typed overload. The template is read
+		/// with ChartTemplateSerializer, so saved template files load.
 		/// </summary>
 		public void Render(FrameworkElement chartControl, string templateJson, string dataJson, bool strictDataMatching = false)
 		{
-			var template = JsonSerializer.Deserialize<ChartTemplate>(templateJson)
+			var template = ChartTemplateSerializer.Deserialize(templateJson)
 				?? throw new ArgumentException("Invalid template JSON.", nameof(templateJson));
 
 			var data = ChartDataSerializer.Deserialize(dataJson);
@@ -38,7 +38,7 @@ namespace lanvaRix.Engine
 		/// </summary>
 		public void Render(FrameworkElement chartControl, Stream templateStream, Stream dataStream, bool strictDataMatching = false)
 		{
-			var template = JsonSerializer.Deserialize<ChartTemplate>(templateStream)
+			var template = ChartTemplateSerializer.Deserialize(templateStream)
 				?? throw new ArgumentException("Invalid template stream.", nameof(templateStream));
 
 			var data = ChartDataSerializer.Deserialize(dataStream);

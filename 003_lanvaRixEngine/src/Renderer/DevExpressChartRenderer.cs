@@ -171,15 +171,15 @@ public class DevExpressChartRenderer : IChartRenderer
     {
         switch (template.ChartType)
         {
-            case ChartTemplateType.VerticalBar:
-            case ChartTemplateType.StackedBar:
-            case ChartTemplateType.HorizontalBar:
-            case ChartTemplateType.StackedHorizontalBar:
+            case ChartTemplateType.Axis:
+            case ChartTemplateType.FullStackedAxis:
+            case ChartTemplateType.HorizontalAxis:
+            case ChartTemplateType.HorizontalFullStackedAxis:
                 {
                     var diagram = new XYDiagram2D
                     {
                         DefaultPane = new Pane(),
-                        Rotated = template.ChartType is ChartTemplateType.HorizontalBar or ChartTemplateType.StackedHorizontalBar
+                        Rotated = template.ChartType is ChartTemplateType.HorizontalAxis or ChartTemplateType.HorizontalFullStackedAxis
                     };
                     // Templates without axis settings keep the library's default axes.
                     if (template is IHasAxes hasAxes)
@@ -342,35 +342,35 @@ public class DevExpressChartRenderer : IChartRenderer
 
         switch (template.Legend.Position)
         {
-            case LegendPosition.TopCenter:
+            case LegendPosition.TopOutside:
                 legend.HorizontalPosition = HorizontalPosition.Center;
                 legend.VerticalPosition = VerticalPosition.TopOutside;
                 legend.Orientation = Orientation.Horizontal;
                 break;
-            case LegendPosition.BottomCenter:
+            case LegendPosition.BottomOutside:
                 legend.HorizontalPosition = HorizontalPosition.Center;
                 legend.VerticalPosition = VerticalPosition.BottomOutside;
                 legend.Orientation = Orientation.Horizontal;
                 break;
-            case LegendPosition.Left:
+            case LegendPosition.LeftOutside:
                 legend.HorizontalPosition = HorizontalPosition.LeftOutside;
                 legend.VerticalPosition = VerticalPosition.Center;
                 legend.Orientation = Orientation.Vertical;
                 break;
-            case LegendPosition.Right:
+            case LegendPosition.RightOutside:
                 legend.HorizontalPosition = HorizontalPosition.RightOutside;
                 legend.VerticalPosition = VerticalPosition.Center;
                 legend.Orientation = Orientation.Vertical;
                 break;
-            case LegendPosition.TopLeft:
+            case LegendPosition.LeftTop:
                 legend.HorizontalPosition = HorizontalPosition.Left;
                 legend.VerticalPosition = VerticalPosition.Top;
                 break;
-            case LegendPosition.BottomLeft:
+            case LegendPosition.LeftBottom:
                 legend.HorizontalPosition = HorizontalPosition.Left;
                 legend.VerticalPosition = VerticalPosition.Bottom;
                 break;
-            case LegendPosition.BottomRight:
+            case LegendPosition.RightBottom:
                 legend.HorizontalPosition = HorizontalPosition.Right;
                 legend.VerticalPosition = VerticalPosition.Bottom;
                 break;
@@ -490,9 +490,9 @@ public class DevExpressChartRenderer : IChartRenderer
 
             // An explicit per-series type wins, then the axis template's default, then
             // VerticalBar. Radial containers ignore the result in CreateDxSeries.
-            SeriesChartType seriesType = seriesTemplate.ChartType != SeriesChartType.Default
+            SeriesChartType seriesType = seriesTemplate.ChartType != SeriesChartType.UseChartDefault
                 ? seriesTemplate.ChartType
-                : template is AxisChartTemplate axisT ? axisT.DefaultSeriesType : SeriesChartType.VerticalBar;
+                : template is AxisChartTemplate axisT ? axisT.DefaultSeriesType : SeriesChartType.Bar;
 
             var dxSeries = CreateDxSeries(seriesType, template.ChartType);
             if (dxSeries is null) continue;
@@ -510,10 +510,10 @@ public class DevExpressChartRenderer : IChartRenderer
             {
                 // Radial charts show the category, and with values also the value to two decimals
                 // and its share as a percentage. XY charts show either the value or the argument.
-                bool isPresetWithCategories = template.ChartType is ChartTemplateType.PieChart
-                    or ChartTemplateType.DoughnutChart
-                    or ChartTemplateType.FunnelChart
-                    or ChartTemplateType.NestedDonutChart;
+                bool isPresetWithCategories = template.ChartType is ChartTemplateType.Pie
+                    or ChartTemplateType.Donut
+                    or ChartTemplateType.Funnel
+                    or ChartTemplateType.NestedDonut;
 
                 dxSeries.Label = new SeriesLabel
                 {
@@ -535,7 +535,7 @@ public class DevExpressChartRenderer : IChartRenderer
 
             // Markers apply only to the two scatter types. An unknown marker kind keeps the
             // library's marker shape but still takes the size.
-            if (seriesType is SeriesChartType.Scatter or SeriesChartType.LineScatterChart
+            if (seriesType is SeriesChartType.Point or SeriesChartType.ScatterLine
                 && dxSeries is ISupportMarker2D marked)
             {
                 var model = CreateMarkerModel(seriesTemplate.MarkerKind);
@@ -627,7 +627,7 @@ public class DevExpressChartRenderer : IChartRenderer
     {
         switch (containerType)
         {
-            case ChartTemplateType.PieChart:
+            case ChartTemplateType.Pie:
                 var pieSeries = new PieSeries2D();
                 // A hole radius of 0 is what DetectTemplateType uses to tell a pie from a
                 // doughnut. The doughnut branch keeps the library's hole radius.
@@ -635,16 +635,16 @@ public class DevExpressChartRenderer : IChartRenderer
                 pieSeries.LegendTextPattern = "{A}: {V:F2}";
                 pieSeries.Model = new SimplePie2DModel();
                 return pieSeries;
-            case ChartTemplateType.DoughnutChart:
+            case ChartTemplateType.Donut:
                 var doughnutSeries = new PieSeries2D();
                 doughnutSeries.LegendTextPattern = "{A}: {V:F2}";
                 doughnutSeries.Model = new SimplePie2DModel();
                 return doughnutSeries;
-            case ChartTemplateType.FunnelChart:
+            case ChartTemplateType.Funnel:
                 var funnelSeries = new FunnelSeries2D();
                 funnelSeries.LegendTextPattern = "{A}: {V:F2}";
                 return funnelSeries;
-            case ChartTemplateType.NestedDonutChart:
+            case ChartTemplateType.NestedDonut:
                 var nestedSeries = new NestedDonutSeries2D();
                 nestedSeries.LegendTextPattern = "{A}: {V:F2}";
                 nestedSeries.Model = new SimplePie2DModel();
@@ -655,26 +655,26 @@ public class DevExpressChartRenderer : IChartRenderer
 
         return type switch
         {
-            SeriesChartType.VerticalBar => new BarSideBySideSeries2D { Model = new BorderlessGradientBar2DModel() },
-            SeriesChartType.VerticalStackedBar => new BarSideBySideStackedSeries2D { Model = new BorderlessGradientBar2DModel() },
-            SeriesChartType.VerticalFullStackedBar => new BarSideBySideFullStackedSeries2D { Model = new BorderlessGradientBar2DModel() },
+            SeriesChartType.Bar => new BarSideBySideSeries2D { Model = new BorderlessGradientBar2DModel() },
+            SeriesChartType.StackedBar => new BarSideBySideStackedSeries2D { Model = new BorderlessGradientBar2DModel() },
+            SeriesChartType.FullStackedBar => new BarSideBySideFullStackedSeries2D { Model = new BorderlessGradientBar2DModel() },
             SeriesChartType.Waterfall => new WaterfallSeries2D(),
             SeriesChartType.Line => new LineSeries2D { ShowIsolatedPoints = true },
-            SeriesChartType.SplineLine => new SplineSeries2D(),
+            SeriesChartType.Spline => new SplineSeries2D(),
             SeriesChartType.StepLine => new LineStepSeries2D(),
-            SeriesChartType.LineScatterChart => new LineScatterSeries2D { MarkerVisible = true },
+            SeriesChartType.ScatterLine => new LineScatterSeries2D { MarkerVisible = true },
             SeriesChartType.StackedLine => new LineStackedSeries2D(),
             SeriesChartType.FullStackedLine => new LineFullStackedSeries2D(),
             SeriesChartType.Area => new AreaSeries2D(),
             SeriesChartType.SplineArea => new SplineAreaSeries2D(),
             SeriesChartType.StepArea => new AreaStepSeries2D(),
             SeriesChartType.StackedArea => new AreaStackedSeries2D(),
-            SeriesChartType.SplineStackedArea => new SplineAreaStackedSeries2D(),
-            SeriesChartType.StepStackedArea => new AreaStepStackedSeries2D(),
+            SeriesChartType.StackedSplineArea => new SplineAreaStackedSeries2D(),
+            SeriesChartType.StackedStepArea => new AreaStepStackedSeries2D(),
             SeriesChartType.FullStackedArea => new AreaFullStackedSeries2D(),
-            SeriesChartType.SplineFullStackedArea => new SplineAreaFullStackedSeries2D(),
-            SeriesChartType.StepFullStackedArea => new AreaStepFullStackedSeries2D(),
-            SeriesChartType.Scatter => new PointSeries2D(),
+            SeriesChartType.FullStackedSplineArea => new SplineAreaFullStackedSeries2D(),
+            SeriesChartType.FullStackedStepArea => new AreaStepFullStackedSeries2D(),
+            SeriesChartType.Point => new PointSeries2D(),
             _ => new BarSideBySideSeries2D { Model = new BorderlessGradientBar2DModel() },
         };
     }
@@ -790,12 +790,12 @@ public class DevExpressChartRenderer : IChartRenderer
             if (marginFrac != default)
                 annotation.Margin = marginFrac;
 
-            if (ann.Position.Mode == AnnotationPositionMode.Absolute && ann.Position.Relative)
+            if (ann.Position.Mode == AnnotationPositionMode.Custom && ann.Position.Relative)
             {
                 // Relative fractions refer to the pane for pane anchors and to the whole diagram
                 // otherwise. On a radial chart there is no pane, and the chart size is used
                 // instead.
-                var container = ann.Position.Anchor == AnnotationAnchor.Pane
+                var container = ann.Position.Anchor == AnnotationAnchor.PlotPanel
                     ? (FrameworkElement?)diagramPane
                     : diagram;
                 (deferred ??= []).Add((annotation, ann.Position, container));
@@ -846,12 +846,12 @@ public class DevExpressChartRenderer : IChartRenderer
     {
         // Anchor target: the pane hugs the plot area, the diagram encloses it together with
         // axis labels and legend.
-        IDockTarget? dockTarget = pos.Anchor == AnnotationAnchor.Pane
+        IDockTarget? dockTarget = pos.Anchor == AnnotationAnchor.PlotPanel
             ? pane
             : diagram as IDockTarget;
 
         // A pane anchor on a radial chart has no pane, so the dock target is null.
-        if (pos.Mode == AnnotationPositionMode.Absolute)
+        if (pos.Mode == AnnotationPositionMode.Custom)
         {
             if (!pos.Relative)
             {
@@ -877,13 +877,13 @@ public class DevExpressChartRenderer : IChartRenderer
         // margin to recognise a preset.
         var (hAlign, vAlign) = pos.Preset switch
         {
-            AnnotationPresetPosition.TopCenter => (AnnotationHorizontalAlignment.Center, AnnotationVerticalAlignment.Top),
-            AnnotationPresetPosition.BottomCenter => (AnnotationHorizontalAlignment.Center, AnnotationVerticalAlignment.Bottom),
+            AnnotationPresetPosition.Top => (AnnotationHorizontalAlignment.Center, AnnotationVerticalAlignment.Top),
+            AnnotationPresetPosition.Bottom => (AnnotationHorizontalAlignment.Center, AnnotationVerticalAlignment.Bottom),
             AnnotationPresetPosition.Left => (AnnotationHorizontalAlignment.Left, AnnotationVerticalAlignment.Center),
             AnnotationPresetPosition.Right => (AnnotationHorizontalAlignment.Right, AnnotationVerticalAlignment.Center),
-            AnnotationPresetPosition.TopLeft => (AnnotationHorizontalAlignment.Left, AnnotationVerticalAlignment.Top),
-            AnnotationPresetPosition.BottomLeft => (AnnotationHorizontalAlignment.Left, AnnotationVerticalAlignment.Bottom),
-            AnnotationPresetPosition.BottomRight => (AnnotationHorizontalAlignment.Right, AnnotationVerticalAlignment.Bottom),
+            AnnotationPresetPosition.LeftTop => (AnnotationHorizontalAlignment.Left, AnnotationVerticalAlignment.Top),
+            AnnotationPresetPosition.LeftBottom => (AnnotationHorizontalAlignment.Left, AnnotationVerticalAlignment.Bottom),
+            AnnotationPresetPosition.RightBottom => (AnnotationHorizontalAlignment.Right, AnnotationVerticalAlignment.Bottom),
             AnnotationPresetPosition.Center => (AnnotationHorizontalAlignment.Center, AnnotationVerticalAlignment.Center),
             _ => (AnnotationHorizontalAlignment.Right, AnnotationVerticalAlignment.Top),
         };
@@ -933,9 +933,9 @@ public class DevExpressChartRenderer : IChartRenderer
                 s is AreaFullStackedSeries2D);
 
             if (xyDiagram.Rotated)
-                return hasStacked ? ChartTemplateType.StackedHorizontalBar : ChartTemplateType.HorizontalBar;
+                return hasStacked ? ChartTemplateType.HorizontalFullStackedAxis : ChartTemplateType.HorizontalAxis;
 
-            return hasStacked ? ChartTemplateType.StackedBar : ChartTemplateType.VerticalBar;
+            return hasStacked ? ChartTemplateType.FullStackedAxis : ChartTemplateType.Axis;
         }
 
         if (chart.Diagram is SimpleDiagram2D)
@@ -944,15 +944,15 @@ public class DevExpressChartRenderer : IChartRenderer
             // as a pie chart.
             return chart.Diagram.Series.FirstOrDefault() switch
             {
-                NestedDonutSeries2D => ChartTemplateType.NestedDonutChart,
-                PieSeries2D p when p.HoleRadiusPercent == 0 => ChartTemplateType.PieChart,
-                PieSeries2D => ChartTemplateType.DoughnutChart,
-                FunnelSeries2D => ChartTemplateType.FunnelChart,
-                _ => ChartTemplateType.PieChart,
+                NestedDonutSeries2D => ChartTemplateType.NestedDonut,
+                PieSeries2D p when p.HoleRadiusPercent == 0 => ChartTemplateType.Pie,
+                PieSeries2D => ChartTemplateType.Donut,
+                FunnelSeries2D => ChartTemplateType.Funnel,
+                _ => ChartTemplateType.Pie,
             };
         }
 
-        return ChartTemplateType.VerticalBar; // fallback if diagram is null or unknown
+        return ChartTemplateType.Axis; // fallback if diagram is null or unknown
     }
 
     private static ChartTemplate BuildExtractedTemplate(ChartControl chart, ChartTemplateType type)
@@ -960,10 +960,10 @@ public class DevExpressChartRenderer : IChartRenderer
         XYDiagram2D? xyDiagram = null;
 
         ChartTemplate result;
-        bool isXYDiagram = type is ChartTemplateType.VerticalBar
-            or ChartTemplateType.StackedBar
-            or ChartTemplateType.HorizontalBar
-            or ChartTemplateType.StackedHorizontalBar;
+        bool isXYDiagram = type is ChartTemplateType.Axis
+            or ChartTemplateType.FullStackedAxis
+            or ChartTemplateType.HorizontalAxis
+            or ChartTemplateType.HorizontalFullStackedAxis;
 
         var secondaryAxisMap = new Dictionary<SecondaryAxisY2D, string>();
 
@@ -1035,7 +1035,7 @@ public class DevExpressChartRenderer : IChartRenderer
                 ShowDataPointValues = dxSeries.LabelsVisibility && dxSeries.Label?.TextPattern == "{V}",
                 // Pie-family diagrams host a single intrinsic series type — the per-series type
                 // is structurally meaningless there, so normalise to Default.
-                ChartType = isXYDiagram ? ReverseSeriesType(dxSeries) : SeriesChartType.Default,
+                ChartType = isXYDiagram ? ReverseSeriesType(dxSeries) : SeriesChartType.UseChartDefault,
                 Color = dxSeries is XYSeries2D xy && xy.Brush is SolidColorBrush b
                     ? FromWpfColor(b.Color)
                     : ChartColor.Default,
@@ -1254,27 +1254,27 @@ public class DevExpressChartRenderer : IChartRenderer
         var t = series.GetType();
         // Exact type comparison, not "is": a derived series type is never taken for its base, and
         // the order of the checks does not matter. Unknown types fall back to VerticalBar.
-        if (t == typeof(BarSideBySideSeries2D)) return SeriesChartType.VerticalBar;
-        if (t == typeof(BarSideBySideStackedSeries2D)) return SeriesChartType.VerticalStackedBar;
-        if (t == typeof(BarSideBySideFullStackedSeries2D)) return SeriesChartType.VerticalFullStackedBar;
+        if (t == typeof(BarSideBySideSeries2D)) return SeriesChartType.Bar;
+        if (t == typeof(BarSideBySideStackedSeries2D)) return SeriesChartType.StackedBar;
+        if (t == typeof(BarSideBySideFullStackedSeries2D)) return SeriesChartType.FullStackedBar;
         if (t == typeof(WaterfallSeries2D)) return SeriesChartType.Waterfall;
         if (t == typeof(LineSeries2D)) return SeriesChartType.Line;
-        if (t == typeof(SplineSeries2D)) return SeriesChartType.SplineLine;
+        if (t == typeof(SplineSeries2D)) return SeriesChartType.Spline;
         if (t == typeof(LineStepSeries2D)) return SeriesChartType.StepLine;
-        if (t == typeof(LineScatterSeries2D)) return SeriesChartType.LineScatterChart;
+        if (t == typeof(LineScatterSeries2D)) return SeriesChartType.ScatterLine;
         if (t == typeof(LineStackedSeries2D)) return SeriesChartType.StackedLine;
         if (t == typeof(LineFullStackedSeries2D)) return SeriesChartType.FullStackedLine;
         if (t == typeof(AreaSeries2D)) return SeriesChartType.Area;
         if (t == typeof(SplineAreaSeries2D)) return SeriesChartType.SplineArea;
         if (t == typeof(AreaStepSeries2D)) return SeriesChartType.StepArea;
         if (t == typeof(AreaStackedSeries2D)) return SeriesChartType.StackedArea;
-        if (t == typeof(SplineAreaStackedSeries2D)) return SeriesChartType.SplineStackedArea;
-        if (t == typeof(AreaStepStackedSeries2D)) return SeriesChartType.StepStackedArea;
+        if (t == typeof(SplineAreaStackedSeries2D)) return SeriesChartType.StackedSplineArea;
+        if (t == typeof(AreaStepStackedSeries2D)) return SeriesChartType.StackedStepArea;
         if (t == typeof(AreaFullStackedSeries2D)) return SeriesChartType.FullStackedArea;
-        if (t == typeof(SplineAreaFullStackedSeries2D)) return SeriesChartType.SplineFullStackedArea;
-        if (t == typeof(AreaStepFullStackedSeries2D)) return SeriesChartType.StepFullStackedArea;
-        if (t == typeof(PointSeries2D)) return SeriesChartType.Scatter;
-        return SeriesChartType.VerticalBar;
+        if (t == typeof(SplineAreaFullStackedSeries2D)) return SeriesChartType.FullStackedSplineArea;
+        if (t == typeof(AreaStepFullStackedSeries2D)) return SeriesChartType.FullStackedStepArea;
+        if (t == typeof(PointSeries2D)) return SeriesChartType.Point;
+        return SeriesChartType.Bar;
     }
 
     /// <summary>
@@ -1387,14 +1387,14 @@ public class DevExpressChartRenderer : IChartRenderer
 
         s.Position = (legend.HorizontalPosition, legend.VerticalPosition) switch
         {
-            (HorizontalPosition.Center, VerticalPosition.TopOutside) => LegendPosition.TopCenter,
-            (HorizontalPosition.Center, VerticalPosition.BottomOutside) => LegendPosition.BottomCenter,
-            (HorizontalPosition.LeftOutside, VerticalPosition.Center) => LegendPosition.Left,
-            (HorizontalPosition.RightOutside, VerticalPosition.Center) => LegendPosition.Right,
-            (HorizontalPosition.Left, VerticalPosition.Top) => LegendPosition.TopLeft,
-            (HorizontalPosition.Left, VerticalPosition.Bottom) => LegendPosition.BottomLeft,
-            (HorizontalPosition.Right, VerticalPosition.Bottom) => LegendPosition.BottomRight,
-            _ => LegendPosition.TopRight,
+            (HorizontalPosition.Center, VerticalPosition.TopOutside) => LegendPosition.TopOutside,
+            (HorizontalPosition.Center, VerticalPosition.BottomOutside) => LegendPosition.BottomOutside,
+            (HorizontalPosition.LeftOutside, VerticalPosition.Center) => LegendPosition.LeftOutside,
+            (HorizontalPosition.RightOutside, VerticalPosition.Center) => LegendPosition.RightOutside,
+            (HorizontalPosition.Left, VerticalPosition.Top) => LegendPosition.LeftTop,
+            (HorizontalPosition.Left, VerticalPosition.Bottom) => LegendPosition.LeftBottom,
+            (HorizontalPosition.Right, VerticalPosition.Bottom) => LegendPosition.RightBottom,
+            _ => LegendPosition.RightTop,
         };
 
         return s;
@@ -1434,7 +1434,7 @@ public class DevExpressChartRenderer : IChartRenderer
         if (ann.ShapePosition is FreePosition freePos)
         {
             // Any dock target other than a pane, null included, reads back as a diagram anchor.
-            var anchor = freePos.DockTarget is Pane ? AnnotationAnchor.Pane : AnnotationAnchor.Diagram;
+            var anchor = freePos.DockTarget is Pane ? AnnotationAnchor.PlotPanel : AnnotationAnchor.ChartCanvas;
 
             // A top-left anchor without the preset indent is an absolute position; everything
             // else is mapped back to a preset.
@@ -1452,7 +1452,7 @@ public class DevExpressChartRenderer : IChartRenderer
                 // Absolute mode: margin holds the exact top-left offset
                 extAnn.Position = new AnnotationPosition
                 {
-                    Mode = AnnotationPositionMode.Absolute,
+                    Mode = AnnotationPositionMode.Custom,
                     Anchor = anchor,
                     X = ann.Margin.Left,
                     Y = ann.Margin.Top,
@@ -1469,15 +1469,15 @@ public class DevExpressChartRenderer : IChartRenderer
                     Anchor = anchor,
                     Preset = (freePos.HorizontalAlignment, freePos.VerticalAlignment) switch
                     {
-                        (AnnotationHorizontalAlignment.Center, AnnotationVerticalAlignment.Top) => AnnotationPresetPosition.TopCenter,
+                        (AnnotationHorizontalAlignment.Center, AnnotationVerticalAlignment.Top) => AnnotationPresetPosition.Top,
                         (AnnotationHorizontalAlignment.Center, AnnotationVerticalAlignment.Center) => AnnotationPresetPosition.Center,
-                        (AnnotationHorizontalAlignment.Center, AnnotationVerticalAlignment.Bottom) => AnnotationPresetPosition.BottomCenter,
-                        (AnnotationHorizontalAlignment.Left, AnnotationVerticalAlignment.Top) => AnnotationPresetPosition.TopLeft,
+                        (AnnotationHorizontalAlignment.Center, AnnotationVerticalAlignment.Bottom) => AnnotationPresetPosition.Bottom,
+                        (AnnotationHorizontalAlignment.Left, AnnotationVerticalAlignment.Top) => AnnotationPresetPosition.LeftTop,
                         (AnnotationHorizontalAlignment.Left, AnnotationVerticalAlignment.Center) => AnnotationPresetPosition.Left,
-                        (AnnotationHorizontalAlignment.Left, AnnotationVerticalAlignment.Bottom) => AnnotationPresetPosition.BottomLeft,
+                        (AnnotationHorizontalAlignment.Left, AnnotationVerticalAlignment.Bottom) => AnnotationPresetPosition.LeftBottom,
                         (AnnotationHorizontalAlignment.Right, AnnotationVerticalAlignment.Center) => AnnotationPresetPosition.Right,
-                        (AnnotationHorizontalAlignment.Right, AnnotationVerticalAlignment.Bottom) => AnnotationPresetPosition.BottomRight,
-                        _ => AnnotationPresetPosition.TopRight,
+                        (AnnotationHorizontalAlignment.Right, AnnotationVerticalAlignment.Bottom) => AnnotationPresetPosition.RightBottom,
+                        _ => AnnotationPresetPosition.RightTop,
                     }
                 };
             }

@@ -5,23 +5,6 @@ using System.Security.Cryptography;
 namespace TelraDor;
 
 /// <summary>
-/// Result of one unlock attempt.
-/// </summary>
-public enum OaxUnlockStatus
-{
-	/// <summary>Unlocked for the current MCP session.</summary>
-	Unlocked,
-	/// <summary>Wrong code; failed attempts remain.</summary>
-	PinWrong,
-	/// <summary>No attempts left until the code is changed.</summary>
-	Locked,
-	/// <summary>No code was submitted.</summary>
-	PinMissing,
-	/// <summary>Another MCP session is unlocked; only one holder is allowed per instance.</summary>
-	InstanceBusy,
-}
-
-/// <summary>
 /// What answering a PIN prompt came to: its state plus the remaining attempts.
 /// </summary>
 public readonly record struct OaxPinPromptResult(OaxPinPromptState State, int AttemptsLeft = 0)
@@ -182,7 +165,7 @@ public sealed class OaxMcpPinGate
 					var left = Math.Max(0, MaxAttempts - _failedAttempts);
 					result = new OaxUnlockResult
 					{
-						Status = left == 0 ? OaxUnlockStatus.Locked : OaxUnlockStatus.PinWrong,
+						Status = left == 0 ? OaxUnlockStatus.Locked : OaxUnlockStatus.WrongPin,
 						AttemptsLeft = left,
 					};
 				}

@@ -70,7 +70,7 @@ namespace TelraDor
                                         && _arguments[name].ValueKind != JsonValueKind.Undefined
                                         && _arguments[name].ValueKind != JsonValueKind.Null;
 
-        public string GetString(string name, int maxLength, bool required = false, string fallback = null)
+        public string GetString(string name, int maxLength, bool required = false, string fallback = null, bool trim = true)
         {
             if (!Has(name))
             {
@@ -93,7 +93,7 @@ namespace TelraDor
             if (text.Length > maxLength)
                 throw new OaxArgumentException("Argument '" + Describe(name) + "' must not be longer than " + maxLength + " characters.");
 
-            return text.Trim();
+            return trim ? text.Trim() : text;
         }
 
         public IReadOnlyList<string> GetStringList(string name, int maxItems, int maxLength)
@@ -362,6 +362,9 @@ namespace TelraDor
                     throw new OaxArgumentException("Argument '" + Describe(name) + "' must be a boolean.");
             }
         }
+
+        /// <summary>An absent flag reads as false.</summary>
+        public bool GetBool(string name) => GetBool(name, false);
 
         public bool? GetOptionalBool(string name)
         {

@@ -5,8 +5,8 @@ using System.Linq;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
-using dorvitec.Mcp.Server.Logging;
-using dorvitec.Mcp.Server.Tools;
+using dorvitec.SylaNo.Logging;
+using dorvitec.SylaNo.Tools;
 using TelraDor.Contracts;
 
 namespace TelraDor

@@ -120,10 +120,10 @@ public static class OaxDataClasses
     /// </summary>
     public static bool CarriesUserContent(OaxDataClass dataClass) => dataClass switch
     {
-        OaxDataClass.TableData => false,
-        OaxDataClass.TableEntity => false,
-        OaxDataClass.ProjectIdentity => false,
-        OaxDataClass.ProjectPayload => false,
+        OaxDataClass.InstanceInfo => false,
+        OaxDataClass.AppStoreMetadata => false,
+        OaxDataClass.ConceptDocs => false,
+        OaxDataClass.AppDocs => false,
         _ => true,
     };
 

@@ -152,40 +152,7 @@ public sealed class AppSourceToolProvider(IOaxMcpContext context) : IOaxSubToolP
 			approval = await _context.AskForApprovalAsync(
 				args.SessionId,
 				new OaxApprovalSubject(
-					OaxApprovalKind.CustomAppReview,
-					RuleKind: null,
-					PageSize: default,
-					Upcoming: default,
-					Rules: null,
-					NodeSource: default,
-					NodeCount: default,
-					NodeType: null,
-					Depth: default,
-					GlobalId: null,
-					FilterPatterns: null,
-					AssignmentsOnRule: default,
-					ExistingAssignments: default,
-					PlannedAssignments: default,
-					AssignmentNodeId: null,
-					HasKeyOnNode: default,
-					HasKeyOnParent: default,
-					Mode: null,
-					ParentLicenseCode: null,
-					ParentKeyVersion: default,
-					IsDeveloperLicense: default,
-					IsTemplate: default,
-					ParentIssuerName: null,
-					ParentLoadSource: default,
-					NodesReduced: default,
-					SupportPatch: null,
-					DurationMinutes: default,
-					MaximumNewAssignments: default,
-					MaximumUpcomingGeneration: default,
-					IncludeExisting: default,
-					Editing: default,
-					ExtendBeyondMarkers: default,
-					Script: null,
-					SourceLanguage: null,
+					OaxApprovalKind.MarkCustomApp,
 					MarkNodeCount: request.NodeCount),
 				access => OaxProjectTreeBuilder.ResolveNodeHandler(access, localId),
 				ct).ConfigureAwait(false);
@@ -340,7 +307,7 @@ public sealed class AppSourceToolProvider(IOaxMcpContext context) : IOaxSubToolP
 		{
 			// Only a FormatException counts as "not in the format". Any other exception from the
 			// parser propagates.
-			return SignatureListFormat.NormalizeSignature(signature).DataHash;
+			return SignatureListFormat.NormalizeSignature(signature).Sha256;
 		}
 		catch (FormatException)
 		{
@@ -352,7 +319,7 @@ public sealed class AppSourceToolProvider(IOaxMcpContext context) : IOaxSubToolP
 	{
 		var localId = args.GetString("localId", MaxIdLength, required: true);
 		var script = args.GetString("script", MaxFileNameLength, required: false);
-		var offset = args.GetInt("offset", defaultValue: 0, minimum: 0);
+		var offset = args.GetInt("offset", fallback: 0, min: 0, max: int.MaxValue);
 		// A blank script name is treated as a request for the overview.
 		if (string.IsNullOrWhiteSpace(script))
 			script = null;
@@ -389,40 +356,9 @@ public sealed class AppSourceToolProvider(IOaxMcpContext context) : IOaxSubToolP
 	private async Task AskForReadAsync(OaxToolArguments args, string localId, SourceRequest request, CancellationToken ct)
 	{
 		var subject = new OaxApprovalSubject(
-			OaxApprovalKind.AppSource,
-			RuleKind: null,
-			PageSize: default,
-			Upcoming: default,
-			Rules: null,
-			NodeSource: default,
-			NodeCount: default,
-			NodeType: null,
-			Depth: default,
-			GlobalId: null,
-			FilterPatterns: null,
-			AssignmentsOnRule: default,
-			ExistingAssignments: default,
-			PlannedAssignments: default,
-			AssignmentNodeId: null,
-			HasKeyOnNode: default,
-			HasKeyOnParent: default,
-			Mode: null,
-			ParentLicenseCode: null,
-			ParentKeyVersion: default,
-			IsDeveloperLicense: default,
-			IsTemplate: default,
-			ParentIssuerName: null,
-			ParentLoadSource: default,
-			NodesReduced: default,
-			SupportPatch: null,
-			DurationMinutes: default,
-			MaximumNewAssignments: default,
-			MaximumUpcomingGeneration: default,
-			IncludeExisting: default,
-			Editing: default,
-			ExtendBeyondMarkers: default,
-			AppSourceScripts: request.ScriptCount,
-			AppSourceLength: request.TotalLength);
+			OaxApprovalKind.ReadAppSource,
+			SourceScriptCount: request.ScriptCount,
+			SourceLength: request.TotalLength);
 		OaxApprovalState state;
 		using (args.PauseTimeout?.Invoke())
 			state = await _context.AskForApprovalAsync(args.SessionId, subject, access => OaxProjectTreeBuilder.ResolveNodeHandler(access, localId), ct).ConfigureAwait(false);
@@ -552,7 +488,7 @@ public sealed class AppSourceToolProvider(IOaxMcpContext context) : IOaxSubToolP
 	}
 
 	private static string Masked(AppScriptSourceFile file, out int maskedCount) =>
-		OaxRedactor.MaskSecretsInCode(file.Source, file.Language == ApplicationLogic.Scripting.ScriptTemplates.SourceCodeLanguage.Horus, out maskedCount);
+		OaxRedactor.MaskSecretsInCode(file.Source, file.Language == ApplicationLogic.Scripting.ScriptTemplates.SourceCodeLanguage.CSharp, out maskedCount);
 
 	private object Build(OaxProjectAccess access, string localId, string script, int offset, string approvedHash)
 	{

@@ -182,15 +182,15 @@ namespace TelraDor.Providers
                 ct.ThrowIfCancellationRequested();
                 AppDocumentationDto documentation = app.GetDocumentation(language);
                 entries.Add(new OaxCatalogueEntryContract(
-                    globalId: _context.IdHashes.ShortenApp(documentation.GlobalId),
-                    name: OaxRedactor.Sanitize(documentation.Name, 200),
-                    category: documentation.Category,
-                    role: documentation.Role,
-                    version: documentation.Version,
-                    description: OaxRedactor.Shorten(documentation.Description, 400),
-                    keywords: SanitizeKeywords(documentation.Keywords),
-                    isLicensed: !app.IsNotLicensedToolTip,
-                    ioProfile: OaxIoProfileBuilder.Build(documentation)));
+                    GlobalId: _context.IdHashes.ShortenApp(documentation.GlobalId),
+                    Name: OaxRedactor.Sanitize(documentation.Name, 200),
+                    Category: documentation.Category,
+                    Role: documentation.Role,
+                    Version: documentation.Version,
+                    ShortDescription: OaxRedactor.Shorten(documentation.Description, 400),
+                    Keywords: SanitizeKeywords(documentation.Keywords),
+                    Licensed: !app.IsNotLicensedToolTip,
+                    Io: OaxIoProfileBuilder.Build(documentation)));
             }
 
             // Paging arithmetic: with 450 matching apps, offset 400 and limit 200, 50 entries come
@@ -198,13 +198,13 @@ namespace TelraDor.Providers
             // entries, with nextOffset equal to offset and hasMore false.
             int nextOffset = offset + entries.Count;
             return new OaxCatalogueContract(
-                totalApps: ordered.Count,
-                offset: offset,
-                count: entries.Count,
-                nextOffset: nextOffset,
-                hasMore: nextOffset < ordered.Count,
-                language: language ?? ApplicationLogic.Application.LanguageHandler?.LoadedLanguage,
-                apps: entries);
+                Total: ordered.Count,
+                Offset: offset,
+                Count: entries.Count,
+                NextOffset: nextOffset,
+                HasMore: nextOffset < ordered.Count,
+                Language: language ?? ApplicationLogic.Application.LanguageHandler?.LoadedLanguage,
+                Apps: entries);
         }
 
         private async Task<object> FindAsync(OaxToolArguments args, CancellationToken ct)
@@ -252,14 +252,14 @@ namespace TelraDor.Providers
                 }
 
                 hits.Add(new OaxSearchHitContract(
-                    globalId: _context.IdHashes.ShortenApp(doc.GlobalId),
-                    name: OaxRedactor.Sanitize(doc.Name, 200),
-                    category: doc.Category,
-                    role: doc.Role,
-                    version: doc.Version,
-                    description: OaxRedactor.Shorten(doc.Description, 400),
-                    score: score,
-                    matchedFields: matchedFields));
+                    GlobalId: _context.IdHashes.ShortenApp(doc.GlobalId),
+                    Name: OaxRedactor.Sanitize(doc.Name, 200),
+                    Category: doc.Category,
+                    Role: doc.Role,
+                    Version: doc.Version,
+                    ShortDescription: OaxRedactor.Shorten(doc.Description, 400),
+                    Score: score,
+                    MatchedIn: matchedFields));
             }
 
             // Ties in score are broken by display name so that equal-scoring hits come back in a
@@ -268,12 +268,12 @@ namespace TelraDor.Providers
             var ranked = hits.OrderByDescending(hit => hit.Score).ThenBy(hit => hit.Name, StringComparer.CurrentCultureIgnoreCase).ToList();
             var returned = ranked.Take(limit).ToList();
             return new OaxSearchResultContract(
-                matchCount: ranked.Count,
-                count: returned.Count,
-                truncated: ranked.Count > returned.Count,
-                language: language ?? ApplicationLogic.Application.LanguageHandler?.LoadedLanguage,
-                nextStep: SearchReadBeforeRecommending,
-                hits: returned);
+                Total: ranked.Count,
+                Count: returned.Count,
+                HasMore: ranked.Count > returned.Count,
+                Language: language ?? ApplicationLogic.Application.LanguageHandler?.LoadedLanguage,
+                ReadBeforeRecommending: SearchReadBeforeRecommending,
+                Hits: returned);
         }
 
         /// <summary>
@@ -389,38 +389,38 @@ namespace TelraDor.Providers
         private static OaxParameterContract ToContract(AppParameterDto parameter)
         {
             return new OaxParameterContract(
-                name: parameter.Name,
-                displayText: OaxRedactor.Sanitize(parameter.DisplayText, 200),
-                description: OaxRedactor.Sanitize(parameter.Description, 4000),
-                subDescription: OaxRedactor.Sanitize(parameter.SubDescription, 4000),
-                type: parameter.Type,
-                isOptional: parameter.IsOptional,
-                isHidden: parameter.IsHidden,
-                takesMultipleValues: parameter.MaxAssignments > 1,
-                maxAssignments: parameter.MaxAssignments,
-                canBeReferenced: parameter.CanBeReferenced,
-                mustBeReferenced: parameter.MustBeReferenced,
-                valueListIsDynamic: parameter.ValueListIsDynamic,
-                valueListIsBinding: parameter.ValueListIsBinding,
-                valueListItems: parameter.ValueListItems?
+                Name: parameter.Name,
+                DisplayText: OaxRedactor.Sanitize(parameter.DisplayText, 200),
+                Description: OaxRedactor.Sanitize(parameter.Description, 4000),
+                SubDescription: OaxRedactor.Sanitize(parameter.SubDescription, 4000),
+                Type: parameter.Type,
+                IsOptional: parameter.IsOptional,
+                IsHidden: parameter.IsHidden,
+                IsArray: parameter.MaxAssignments > 1,
+                MaxAssignments: parameter.MaxAssignments,
+                CanBeReferenced: parameter.CanBeReferenced,
+                MustBeReferenced: parameter.MustBeReferenced,
+                ValueListIsDynamic: parameter.ValueListIsDynamic,
+                ValueListIsBinding: parameter.ValueListIsBinding,
+                ValueListItems: parameter.ValueListItems?
                     .Select(item => new OaxValueListItemContract(
                         OaxRedactor.Sanitize(item.Value, 200)!,
                         OaxRedactor.Sanitize(item.DisplayValue, 200)))
                     .ToList(),
-                columnMapping: parameter.ColumnMapping == null ? null : new OaxColumnMappingContract(
-                    allowedColumnType: parameter.ColumnMapping.AllowedColumnType,
-                    minColumns: parameter.ColumnMapping.MinColumns,
-                    maxColumns: parameter.ColumnMapping.MaxColumns,
-                    canFilter: parameter.ColumnMapping.CanFilter,
-                    canAggregate: parameter.ColumnMapping.CanAggregate,
-                    canSort: parameter.ColumnMapping.CanSort,
-                    isImportMapping: parameter.ColumnMapping.IsImportMapping),
-                fileReference: parameter.FileReference == null ? null : new OaxFileReferenceContract(
-                    filePatterns: parameter.FileReference.FilePatterns,
-                    folderOnly: parameter.FileReference.FolderOnly,
-                    fileHasToExist: parameter.FileReference.FileHasToExist),
-                optionalLabel: OaxRedactor.Sanitize(parameter.OptionalValue?.Value, 200),
-                optionalDisplayLabel: OaxRedactor.Sanitize(parameter.OptionalValue?.DisplayValue, 200));
+                ColumnMapping: parameter.ColumnMapping == null ? null : new OaxColumnMappingContract(
+                    AllowedColumnType: parameter.ColumnMapping.AllowedColumnType,
+                    MinColumns: parameter.ColumnMapping.MinColumns,
+                    MaxColumns: parameter.ColumnMapping.MaxColumns,
+                    CanFilter: parameter.ColumnMapping.CanFilter,
+                    CanAggregate: parameter.ColumnMapping.CanAggregate,
+                    CanSort: parameter.ColumnMapping.CanSort,
+                    IsImportMapping: parameter.ColumnMapping.IsImportMapping),
+                FileReference: parameter.FileReference == null ? null : new OaxFileReferenceContract(
+                    FilePatterns: parameter.FileReference.FilePatterns,
+                    FolderOnly: parameter.FileReference.FolderOnly,
+                    FileHasToExist: parameter.FileReference.FileHasToExist),
+                OptionalValue: OaxRedactor.Sanitize(parameter.OptionalValue?.Value, 200),
+                OptionalDisplayValue: OaxRedactor.Sanitize(parameter.OptionalValue?.DisplayValue, 200));
         }
 
         /// <summary>

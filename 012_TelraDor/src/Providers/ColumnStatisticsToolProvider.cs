@@ -231,7 +231,7 @@ public sealed class ColumnStatisticsToolProvider : IOaxSubToolProvider
         if (outcome.Computation == OaxStatisticsComputation.StillRunning)
         {
             return new OaxColumnStatisticsListContract(
-                Id: shortId,
+                LocalId: shortId,
                 ResultName: OaxRedactor.Sanitize(resultName, MaxNameLength),
                 Computation: ComputationName(outcome.Computation),
                 Columns: new OaxRows<OaxColumnStatisticsContract>([]),
@@ -370,7 +370,7 @@ public sealed class ColumnStatisticsToolProvider : IOaxSubToolProvider
         List<OaxColumnStatisticsContract> rows = [.. answered.Select(ToContract)];
 
         return new OaxColumnStatisticsListContract(
-            Id: access.Ids.ShortenNode(app.LocalID),
+            LocalId: access.Ids.ShortenNode(app.LocalID),
             ResultName: OaxRedactor.Sanitize(resultName, MaxNameLength),
             Computation: ComputationName(computation),
             Columns: new OaxRows<OaxColumnStatisticsContract>(rows),

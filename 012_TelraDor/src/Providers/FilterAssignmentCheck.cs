@@ -614,6 +614,7 @@ namespace TelraDor.Providers
                 // Null = not stated.
                 CaseSensitive = caseSensitive,
                 TrimText = trimText,
+                KeepAssignmentOf = null,
             });
         }
 

@@ -25,12 +25,12 @@ internal static class FilterCriteriaCatalogue
 
     /// <summary>Looks up the value kind for a criterion name in its column's type
     /// family. Returns false when the name is not in the column type's family.</summary>
-    public static bool TryGetValueKind(string? columnDataType, string? criteria, out PrivebexFilterValueKind kind)
+    public static bool TryGetValueKind(string? columnDataType, string? criteria, out OaxFilterValueKind kind)
     {
         // The out value is set before any return, so it is None on every false path. None is also
         // the real kind of criteria such as "Null", so callers must read the return value, not the
         // kind.
-        kind = PrivebexFilterValueKind.None;
+        kind = OaxFilterValueKind.None;
         if (columnDataType is null || criteria is null)
         {
             return false;
@@ -45,7 +45,7 @@ internal static class FilterCriteriaCatalogue
 
         // Names are unique within each family, so the first ordinal match is the only one. The
         // longest scan is the 23 text criteria.
-        foreach ((string name, PrivebexFilterValueKind valueKind) in family.Criteria)
+        foreach ((string name, OaxFilterValueKind valueKind) in family.Criteria)
         {
             if (string.Equals(name, criteria, StringComparison.Ordinal))
             {
@@ -74,13 +74,13 @@ internal static class FilterCriteriaCatalogue
 
     /// <summary>Every criterion of every column type, as column type, criterion
     /// name and value kind.</summary>
-    public static IEnumerable<(string ColumnType, string Criteria, PrivebexFilterValueKind Kind)> All()
+    public static IEnumerable<(string ColumnType, string Criteria, OaxFilterValueKind Kind)> All()
     {
         // A shared family is yielded once per column type. Text and Guid each give 23 rows and
         // WholeNumber and RealNumber 8 each, so 87 rows in all.
         foreach (var (columnType, family) in Families)
         {
-            foreach ((string name, PrivebexFilterValueKind valueKind) in family.Criteria)
+            foreach ((string name, OaxFilterValueKind valueKind) in family.Criteria)
             {
                 yield return (columnType, name, valueKind);
             }
@@ -91,87 +91,87 @@ internal static class FilterCriteriaCatalogue
     /// Shared by Text and Guid. The length criteria take a number rather than a column value; the
     /// null, numeric and date checks take none.
     /// </summary>
-    private static readonly (string Name, PrivebexFilterValueKind Kind)[] TextFamily =
+    private static readonly (string Name, OaxFilterValueKind Kind)[] TextFamily =
     {
-        ("Equal", PrivebexFilterValueKind.ColumnValue),
-        ("NotEqual", PrivebexFilterValueKind.ColumnValue),
-        ("Contains", PrivebexFilterValueKind.ColumnValue),
-        ("ContainsNot", PrivebexFilterValueKind.ColumnValue),
-        ("StartsWith", PrivebexFilterValueKind.ColumnValue),
-        ("NotStartsWith", PrivebexFilterValueKind.ColumnValue),
-        ("EndsWith", PrivebexFilterValueKind.ColumnValue),
-        ("NotEndsWith", PrivebexFilterValueKind.ColumnValue),
-        ("SoundsLike", PrivebexFilterValueKind.ColumnValue),
-        ("ContainsTextThatSoundsLike", PrivebexFilterValueKind.ColumnValue),
-        ("SoundsNotLike", PrivebexFilterValueKind.ColumnValue),
-        ("DoesNotContainTextThatSoundsLike", PrivebexFilterValueKind.ColumnValue),
-        ("Regex", PrivebexFilterValueKind.ColumnValue),
-        ("LengthEquals", PrivebexFilterValueKind.Number),
-        ("LengthEqualsNot", PrivebexFilterValueKind.Number),
-        ("LongerThan", PrivebexFilterValueKind.Number),
-        ("ShorterThan", PrivebexFilterValueKind.Number),
-        ("Null", PrivebexFilterValueKind.None),
-        ("NotNull", PrivebexFilterValueKind.None),
-        ("IsNumeric", PrivebexFilterValueKind.None),
-        ("IsNotNumeric", PrivebexFilterValueKind.None),
-        ("IsDate", PrivebexFilterValueKind.None),
-        ("IsNotDate", PrivebexFilterValueKind.None)
+        ("Equal", OaxFilterValueKind.ColumnValue),
+        ("NotEqual", OaxFilterValueKind.ColumnValue),
+        ("Contains", OaxFilterValueKind.ColumnValue),
+        ("ContainsNot", OaxFilterValueKind.ColumnValue),
+        ("StartsWith", OaxFilterValueKind.ColumnValue),
+        ("NotStartsWith", OaxFilterValueKind.ColumnValue),
+        ("EndsWith", OaxFilterValueKind.ColumnValue),
+        ("NotEndsWith", OaxFilterValueKind.ColumnValue),
+        ("SoundsLike", OaxFilterValueKind.ColumnValue),
+        ("ContainsTextThatSoundsLike", OaxFilterValueKind.ColumnValue),
+        ("SoundsNotLike", OaxFilterValueKind.ColumnValue),
+        ("DoesNotContainTextThatSoundsLike", OaxFilterValueKind.ColumnValue),
+        ("Regex", OaxFilterValueKind.ColumnValue),
+        ("LengthEquals", OaxFilterValueKind.Number),
+        ("LengthEqualsNot", OaxFilterValueKind.Number),
+        ("LongerThan", OaxFilterValueKind.Number),
+        ("ShorterThan", OaxFilterValueKind.Number),
+        ("Null", OaxFilterValueKind.None),
+        ("NotNull", OaxFilterValueKind.None),
+        ("IsNumeric", OaxFilterValueKind.None),
+        ("IsNotNumeric", OaxFilterValueKind.None),
+        ("IsDate", OaxFilterValueKind.None),
+        ("IsNotDate", OaxFilterValueKind.None)
     };
 
-    private static readonly (string Name, PrivebexFilterValueKind Kind)[] NumberFamily =
+    private static readonly (string Name, OaxFilterValueKind Kind)[] NumberFamily =
     {
-        ("Equal", PrivebexFilterValueKind.ColumnValue),
-        ("NotEqual", PrivebexFilterValueKind.ColumnValue),
-        ("Greater", PrivebexFilterValueKind.ColumnValue),
-        ("GreaterOrEqual", PrivebexFilterValueKind.ColumnValue),
-        ("Lesser", PrivebexFilterValueKind.ColumnValue),
-        ("LesserOrEqual", PrivebexFilterValueKind.ColumnValue),
-        ("Null", PrivebexFilterValueKind.None),
-        ("NotNull", PrivebexFilterValueKind.None)
+        ("Equal", OaxFilterValueKind.ColumnValue),
+        ("NotEqual", OaxFilterValueKind.ColumnValue),
+        ("Greater", OaxFilterValueKind.ColumnValue),
+        ("GreaterOrEqual", OaxFilterValueKind.ColumnValue),
+        ("Lesser", OaxFilterValueKind.ColumnValue),
+        ("LesserOrEqual", OaxFilterValueKind.ColumnValue),
+        ("Null", OaxFilterValueKind.None),
+        ("NotNull", OaxFilterValueKind.None)
     };
 
     /// <summary>
     /// Only the calendar-part criteria take a number; EndOfMonth takes none. The time family is
     /// this list without those four, in the same order.
     /// </summary>
-    private static readonly (string Name, PrivebexFilterValueKind Kind)[] DateFamily =
+    private static readonly (string Name, OaxFilterValueKind Kind)[] DateFamily =
     {
-        ("Equal", PrivebexFilterValueKind.ColumnValue),
-        ("NotEqual", PrivebexFilterValueKind.ColumnValue),
-        ("BeforeExclusive", PrivebexFilterValueKind.ColumnValue),
-        ("BeforeIncusive", PrivebexFilterValueKind.ColumnValue),
-        ("AfterExclusive", PrivebexFilterValueKind.ColumnValue),
-        ("AfterInclusive", PrivebexFilterValueKind.ColumnValue),
-        ("DayOfWeek", PrivebexFilterValueKind.Number),
-        ("DayOfMonth", PrivebexFilterValueKind.Number),
-        ("Month", PrivebexFilterValueKind.Number),
-        ("EndOfMonth", PrivebexFilterValueKind.None),
-        ("Null", PrivebexFilterValueKind.None),
-        ("NotNull", PrivebexFilterValueKind.None)
+        ("Equal", OaxFilterValueKind.ColumnValue),
+        ("NotEqual", OaxFilterValueKind.ColumnValue),
+        ("BeforeExclusive", OaxFilterValueKind.ColumnValue),
+        ("BeforeIncusive", OaxFilterValueKind.ColumnValue),
+        ("AfterExclusive", OaxFilterValueKind.ColumnValue),
+        ("AfterInclusive", OaxFilterValueKind.ColumnValue),
+        ("DayOfWeek", OaxFilterValueKind.Number),
+        ("DayOfMonth", OaxFilterValueKind.Number),
+        ("Month", OaxFilterValueKind.Number),
+        ("EndOfMonth", OaxFilterValueKind.None),
+        ("Null", OaxFilterValueKind.None),
+        ("NotNull", OaxFilterValueKind.None)
     };
 
-    private static readonly (string Name, PrivebexFilterValueKind Kind)[] TimeFamily =
+    private static readonly (string Name, OaxFilterValueKind Kind)[] TimeFamily =
     {
-        ("Equal", PrivebexFilterValueKind.ColumnValue),
-        ("NotEqual", PrivebexFilterValueKind.ColumnValue),
-        ("BeforeExclusive", PrivebexFilterValueKind.ColumnValue),
-        ("BeforeIncusive", PrivebexFilterValueKind.ColumnValue),
-        ("AfterExclusive", PrivebexFilterValueKind.ColumnValue),
-        ("AfterInclusive", PrivebexFilterValueKind.ColumnValue),
-        ("Null", PrivebexFilterValueKind.None),
-        ("NotNull", PrivebexFilterValueKind.None)
+        ("Equal", OaxFilterValueKind.ColumnValue),
+        ("NotEqual", OaxFilterValueKind.ColumnValue),
+        ("BeforeExclusive", OaxFilterValueKind.ColumnValue),
+        ("BeforeIncusive", OaxFilterValueKind.ColumnValue),
+        ("AfterExclusive", OaxFilterValueKind.ColumnValue),
+        ("AfterInclusive", OaxFilterValueKind.ColumnValue),
+        ("Null", OaxFilterValueKind.None),
+        ("NotNull", OaxFilterValueKind.None)
     };
 
     /// <summary>
     /// Reference is the only bool criterion that takes a value.
     /// </summary>
-    private static readonly (string Name, PrivebexFilterValueKind Kind)[] BoolFamily =
+    private static readonly (string Name, OaxFilterValueKind Kind)[] BoolFamily =
     {
-        ("True", PrivebexFilterValueKind.None),
-        ("False", PrivebexFilterValueKind.None),
-        ("Null", PrivebexFilterValueKind.None),
-        ("NotNull", PrivebexFilterValueKind.None),
-        ("Reference", PrivebexFilterValueKind.Reference)
+        ("True", OaxFilterValueKind.None),
+        ("False", OaxFilterValueKind.None),
+        ("Null", OaxFilterValueKind.None),
+        ("NotNull", OaxFilterValueKind.None),
+        ("Reference", OaxFilterValueKind.Reference)
     };
 
     /// <summary>
@@ -179,7 +179,7 @@ internal static class FilterCriteriaCatalogue
     /// each of them. A type string with no key here has no criteria: CriteriaFor returns an empty
     /// list and FamilyOf returns null.
     /// </summary>
-    private static readonly Dictionary<string, (string Family, (string Name, PrivebexFilterValueKind Kind)[] Criteria)> Families =
+    private static readonly Dictionary<string, (string Family, (string Name, OaxFilterValueKind Kind)[] Criteria)> Families =
         new(StringComparer.Ordinal)
         {
             ["Text"] = ("text", TextFamily),

@@ -19,7 +19,7 @@ internal static class ImportMappingApply
     /// <summary>Rollback around <see cref="ApplyCore"/> — the framework setters
     /// validate as they pass through, so a rejected plan can leave a half-rewritten
     /// mapping behind; restore it before rethrowing.</summary>
-    public static int Apply(ColumnMappingDataObject mapping, IReadOnlyList<PrivebexCheckedImportColumn> accepted)
+    public static int Apply(ColumnMappingDataObject mapping, IReadOnlyList<OaxCheckedImportColumn> accepted)
     {
         ArgumentNullException.ThrowIfNull(mapping);
         ArgumentNullException.ThrowIfNull(accepted);
@@ -38,7 +38,7 @@ internal static class ImportMappingApply
         }
     }
 
-    private static int ApplyCore(ColumnMappingDataObject mapping, IReadOnlyList<PrivebexCheckedImportColumn> accepted)
+    private static int ApplyCore(ColumnMappingDataObject mapping, IReadOnlyList<OaxCheckedImportColumn> accepted)
     {
         // The whole lane is built before the mapping is touched, so a failure here leaves the
         // mapping as it was.
@@ -53,12 +53,12 @@ internal static class ImportMappingApply
         return lane.Count;
     }
 
-    private static List<ColumnMappingSettings> BuildLane(IReadOnlyList<PrivebexCheckedImportColumn> accepted)
+    private static List<ColumnMappingSettings> BuildLane(IReadOnlyList<OaxCheckedImportColumn> accepted)
     {
         var lane = new List<ColumnMappingSettings>(accepted.Count);
         for (var i = 0; i < accepted.Count; i++)
         {
-            PrivebexCheckedImportColumn column = accepted[i];
+            OaxCheckedImportColumn column = accepted[i];
             var setting = new ColumnMappingSettings(column.Column);
             // DestColumnPosition is the plan index, so three accepted columns get 0, 1 and 2
             // whatever their source positions.

@@ -26,7 +26,7 @@ internal sealed class ImportMappingCheck
         "position", "importTargetName", "importTargetType", "importFormat",
     ];
 
-    // The names of the target types, spelled as privebex_get_project_node reports them.
+    // The names of the target types, spelled as oax_get_project_node reports them.
     internal static readonly string[] TargetTypes = Enum.GetNames<DataType>();
 
     private readonly List<string> _complaints = [];
@@ -37,15 +37,15 @@ internal sealed class ImportMappingCheck
 
     public ColumnMappingParameterSignature? Signature { get; private set; }
     public ColumnMappingDataObject? Mapping { get; private set; }
-    public List<PrivebexCheckedImportColumn> Accepted { get; } = [];
+    public List<OaxCheckedImportColumn> Accepted { get; } = [];
     public int ExistingCount { get; private set; }
     public string ExistingFingerprint { get; private set; }
 
     public int RowsRemoved { get; private set; }
     public int? BelowMinColumns { get; private set; }
 
-    public void Run(PrivebexProjectAccess access, AppNodeHandler? subject, string parameterName,
-        IReadOnlyList<PrivebexToolArguments> columns)
+    public void Run(OaxProjectAccess access, AppNodeHandler? subject, string parameterName,
+        IReadOnlyList<OaxToolArguments> columns)
     {
         var app = subject?.App;
         if (app is null)
@@ -94,7 +94,7 @@ internal sealed class ImportMappingCheck
                 CheckColumn(where, current, column, existing, seenPositions, seenNames,
                     seenSourcePositions);
             }
-            catch (PrivebexArgumentException ex)
+            catch (OaxArgumentException ex)
             {
                 Complain(ex.Message);
             }
@@ -111,14 +111,14 @@ internal sealed class ImportMappingCheck
         if (parameter is null)
         {
             Complain($"'{parameterName}' is not a parameter of this node. Read the parameter names from "
-                + "privebex_get_project_node; they are case sensitive matches of what it reports.");
+                + "oax_get_project_node; they are case sensitive matches of what it reports.");
             return false;
         }
         if (parameter.GetType() != typeof(ColumnMappingParameterSignature))
         {
             Complain($"'{parameterName}' is not a column mapping; it holds "
                 + $"{ParameterAssignmentCheck.TypeNameOf(parameter)}. Set that kind of parameter with "
-                + "privebex_set_parameters.");
+                + "oax_set_parameters.");
             return false;
         }
 
@@ -129,12 +129,12 @@ internal sealed class ImportMappingCheck
                 : mapping.CanAggregate ? "aggregation" : "a plain column selection";
             Complain(mapping.CanFilter
                 ? $"'{parameterName}' is not an import mapping: it is {what}. Set its conditions with "
-                    + "privebex_set_filter, or single ones with privebex_set_filter_conditions. privebex_get_project_node "
+                    + "oax_set_filter, or single ones with oax_set_filter_conditions. oax_get_project_node "
                     + "reports which mode a parameter is in, in its 'mode' field."
                 : $"'{parameterName}' is not an import mapping: it is {what}. Set its columns - and "
-                    + "their sort direction or aggregate function - with privebex_set_column_mapping. Only an "
+                    + "their sort direction or aggregate function - with oax_set_column_mapping. Only an "
                     + "import mapping converts columns on the way in, and that is the only mode this tool "
-                    + "writes. privebex_get_project_node reports which mode a parameter is in, in its 'mode' "
+                    + "writes. oax_get_project_node reports which mode a parameter is in, in its 'mode' "
                     + "field.");
             return false;
         }
@@ -155,11 +155,11 @@ internal sealed class ImportMappingCheck
         return true;
     }
 
-    private bool ReleasesAllow(PrivebexProjectAccess access)
+    private bool ReleasesAllow(OaxProjectAccess access)
     {
-        var levels = access?.Levels ?? PrivebexReleaseLevel.None;
-        var values = (levels & PrivebexReleaseLevel.ParameterValues) == PrivebexReleaseLevel.ParameterValues;
-        var names = (levels & PrivebexReleaseLevel.ColumnNames) == PrivebexReleaseLevel.ColumnNames;
+        var levels = access?.Levels ?? OaxReleaseLevel.None;
+        var values = (levels & OaxReleaseLevel.ParameterValues) == OaxReleaseLevel.ParameterValues;
+        var names = (levels & OaxReleaseLevel.ColumnNames) == OaxReleaseLevel.ColumnNames;
         if (values && names) return true;
 
         Complain("An import mapping cannot be checked with the releases in force: it names the columns a "
@@ -205,7 +205,7 @@ internal sealed class ImportMappingCheck
         return existing;
     }
 
-    private void CheckColumn(string where, int row, PrivebexToolArguments fields,
+    private void CheckColumn(string where, int row, OaxToolArguments fields,
         List<ColumnMappingSettings> existing, HashSet<int> seenPositions,
         Dictionary<string, int> seenNames, Dictionary<int, int> seenSourcePositions)
     {
@@ -213,7 +213,7 @@ internal sealed class ImportMappingCheck
         if (position < 0)
         {
             Complain($"{where} carries no 'position'. Every row of this call addresses a row that is "
-                + "already there, by the 'position' privebex_get_project_node reported for it - there is no way "
+                + "already there, by the 'position' oax_get_project_node reported for it - there is no way "
                 + "to add a row here.");
             return;
         }
@@ -223,7 +223,7 @@ internal sealed class ImportMappingCheck
                 + $"row(s) (0 to {existing.Count - 1}). A row that is not there cannot be added: the source "
                 + "columns of an import exist only in the preview the parameter dialog builds when the "
                 + "user opens the column configuration, and no tool here can produce it. Read the mapping "
-                + "again with privebex_get_project_node - the positions are those of that reading and of no "
+                + "again with oax_get_project_node - the positions are those of that reading and of no "
                 + "other.");
             return;
         }
@@ -279,7 +279,7 @@ internal sealed class ImportMappingCheck
             {
                 Complain($"{where} names the target type '{text}', which is not one this instance converts to. "
                     + $"The seven are: {string.Join(", ", TargetTypes)} - spelled exactly like that, as "
-                    + "privebex_get_project_node reports them.");
+                    + "oax_get_project_node reports them.");
                 return;
             }
             type = Enum.Parse<DataType>(text!, ignoreCase: false);
@@ -310,7 +310,7 @@ internal sealed class ImportMappingCheck
         seenNames[effectiveName] = row;
         seenSourcePositions[import.SourceColumnPosition] = row;
 
-        Accepted.Add(new PrivebexCheckedImportColumn
+        Accepted.Add(new OaxCheckedImportColumn
         {
             Position = position,
             Stored = stored,
@@ -345,7 +345,7 @@ internal sealed class ImportMappingCheck
 
         switch (targetType)
         {
-            case DataType.Number or DataType.ForeignLanguageNumber:
+            case DataType.WholeNumber or DataType.RealNumber:
                 return $"{where} would leave a {format!.Length} character format ('{format}') on a "
                     + $"{typeSentence}. A number format is exactly two characters - the thousands "
                     + "separator and the decimal separator, in that order, e.g. '.,' for 1.234,56 - or "
@@ -374,7 +374,7 @@ internal sealed class ImportMappingCheck
                         : stored);
 
             default:
-                throw new PrivebexUnavailableException(
+                throw new OaxUnavailableException(
                     $"A format cannot be judged for target type {targetType} on this instance.",
                     "Ask the user to set the column configuration of this step in the parameter dialog.");
         }
@@ -385,7 +385,7 @@ internal sealed class ImportMappingCheck
     // format.
     private static bool FormatFits(DataType type, string? format) => type switch
     {
-        DataType.Number or DataType.ForeignLanguageNumber
+        DataType.WholeNumber or DataType.RealNumber
             => string.IsNullOrEmpty(format) || format.Length == 2,
 
         DataType.Time => !string.IsNullOrEmpty(format),

@@ -229,7 +229,7 @@ public sealed class InstanceInfoToolProvider : IOaxSubToolProvider
                 // execution.
                 return new OaxInstanceActivityContract(
                     Activity: OaxActivityNames.Of(activity),
-                    Title: title,
+                    Hint: title,
                     UiIdleMs: withSigns ? signs.UiIdleMs : null,
                     RunIdleMs: executing ? signs.RunIdleMs : null,
                     CurrentStepRunningMs: executing ? signs.CurrentStepRunningMs : null,

@@ -1,6 +1,6 @@
 namespace TelraDor.Providers;
 
-internal enum OaxAggregateFamily
+public enum OaxAggregateFamily
 {
     Number,
     Text,

@@ -36,7 +36,7 @@ internal static class ParameterAssignmentApply
 
                 switch (assignment.Mode)
                 {
-                    case OaxAssignmentMode.Multi:
+                    case OaxAssignmentMode.Values:
                         {
                             foreach (OaxAssignedItem entry in assignment.Items)
                             {
@@ -49,7 +49,7 @@ internal static class ParameterAssignmentApply
                             WriteEdit(project, assignment);
                             break;
                         }
-                    case OaxAssignmentMode.Clear:
+                    case OaxAssignmentMode.Unassign:
                         {
                             break;
                         }

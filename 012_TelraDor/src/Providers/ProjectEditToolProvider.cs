@@ -1314,11 +1314,11 @@ public sealed class ProjectEditToolProvider : IOaxSubToolProvider
             // Named arguments pick out only the fields a filter question uses. Replacing tells the
             // user when the mapping is about to be exchanged for one on another table.
             approved = await _context.AskForApprovalAsync(args.SessionId,
-                                                          new OaxApprovalSubject(OaxApprovalKind.SetFilter, Nodes:
+                                                          new OaxApprovalSubject(OaxApprovalKind.SetFilter, AffectedNodeCount:
                                                               verdict.NodesLosingResults,
-                                                              Conditions: verdict.Conditions,
-                                                              Lanes: verdict.Lanes, Formula: verdict.Formula,
-                                                              Replacing: verdict.Replacing),
+                                                              ConditionCount: verdict.Conditions,
+                                                              LaneCount: verdict.Lanes, Formula: verdict.Formula,
+                                                              MappingSourceReplaced: verdict.Replacing),
                                                           access => OaxProjectTreeBuilder.ResolveNodeHandler(access, nodeId),
                                                           ct, null)
                                      .ConfigureAwait(false);
@@ -1374,10 +1374,10 @@ public sealed class ProjectEditToolProvider : IOaxSubToolProvider
             // RowsDropped takes the place of Replacing. This path never moves the mapping to
             // another table, but it can empty a row, and the question says how many rows go.
             approved = await _context.AskForApprovalAsync(args.SessionId,
-                                                          new OaxApprovalSubject(OaxApprovalKind.SetFilter, Nodes:
+                                                          new OaxApprovalSubject(OaxApprovalKind.SetFilter, AffectedNodeCount:
                                                               verdict.NodesLosingResults,
-                                                              Conditions: verdict.Conditions,
-                                                              Lanes: verdict.Lanes, Formula: verdict.Formula,
+                                                              ConditionCount: verdict.Conditions,
+                                                              LaneCount: verdict.Lanes, Formula: verdict.Formula,
                                                               RowsDropped: verdict.RowsDropped),
                                                           access => OaxProjectTreeBuilder.ResolveNodeHandler(access, nodeId),
                                                           ct, null)
@@ -2024,13 +2024,13 @@ public sealed class ProjectEditToolProvider : IOaxSubToolProvider
                                                                      check.ForeignSettings.Count > 0
                                                                          ? string.Join(",", check.ForeignSettings)
                                                                          : null,
-                                                                     NotChecked: true, NewSourceNodeId:
+                                                                     Applied: true, SourceNode:
                                                                      check.NewSource is { } source
                                                                          ? access.Ids.ShortenNode(source.NodeLocalId)
-                                                                         : default, NewSourceResult: check.NewSource?.ResultName,
-                                                                     Replaced: check.Replacing,
-                                                                     NotCheckedSentence: ColumnMappingNotCheckedSentence,
-                                                                     NextAction: NextAfterColumnMappingSet(check,
+                                                                         : default, SourceResult: check.NewSource?.ResultName,
+                                                                     SourceReplaced: check.Replacing,
+                                                                     NotChecked: ColumnMappingNotCheckedSentence,
+                                                                     Next: NextAfterColumnMappingSet(check,
                                                                                   reordered, losing, followedUp,
                                                                                   runOpen));
     }
@@ -2298,7 +2298,7 @@ public sealed class ProjectEditToolProvider : IOaxSubToolProvider
                                                                 verdict.PreviousName, verdict.NameCleaned,
                                                                 Applied: appliedName,
                                                                 NotAppliedReason: appliedName ? null : "nameNotInForce",
-                                                                NextAction: NextAfterRename(verdict, displayed,
+                                                                Next: NextAfterRename(verdict, displayed,
                                                                     appliedName, followedUp));
     }
 
@@ -2313,7 +2313,7 @@ public sealed class ProjectEditToolProvider : IOaxSubToolProvider
                                                                 verdict.PreviousName, verdict.PreviousName,
                                                                 verdict.NameCleaned, Applied: false,
                                                                 NotAppliedReason: "nameUnchanged",
-                                                                NextAction: NextAfterUnchanged(verdict.IsStep));
+                                                                Next: NextAfterUnchanged(verdict.IsStep));
     }
 
     private static string NextAfterUnchanged(bool isStep)
@@ -2487,9 +2487,9 @@ public sealed class ProjectEditToolProvider : IOaxSubToolProvider
                                                                      new TelraDor.Contracts.OaxRows<TelraDor.Contracts.OaxImportMappingRowContract>(rows),
                                                                      check.RowsRemoved, changed, reordered, losing,
                                                                      check.BelowMinColumns, schemaChanged, changedToText,
-                                                                     NotChecked: true,
-                                                                     NotCheckedSentence: NotCheckedSentence,
-                                                                     NextAction: NextAfterImportMappingSet(losing,
+                                                                     Applied: true,
+                                                                     NotChecked: NotCheckedSentence,
+                                                                     Next: NextAfterImportMappingSet(losing,
                                                                                   check.RowsRemoved, reordered,
                                                                                   schemaChanged, changedToText,
                                                                                   check.BelowMinColumns,
@@ -2683,9 +2683,9 @@ public sealed class ProjectEditToolProvider : IOaxSubToolProvider
             // flagged when at least one node of the branch has any.
             approved = await _context.AskForApprovalAsync(args.SessionId,
                                                           new OaxApprovalSubject(OaxApprovalKind.MoveNode,
-                                                              Position: verdict.Position,
+                                                              NodePosition: verdict.Position,
                                                               SubnodesIncluded: verdict.SubnodesIncluded,
-                                                              ResultsDiscarded: verdict.ResultsDiscardedNodeCount > 0),
+                                                              MoveDiscardsResults: verdict.ResultsDiscardedNodeCount > 0),
                                                           access => OaxProjectTreeBuilder.ResolveNodeHandler(access, nodeId),
                                                           ct,
                                                           access => OaxProjectTreeBuilder.ResolveNodeHandler(access, targetId))
@@ -2770,7 +2770,7 @@ public sealed class ProjectEditToolProvider : IOaxSubToolProvider
                                                               OaxProjectTreeBuilder.DisplayNameOf(access, target),
                                                               verdict.Position, node.GetChildIndex(),
                                                               verdict.MovedNodeCount, verdict.ResultsDiscardedNodeCount,
-                                                              Discarded: true, NextAction: NextAfterMove(verdict));
+                                                              Applied: true, Next: NextAfterMove(verdict));
     }
 
     private static string NextAfterMove(OaxMoveVerdict verdict)
@@ -2813,7 +2813,7 @@ public sealed class ProjectEditToolProvider : IOaxSubToolProvider
         {
             approved = await _context.AskForApprovalAsync(args.SessionId,
                                                           new OaxApprovalSubject(OaxApprovalKind.CopyNode,
-                                                              Position: verdict.Position,
+                                                              NodePosition: verdict.Position,
                                                               SubnodesIncluded: verdict.SubnodesIncluded),
                                                           access => OaxProjectTreeBuilder.ResolveNodeHandler(access, nodeId),
                                                           ct,
@@ -2886,7 +2886,7 @@ public sealed class ProjectEditToolProvider : IOaxSubToolProvider
                                                                OaxProjectTreeBuilder.DisplayNameOf(access, target),
                                                                verdict.Position, copy.GetChildIndex(),
                                                                CountNodesIn(copy), includeSubtree, true,
-                                                               NextAction: NextAfterCopy(verdict));
+                                                               Next: NextAfterCopy(verdict));
     }
 
     private static string NextAfterCopy(OaxCopyVerdict verdict)

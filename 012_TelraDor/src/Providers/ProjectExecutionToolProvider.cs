@@ -306,11 +306,11 @@ namespace TelraDor.Providers
                     args.SessionId,
                     new OaxApprovalSubject(
                         branch ? OaxApprovalKind.ExecuteBranch : OaxApprovalKind.ExecuteNode,
-                        NodesToRun: verdict.NodesToRun,
-                        NodesLosingResults: verdict.NodesLosingResults,
-                        NodesSkipped: verdict.NodesSkipped,
-                        DiscardsResults: verdict.DiscardsResults,
-                        RunDependencies: runDependencies),
+                        ExecuteNodesToRun: verdict.NodesToRun,
+                        ExecuteNodesLosingResults: verdict.NodesLosingResults,
+                        ExecuteNodesSkipped: verdict.NodesSkipped,
+                        ExecuteDiscardsResults: verdict.DiscardsResults,
+                        ExecuteRunsDependencies: runDependencies),
                     access => OaxProjectTreeBuilder.ResolveNodeHandler(access, nodeId),
                     ct).ConfigureAwait(false);
                 // This throws unless the answer is Approved, so RunNodeAsync is reached only with

@@ -773,10 +773,8 @@ public sealed class ProjectStructureToolProvider : IOaxSubToolProvider
         // These are shallow copies made with record 'with' expressions, so Exists is set on new
         // instances. The overview and directory objects that came back from the project access are
         // left as they were.
-        var result = overview with { };
-        var directory = overview.WorkingDirectory with { };
-        directory.Exists = await DirectoryExistsAsync(path, ct).ConfigureAwait(false);
-        result.WorkingDirectory = directory;
+        var directory = overview.WorkingDirectory with { Exists = await DirectoryExistsAsync(path, ct).ConfigureAwait(false) };
+        var result = overview with { WorkingDirectory = directory };
 
         return result;
     }

@@ -127,7 +127,7 @@ namespace TelraDor.Providers
                 // resolver, so the question can name it as the project stands when it is asked.
                 outcome = await _context.AskForApprovalAsync(args.SessionId,
                         new OaxApprovalSubject(OaxApprovalKind.ShowNode,
-                            includeSubtree: includeSubtree),
+                            ShowSubtree: includeSubtree),
                         access => OaxProjectTreeBuilder.ResolveNodeHandler(access, localId!), ct)
                     .ConfigureAwait(false);
             }

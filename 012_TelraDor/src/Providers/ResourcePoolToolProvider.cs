@@ -90,7 +90,7 @@ namespace TelraDor.Providers
 
             var baseFolders = pool.BaseFolders.Select(folder => new OaxResourceBaseFolderContract(
                 Name: OaxRedactor.Sanitize(folder.Name, MaxNameLength),
-                Scope: folder.Shipped ? "shipped" : "user",
+                Origin: folder.Shipped ? "shipped" : "user",
                 Location: folder.OnNetwork ? "network" : "local",
                 ReadOnly: folder.ReadOnly,
                 Reachable: folder.Reachable)).ToList();
@@ -116,9 +116,9 @@ namespace TelraDor.Providers
                 Scope: pool.Scope == OaxResourcePoolScope.Full ? "full" : "testDataOnly",
                 ScopeHint: ScopeHint(pool),
                 PoolStamp: Stamp(baseFolders, entries),
-                TotalCount: entries.Count,
+                Total: entries.Count,
                 Offset: offset,
-                Returned: page.Count,
+                Count: page.Count,
                 NextOffset: nextOffset,
                 HasMore: nextOffset < entries.Count,
                 BaseFolders: baseFolders,
@@ -164,12 +164,12 @@ namespace TelraDor.Providers
         /// </summary>
         private static string? InsertsAs(ResourceInsertKind? kind) => kind switch
         {
-            ResourceInsertKind.Text => "textImport",
-            ResourceInsertKind.Excel => "excelImport",
-            ResourceInsertKind.Dorvitec => "dorvitecImport",
-            ResourceInsertKind.Resource => "resourceTable",
-            ResourceInsertKind.Backup => "tableBackup",
-            ResourceInsertKind.Analysis => "branchCopy",
+            ResourceInsertKind.TextImport => "textImport",
+            ResourceInsertKind.ExcelImport => "excelImport",
+            ResourceInsertKind.DorvitecImport => "dorvitecImport",
+            ResourceInsertKind.ResourceTable => "resourceTable",
+            ResourceInsertKind.TableBackup => "tableBackup",
+            ResourceInsertKind.BranchCopy => "branchCopy",
             _ => "notInsertable"
         };
 

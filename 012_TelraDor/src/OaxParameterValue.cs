@@ -7,14 +7,14 @@ namespace TelraDor;
 /// carry a value, a display value, a column mapping, a formula reading,
 /// the source of its value, or its individual <c>Entries</c>.
 /// </summary>
-public sealed record PrivebexParameterValue(
+public sealed record OaxParameterValue(
     string? Value,
     string? DisplayValue,
     bool? IsSensible,
     string? WithheldReason,
     string? Treatment,
-    PrivebexColumnMapping? ColumnMapping,
+    OaxColumnMapping? ColumnMapping,
     bool? ValueListIsDynamic,
-    PrivebexFormula? Formula = null,
+    OaxFormula? Formula = null,
     string? ValueSource = null,
-    IReadOnlyList<PrivebexParameterEntry>? Entries = null);
+    IReadOnlyList<OaxParameterEntry>? Entries = null);

@@ -6,10 +6,10 @@ namespace TelraDor.Contracts;
 /// Parameter order sets constructor and deconstruction order, so reordering breaks positional
 /// callers.
 /// </summary>
-public sealed record PrivebexSearchResultContract(
+public sealed record OaxSearchResultContract(
     int Total,
     int Count,
     bool HasMore,
     string Language,
     string ReadBeforeRecommending,
-    List<PrivebexSearchHitContract> Hits);
+    List<OaxSearchHitContract> Hits);

@@ -6,13 +6,13 @@ namespace TelraDor {
    // (Step of PackageSize), why the mode ended where it did, and the mode instance
    // (Generation) the answer belongs to. ClosedByClient tells that the client closed the
    // package early; NoticeRepeated tells that the ended-notice came on a repeat request.
-   public readonly record struct PrivebexRunThroughDecision(PrivebexRunThroughVerdict Verdict, int Step, int PackageSize,
-      PrivebexRunThroughEndReason Reason, long Generation, bool ClosedByClient = false, bool NoticeRepeated = false);
+   public readonly record struct OaxRunThroughDecision(OaxRunThroughVerdict Verdict, int Step, int PackageSize,
+      OaxRunThroughEndReason Reason, long Generation, bool ClosedByClient = false, bool NoticeRepeated = false);
 
    // The readable state of the mode: whether it is on, whose it is, the package position,
    // the package state and whether the client closed the package early.
-   public readonly record struct PrivebexRunThroughStatus(bool IsOn, string SessionId, int Used, int PackageSize,
-      PrivebexRunThroughPackageState PackageState, bool ClosedByClient = false);
+   public readonly record struct OaxRunThroughStatus(bool IsOn, string SessionId, int Used, int PackageSize,
+      OaxRunThroughPackageState PackageState, bool ClosedByClient = false);
 
    // Run-through mode: one session switches it on with its release levels and a package
    // size. Its requests are counted into the current package until the package is used up
@@ -20,16 +20,16 @@ namespace TelraDor {
    //
    // All state lives under one lock. Every state change raises Changed after the lock is
    // released, so subscribers may read the mode from the handler.
-   public sealed class PrivebexRunThroughMode {
+   public sealed class OaxRunThroughMode {
       // Whether the mode is active; nothing else is meaningful while off.
       bool _on;
       string _sessionId;
-      PrivebexReleaseLevel _levels;
+      OaxReleaseLevel _levels;
       int _packageSize;
       int _used;
-      PrivebexRunThroughPackageState _packageState;
+      OaxRunThroughPackageState _packageState;
       bool _closedByClient;
-      readonly Dictionary<PrivebexApprovalKind, int> _counts = new();
+      readonly Dictionary<OaxApprovalKind, int> _counts = new();
 
       // Identifies the current mode instance: bumped on every switch-on, so an answer
       // prepared for an earlier instance is not applied to a newly opened one.
@@ -37,7 +37,7 @@ namespace TelraDor {
 
       // The ended-notice for the session that held the mode when it ended, taken once.
       string _noticeSessionId;
-      PrivebexRunThroughEndReason _noticeReason;
+      OaxRunThroughEndReason _noticeReason;
       bool _noticeRepeated;
 
       readonly object _sync = new();
@@ -47,7 +47,7 @@ namespace TelraDor {
 
       // Switches the mode on for a session, with its release levels and package size.
       // Returns false when a mode is already on. The mode starts with an empty package.
-      public bool SwitchOn( string sessionId, PrivebexReleaseLevel levels, int packageSize ) {
+      public bool SwitchOn( string sessionId, OaxReleaseLevel levels, int packageSize ) {
          // The holder is later matched by ordinal comparison, so a null or empty id is turned away
          // before any state is touched.
          if( string.IsNullOrEmpty( sessionId ) )
@@ -84,7 +84,7 @@ namespace TelraDor {
       /// <summary>
       /// Returns false when the mode is off; Changed is then not raised.
       /// </summary>
-      public bool End( PrivebexRunThroughEndReason reason ) {
+      public bool End( OaxRunThroughEndReason reason ) {
          lock( _sync ) {
             if( !EndLocked( reason ) )
                return false;
@@ -96,12 +96,12 @@ namespace TelraDor {
 
       // Ends the mode when the release levels differ from those it was switched on with.
       // Returns false with nothing done when the mode is off or the levels are the same.
-      public bool EndIfLevelsDiffer( PrivebexReleaseLevel levels ) {
+      public bool EndIfLevelsDiffer( OaxReleaseLevel levels ) {
          lock( _sync ) {
             if( !_on || levels == _levels )
                return false;
 
-            EndLocked( PrivebexRunThroughEndReason.LevelsChanged );
+            EndLocked( OaxRunThroughEndReason.LevelsChanged );
          }
 
          RaiseChanged();
@@ -116,7 +116,7 @@ namespace TelraDor {
                return false;
 
             // The ended-notice goes to the previous holder, not to holderSessionId.
-            EndLocked( PrivebexRunThroughEndReason.CouplingEnded );
+            EndLocked( OaxRunThroughEndReason.CouplingEnded );
          }
 
          RaiseChanged();
@@ -124,27 +124,27 @@ namespace TelraDor {
       }
 
       // Kinds that are always asked and never counted by the mode.
-      public static bool IsAlwaysAsked( PrivebexApprovalKind kind ) =>
-         kind == PrivebexApprovalKind.ReadColumnStatistics ||
-         kind == PrivebexApprovalKind.RunAndProfileNode ||
-         kind == PrivebexApprovalKind.RunAndSampleNode ||
-         kind == PrivebexApprovalKind.RunAndUpdateProfileNode;
+      public static bool IsAlwaysAsked( OaxApprovalKind kind ) =>
+         kind == OaxApprovalKind.ReadColumnStatistics ||
+         kind == OaxApprovalKind.ReadAppSource ||
+         kind == OaxApprovalKind.MarkCustomApp ||
+         kind == OaxApprovalKind.RunThroughPackage;
 
       // The current state of the mode, read without changing anything.
-      public PrivebexRunThroughStatus Describe() {
+      public OaxRunThroughStatus Describe() {
          lock( _sync )
-            return new PrivebexRunThroughStatus( _on, _sessionId, _used, _packageSize, _packageState, _closedByClient );
+            return new OaxRunThroughStatus( _on, _sessionId, _used, _packageSize, _packageState, _closedByClient );
       }
 
       // The kinds counted so far in the current package, with their counts - a fresh copy per call.
-      public IReadOnlyDictionary<PrivebexApprovalKind, int> PackageCounts() {
+      public IReadOnlyDictionary<OaxApprovalKind, int> PackageCounts() {
          lock( _sync )
-            return new Dictionary<PrivebexApprovalKind, int>( _counts );
+            return new Dictionary<OaxApprovalKind, int>( _counts );
       }
 
       // The whole decision for one request as one locked step.
-      public PrivebexRunThroughDecision Decide( string sessionId, PrivebexApprovalKind kind, PrivebexReleaseLevel levels ) {
-         PrivebexRunThroughDecision decision;
+      public OaxRunThroughDecision Decide( string sessionId, OaxApprovalKind kind, OaxReleaseLevel levels ) {
+         OaxRunThroughDecision decision;
          bool raised = false;
 
          lock( _sync ) {
@@ -153,49 +153,49 @@ namespace TelraDor {
             // This comes before notice delivery, so always-asked kinds never take a waiting notice
             // and are never counted.
             if( IsAlwaysAsked( kind ) )
-               return new( PrivebexRunThroughVerdict.NotInMode, 0, 0, PrivebexRunThroughEndReason.SwitchedOff, generation );
+               return new( OaxRunThroughVerdict.NotInMode, 0, 0, OaxRunThroughEndReason.SwitchedOff, generation );
 
             // A waiting ended-notice for this session is delivered first, and taken.
             if( _noticeSessionId is not null &&
                   string.Equals( _noticeSessionId, sessionId, StringComparison.Ordinal ) ) {
                // A notice can only be waiting while the mode is off, because SwitchOn clears it.
                _noticeSessionId = null;
-               return new( PrivebexRunThroughVerdict.Ended, 0, 0, _noticeReason, generation, NoticeRepeated: _noticeRepeated );
+               return new( OaxRunThroughVerdict.Ended, 0, 0, _noticeReason, generation, NoticeRepeated: _noticeRepeated );
             }
 
             if( !_on || !string.Equals( _sessionId, sessionId, StringComparison.Ordinal ) )
-               return new( PrivebexRunThroughVerdict.NotInMode, 0, 0, PrivebexRunThroughEndReason.SwitchedOff, generation );
+               return new( OaxRunThroughVerdict.NotInMode, 0, 0, OaxRunThroughEndReason.SwitchedOff, generation );
 
             // Levels changed since the mode was switched on - end it and say so at once.
             if( levels != _levels ) {
-               EndLocked( PrivebexRunThroughEndReason.LevelsChanged );
+               EndLocked( OaxRunThroughEndReason.LevelsChanged );
                // This decision already carries the Ended verdict, so the notice EndLocked just
                // left is dropped to keep the session from being told twice.
                _noticeSessionId = null;
                raised = true;
                // Ending does not bump the generation, so this is still the instance that ended.
-               decision = new( PrivebexRunThroughVerdict.Ended, 0, 0, PrivebexRunThroughEndReason.LevelsChanged, generation );
+               decision = new( OaxRunThroughVerdict.Ended, 0, 0, OaxRunThroughEndReason.LevelsChanged, generation );
             } else {
                // While the package is awaiting its question or was declined, every request gets
                // the question again and nothing is counted.
-               if( _packageState != PrivebexRunThroughPackageState.Open )
-                  decision = new( PrivebexRunThroughVerdict.AskPackageQuestion, _used, _packageSize,
-                     PrivebexRunThroughEndReason.SwitchedOff, generation, _closedByClient );
+               if( _packageState != OaxRunThroughPackageState.Open )
+                  decision = new( OaxRunThroughVerdict.AskPackageQuestion, _used, _packageSize,
+                     OaxRunThroughEndReason.SwitchedOff, generation, _closedByClient );
                else if( _used >= _packageSize ) {
                   // The package is full and still open, so close it and ask the package question.
-                  _packageState = PrivebexRunThroughPackageState.AwaitingPackageQuestion;
+                  _packageState = OaxRunThroughPackageState.AwaitingPackageQuestion;
                   raised = true;
                   // The request that found the package full is not counted, so Step equals
                   // PackageSize here, for example 5 of 5.
-                  decision = new( PrivebexRunThroughVerdict.PackageUsedUp, _used, _packageSize,
-                     PrivebexRunThroughEndReason.SwitchedOff, generation, false );
+                  decision = new( OaxRunThroughVerdict.PackageUsedUp, _used, _packageSize,
+                     OaxRunThroughEndReason.SwitchedOff, generation, false );
                } else {
                   // The count goes up before the decision is built, so Step starts at 1. The first
                   // request of a size-5 package gives 1 of 5.
                   CountLocked( kind );
                   raised = true;
-                  decision = new( PrivebexRunThroughVerdict.Approve, _used, _packageSize,
-                     PrivebexRunThroughEndReason.SwitchedOff, generation, false );
+                  decision = new( OaxRunThroughVerdict.Approve, _used, _packageSize,
+                     OaxRunThroughEndReason.SwitchedOff, generation, false );
                }
             }
          }
@@ -207,7 +207,7 @@ namespace TelraDor {
 
       // Accepts the package question for the given mode instance: opens the next package
       // and counts the request into it. Out parameters carry the new package position and size.
-      public bool AcceptPackage( long generation, PrivebexApprovalKind kind, out int step, out int packageSize ) {
+      public bool AcceptPackage( long generation, OaxApprovalKind kind, out int step, out int packageSize ) {
          // These are set before the lock, so both are 0 on every false return.
          step = 0;
          packageSize = 0;
@@ -239,7 +239,7 @@ namespace TelraDor {
 
             // Decide keeps answering AskPackageQuestion until a package is accepted or the mode
             // ends.
-            _packageState = PrivebexRunThroughPackageState.Declined;
+            _packageState = OaxRunThroughPackageState.Declined;
          }
 
          RaiseChanged();
@@ -247,13 +247,13 @@ namespace TelraDor {
       }
 
       // Takes the ended-notice, if there is one for that session.
-      public bool TryTakeNotice( string sessionId, out PrivebexRunThroughEndReason reason )
+      public bool TryTakeNotice( string sessionId, out OaxRunThroughEndReason reason )
          => TryTakeNotice( sessionId, accept: null, out reason, out _ );
 
       // accept decides whether the notice is taken; returning false leaves it in place.
       // repeated reports whether the notice was kept for a repeat request.
-      public bool TryTakeNotice( string sessionId, Func<PrivebexRunThroughEndReason, bool> accept,
-            out PrivebexRunThroughEndReason reason, out bool repeated ) {
+      public bool TryTakeNotice( string sessionId, Func<OaxRunThroughEndReason, bool> accept,
+            out OaxRunThroughEndReason reason, out bool repeated ) {
          lock( _sync ) {
             // Both outs are filled before the checks, so on false they hold whatever the last
             // notice left behind.
@@ -282,22 +282,22 @@ namespace TelraDor {
       // The client closes its open package, so the next request gets the package question.
       // NotInMode when the mode is off or held by another session; AlreadyClosed when the
       // package is not open.
-      public PrivebexRunThroughCloseResult ClosePackage( string sessionId ) {
+      public OaxRunThroughCloseResult ClosePackage( string sessionId ) {
          lock( _sync ) {
             if( !_on || !string.Equals( _sessionId, sessionId, StringComparison.Ordinal ) )
-               return PrivebexRunThroughCloseResult.NotInMode;
+               return OaxRunThroughCloseResult.NotInMode;
 
             // A declined package also counts as not open.
-            if( _packageState != PrivebexRunThroughPackageState.Open )
-               return PrivebexRunThroughCloseResult.AlreadyClosed;
+            if( _packageState != OaxRunThroughPackageState.Open )
+               return OaxRunThroughCloseResult.AlreadyClosed;
 
-            _packageState = PrivebexRunThroughPackageState.AwaitingPackageQuestion;
+            _packageState = OaxRunThroughPackageState.AwaitingPackageQuestion;
             // Closed early: fewer requests counted than the package size.
             _closedByClient = _used < _packageSize;
          }
 
          RaiseChanged();
-         return PrivebexRunThroughCloseResult.Closed;
+         return OaxRunThroughCloseResult.Closed;
       }
 
       // Opens the next package: the counting starts over.
@@ -305,11 +305,11 @@ namespace TelraDor {
          // Callers hold the lock.
          _used = 0;
          _counts.Clear();
-         _packageState = PrivebexRunThroughPackageState.Open;
+         _packageState = OaxRunThroughPackageState.Open;
          _closedByClient = false;
       }
 
-      void CountLocked( PrivebexApprovalKind kind ) {
+      void CountLocked( OaxApprovalKind kind ) {
          _used++;
          // There is no check against _packageSize here; callers decide whether the package has
          // room.
@@ -318,7 +318,7 @@ namespace TelraDor {
 
       // Ends the mode when it is on (under the lock): the holding session gets the
       // ended-notice and the mode's settings are discarded.
-      bool EndLocked( PrivebexRunThroughEndReason reason ) {
+      bool EndLocked( OaxRunThroughEndReason reason ) {
          if( !_on )
             return false;
 
@@ -328,7 +328,7 @@ namespace TelraDor {
          _noticeRepeated = false;
          _on = false;
          _sessionId = null;
-         _levels = PrivebexReleaseLevel.None;
+         _levels = OaxReleaseLevel.None;
          _packageSize = 0;
          // This resets the package, so an off mode reports 0 used and an open, empty package.
          OpenPackage();

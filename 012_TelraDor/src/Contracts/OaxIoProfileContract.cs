@@ -5,7 +5,7 @@ namespace TelraDor.Contracts;
 /// <summary>
 /// Record equality compares ColumnRequirements by list reference, not by the strings inside it.
 /// </summary>
-public sealed record PrivebexIoProfileContract(
+public sealed record OaxIoProfileContract(
     int RequiredTableInputs,
     int OptionalTableInputs,
     int MaxTableInputs,

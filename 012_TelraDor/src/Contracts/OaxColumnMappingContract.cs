@@ -4,7 +4,7 @@ namespace TelraDor.Contracts;
 /// Equality compares all seven fields; reordering parameters changes the constructor and
 /// Deconstruct order.
 /// </summary>
-public sealed record PrivebexColumnMappingContract(
+public sealed record OaxColumnMappingContract(
     string AllowedColumnType,
     int MinColumns,
     int MaxColumns,

@@ -3,4 +3,4 @@ namespace TelraDor;
 /// <summary>
 /// A table's shape: its row count and its column count.
 /// </summary>
-public readonly record struct PrivebexTableShape(long RowCount, int ColumnCount);
+public readonly record struct OaxTableShape(long RowCount, int ColumnCount);

@@ -4,6 +4,6 @@ namespace TelraDor.Contracts;
 /// Positional parameters become the JSON property names, so renaming one changes the serialized
 /// shape.
 /// </summary>
-public sealed record PrivebexValueListItemContract(
+public sealed record OaxValueListItemContract(
     string Value,
     string DisplayValue);

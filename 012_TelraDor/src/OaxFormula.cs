@@ -6,8 +6,8 @@ namespace TelraDor;
 /// A Formula node's parsed script reading: the new columns it creates,
 /// the columns it overwrites and the columns its script refers to.
 /// </summary>
-public sealed record PrivebexFormula(
+public sealed record OaxFormula(
     int NewColumnCount,
-    IReadOnlyList<PrivebexFormulaColumn> NewColumns,
+    IReadOnlyList<OaxFormulaColumn> NewColumns,
     IReadOnlyList<string> OverwrittenColumns,
     IReadOnlyList<string> ColumnsInScript);

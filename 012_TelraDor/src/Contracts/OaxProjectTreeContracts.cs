@@ -3,17 +3,17 @@ namespace TelraDor.Contracts;
 /// <summary>
 /// Names one top-level branch and carries its subtree totals.
 /// </summary>
-public sealed record PrivebexProjectBranchContract(
-    PrivebexNodeId LocalId,
+public sealed record OaxProjectBranchContract(
+    OaxNodeId LocalId,
     string DisplayName,
     string NodeType,
-    PrivebexSubtreeAggregateContract Subtree);
+    OaxSubtreeAggregateContract Subtree);
 
 /// <summary>
 /// Disk use, last runtime and its node count have defaults, so callers may omit them;
 /// LastRuntimeSeconds then stays null.
 /// </summary>
-public sealed record PrivebexSubtreeAggregateContract(
+public sealed record OaxSubtreeAggregateContract(
     int NodeCount,
     int MaxDepth,
     int NotExecuted,
@@ -25,7 +25,7 @@ public sealed record PrivebexSubtreeAggregateContract(
     double? LastRuntimeSeconds = null,
     int NodesWithLastRuntime = 0);
 
-public sealed record PrivebexProjectProgressContract(
+public sealed record OaxProjectProgressContract(
     int TotalNodes,
     int GroupNodes,
     int AppNodes,

@@ -8,22 +8,22 @@ namespace TelraDor;
 /// delivered. <see cref="Delivered"/> carries the statistics that were read;
 /// <see cref="Nothing"/> carries an outcome with no columns at all.
 /// </summary>
-public sealed record PrivebexColumnStatisticsResult(
-    PrivebexColumnStatisticsOutcome Outcome,
-    IReadOnlyList<PrivebexColumnStatistics> Columns)
+public sealed record OaxColumnStatisticsResult(
+    OaxColumnStatisticsOutcome Outcome,
+    IReadOnlyList<OaxColumnStatistics> Columns)
 {
     /// <summary>A read that delivered statistics; a missing list becomes
     /// an empty one.</summary>
-    public static PrivebexColumnStatisticsResult Delivered(
-        IReadOnlyList<PrivebexColumnStatistics> columns) =>
-        new(PrivebexColumnStatisticsOutcome.Delivered,
-            columns ?? (IReadOnlyList<PrivebexColumnStatistics>)Array.Empty<PrivebexColumnStatistics>());
+    public static OaxColumnStatisticsResult Delivered(
+        IReadOnlyList<OaxColumnStatistics> columns) =>
+        new(OaxColumnStatisticsOutcome.Delivered,
+            columns ?? (IReadOnlyList<OaxColumnStatistics>)Array.Empty<OaxColumnStatistics>());
 
     /// <summary>
     /// Builds a result with no columns whatever outcome is passed; Columns is always an empty list
     /// rather than null, so callers can enumerate it without checking the outcome first.
     /// </summary>
-    public static PrivebexColumnStatisticsResult Nothing(PrivebexColumnStatisticsOutcome outcome) =>
+    public static OaxColumnStatisticsResult Nothing(OaxColumnStatisticsOutcome outcome) =>
         new(outcome,
-            (IReadOnlyList<PrivebexColumnStatistics>)Array.Empty<PrivebexColumnStatistics>());
+            (IReadOnlyList<OaxColumnStatistics>)Array.Empty<OaxColumnStatistics>());
 }

@@ -14,7 +14,7 @@ namespace TelraDor.Providers;
 /// <c>ColumnMappingSettings</c> reused for a known column; an accepted batch
 /// moves through <see cref="ImportMappingApply"/> whole.
 /// </summary>
-internal sealed class PrivebexCheckedImportColumn
+internal sealed class OaxCheckedImportColumn
 {
     /// <summary>The column's position in file order.</summary>
     public int Position { get; init; }
@@ -77,5 +77,5 @@ internal sealed class PrivebexCheckedImportColumn
     /// sets the first, and a Date column with none sets the second.
     /// </summary>
     private static bool ReadsFormat(DataType type) => type is
-        DataType.Date or DataType.Time or DataType.Money or DataType.Percent;
+        DataType.Date or DataType.Time or DataType.WholeNumber or DataType.RealNumber;
 }

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// <summary>
 /// Records with equal list contents are still unequal unless they share the same list objects.
 /// </summary>
-public sealed record PrivebexAppTermsListContract(
+public sealed record OaxAppTermsListContract(
     string View,
     int Total,
     int Count,
@@ -15,4 +15,4 @@ public sealed record PrivebexAppTermsListContract(
     string ReadBeforeRecommending,
     string Next,
     List<string> NotListedGlobalIds,
-    List<PrivebexAppTermsContract> Apps);
+    List<OaxAppTermsContract> Apps);

@@ -2,11 +2,11 @@ using System;
 
 namespace TelraDor {
    // A bad argument of an MCP tool call, with a message meant to be shown as it is.
-   public sealed class PrivebexArgumentException : Exception {
+   public sealed class OaxArgumentException : Exception {
       /// <summary>
       /// The message reaches the client unchanged, so word it for them.
       /// </summary>
-      public PrivebexArgumentException( string message ) : base( message ) {
+      public OaxArgumentException( string message ) : base( message ) {
       }
    }
 }

@@ -5,13 +5,13 @@ using System.Collections.Generic;
 /// <summary>
 /// Keywords and Extensions count toward equality by reference, not by their contents.
 /// </summary>
-public sealed record PrivebexAppTermsContract(
-    PrivebexAppId GlobalId,
+public sealed record OaxAppTermsContract(
+    OaxAppId GlobalId,
     string Name,
     string Summary,
     List<string> Keywords,
-    List<PrivebexAppExtensionTitleContract> Extensions);
+    List<OaxAppExtensionTitleContract> Extensions);
 
-public sealed record PrivebexAppExtensionTitleContract(
+public sealed record OaxAppExtensionTitleContract(
     string Name,
     string Title);

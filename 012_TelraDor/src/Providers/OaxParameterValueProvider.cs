@@ -9,9 +9,9 @@ using ApplicationLogic.ParameterSignatures;
 namespace TelraDor.Providers;
 
 /// <summary>One assigned value as required: either a literal value, or a reference resolved by local id.</summary>
-internal sealed class PrivebexAssignedItem
+internal sealed class OaxAssignedItem
 {
-    public PrivebexAssignedItem(object value, string displayValue, string targetLocalId, string targetItem)
+    public OaxAssignedItem(object value, string displayValue, string targetLocalId, string targetItem)
     {
         Value = value; DisplayValue = displayValue; TargetLocalId = targetLocalId; TargetItem = targetItem;
     }
@@ -40,55 +40,55 @@ internal sealed class PrivebexAssignedItem
 
 /// <summary>One entry to append to a value list edit, as checked.</summary>
 /// <param name="At">Index to insert before; null appends at the end of the effective list.</param>
-internal sealed record PrivebexAddedEntry(PrivebexAssignedItem Item, int? At);
+internal sealed record OaxAddedEntry(OaxAssignedItem Item, int? At);
 
 /// <summary>A fully checked parameter assignment — a plan without side effects. Its
 /// Mode/Signature/Item/Items are the preview facts; Snapshot/Added/RemovedIndexes/ListFingerprint
 /// describe a value list edit.</summary>
-internal sealed class PrivebexCheckedAssignment
+internal sealed class OaxCheckedAssignment
 {
     private const string Separator = "\u001F";
 
-    public PrivebexCheckedAssignment(BaseParameterSignature signature, PrivebexAssignmentMode mode,
-                                PrivebexAssignedItem item, List<PrivebexAssignedItem> items)
+    public OaxCheckedAssignment(BaseParameterSignature signature, OaxAssignmentMode mode,
+                                OaxAssignedItem item, List<OaxAssignedItem> items)
     {
         Signature = signature; Mode = mode; Item = item; Items = items;
     }
 
     /// <summary>Whether the node is left without a valid assignment — an unassignment of a parameter
     /// whose value is required, leaving the node incomplete.</summary>
-    public bool LeavesNodeIncomplete => Mode == PrivebexAssignmentMode.Unassign && !Signature.IsOptional;
+    public bool LeavesNodeIncomplete => Mode == OaxAssignmentMode.Unassign && !Signature.IsOptional;
 
     /// <summary>The parameter's signature.</summary>
     public BaseParameterSignature Signature { get; }
 
     /// <summary>What kind of assignment this is.</summary>
-    public PrivebexAssignmentMode Mode { get; }
+    public OaxAssignmentMode Mode { get; }
 
     /// <summary>What this checked assignment amounts to, built from the checked plan.</summary>
-    public PrivebexAssignmentSummary Summary
+    public OaxAssignmentSummary Summary
     {
         get
         {
             switch (Mode)
             {
-                case PrivebexAssignmentMode.Unassign:
+                case OaxAssignmentMode.Unassign:
                     // Only the label matters for an unassignment, so all counts are zero.
-                    return new PrivebexAssignmentSummary(Label, PrivebexAssignmentDisplay.Removed, null, 0, 0, 0);
-                case PrivebexAssignmentMode.Values:
-                    return new PrivebexAssignmentSummary(Label, PrivebexAssignmentDisplay.Multiple, null,
+                    return new OaxAssignmentSummary(Label, OaxAssignmentDisplay.Removed, null, 0, 0, 0);
+                case OaxAssignmentMode.Values:
+                    return new OaxAssignmentSummary(Label, OaxAssignmentDisplay.Multiple, null,
                         Items?.Count ?? 0, 0, 0);
-                case PrivebexAssignmentMode.Edit:
+                case OaxAssignmentMode.Edit:
                     // Edit counts come from the plan: entries added and snapshot indexes removed,
                     // with zero when either is null.
-                    return new PrivebexAssignmentSummary(Label, PrivebexAssignmentDisplay.Edited, null,
+                    return new OaxAssignmentSummary(Label, OaxAssignmentDisplay.Edited, null,
                         0, Added?.Count ?? 0, RemovedIndexes?.Count ?? 0);
             }
             // Only single-value modes reach here. A missing item is summarised as a reference,
             // with no value text.
             if (Item == null || Item.IsReference)
-                return new PrivebexAssignmentSummary(Label, PrivebexAssignmentDisplay.Reference, null, 0, 0, 0);
-            return new PrivebexAssignmentSummary(Label, PrivebexAssignmentDisplay.Value, TextOf(Item), 0, 0, 0);
+                return new OaxAssignmentSummary(Label, OaxAssignmentDisplay.Reference, null, 0, 0, 0);
+            return new OaxAssignmentSummary(Label, OaxAssignmentDisplay.Value, TextOf(Item), 0, 0, 0);
         }
     }
 
@@ -106,7 +106,7 @@ internal sealed class PrivebexCheckedAssignment
     /// <summary>Displayed value text: the recorded display text when present, otherwise the value
     /// formatted with the invariant culture; dates with no time component shown as dates, others
     /// as the time of day.</summary>
-    private static string TextOf(PrivebexAssignedItem item)
+    private static string TextOf(OaxAssignedItem item)
     {
         if (item.DisplayValue != null) return item.DisplayValue;
         switch (item.Value)
@@ -123,24 +123,24 @@ internal sealed class PrivebexCheckedAssignment
     }
 
     /// <summary>The single value to assign, if any.</summary>
-    public PrivebexAssignedItem Item { get; }
+    public OaxAssignedItem Item { get; }
 
     /// <summary>The values of a value-list assignment; null otherwise.</summary>
-    public List<PrivebexAssignedItem> Items { get; }
+    public List<OaxAssignedItem> Items { get; }
 
-    /// <summary>Value list edit (PrivebexAssignmentMode.Edit): the current list as captured at check.</summary>
+    /// <summary>Value list edit (OaxAssignmentMode.Edit): the current list as captured at check.</summary>
     public IReadOnlyList<BaseAssignment> Snapshot { get; private init; }
     /// <summary>Snapshot indexes removed by the edit.</summary>
     public IReadOnlySet<int> RemovedIndexes { get; private init; }
     /// <summary>Entries added by the edit.</summary>
-    public IReadOnlyList<PrivebexAddedEntry> Added { get; private init; }
+    public IReadOnlyList<OaxAddedEntry> Added { get; private init; }
     /// <summary>Fingerprint of the Snapshot at check, for change detection.</summary>
     public string ListFingerprint { get; private init; }
 
     /// <summary>Factory for the edit mode.</summary>
-    public static PrivebexCheckedAssignment Edit(BaseParameterSignature signature,
-        List<BaseAssignment> snapshot, HashSet<int> removed, List<PrivebexAddedEntry> added)
-        => new PrivebexCheckedAssignment(signature, PrivebexAssignmentMode.Edit, null, null)
+    public static OaxCheckedAssignment Edit(BaseParameterSignature signature,
+        List<BaseAssignment> snapshot, HashSet<int> removed, List<OaxAddedEntry> added)
+        => new OaxCheckedAssignment(signature, OaxAssignmentMode.Edit, null, null)
         {
             Snapshot = snapshot,
             ListFingerprint = FingerprintOf(snapshot),

@@ -6,8 +6,8 @@ namespace TelraDor.Contracts;
 /// <summary>
 /// Equal hits must share the same MatchedIn list instance; copies compare unequal.
 /// </summary>
-public sealed record PrivebexSearchHitContract(
-    PrivebexAppId GlobalId,
+public sealed record OaxSearchHitContract(
+    OaxAppId GlobalId,
     string Name,
     string Category,
     string Role,

@@ -3,11 +3,11 @@ using System;
 namespace TelraDor {
    // A step's work stopped by run-through mode before it began, with a message meant to
    // be shown as it is.
-   public sealed class PrivebexRunThroughStoppedException : Exception {
+   public sealed class OaxRunThroughStoppedException : Exception {
       /// <summary>
       /// Unlike the unavailable error, a hint must always be passed here.
       /// </summary>
-      public PrivebexRunThroughStoppedException( string message, string hint )
+      public OaxRunThroughStoppedException( string message, string hint )
          : base( message ) {
          Hint = hint;
       }

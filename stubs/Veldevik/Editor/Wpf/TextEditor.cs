@@ -290,7 +290,7 @@ namespace Veldevik.Editor.Wpf
                 menu.Items.Add(item);
             }
             Add("Undo", () => source.Undo(false), () => CanUndo);
-            Add("Redo", source.Redo, () => CanRedo);
+            Add("Redo", () => source.Redo(), () => CanRedo);
             menu.Items.Add(new Separator());
             Add("Cut", Cut, () => CanCut);
             Add("Copy", Copy, () => CanCopy);

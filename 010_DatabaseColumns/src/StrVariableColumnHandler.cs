@@ -1,4 +1,3 @@
-using Database.Enums;
 using Database.IO.Reader;
 using Database.IO.Writer;
 using Database.Sets;

@@ -1,7 +1,5 @@
-using Database.Enums;
 using Database.IO.Reader;
 using Database.Sets;
-using Database.Statistichs;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,0 +1,5 @@
+using Database.TableOperations.Filters;
+
+namespace Database.TableOperations.Filters.Schemas;
+
+public sealed class IsGuidNotEqual(string colName, Guid compValue) : BaseCondition<Guid>(colName, compValue);

@@ -263,7 +263,7 @@ public sealed class TableHandler
     /// <summary>Rows fromIndex (inclusive) to toIndex (exclusive) as object[] of the column values.</summary>
     public object[] Preview(int fromIndex, int toIndex)
     {
-        ColumnConnectorHandler connector = new(_columns);
+        ColumnConnector connector = new(_columns);
         int end = Math.Min(toIndex, RowCount);
         object[] rows = new object[Math.Max(0, end - fromIndex)];
         connector.StartReading();
@@ -319,8 +319,8 @@ public sealed class TableHandler
         return table;
     }
 
-    public ColumnConnectorHandler GetColumnConnector(params string[] columnNames) => new(columnNames.Select(GetColumn).ToList());
+    public ColumnConnector GetColumnConnector(params string[] columnNames) => new(columnNames.Select(GetColumn).ToList());
 
-    public ColumnConnectorHandler GetColumnConnector(List<string> columnNames) => new(columnNames.ConvertAll(GetColumn));
+    public ColumnConnector GetColumnConnector(List<string> columnNames) => new(columnNames.ConvertAll(GetColumn));
     #endregion
 }

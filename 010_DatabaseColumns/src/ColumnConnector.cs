@@ -6,17 +6,18 @@ namespace Database;
 /// Reads several columns of a table in lockstep, one row (object[] in column order) at a time. A
 /// column shorter than the others gives DBNull for the missing rows.
 /// </summary>
-public sealed class ColumnConnectorHandler
+public sealed class ColumnConnector
 {
     private readonly List<BaseColumnHandler> _columns;
 
     public IReadOnlyList<BaseColumnHandler> Columns => _columns;
-    public int RowCount => _columns.Count == 0 ? 0 : _columns.Max(c => c.Count());
     /// <summary>Row returned by the next GetNextRow.</summary>
     public int CurrentIndex { get; private set; }
-    public bool HasNextRow => CurrentIndex < RowCount;
 
-    internal ColumnConnectorHandler(List<BaseColumnHandler> columns)
+    /// <summary>Rows of the longest column.</summary>
+    public int Count() => _columns.Count == 0 ? 0 : _columns.Max(c => c.Count());
+
+    internal ColumnConnector(List<BaseColumnHandler> columns)
     {
         _columns = columns;
     }
@@ -42,7 +43,8 @@ public sealed class ColumnConnectorHandler
         CurrentIndex = 0;
     }
 
-    public object[] GetNextRow() => GetRowAt(CurrentIndex);
+    /// <summary>The next row, or null after the last one.</summary>
+    public object[]? GetNextRow() => CurrentIndex < Count() ? GetRowAt(CurrentIndex) : null;
 
     public object[] GetRowAt(int index)
     {

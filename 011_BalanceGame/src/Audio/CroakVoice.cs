@@ -1,7 +1,7 @@
 namespace BalanceGame.Audio;
 
 /// <summary>
-/// One plain frog croak: a rough train of glottal pulses at about 95 Hz through a throaty
+/// One plain frog croak: a rough buzz of glottal pulses at about 95 Hz through a throaty
 /// band-pass, swelling and dying over a quarter second. The pitch scale (0.5 to 2) moves the
 /// pulse rate and the formant together, so a smaller frog sounds higher.
 /// </summary>
@@ -34,18 +34,13 @@ internal sealed class CroakVoice : Voice
 
         // The pulse rate sags by 15% over the croak.
         phase += rate * (1 - 0.15f * time / Duration) * Dt;
-        // A short pulse at the start of every period, with a little noise for the rasp.
-        var pulse = 0f;
-        if (phase >= 1)
-        {
-            phase -= 1;
-            pulse = 1;
-        }
-        formant.Process(pulse + rng.NextSigned() * 0.08f);
+        // A buzzy sawtooth, one tooth per glottal pulse, with a little noise for the rasp.
+        phase = Wrap(phase);
+        formant.Process(2 * phase - 1 + rng.NextSigned() * 0.08f);
 
         // A half-sine swell over the whole croak.
         var envelope = MathF.Sin(MathF.PI * time / Duration);
-        var signal = Math.Clamp(formant.BandNormalized * 2.5f, -1, 1) * envelope * 0.6f;
+        var signal = Math.Clamp(formant.BandNormalized * 1.5f, -1, 1) * envelope * 0.6f;
 
         time += Dt;
         Pan(signal, pan, out left, out right);

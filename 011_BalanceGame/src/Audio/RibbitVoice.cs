@@ -39,14 +39,10 @@ internal sealed class RibbitVoice : Voice
 
         // Each syllable rises by 20% in pulse rate.
         phase += rate * (second ? 1.12f : 1) * (1 + 0.2f * local / Syllable) * Dt;
-        var pulse = 0f;
-        if (phase >= 1)
-        {
-            phase -= 1;
-            pulse = 1;
-        }
-        formant.Process(pulse + rng.NextSigned() * 0.05f);
-        var signal = Math.Clamp(formant.BandNormalized * 2.5f, -1, 1) * envelope * 0.6f;
+        // A buzzy sawtooth, one tooth per pulse, with a trace of noise.
+        phase = Wrap(phase);
+        formant.Process(2 * phase - 1 + rng.NextSigned() * 0.05f);
+        var signal = Math.Clamp(formant.BandNormalized * 1.5f, -1, 1) * envelope * 0.6f;
 
         time += Dt;
         Pan(signal, pan, out left, out right);

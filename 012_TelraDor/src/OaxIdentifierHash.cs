@@ -7,7 +7,6 @@ using System.Text;
 using System.Threading;
 using TelraDor.Providers;
 using ApplicationLogic;
-using ApplicationLogic.Calculation;
 
 namespace TelraDor;
 

@@ -1,4 +1,3 @@
-using ApplicationLogic.Handlers.McpServers.Contracts;
 
 namespace TelraDor {
    // Who may run a step that was set but not executed, in a checkable form and in the

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using ApplicationLogic.AppStore;
-using ApplicationLogic.Calculation;
 using ApplicationLogic.DatabaseWrapper.Columns;
 
 namespace TelraDor;

@@ -1,4 +1,3 @@
-using OAStructApi;
 
 namespace TelraDor.Contracts;
 

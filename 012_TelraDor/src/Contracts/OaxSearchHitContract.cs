@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using OAAppFrames.Apps.Contracts;
 
 namespace TelraDor.Contracts;
 

@@ -3,7 +3,6 @@ using ApplicationLogic.Assignments;
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataObjects.ColumnMappingSettings;
 using ApplicationLogic.ParameterSignatures;
-using ApplicationLogic.Serializer;
 
 namespace TelraDor.Providers;
 

@@ -286,9 +286,9 @@ public sealed class ColumnStatisticsToolProvider : IOaxSubToolProvider
         if (match is not null) return (app, match);
 
         // The "not executed" answer is given only for a step with no results at all whose status
-        // reads NeverExecuted. A step that has results, but none of this name, gets the name error
+        // reads NotExecuted. A step that has results, but none of this name, gets the name error
         // instead.
-        if (results.Count == 0 && ExecutionStatusOf(app.App) == BaseApp.Status.NeverExecuted)
+        if (results.Count == 0 && ExecutionStatusOf(app.App) == BaseApp.Status.NotExecuted)
         {
             throw new OaxUnavailableException(
                 "This step has not been executed, so it has no results and no statistics yet.",
@@ -431,10 +431,10 @@ public sealed class ColumnStatisticsToolProvider : IOaxSubToolProvider
 
     private static BaseApp.Status ExecutionStatusOf(BaseApp app)
     {
-        // A null app or a status getter that throws counts as NeverExecuted. So an unreadable
+        // A null app or a status getter that throws counts as NotExecuted. So an unreadable
         // status leads to the "not executed" answer when the step has no results.
-        try { return app?.ExecutionStatus ?? BaseApp.Status.NeverExecuted; }
-        catch (Exception) { return BaseApp.Status.NeverExecuted; }
+        try { return app?.ExecutionStatus ?? BaseApp.Status.NotExecuted; }
+        catch (Exception) { return BaseApp.Status.NotExecuted; }
     }
 
     private static OaxColumnStatisticsContract ToContract(OaxColumnStatistics column) => new(

@@ -1,7 +1,6 @@
 using System.Text;
 using System.Text.Json;
 using TelraDor.Contracts;
-using TelraDor.Oax;
 
 namespace TelraDor.Providers;
 

@@ -776,13 +776,13 @@ internal static class OaxProjectTreeBuilder
 
                 switch (ExecutionStatusOf(app))
                 {
-                    case ApplicationLogic.Apps.BaseApp.Status.CompleteExecuted:
+                    case ApplicationLogic.Apps.BaseApp.Status.Executed:
                         completed++;
                         break;
-                    case ApplicationLogic.Apps.BaseApp.Status.AbortedByError:
+                    case ApplicationLogic.Apps.BaseApp.Status.Aborted:
                         aborted++;
                         break;
-                    case ApplicationLogic.Apps.BaseApp.Status.FailedWithException:
+                    case ApplicationLogic.Apps.BaseApp.Status.Failed:
                         failed++;
                         break;
                     default:
@@ -1287,7 +1287,7 @@ internal static class OaxProjectTreeBuilder
             var targetStatus = target.ExecutionStatus;
             // Only not-executed and failed targets are listed. Targets aborted by error are not.
             if (targetStatus == ApplicationLogic.Apps.BaseApp.Status.NotExecuted ||
-                targetStatus == ApplicationLogic.Apps.BaseApp.Status.FailedWithException)
+                targetStatus == ApplicationLogic.Apps.BaseApp.Status.Failed)
             {
                 // Stops at the cap. The flag only says that more rows exist, not how many.
                 if (rows.Count >= MaxReferenceEdges)
@@ -1424,10 +1424,10 @@ internal static class OaxProjectTreeBuilder
             {
                 switch (ExecutionStatusOf(app))
                 {
-                    case ApplicationLogic.Apps.BaseApp.Status.CompleteExecuted:
+                    case ApplicationLogic.Apps.BaseApp.Status.Executed:
                         executed++;
                         break;
-                    case ApplicationLogic.Apps.BaseApp.Status.FailedWithException:
+                    case ApplicationLogic.Apps.BaseApp.Status.Failed:
                         failed++;
                         if (failedRows.Count >= MaxExecutionRows)
                         {
@@ -1439,7 +1439,7 @@ internal static class OaxProjectTreeBuilder
                         }
 
                         break;
-                    case ApplicationLogic.Apps.BaseApp.Status.AbortedByError:
+                    case ApplicationLogic.Apps.BaseApp.Status.Aborted:
                         aborted++;
                         if (abortedRows.Count >= MaxExecutionRows)
                         {
@@ -1575,7 +1575,7 @@ internal static class OaxProjectTreeBuilder
                 {
                     var code = signature.ValidateAssignments().Code;
                     // Valid, or valid through a default, counts as no blockage.
-                    if (code is ApplicationLogic.DataTypes.Validation.ValidationStatus.ValidationCode.Valid
+                    if (code is ApplicationLogic.DataTypes.Validation.ValidationStatus.ValidationCode.OK
                         or ApplicationLogic.DataTypes.Validation.ValidationStatus.ValidationCode.HasDefaultValueUsed)
                     {
                         continue;
@@ -2002,8 +2002,8 @@ internal static class OaxProjectTreeBuilder
             // stored.
             var code = status switch
             {
-                ApplicationLogic.Apps.BaseApp.Status.AbortedByError => "aborted",
-                ApplicationLogic.Apps.BaseApp.Status.FailedWithException => "failed",
+                ApplicationLogic.Apps.BaseApp.Status.Aborted => "aborted",
+                ApplicationLogic.Apps.BaseApp.Status.Failed => "failed",
                 _ => "notExecuted",
             };
 
@@ -3245,8 +3245,8 @@ internal static class OaxProjectTreeBuilder
         // a filter, whatever the select.
         return select switch
         {
-            "failed" => ExecutionStatusOf(app) == ApplicationLogic.Apps.BaseApp.Status.FailedWithException,
-            "aborted" => ExecutionStatusOf(app) == ApplicationLogic.Apps.BaseApp.Status.AbortedByError,
+            "failed" => ExecutionStatusOf(app) == ApplicationLogic.Apps.BaseApp.Status.Failed,
+            "aborted" => ExecutionStatusOf(app) == ApplicationLogic.Apps.BaseApp.Status.Aborted,
             "notExecuted" => ExecutionStatusOf(app) == ApplicationLogic.Apps.BaseApp.Status.NotExecuted,
             "unparameterized" => CountParameters(app.App).Required > 0,
             "frozen" => app.App.IsFrozen,
@@ -3464,7 +3464,7 @@ internal static class OaxProjectTreeBuilder
         foreach (var visited in Walk(node))
         {
             if (visited.Node is ApplicationLogic.Tree.AppNodeHandler app && app.App is not null &&
-                ExecutionStatusOf(app) == ApplicationLogic.Apps.BaseApp.Status.FailedWithException)
+                ExecutionStatusOf(app) == ApplicationLogic.Apps.BaseApp.Status.Failed)
             {
                 return true;
             }
@@ -3865,13 +3865,13 @@ internal static class OaxProjectTreeBuilder
 
             switch (ExecutionStatusOf(app))
             {
-                case ApplicationLogic.Apps.BaseApp.Status.CompleteExecuted:
+                case ApplicationLogic.Apps.BaseApp.Status.Executed:
                     _executed++;
                     break;
-                case ApplicationLogic.Apps.BaseApp.Status.AbortedByError:
+                case ApplicationLogic.Apps.BaseApp.Status.Aborted:
                     _aborted++;
                     break;
-                case ApplicationLogic.Apps.BaseApp.Status.FailedWithException:
+                case ApplicationLogic.Apps.BaseApp.Status.Failed:
                     _failed++;
                     break;
                 default:

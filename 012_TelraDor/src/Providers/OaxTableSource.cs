@@ -1,12 +1,6 @@
 using System.Collections.Immutable;
 using System.Text.Json;
-using OAX.Core.Formats;
-using OAX.Core.Hashes;
 using TelraDor.Contracts;
-using TelraDor.Controls;
-using TelraDor.Generation;
-using TelraDor.ObjectData;
-using TelraDor.Parsing;
 
 namespace TelraDor.Providers;
 

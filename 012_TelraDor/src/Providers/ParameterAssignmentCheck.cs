@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Text.Json;
+using ApplicationLogic;
 using ApplicationLogic.Apps;
 using ApplicationLogic.Assignments;
 using ApplicationLogic.DataObjects;

@@ -6,9 +6,7 @@ using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using ApplicationLogic.Tree;
-using dorvitecMcpServer.Mcp.Tools;
 using TelraDor.Contracts;
-using OAAppFrame.Controller;
 
 namespace TelraDor.Providers
 {

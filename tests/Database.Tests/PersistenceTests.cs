@@ -133,6 +133,31 @@ public class PersistenceTests
     }
 
     [Fact]
+    public void View_KeepsItsSharedIndexSet_ThroughSaveLoadAndBackupRestore()
+    {
+        using TestDatabase t = new();
+        TableHandler source = MakeTable(t.Db, "T");
+        PositionSet positions = new(t.Db);
+        positions.AddIndex(2);
+        positions.AddIndex(1);
+        source.ApplyPositionSet("V", positions, false);
+        string backup = t.Db.BackupTable("V");
+        t.Db.Save(false);
+        t.Db.UnlockDatabaseFile();
+
+        t.Db = DatabaseHandler.Load(t.Root);
+        TableHandler loaded = t.Db.GetTable("V");
+        Assert.IsType<IndexSet>(Assert.Single(loaded.GetDistinctIndexSets()));
+        Assert.Equal([Rows[2], Rows[1]], loaded.Preview(10));
+
+        // The backup carries the view's index set and the data files it reads.
+        t.Db.DropAll();
+        TableHandler restored = t.Db.RestoreTable(backup);
+        Assert.IsType<IndexSet>(Assert.Single(restored.GetDistinctIndexSets()));
+        Assert.Equal([Rows[2], Rows[1]], restored.Preview(10));
+    }
+
+    [Fact]
     public void ApplyPositionSet_PreviewAndConnector_ReadTheChosenRows()
     {
         using TestDatabase t = new();

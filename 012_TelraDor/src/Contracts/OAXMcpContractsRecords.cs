@@ -1,4 +1,3 @@
-using OAAppFrame;
 
 namespace TelraDor.Contracts
 {

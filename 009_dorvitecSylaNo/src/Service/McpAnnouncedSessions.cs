@@ -7,7 +7,7 @@ namespace dorvitec.SylaNo.Service;
 /// The sessions the service announced over the registration, each claimable once by an attach
 /// frame that quotes this instance's token.
 /// </summary>
-internal sealed class McpAnnouncedSessions
+internal sealed class McpAnnouncedSessions : IMcpServiceAttachSource
 {
     private readonly byte[] _token;
     private readonly Dictionary<string, McpServiceOrigin> _sessions = new(StringComparer.Ordinal);

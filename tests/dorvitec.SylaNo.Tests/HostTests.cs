@@ -188,11 +188,18 @@ public class HostTests
     }
 
     [Fact]
-    public async Task RequestOverMaxRequestBytes_EndsTheSession()
+    public async Task AnswerOverMaxResponseBytes_IsAnError_AndRequestOverMaxRequestBytes_EndsTheSession()
     {
-        var limits = McpLimits.Strict with { MaxRequestBytes = 1024, KeepAlivePingInterval = TimeSpan.Zero };
-        await using var running = new RunningHost(new ToolList().Add("echo", (call, _) => Ok(call.Arguments["text"].GetString()!)), limits);
+        var limits = McpLimits.Strict with { MaxRequestBytes = 1024, MaxResponseBytes = 2048, KeepAlivePingInterval = TimeSpan.Zero };
+        var tools = new ToolList()
+            .Add("echo", (call, _) => Ok(call.Arguments["text"].GetString()!))
+            .Add("big", (_, _) => Ok(new string('b', 4096)));
+        await using var running = new RunningHost(tools, limits);
         await using McpClient client = await running.ConnectAsync();
+
+        CallToolResult big = await client.CallToolAsync("big").AsTask().WaitAsync(Bound);
+        Assert.True(big.IsError);
+        Assert.Contains("responseTooLarge", RunningHost.TextOf(big));
 
         string small = new('s', 600);
         Assert.Equal(small, RunningHost.TextOf(await client.CallToolAsync("echo", new Dictionary<string, object?> { ["text"] = small }).AsTask().WaitAsync(Bound)));

@@ -1,7 +1,6 @@
 using ApplicationLogic.Apps.DataProviders;
 using ApplicationLogic.Exceptions;
 using ApplicationLogic.Licensing;
-using ApplicationLogic.Parameters;
 using ApplicationLogic.Results;
 using ApplicationLogic.Scripting.ScriptTemplates;
 using ApplicationLogic.Tasks;

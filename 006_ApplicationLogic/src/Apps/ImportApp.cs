@@ -2,7 +2,6 @@ using ApplicationLogic.Apps.DataProviders;
 using ApplicationLogic.DatabaseWrapper.TableUtility;
 using ApplicationLogic.Exceptions;
 using ApplicationLogic.Licensing;
-using ApplicationLogic.Parameters;
 using ApplicationLogic.Results;
 using ApplicationLogic.Scripting.ScriptTemplates;
 using ApplicationLogic.Tasks;

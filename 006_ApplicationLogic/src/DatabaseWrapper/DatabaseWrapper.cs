@@ -1,7 +1,6 @@
 using ApplicationLogic.DatabaseWrapper.Columns;
 using System.Collections.Concurrent;
 using Database.Exceptions;
-using Application.LanguageHandler;
 using DBHandling = Database;
 
 namespace ApplicationLogic.DatabaseWrapper

@@ -5,8 +5,6 @@ using ApplicationLogic.DatabaseWrapper.TableUtility;
 using ApplicationLogic.Exceptions;
 using DBHandling = Database;
 using Database.Exceptions;
-using Application.LanguageHandler;
-using DatabaseWrapper.TableUtility;
 
 namespace ApplicationLogic.DatabaseWrapper
 {
@@ -167,7 +165,7 @@ namespace ApplicationLogic.DatabaseWrapper
             }
             catch (DuplicateColumnException e)
             {
-                throw new OAException(string.Format(AllText.Messages.Errors.T2_DuplicateColumnException, e.ColumnName, GetName()),e.Priority);
+                throw new OAException(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T2_DuplicateColumnException, e.ColumnName, GetName()),e.Priority);
             }
         }
 
@@ -214,7 +212,7 @@ namespace ApplicationLogic.DatabaseWrapper
             }
             catch (ColumnNotFoundException e)
             {
-                throw new OAException(string.Format(AllText.Messages.Errors.T2_ColumnDoesNotExist, e.ColumnName, e.TableName), e.Priority);
+                throw new OAException(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T2_ColumnDoesNotExist, e.ColumnName, e.TableName), e.Priority);
             }
         }
 
@@ -321,7 +319,7 @@ namespace ApplicationLogic.DatabaseWrapper
             }
             catch (DuplicateColumnException e)
             {
-                throw new OAException(string.Format(AllText.Messages.Errors.T2_DuplicateColumnException, e.ColumnName, GetName()), e.Priority);
+                throw new OAException(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T2_DuplicateColumnException, e.ColumnName, GetName()), e.Priority);
             }
         }
         /// <summary>
@@ -337,7 +335,7 @@ namespace ApplicationLogic.DatabaseWrapper
             }
             catch (DBHandling.Exceptions.ColumnNotFoundException e)
             {
-                throw new OAException(string.Format(AllText.Messages.Errors.T2_ColumnDoesNotExist, e.ColumnName, e.TableName), e.Priority);
+                throw new OAException(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T2_ColumnDoesNotExist, e.ColumnName, e.TableName), e.Priority);
             }
         }
 
@@ -350,7 +348,7 @@ namespace ApplicationLogic.DatabaseWrapper
             }
             catch (DBHandling.Exceptions.ColumnNotFoundException e)
             {
-                throw new OAException(string.Format(AllText.Messages.Errors.T2_ColumnDoesNotExist, e.ColumnName, e.TableName), e.Priority);
+                throw new OAException(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T2_ColumnDoesNotExist, e.ColumnName, e.TableName), e.Priority);
             }
         }
         public DynamicTableInserter GetDynamicInserter(bool textRecords, bool emptyAsNull = false, int detectionDepth = 100)
@@ -381,11 +379,11 @@ namespace ApplicationLogic.DatabaseWrapper
             }
             catch (DirectoryNotFoundException e)
             {
-                throw new OAException(AllText.Messages.Errors.T_ReqiredTableMissing, 1000, e);
+                throw new OAException(Application.LanguageHandler.AllText.Messages.Errors.T_ReqiredTableMissing, 1000, e);
             }
             catch (Exception e)
             {
-                throw new OAException(string.Format(AllText.Messages.Errors.T2_PreviewFailed, fromIndex, toIndex), 1000, e);
+                throw new OAException(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T2_PreviewFailed, fromIndex, toIndex), 1000, e);
             }
         }
         /// <summary>

@@ -439,7 +439,7 @@ public static class ExportResultWriter_Chart
             // CSV headers use the display name, but the JSON export uses the series key.
             var displayName = layout?.SeriesDisplayName ?? kvp.Key;
 
-            var data = kvp.Value switch
+            object? data = kvp.Value switch
             {
                 SingleValueColumnDataSeries svdc => svdc.GetSeriesPoints(chartRes.Project, chartData.Reference, int.MaxValue, null, CancellationToken.None)?.ToList(),
                 DoubleValueColumnDataSeries svdc => svdc.GetSeriesPoints(chartRes.Project, chartData.Reference, int.MaxValue, null, CancellationToken.None)?.ToList(),

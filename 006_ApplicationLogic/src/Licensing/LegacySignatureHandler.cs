@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Xml;
-using Application;
+using static ApplicationLogic.Application;
 using OAAppFrame.Licensing;
 using SignedStoreHandler;
 
@@ -108,7 +108,7 @@ namespace ApplicationLogic.Licensing
                 // A store is rejected when it holds a block for any currently active vendor guid,
                 // even if it is Master-signed.
                 if (!VendorKeyRegistry.TryOpenMasterSigned(file, out ItemStore opened) ||
-                    (VendorKeyRegistry.ActiveVendorGuids.Any(guid => opened.ContainsIdentifier(DataBlockType.VENDOR_KEY, guid.ToString("D")))))
+                    (VendorKeyRegistry.ActiveVendorGuids.Any(guid => opened.ContainsIdentifier(DataBlockType.OAApps, guid.ToString("D")))))
                 {
                     LogSkipped(file);
                     problems.Add(new LoadProblem(file, 7214));
@@ -143,7 +143,7 @@ namespace ApplicationLogic.Licensing
             {
                 // Items are stored in normalized form, so the lookup uses the same normalization.
                 // A signature that cannot be normalized counts as not listed.
-                normalized = SignatureListFormat.NormalizeSignature(signature).normalized;
+                normalized = SignatureListFormat.NormalizeSignature(signature).Base64;
             }
             catch (FormatException)
             {
@@ -157,9 +157,9 @@ namespace ApplicationLogic.Licensing
             {
                 // Only the block of this vendor guid is read. A signature listed under another
                 // guid does not count.
-                IdentifierEntry certificate = store.GetIdentifierEntry(DataBlockType.VENDOR_KEY, guid);
+                IdentifierEntry certificate = store.GetIdentifierEntry(DataBlockType.OAApps, guid);
 
-                if (string.IsNullOrWhiteSpace(certificate?.Value) || !store.ContainsItem(DataBlockType.VENDOR_KEY, guid, normalized))
+                if (string.IsNullOrWhiteSpace(certificate?.Value) || !store.ContainsItem(DataBlockType.OAApps, guid, normalized))
                 {
                     continue;
                 }

@@ -1,4 +1,4 @@
-using Application;
+using static ApplicationLogic.Application;
 using dorlaVik;
 using OAAppFrame.Licensing;
 
@@ -195,7 +195,7 @@ namespace ApplicationLogic.Licensing
 
         string verificationKeyXml = null;
         // The vendor key must be found first, because the signature can only be verified with it.
-        if (!VendorKeyRegistry.TryGetLicenseVerificationKey(licenseFile.VendorKeyGuid, ref verificationKeyXml))
+        if (!VendorKeyRegistry.TryGetLicenseVerificationKey(licenseFile.VendorKeyGuid, out verificationKeyXml))
         {
           errorCode = 0x1D08;  //7432
           return null;  //License Error - Vendor key is unknown.

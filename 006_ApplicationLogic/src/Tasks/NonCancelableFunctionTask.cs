@@ -1,11 +1,8 @@
 using ApplicationLogic.Apps;
-using ApplicationLogic.Database;
 using ApplicationLogic.Exceptions;
 using ApplicationLogic.Tree;
-using ApplicationLogic.Views;
 using System;
 using System.IO.Compression;
-using ApplicationLogic.XTypes;
 using OAAppFrame;
 using static ApplicationLogic.Tasks.TaskEventArgs;
 

@@ -1,15 +1,11 @@
 using ApplicationLogic.Apps;
-using ApplicationLogic.Database;
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.Exceptions;
 using ApplicationLogic.Tree;
-using ApplicationLogic.Views;
 using CsvHelper;
-using DocumentFormat.OpenXml.Office2010.Excel;
 using OAAppFrame;
 using System;
 using System.IO.Compression;
-using ApplicationLogic.XTypes;
 using static ApplicationLogic.Tasks.TaskEventArgs;
 
 namespace ApplicationLogic.Tasks

@@ -1,8 +1,6 @@
 using ApplicationLogic.Apps;
-using ApplicationLogic.Database;
 using ApplicationLogic.Exceptions;
 using ApplicationLogic.Tree;
-using ApplicationLogic.Views;
 using OAAppFrame;
 using System;
 using System.Collections.Generic;

@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 
-using Application;
+using static ApplicationLogic.Application;
 using ApplicationLogic.DataTypes.DataObjects.Layouts;
 using ApplicationLogic.Tasks;
 
-using _Alt = Application.LanguageHandler.AllText;
 
 namespace ApplicationLogic.Tree
 {
@@ -21,9 +20,9 @@ namespace ApplicationLogic.Tree
 
         public override string Runtime => this.GetTotalRuntime();
 
-        protected override string SizeExplanation => _Alt.ToolTips.T_TreeSizeGroupSumTooltip;
+        protected override string SizeExplanation => Application.LanguageHandler.AllText.ToolTips.T_TreeSizeGroupSumTooltip;
 
-        protected override string RuntimeExplanation => _Alt.ToolTips.T_TreeSizeGroupSumTooltip;
+        protected override string RuntimeExplanation => Application.LanguageHandler.AllText.ToolTips.T_TreeSizeGroupSumTooltip;
         #endregion Public properties
 
         #region Display properties
@@ -57,7 +56,7 @@ namespace ApplicationLogic.Tree
         {
             this.Project = project;
 
-            this.DisplayName = _Alt.Labels.T_Group;
+            this.DisplayName = Application.LanguageHandler.AllText.Labels.T_Group;
         }
         #endregion Constructors
 
@@ -146,7 +145,7 @@ namespace ApplicationLogic.Tree
                 if (node is AppNodeHandler app)
                 {
                     // The AppNode is processed before its children, so the descent runs top-down.
-                    app.ProcessLayoutInheritance(dropTheLayout: true);
+                    app.ProcessLayoutInheritance(isUpdateChainFromAbove: true);
 
                     if (app.Children.Count > 0)
                     {

@@ -9,7 +9,6 @@ using ApplicationLogic.ParameterSignatures;
 using ApplicationLogic.Assignments;
 using NLog;
 
-using _Alt = Application.LanguageHandler.AllText;
 
 namespace ApplicationLogic.Tree
 {
@@ -88,8 +87,8 @@ namespace ApplicationLogic.Tree
                 _Logger.Warn($"Step '{node.DisplayName}' failed on missing result data ({exception.Message}). " +
                     $"Steps whose table results have lost their data:{Environment.NewLine}{tree}");
 
-                string note = string.Format(_Alt.Messages.Errors.T1_ResultDataMissing, node.DisplayName);
-                string detail = _Alt.Messages.Errors.T_ResultDataMissingChain + Environment.NewLine +
+                string note = string.Format(Application.LanguageHandler.AllText.Messages.Errors.T1_ResultDataMissing, node.DisplayName);
+                string detail = Application.LanguageHandler.AllText.Messages.Errors.T_ResultDataMissingChain + Environment.NewLine +
                     Environment.NewLine + tree;
 
                 return new ResultDataMissingException(note, detail, exception);
@@ -291,7 +290,7 @@ namespace ApplicationLogic.Tree
 
                 if (appNode.App.IsFrozen)
                 {
-                    text.Append($" ({_Alt.Messages.Errors.T_ResultDataMissingFrozen})");
+                    text.Append($" ({Application.LanguageHandler.AllText.Messages.Errors.T_ResultDataMissingFrozen})");
                 }
             }
             else

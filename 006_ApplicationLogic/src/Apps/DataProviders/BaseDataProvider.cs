@@ -3,7 +3,6 @@ using ApplicationLogic.DatabaseWrapper;
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.Exceptions;
 using ApplicationLogic.ParameterSignatures;
-using ApplicationLogic.Parameters;
 using ApplicationLogic.Tasks;
 using ApplicationLogic.Tree;
 using ApplicationLogic.Assignments;

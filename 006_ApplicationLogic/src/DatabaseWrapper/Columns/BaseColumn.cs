@@ -1,7 +1,5 @@
 using System;
-using NCalcSyntax;
 using OAAppFrame.Common;
-using Database.TableOperations.Export;
 
 using DB_Sets = Database.Sets;
 using DB_Columns =  Database.Columns;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using DB_Sets = Database.Sets;
-using DB_Subsets = Database.Subsets;
 using DB_Columns = Database.Columns;
-using DB_Operations_Export = Database.TableOperations.Export;
 using OAAppFrame.Common;
 
 namespace ApplicationLogic.DatabaseWrapper.Columns

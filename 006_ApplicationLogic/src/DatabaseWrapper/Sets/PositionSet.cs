@@ -1,6 +1,5 @@
 using DB_Sets = Database.Sets;
 using DB_Columns = Database.Columns;
-using DB_Operations_Export = Database.TableOperations.Export;
 
 namespace ApplicationLogic.DatabaseWrapper.Sets
 {

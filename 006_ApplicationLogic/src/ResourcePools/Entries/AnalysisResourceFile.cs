@@ -1,4 +1,3 @@
-using ApplicationLogic.Analysis;
 using System.Xml.Serialization;
 
 namespace ApplicationLogic.ResourcePools.Entries

@@ -1,6 +1,3 @@
-using ApplicationLogic.Imaging;
-using ApplicationLogic.LogicObjectCommunication;
-using CBModels.Database;
 using OAAppFrame.Common;
 using System;
 using System.IO;

@@ -1,6 +1,5 @@
 using System;
 using ApplicationLogic.Scripting.Compiling;
-using CBClient.AppWCFService;
 using OAAppFrame.Attributes;
 
 namespace ApplicationLogic.Scripting.ScriptTemplates

@@ -1,0 +1,25 @@
+using System;
+
+namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Aggregates
+{
+    /// <summary>
+    /// The aggregates of number columns, shared by long and decimal columns.
+    /// </summary>
+    [Serializable]
+    public abstract class NumberAggregateSettings : BaseAggregateSettings
+    {
+        public enum AggregateTypes
+        {
+            Sum,
+            Count,
+            Min,
+            Max,
+            Average,
+            Median,
+            StDev,
+            Variance,
+        }
+
+        public AggregateTypes Aggregate { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Aggregates
+{
+    [Serializable]
+    public class TimeAggregateSettings : DateAggregateSettings
+    {
+    }
+}

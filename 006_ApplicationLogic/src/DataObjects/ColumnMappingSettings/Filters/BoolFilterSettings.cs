@@ -1,0 +1,19 @@
+using System;
+
+namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
+{
+    [Serializable]
+    public class BoolFilterSettings : BaseFilterSettings
+    {
+        public enum FilterCriteria
+        {
+            True,
+            False,
+            Null,
+            NotNull,
+            Reference,
+        }
+
+        public FilterCriteria Criteria { get; set; }
+    }
+}

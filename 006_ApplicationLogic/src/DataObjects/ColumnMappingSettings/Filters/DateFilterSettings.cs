@@ -1,0 +1,29 @@
+using System;
+
+namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
+{
+    /// <summary>
+    /// The filter criteria of date columns; time columns use the ones that fit a time.
+    /// </summary>
+    [Serializable]
+    public class DateFilterSettings : BaseFilterSettings
+    {
+        public enum FilterCriteria
+        {
+            Equal,
+            NotEqual,
+            BeforeExclusive,
+            BeforeIncusive,
+            AfterExclusive,
+            AfterInclusive,
+            DayOfWeek,
+            DayOfMonth,
+            Month,
+            EndOfMonth,
+            Null,
+            NotNull,
+        }
+
+        public FilterCriteria Criteria { get; set; }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+
+namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
+{
+    /// <summary>
+    /// The filter criteria of number columns, shared by long and decimal columns.
+    /// </summary>
+    [Serializable]
+    public abstract class NumberFilterSettings : BaseFilterSettings
+    {
+        public enum FilterCriteria
+        {
+            Equal,
+            NotEqual,
+            Greater,
+            GreaterOrEqual,
+            Lesser,
+            LesserOrEqual,
+            Null,
+            NotNull,
+        }
+
+        public FilterCriteria Criteria { get; set; }
+    }
+}

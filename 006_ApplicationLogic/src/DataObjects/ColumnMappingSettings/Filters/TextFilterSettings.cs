@@ -1,0 +1,37 @@
+using System;
+
+namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
+{
+    [Serializable]
+    public class TextFilterSettings : BaseFilterSettings
+    {
+        public enum FilterCriteria
+        {
+            Equal,
+            NotEqual,
+            Contains,
+            ContainsNot,
+            StartsWith,
+            NotStartsWith,
+            EndsWith,
+            NotEndsWith,
+            SoundsLike,
+            ContainsTextThatSoundsLike,
+            SoundsNotLike,
+            DoesNotContainTextThatSoundsLike,
+            Regex,
+            LengthEquals,
+            LengthEqualsNot,
+            LongerThan,
+            ShorterThan,
+            Null,
+            NotNull,
+            IsNumeric,
+            IsNotNumeric,
+            IsDate,
+            IsNotDate,
+        }
+
+        public FilterCriteria Criteria { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
+{
+    [Serializable]
+    public class TimeFilterSettings : DateFilterSettings
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace ApplicationLogic.DataObjects
+{
+    [Serializable]
+    public class NumberDataObject : BaseDataObject
+    {
+        public NumberDataObject()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
+namespace ApplicationLogic.DataObjects
+{
+    public class TableLayoutStore
+    {
+    }
+}

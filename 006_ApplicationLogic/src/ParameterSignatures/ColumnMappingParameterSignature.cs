@@ -1,0 +1,12 @@
+using System;
+
+namespace ApplicationLogic.ParameterSignatures
+{
+    [Serializable]
+    public class ColumnMappingParameterSignature : BaseParameterSignature
+    {
+        public ColumnMappingParameterSignature()
+        {
+        }
+    }
+}

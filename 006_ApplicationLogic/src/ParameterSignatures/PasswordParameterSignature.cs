@@ -1,0 +1,12 @@
+using System;
+
+namespace ApplicationLogic.ParameterSignatures
+{
+    [Serializable]
+    public class PasswordParameterSignature : BaseParameterSignature
+    {
+        public PasswordParameterSignature()
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace ApplicationLogic.ParameterSignatures
+{
+    [Serializable]
+    public class ValueListParameterSignature : BaseParameterSignature
+    {
+        public ValueListParameterSignature()
+        {
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+
+namespace ApplicationLogic.Scripting.Compiling
+{
+    /// <summary>
+    /// A namespace a script imports (a using / Imports line of its source).
+    /// </summary>
+    [Serializable]
+    public class ImportReference
+    {
+        public string Namespace { get; set; }
+
+        public ImportReference()
+        {
+        }
+
+        public ImportReference(string nameSpace)
+        {
+            Namespace = nameSpace;
+        }
+    }
+}

@@ -1,0 +1,62 @@
+using ApplicationLogic.Scripting.Compiling;
+using System;
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
+namespace ApplicationLogic.Scripting.ScriptTemplates
+{
+    /// <summary>
+    /// A script of an app: its name, language, source and the namespaces it imports. The source
+    /// is stored in EncrypredSourceCode as plain text (the original encryption of that field is
+    /// not part of this repository).
+    /// </summary>
+    [Serializable]
+    [XmlInclude(typeof(EmptyScript))]
+    [XmlInclude(typeof(CalculationScript))]
+    [XmlInclude(typeof(ImportScript))]
+    [XmlInclude(typeof(ExportScript))]
+    [XmlInclude(typeof(SwitchScript))]
+    [XmlInclude(typeof(FunctionCallerScript))]
+    public abstract class BaseScript
+    {
+        public string Name { get; set; }
+
+        public SourceCodeLanguage Language { get; set; }
+
+        public List<ImportReference> ImportReferences { get; set; } = new List<ImportReference>();
+
+        [XmlIgnore]
+        public string SourceCode { get; set; } = string.Empty;
+
+        /// <summary>
+        /// The stored form of SourceCode.
+        /// </summary>
+        public string EncrypredSourceCode
+        {
+            get => SourceCode;
+            set => SourceCode = value;
+        }
+
+        protected BaseScript()
+        {
+        }
+
+        protected BaseScript(string name, SourceCodeLanguage language)
+        {
+            Name = name;
+            Language = language;
+            foreach (string nameSpace in new[] { "System", "System.Collections.Generic", "System.Linq", "System.Text", "ApplicationLogic", "ApplicationLogic.Apps.DataProviders", "ApplicationLogic.DataObjects", "ApplicationLogic.DatabaseWrapper", "ApplicationLogic.DatabaseWrapper.Columns" })
+            {
+                ImportReferences.Add(new ImportReference(nameSpace));
+            }
+        }
+
+        /// <summary>The data provider class the script's Run receives.</summary>
+        public abstract string DataProviderClass { get; }
+
+        protected virtual void GenerateSourceCode()
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

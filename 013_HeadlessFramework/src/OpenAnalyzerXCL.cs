@@ -854,7 +854,7 @@ internal class OpenAnalyzerXCL {
 
 		List<PropertyReference> LsResults = project.GetConfiguredProjectResults();
 
-		List<ProjectResultExportSetupBase> exportResultSetups = project.GetAvailableProjectExportResultSetups(forceReportStatsToZero: false);
+		List<ProjectResultExportSetupBase> exportResultSetups = project.GetAvailableProjectExportResultSetups(false);
 		var hasExportResults = exportResultSetups != null && exportResultSetups.Count > 0;
 
 		WriteConsoleOutput(string.Format(Application.LanguageHandler.AllText.Labels.T_HeadlessModeResultsProjectResults, LsResults.Count));
@@ -960,7 +960,7 @@ internal class OpenAnalyzerXCL {
 	private static void GetExportResultCatalog(Project project) {
 		// The catalogue file is written, replacing any existing one, even when no export results
 		// are configured.
-		List<ProjectResultExportSetupBase> exportResultSetups = project.GetAvailableProjectExportResultSetups(forceReportStatsToZero: false);
+		List<ProjectResultExportSetupBase> exportResultSetups = project.GetAvailableProjectExportResultSetups(false);
 
 		var reporter = new ProjectResultExportSetupJSONReporter(exportResultSetups, project);
 		var jsonReporterContent = reporter.GetJSONReport();
@@ -1150,7 +1150,7 @@ internal class OpenAnalyzerXCL {
 			// +++++++++++++++++++++++++++++++++++
 			// service mode: append export result paths to 'results.txt'
 			if (flagService) {
-				var exportResultSetups = project.GetAvailableProjectExportResultSetups(forceReportStatsToZero: false);
+				var exportResultSetups = project.GetAvailableProjectExportResultSetups(false);
 				if (exportResultSetups?.Count > 0) {
 					var resultsFilePath = Path.Combine(Path.GetDirectoryName(project.ProjectSaveFilePath), "results.txt");
 					// Names and paths here are compared ignoring case.
@@ -1245,7 +1245,7 @@ internal class OpenAnalyzerXCL {
 
 		// Each setup is processed on its own: a failure marks it with ExportError and the loop
 		// moves on. The catalogue is written once, after all setups.
-		List<ProjectResultExportSetupBase> exportResultSetups = project.GetAvailableProjectExportResultSetups(forceReportStatsToZero: false);
+		List<ProjectResultExportSetupBase> exportResultSetups = project.GetAvailableProjectExportResultSetups(false);
 		if (exportResultSetups != null && exportResultSetups.Count > 0) {
 			WriteConsoleOutput("================================");
 			WriteConsoleOutput(string.Format(Application.LanguageHandler.AllText.Labels.T1_HeadlessModeExportResults, exportResultSetups.Count));

@@ -69,6 +69,11 @@ namespace ApplicationLogic.Apps
         public BaseApp_OSBitmask OS_Compatibilty { get; set; } = new BaseApp_OSBitmask();
         public TemplateVendorInfo VendorInfo { get; set; }
         public string TemplateLicenseID { get; set; }
+        public string TemplateName { get; set; }
+        [XmlIgnore]
+        public Version AppVersion => new Version(MajorVersion, MinorVersion);
+        [XmlIgnore]
+        public bool IsNotLicensedToolTip => throw new NotImplementedException();
         public string LicenseBinding { get; set; }
         public string Signature { get; set; }
         public string LocalizationLanguageIDs { get; set; }
@@ -104,6 +109,8 @@ namespace ApplicationLogic.Apps
         public string NumData => throw new NotImplementedException();
         [XmlIgnore]
         public int ProgressSteps => throw new NotImplementedException();
+        [XmlIgnore]
+        public bool CheckParameterStatus => throw new NotImplementedException();
         [XmlIgnore]
         public bool HasTableResults => throw new NotImplementedException();
         [XmlIgnore]
@@ -235,6 +242,16 @@ namespace ApplicationLogic.Apps
         }
 
         public string GetLocalizationMessageDisplayValue(string messageKey)
+        {
+            throw new NotImplementedException();
+        }
+
+        public string GetLocalizedAppDisplayName(bool withVersion)
+        {
+            throw new NotImplementedException();
+        }
+
+        public AppDocumentationDto GetDocumentation(string language)
         {
             throw new NotImplementedException();
         }

@@ -5,13 +5,13 @@ namespace ApplicationLogic.Assignments
     [Serializable]
     public class ReferenceAssignment : BaseAssignment
     {
-        public PropertyReference Reference { get; set; }
+        public AppNodeReference Reference { get; set; }
 
         public ReferenceAssignment()
         {
         }
 
-        public ReferenceAssignment(PropertyReference reference, Project project)
+        public ReferenceAssignment(AppNodeReference reference, Project project)
         {
             Reference = reference;
             Project = project;

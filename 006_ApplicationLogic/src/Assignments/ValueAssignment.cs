@@ -10,6 +10,15 @@ namespace ApplicationLogic.Assignments
         {
         }
 
+        /// <summary>
+        /// A new assignment with a fresh data object of the signature's kind, added to the
+        /// signature.
+        /// </summary>
+        public ValueAssignment(ParameterSignatures.BaseParameterSignature signature, Project project)
+        {
+            throw new NotImplementedException();
+        }
+
         public ValueAssignment(BaseDataObject dataObject, Project project)
         {
             DataObject = dataObject;

@@ -5,17 +5,33 @@ using System.Xml.Serialization;
 namespace ApplicationLogic.DataObjects
 {
     /// <summary>
-    /// Which columns of a table (named by a reference) an app works on, each with its settings.
+    /// Which columns of a table (named by the reference to a table result) an app works on, in
+    /// lanes, each column with its settings.
     /// </summary>
     [Serializable]
-    public class ColumnMappingDataObject : BaseDataObject
+    public class ColumnMappingDataObject : PropertyReferenceDataObject
     {
+        [XmlIgnore]
+        public Project Project { get; set; }
+
         public string TableName { get; set; }
 
         public List<List<ColumnMappingSettings.ColumnMappingSettings>> ColumnLanes { get; set; } = new List<List<ColumnMappingSettings.ColumnMappingSettings>>();
 
+        [XmlIgnore]
+        public List<string> ColumnNames => throw new NotImplementedException();
+
+        [XmlIgnore]
+        public string CriteriumDisplayString => throw new NotImplementedException();
+
         public ColumnMappingDataObject()
         {
+        }
+
+        public ColumnMappingDataObject(Project project, PropertyReference reference)
+        {
+            Project = project;
+            Reference = reference;
         }
     }
 }

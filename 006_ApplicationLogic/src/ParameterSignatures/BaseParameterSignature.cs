@@ -33,6 +33,19 @@ namespace ApplicationLogic.ParameterSignatures
 
         public bool IsOptional { get; set; }
 
+        public bool IsHidden { get; set; }
+
+        public bool IsArray { get; set; }
+
+        /// <summary>Whether the value is sensitive (e.g. a password) and is not shown.</summary>
+        public bool IsSensible { get; set; }
+
+        public int MaxAssignments { get; set; } = 1;
+
+        /// <summary>The data object type an assignment of this signature holds.</summary>
+        [XmlIgnore]
+        public virtual Type DataObjectType => throw new NotImplementedException();
+
         public bool UseAssignmentHistory { get; set; }
 
         public BaseDataObject OptionalValue { get; set; }
@@ -49,6 +62,29 @@ namespace ApplicationLogic.ParameterSignatures
         public virtual BaseDataObject AssignValue(object value)
         {
             throw new NotImplementedException();
+        }
+
+        public void AddAssignment(BaseAssignment assignment)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void RemoveAssignment(BaseAssignment assignment)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Adds the app nodes this signature's references depend on (with the call depth).
+        /// </summary>
+        public void FindDependencies(Project project, ref List<(int Call, Tree.AppNodeHandler Node)> found, int call)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void RemoveAllAssignments()
+        {
+            Assignments.Clear();
         }
 
         /// <summary>The data object of the first assignment, null when nothing is assigned.</summary>

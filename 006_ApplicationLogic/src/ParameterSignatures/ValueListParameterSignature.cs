@@ -5,6 +5,8 @@ namespace ApplicationLogic.ParameterSignatures
     [Serializable]
     public class ValueListParameterSignature : BaseParameterSignature
     {
+        public bool OnlyAllowValuesFromValueList { get; set; }
+
         public ValueListParameterSignature()
         {
         }

@@ -30,6 +30,9 @@ namespace ApplicationLogic.DataObjects.Results
         public string DisplayName => throw new NotImplementedException();
 
         [XmlIgnore]
+        public bool HasCustomDisplayName => throw new NotImplementedException();
+
+        [XmlIgnore]
         public bool IsProjectResult => throw new NotImplementedException();
 
         [XmlIgnore]

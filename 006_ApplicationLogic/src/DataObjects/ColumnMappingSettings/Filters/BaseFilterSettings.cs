@@ -15,5 +15,7 @@ namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
     [XmlInclude(typeof(BoolFilterSettings))]
     public abstract class BaseFilterSettings
     {
+        /// <summary>A reference assignment when the compared value comes from another node.</summary>
+        public Assignments.BaseAssignment Assignment { get; set; }
     }
 }

@@ -15,5 +15,7 @@ namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
         }
 
         public FilterCriteria Criteria { get; set; }
+
+        public bool CompareValue { get; set; }
     }
 }

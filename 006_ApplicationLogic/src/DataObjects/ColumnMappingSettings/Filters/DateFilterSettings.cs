@@ -25,5 +25,10 @@ namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
         }
 
         public FilterCriteria Criteria { get; set; }
+
+        public DateTime CompareValue { get; set; }
+
+        /// <summary>The day of week, day of month or month compared with.</summary>
+        public int CompareNumber { get; set; }
     }
 }

@@ -5,5 +5,6 @@ namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
     [Serializable]
     public class LongFilterSettings : NumberFilterSettings
     {
+        public long CompareValue { get; set; }
     }
 }

@@ -33,5 +33,13 @@ namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
         }
 
         public FilterCriteria Criteria { get; set; }
+
+        public string CompareValue { get; set; } = string.Empty;
+
+        public int CompareLength { get; set; }
+
+        public bool CaseSensitive { get; set; }
+
+        public bool TrimText { get; set; }
     }
 }

@@ -26,7 +26,7 @@ public sealed class BranchInsertCheckTests
 
 
   [Theory]
-  [InlineData(OaxAggregateFamily.Number, nameof(DecimalAggregateSettings.AggregateTypes.Sum), typeof(DecimalAggregateSettings))] // COV-3
+  [InlineData(OaxAggregateFamily.Number, nameof(DecimalAggregateSettings.AggregateTypes.Sum), typeof(LongAggregateSettings))]    // COV-3: a Number column is reached through "WholeNumber", which stores Long; the Decimal table shares the name
   [InlineData(OaxAggregateFamily.Number, nameof(LongAggregateSettings.AggregateTypes.Sum),    typeof(LongAggregateSettings))]    // COV-3
   [InlineData(OaxAggregateFamily.Time,   nameof(TimeAggregateSettings.AggregateTypes.Max),    typeof(TimeAggregateSettings))]    // COV-3
   [InlineData(OaxAggregateFamily.Guid,   nameof(GuidAggregateSettings.AggregateTypes.Count),  typeof(GuidAggregateSettings))]   // COV-3

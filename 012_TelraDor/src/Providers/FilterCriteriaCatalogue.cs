@@ -9,7 +9,7 @@ namespace TelraDor.Providers;
 /// concrete data type. The catalogue is strings: the criterion names as they are
 /// stored with a mapping.
 ///
-/// The families mirror the PRIVEBEX Framework's own criteria catalogue — a criterion is
+/// The families mirror the OAX Framework's own criteria catalogue — a criterion is
 /// legal exactly for its own family: a text column holds a text family, a
 /// number column a number family, a date a date family, bool has the five reachable.
 ///

@@ -39,6 +39,8 @@ namespace ApplicationLogic.Tasks
 
         protected override void DoAction(CancellationToken token)
         {
+            // A cancel of an earlier run leaves the database stopped; this run resumes it.
+            NodeHandler.Project?.Database?.ResumeOperations();
             // Folder of the executing assembly. It is set as the current directory before the run
             // and set again in finally, so every run starts and ends in the same directory
             // whatever the node changes.

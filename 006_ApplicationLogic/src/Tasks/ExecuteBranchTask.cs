@@ -39,6 +39,8 @@ namespace ApplicationLogic.Tasks
 
         protected override void DoAction(CancellationToken token)
         {
+            // A cancel of an earlier run leaves the database stopped; this run resumes it.
+            NodeHandler.Project?.Database?.ResumeOperations();
             string currDirectory = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             Directory.SetCurrentDirectory(currDirectory);
 

@@ -37,7 +37,7 @@ namespace ApplicationLogic.Tree
 
         public RootNodeHandler(Project project) : base(project)
         {
-            this.DisplayName = Application.LanguageHandler.AllText.Labels.T_Project;
+            this.DisplayName = Application.LanguageHandler?.AllText?.Labels?.T_Project;
         }
 
         public override ExecuteAppTask GetExecuteTask() => this.GetBranchExecuteTask();

@@ -214,14 +214,15 @@ namespace ApplicationLogic.DatabaseWrapper.TableUtility
                 if (columnType == typeof(DecimalColumn)) { return decimal.Parse(text, NumberStyles.Number, _Culture); }
                 if (columnType == typeof(BoolColumn)) { return bool.Parse(text); }
                 if (columnType == typeof(GuidColumn)) { return Guid.Parse(text); }
-                if (columnType == typeof(TimeColumn)) { return TimeSpan.Parse(text, _Culture); }
+                if (columnType == typeof(TimeColumn)) { return DateTime.MinValue.Add(TimeSpan.Parse(text, _Culture)); }
                 if (columnType == typeof(DateColumn)) { return DateTime.Parse(text, _Culture, DateTimeStyles.None); }
             }
             if (columnType == typeof(LongColumn)) { return System.Convert.ToInt64(value, _Culture); }
             if (columnType == typeof(DecimalColumn)) { return System.Convert.ToDecimal(value, _Culture); }
             if (columnType == typeof(BoolColumn)) { return (bool)value; }
             if (columnType == typeof(GuidColumn)) { return (Guid)value; }
-            if (columnType == typeof(TimeColumn)) { return (TimeSpan)value; }
+            // Time columns store the time of day of a DateTime.
+            if (columnType == typeof(TimeColumn)) { return value is DateTime moment ? moment : DateTime.MinValue.Add((TimeSpan)value); }
             if (columnType == typeof(DateColumn)) { return (DateTime)value; }
             return value;
         }

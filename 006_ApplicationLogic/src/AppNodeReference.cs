@@ -24,9 +24,25 @@ namespace ApplicationLogic
         [XmlIgnore]
         public override bool IsNullReference => string.IsNullOrWhiteSpace(NodeID);
 
+        /// <summary>
+        /// OK when the project holds the node, ReferenceInvalid otherwise.
+        /// </summary>
         public override ValidationStatus Validate(Project project)
         {
-            throw new NotImplementedException();
+            if (IsNullReference || project?.GetAppNode(NodeID) == null)
+            {
+                return new ValidationStatus(ValidationStatus.ValidationCode.ReferenceInvalid, $"Node '{NodeID}' not found");
+            }
+            return new ValidationStatus(ValidationStatus.ValidationCode.OK);
+        }
+
+        /// <summary>
+        /// The reference as text, which the project uses as a key (e.g. of result layouts and
+        /// export setups).
+        /// </summary>
+        public override string ToString()
+        {
+            return NodeID ?? string.Empty;
         }
 
         public override bool Equals(object obj)

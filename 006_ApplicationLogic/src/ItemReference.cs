@@ -23,6 +23,12 @@ namespace ApplicationLogic
         [XmlIgnore]
         public override bool IsNullReference => base.IsNullReference || string.IsNullOrWhiteSpace(ItemID);
 
+        /// <summary>"NodeID;ItemID".</summary>
+        public override string ToString()
+        {
+            return $"{NodeID};{ItemID}";
+        }
+
         public override bool Equals(object obj)
         {
             return base.Equals(obj) && obj is ItemReference other && string.Equals(other.ItemID, ItemID, StringComparison.Ordinal);

@@ -73,7 +73,7 @@ public class TaskTests
     [Fact]
     public void ProjectExecutor_EmptyTree_Finishes()
     {
-        var exec = new ProjectExecutor(new BareProject());
+        var exec = new ProjectExecutor(Projects.Bare());
 
         exec.Execute();
 
@@ -84,7 +84,7 @@ public class TaskTests
     [Fact]
     public void ProjectExecutor_BrokenNode_ReportsFailure()
     {
-        var project = new BareProject();
+        var project = Projects.Bare();
         project.RootNode.Children.Add(new EmptyAppNode(project) { ParentHandler = project.RootNode });
         var exec = new ProjectExecutor(project);
 
@@ -99,11 +99,7 @@ public class TaskTests
     public void ExecuteTask_ResumesDatabaseCanceledByEarlierRun()
     {
         using var dir = new TempDir();
-        var project = new BareProject();
-        var db = new DatabaseWrapper.DatabaseWrapper();
-        db.CreateDatabase("test", dir.Path);
-        // The project's own OpenDatabase needs the application's user settings.
-        typeof(Project).GetProperty(nameof(Project.Database))!.SetValue(project, db);
+        var project = Projects.WithDatabase(dir);
         project.Database.CancelOperation();
         Assert.True(project.Database.CancelCallback(0, 0, 0, DateTime.Now));
 

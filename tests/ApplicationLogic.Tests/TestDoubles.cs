@@ -6,9 +6,33 @@ using ApplicationLogic.Tree;
 
 namespace ApplicationLogic.Tests;
 
-/// <summary>A project without application or database, as the deserializer makes it.</summary>
-internal sealed class BareProject : Project
+internal static class Projects
 {
+    /// <summary>A project without application or database, as the deserializer makes it.</summary>
+    public static Project Bare() => (Project)Activator.CreateInstance(typeof(Project), nonPublic: true)!;
+
+    /// <summary>A bare project with a database of its own under dir.</summary>
+    public static Project WithDatabase(TempDir dir)
+    {
+        var project = Bare();
+        var db = new DatabaseWrapper.DatabaseWrapper();
+        db.CreateDatabase("test", dir.Path);
+        // The project's own OpenDatabase needs the application's user settings.
+        typeof(Project).GetProperty(nameof(Project.Database))!.SetValue(project, db);
+        return project;
+    }
+
+    /// <summary>Creates a table filled from object records (header first).</summary>
+    public static void AddTable(Project project, string name, string[] header, params object[][] rows)
+    {
+        var inserter = project.Database.CreateTable(name).GetDynamicInserter(false);
+        inserter.SetHeader(header);
+        foreach (var row in rows)
+        {
+            inserter.InsertRecord(row);
+        }
+        inserter.Finish();
+    }
 }
 
 /// <summary>An app node that holds no app (a broken tree the run must report).</summary>

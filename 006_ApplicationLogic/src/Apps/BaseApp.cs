@@ -12,6 +12,7 @@ using NLog;
 using OAAppFrame.GeneralTypes;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
@@ -84,10 +85,11 @@ namespace ApplicationLogic.Apps
         [XmlIgnore]
         public int LargeImageHeightWidth => 32;
 
+        /// <summary>The app's name as shown (its own name where no localized text applies).</summary>
         [XmlIgnore]
-        public string LocalizedDisplayName => throw new NotImplementedException();
+        public string LocalizedDisplayName => Name;
         [XmlIgnore]
-        public string LocalizedDescription => throw new NotImplementedException();
+        public string LocalizedDescription => Description;
         #endregion
 
         #region State
@@ -276,9 +278,48 @@ namespace ApplicationLogic.Apps
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The layout this app offers to the nodes below it for a table with the given columns:
+        /// the first table result whose layout is offered (InheritTableLayout), named
+        /// lookforTabRefName when that is given, and whose table shares a column name with the
+        /// given columns. Null when there is none.
+        /// </summary>
         public TableLayoutInheritanceWrapper GetCompatibleTableLayout(List<BaseColumn> columns, string lookforTabRefName = null)
         {
-            throw new NotImplementedException();
+            HashSet<string> columnNames = new HashSet<string>((columns ?? new List<BaseColumn>()).Select(column => column.GetName()), StringComparer.Ordinal);
+            foreach (TableReferenceResult tableResult in (Results ?? new List<BaseResult>()).OfType<TableReferenceResult>())
+            {
+                if (tableResult.Layout == null || !tableResult.Layout.InheritTableLayout)
+                {
+                    continue;
+                }
+                if (!string.IsNullOrWhiteSpace(lookforTabRefName) && !string.Equals(tableResult.Name, lookforTabRefName.Trim(), StringComparison.Ordinal))
+                {
+                    continue;
+                }
+                if (Project?.Database == null || string.IsNullOrWhiteSpace(tableResult.TableName) || !Project.Database.TableExists(tableResult.TableName))
+                {
+                    continue;
+                }
+                List<BaseColumn> tableColumns = Project.Database.GetTable(tableResult.TableName).GetAllColumns();
+                if (!tableColumns.Any(column => columnNames.Contains(column.GetName())))
+                {
+                    continue;
+                }
+                HashSet<PropertyReference> parentReferences = new HashSet<PropertyReference>(tableResult.Layout.ParentTableRefInfoList ?? new List<PropertyReference>());
+                if (tableResult.PropRef != null)
+                {
+                    parentReferences.Add(tableResult.PropRef);
+                }
+                return new TableLayoutInheritanceWrapper
+                {
+                    TableReference = tableResult.PropRef,
+                    TableLayout = tableResult.Layout,
+                    ParentTableColumnsList = tableColumns,
+                    ParentTableReferencesSet = parentReferences,
+                };
+            }
+            return null;
         }
         #endregion
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Serialization;
 
 namespace ApplicationLogic.DataObjects
@@ -28,8 +29,26 @@ namespace ApplicationLogic.DataObjects
     [XmlInclude(typeof(ColumnMappingDataObject))]
     public abstract class BaseDataObject
     {
+        private string _DisplayValue;
+
         public virtual object Value { get; set; }
 
-        public virtual string DisplayValue { get; set; }
+        /// <summary>
+        /// The text set for the value; without one, the value as text (empty for null).
+        /// </summary>
+        public virtual string DisplayValue
+        {
+            get => _DisplayValue ?? Convert.ToString(Value, CultureInfo.CurrentCulture) ?? string.Empty;
+            set => _DisplayValue = value;
+        }
+
+        protected BaseDataObject()
+        {
+        }
+
+        protected BaseDataObject(object value)
+        {
+            Value = value;
+        }
     }
 }

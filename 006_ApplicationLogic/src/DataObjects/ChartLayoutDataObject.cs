@@ -10,7 +10,7 @@ namespace ApplicationLogic.DataObjects
 
         public string ChartTitle { get; set; }
 
-        public string ChartType { get; set; }
+        public ChartType ChartType { get; set; }
 
         public string XAxisTitle { get; set; }
 

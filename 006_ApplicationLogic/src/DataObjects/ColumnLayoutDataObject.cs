@@ -2,6 +2,10 @@ using System;
 
 namespace ApplicationLogic.DataObjects
 {
+    /// <summary>
+    /// The layout of one column of a table result: the name shown for it, its position and
+    /// width (-1 and NaN: not set) and its display format.
+    /// </summary>
     [Serializable]
     public class ColumnLayoutDataObject : BaseDataObject
     {
@@ -9,8 +13,19 @@ namespace ApplicationLogic.DataObjects
 
         public string ColumnDisplayName { get; set; }
 
+        public int Position { get; set; } = -1;
+
+        public double Width { get; set; } = double.NaN;
+
+        public string Format { get; set; }
+
         public ColumnLayoutDataObject()
         {
+        }
+
+        public ColumnLayoutDataObject(string columnName)
+        {
+            ColumnName = columnName;
         }
 
         public bool HasColumnDisplayNameSet()

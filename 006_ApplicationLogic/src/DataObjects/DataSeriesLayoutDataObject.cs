@@ -13,7 +13,7 @@ namespace ApplicationLogic.DataObjects
 
         public string SeriesDisplayName { get; set; }
 
-        public string SeriesType { get; set; }
+        public ChartSeriesType SeriesType { get; set; }
 
         [XmlIgnore]
         public Color SeriesColor { get; set; }

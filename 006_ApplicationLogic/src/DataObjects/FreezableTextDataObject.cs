@@ -11,5 +11,9 @@ namespace ApplicationLogic.DataObjects
         public FreezableTextDataObject()
         {
         }
+
+        public FreezableTextDataObject(string value) : base(value)
+        {
+        }
     }
 }

@@ -13,5 +13,16 @@ namespace ApplicationLogic.DataObjects
         public PropertyReferenceDataObject()
         {
         }
+
+        public PropertyReferenceDataObject(PropertyReference reference)
+        {
+            Reference = reference;
+        }
+
+        public override string DisplayValue
+        {
+            get => base.DisplayValue is { Length: > 0 } text ? text : Reference?.ToString() ?? string.Empty;
+            set => base.DisplayValue = value;
+        }
     }
 }

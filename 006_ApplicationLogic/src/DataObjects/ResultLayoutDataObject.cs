@@ -2,6 +2,9 @@ using System;
 
 namespace ApplicationLogic.DataObjects
 {
+    /// <summary>
+    /// How the project shows a result: the name it gives it.
+    /// </summary>
     [Serializable]
     public class ResultLayoutDataObject : BaseDataObject
     {
@@ -9,6 +12,11 @@ namespace ApplicationLogic.DataObjects
 
         public ResultLayoutDataObject()
         {
+        }
+
+        public ResultLayoutDataObject(string displayName)
+        {
+            DisplayName = displayName;
         }
     }
 }

@@ -5,6 +5,9 @@ using System.Threading;
 
 namespace ApplicationLogic.DataObjects.ChartData
 {
+    /// <summary>
+    /// A series whose points take their values from 2 columns of the chart's table.
+    /// </summary>
     [Serializable]
     public class DoubleValueColumnDataSeries : BaseDataSeries
     {
@@ -16,7 +19,7 @@ namespace ApplicationLogic.DataObjects.ChartData
         /// </summary>
         public IEnumerable<DoubleValueDataPoint> GetSeriesPoints(Project project, PropertyReference reference, int limit, IProgress<int> progress, CancellationToken token)
         {
-            throw new NotImplementedException();
+            return ReadPoints(project, reference, limit, progress, token, new[] { ValueColumnName1, ValueColumnName2 }, values => new DoubleValueDataPoint { Value1 = values[0], Value2 = values[1] });
         }
     }
 }

@@ -5,6 +5,9 @@ using System.Threading;
 
 namespace ApplicationLogic.DataObjects.ChartData
 {
+    /// <summary>
+    /// A series whose points take their values from 4 columns of the chart's table.
+    /// </summary>
     [Serializable]
     public class FourValueColumnDataSeries : BaseDataSeries
     {
@@ -18,7 +21,7 @@ namespace ApplicationLogic.DataObjects.ChartData
         /// </summary>
         public IEnumerable<FourValueDataPoint> GetSeriesPoints(Project project, PropertyReference reference, int limit, IProgress<int> progress, CancellationToken token)
         {
-            throw new NotImplementedException();
+            return ReadPoints(project, reference, limit, progress, token, new[] { ValueColumnName1, ValueColumnName2, ValueColumnName3, ValueColumnName4 }, values => new FourValueDataPoint { Value1 = values[0], Value2 = values[1], Value3 = values[2], Value4 = values[3] });
         }
     }
 }

@@ -5,6 +5,9 @@ using System.Threading;
 
 namespace ApplicationLogic.DataObjects.ChartData
 {
+    /// <summary>
+    /// A series whose points take their value from 1 column of the chart's table.
+    /// </summary>
     [Serializable]
     public class SingleValueColumnDataSeries : BaseDataSeries
     {
@@ -15,7 +18,7 @@ namespace ApplicationLogic.DataObjects.ChartData
         /// </summary>
         public IEnumerable<SingleValueDataPoint> GetSeriesPoints(Project project, PropertyReference reference, int limit, IProgress<int> progress, CancellationToken token)
         {
-            throw new NotImplementedException();
+            return ReadPoints(project, reference, limit, progress, token, new[] { ValueColumnName }, values => new SingleValueDataPoint { Value1 = values[0] });
         }
     }
 }

@@ -5,7 +5,8 @@ namespace ApplicationLogic.DataObjects.Results
 {
     /// <summary>
     /// A result an app produced: its name, the data object that holds it and the reference by
-    /// which other nodes and the project find it.
+    /// which other nodes and the project find it. The project decides its shown name (a result
+    /// layout may rename it) and whether it is a project or an export result.
     /// </summary>
     [Serializable]
     [XmlInclude(typeof(TextResult))]
@@ -26,17 +27,43 @@ namespace ApplicationLogic.DataObjects.Results
         [XmlIgnore]
         public Project Project { get; set; }
 
+        protected BaseResult()
+        {
+        }
+
+        protected BaseResult(string name, BaseDataObject dataObject, string functionName, Project project)
+        {
+            Name = name;
+            DataObject = dataObject;
+            FunctionName = functionName;
+            Project = project;
+        }
+
+        /// <summary>
+        /// The name a result layout of the project gives it, else its own name.
+        /// </summary>
         [XmlIgnore]
-        public string DisplayName => throw new NotImplementedException();
+        public string DisplayName
+        {
+            get
+            {
+                if (HasCustomDisplayName)
+                {
+                    return Project.GetResultLayoutDisplayName(PropRef).Trim();
+                }
+                return Name;
+            }
+        }
 
         [XmlIgnore]
-        public bool HasCustomDisplayName => throw new NotImplementedException();
+        public bool HasCustomDisplayName => Project != null && PropRef != null && !PropRef.IsNullReference
+            && !string.IsNullOrWhiteSpace(Project.GetResultLayoutDisplayName(PropRef));
 
         [XmlIgnore]
-        public bool IsProjectResult => throw new NotImplementedException();
+        public bool IsProjectResult => Project != null && Project.IsProjectResult(PropRef);
 
         [XmlIgnore]
-        public bool IsExportResult => throw new NotImplementedException();
+        public bool IsExportResult => Project != null && Project.IsExportResult(PropRef);
 
         public void SetPropertyReference(PropertyReference propertyReference)
         {

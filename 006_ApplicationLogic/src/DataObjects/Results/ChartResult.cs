@@ -3,7 +3,7 @@ using System;
 namespace ApplicationLogic.DataObjects.Results
 {
     /// <summary>
-    /// A chart an app produced, with its layout.
+    /// A chart an app produced (its data object holds the series), with its layout.
     /// </summary>
     [Serializable]
     public class ChartResult : BaseResult
@@ -12,6 +12,12 @@ namespace ApplicationLogic.DataObjects.Results
 
         public ChartResult()
         {
+        }
+
+        public ChartResult(string name, ChartDataObject dataObject, ChartLayoutDataObject layout, string functionName, Project project)
+            : base(name, dataObject, functionName, project)
+        {
+            Layout = layout;
         }
     }
 }

@@ -1,10 +1,12 @@
 using System;
+using System.Xml.Serialization;
 
 namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Aggregates
 {
     [Serializable]
     public class BoolAggregateSettings : BaseAggregateSettings
     {
+        [XmlType("BoolAggregateAggregateTypes")]
         public enum AggregateTypes
         {
             Count,

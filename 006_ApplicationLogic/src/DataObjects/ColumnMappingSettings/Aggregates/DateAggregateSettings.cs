@@ -1,4 +1,5 @@
 using System;
+using System.Xml.Serialization;
 
 namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Aggregates
 {
@@ -8,6 +9,7 @@ namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Aggregates
     [Serializable]
     public class DateAggregateSettings : BaseAggregateSettings
     {
+        [XmlType("DateAggregateAggregateTypes")]
         public enum AggregateTypes
         {
             Count,

@@ -1,10 +1,12 @@
 using System;
+using System.Xml.Serialization;
 
 namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Aggregates
 {
     [Serializable]
     public class TextAggregateSettings : BaseAggregateSettings
     {
+        [XmlType("TextAggregateAggregateTypes")]
         public enum AggregateTypes
         {
             Count,

@@ -1,10 +1,12 @@
 using System;
+using System.Xml.Serialization;
 
 namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
 {
     [Serializable]
     public class BoolFilterSettings : BaseFilterSettings
     {
+        [XmlType("BoolFilterFilterCriteria")]
         public enum FilterCriteria
         {
             True,

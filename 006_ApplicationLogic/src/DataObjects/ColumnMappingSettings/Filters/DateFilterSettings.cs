@@ -1,4 +1,5 @@
 using System;
+using System.Xml.Serialization;
 
 namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
 {
@@ -8,6 +9,7 @@ namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
     [Serializable]
     public class DateFilterSettings : BaseFilterSettings
     {
+        [XmlType("DateFilterFilterCriteria")]
         public enum FilterCriteria
         {
             Equal,

@@ -1,4 +1,5 @@
 using System;
+using System.Xml.Serialization;
 
 namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
 {
@@ -8,6 +9,7 @@ namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
     [Serializable]
     public abstract class NumberFilterSettings : BaseFilterSettings
     {
+        [XmlType("NumberFilterFilterCriteria")]
         public enum FilterCriteria
         {
             Equal,

@@ -1,10 +1,12 @@
 using System;
+using System.Xml.Serialization;
 
 namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
 {
     [Serializable]
     public class TextFilterSettings : BaseFilterSettings
     {
+        [XmlType("TextFilterFilterCriteria")]
         public enum FilterCriteria
         {
             Equal,

@@ -208,3 +208,23 @@ public class ChartAndLayoutTests
         Assert.Equal("Alpha", parentLayout.ColumnLayouts[0].ColumnDisplayName);
     }
 }
+
+public class ColumnMappingDataObjectTests
+{
+    [Fact]
+    public void ColumnNamesAndCriteriaText_FollowTheLanes()
+    {
+        var mapping = new ColumnMappingDataObject(null!, new PropertyReference("n1", "T"))
+        {
+            ColumnLanes =
+            {
+                new() { new("a") { FilterSettings = new DataObjects.ColumnMappingSettings.Filters.TextFilterSettings { Criteria = DataObjects.ColumnMappingSettings.Filters.TextFilterSettings.FilterCriteria.Equal, CompareValue = "x" } },
+                        new("b") { FilterSettings = new DataObjects.ColumnMappingSettings.Filters.LongFilterSettings { Criteria = DataObjects.ColumnMappingSettings.Filters.NumberFilterSettings.FilterCriteria.Greater, CompareValue = 3 } } },
+                new() { new("a") { FilterSettings = new DataObjects.ColumnMappingSettings.Filters.TextFilterSettings { Criteria = DataObjects.ColumnMappingSettings.Filters.TextFilterSettings.FilterCriteria.Null } }, new("c") },
+            }
+        };
+
+        Assert.Equal(new[] { "a", "b", "c" }, mapping.ColumnNames);
+        Assert.Equal("(a Equal 'x' AND b Greater 3) OR (a Null)", mapping.CriteriumDisplayString);
+    }
+}

@@ -8,6 +8,12 @@ namespace ApplicationLogic.Scripting.CodeSnippets
     /// </summary>
     public abstract class BaseCodeSnippet
     {
+        /// <summary>The line break of generated source.</summary>
+        protected const string NewLine = "\r\n";
+
+        /// <summary>One level of indentation of generated source.</summary>
+        protected const string Indent = "    ";
+
         protected BaseCodeSnippet(BaseScript script)
         {
             Script = script;
@@ -18,10 +24,15 @@ namespace ApplicationLogic.Scripting.CodeSnippets
         /// <summary>The length of the text the last InsertSnipped inserted.</summary>
         public int SnippedLength { get; protected set; }
 
+        /// <summary>The text of this snippet.</summary>
+        protected abstract string GetSnippedText();
+
         /// <summary>Returns code with this snippet inserted at position.</summary>
         public virtual string InsertSnipped(string code, int position)
         {
-            throw new NotImplementedException();
+            string text = GetSnippedText();
+            SnippedLength = text.Length;
+            return (code ?? string.Empty).Insert(position, text);
         }
     }
 }

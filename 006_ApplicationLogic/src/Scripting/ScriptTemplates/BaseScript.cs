@@ -54,9 +54,30 @@ namespace ApplicationLogic.Scripting.ScriptTemplates
         /// <summary>The data provider class the script's Run receives.</summary>
         public abstract string DataProviderClass { get; }
 
+        /// <summary>
+        /// Generates the source code of the script: the import references, then the class with
+        /// the Run entry point over DataProviderClass. Any Language besides VB and CSharp yields
+        /// an empty SourceCode.
+        /// </summary>
         protected virtual void GenerateSourceCode()
         {
-            throw new NotImplementedException();
+            string strCode = "";
+            switch (Language)
+            {
+                case SourceCodeLanguage.VB:
+                    var vbRef = new CodeSnippets.VB.ImportReferenceSnippetVB(this);
+                    strCode = vbRef.InsertSnipped(strCode, 0);
+                    strCode = new CodeSnippets.VB.ClassDefinitionCodeSnippetVB("Class", this,
+                        new CodeSnippets.VB.RunSnippetVB(this)).InsertSnipped(strCode, vbRef.SnippedLength);
+                    break;
+                case SourceCodeLanguage.CSharp:
+                    var cSharpRef = new CodeSnippets.CSharp.ImportReferenceSnippetCS(this);
+                    strCode = cSharpRef.InsertSnipped(strCode, 0);
+                    strCode = new CodeSnippets.CSharp.ClassDefinitionCodeSnippetCS("Class", this,
+                        new CodeSnippets.CSharp.RunSnippetCS(this)).InsertSnipped(strCode, cSharpRef.SnippedLength);
+                    break;
+            }
+            SourceCode = strCode;
         }
     }
 }

@@ -108,11 +108,11 @@ namespace ApplicationLogic.ResourcePools
                 return false;
             }
 
-            // normalize the subdir path
-            string subDir = repositorySubDir.Trim().Replace("/", "\\");
+            // normalize the subdir path to this system's separator (a '\\' is no separator on Linux)
+            string subDir = repositorySubDir.Trim().Replace('/', '\\').Replace('\\', Path.DirectorySeparatorChar);
 
-            // remove leading dots (\. or .\), remove all starting backslashes and trim strings
-            subDir = subDir.TrimStart('.').Trim().TrimStart('\\').Trim().TrimEnd('\\').Trim();
+            // remove leading dots (\. or .\), remove all starting separators and trim strings
+            subDir = subDir.TrimStart('.').Trim().TrimStart(Path.DirectorySeparatorChar).Trim().TrimEnd(Path.DirectorySeparatorChar).Trim();
 
             // get the physical path
             string appDataPath = Path.GetFullPath(Path.Combine(Application.ApplicationStartupPath, subDir)).TrimEnd(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar });

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Threading;
+using static ApplicationLogic.Tasks.TaskEventArgs;
 
 namespace ApplicationLogic.Tasks
 {
@@ -35,9 +36,63 @@ namespace ApplicationLogic.Tasks
             _rx = rxSearch;
         }
 
+        /// <summary>
+        /// Searches the app nodes of the branch in tree order. Results are keyed by the node's
+        /// LocalID; a node whose search fails is passed over. Cancellation is checked after each
+        /// node, and results found so far stay in SearchResultDict.
+        /// </summary>
         protected override void DoAction(CancellationToken token)
         {
-            throw new NotImplementedException();
+            List<AppNodeHandler> appNodes = new List<AppNodeHandler>();
+            CollectAppNodes(NodeHandler, appNodes);
+            Dictionary<string, Tuple<string, int>> imageKeyAndSizeDict = new Dictionary<string, Tuple<string, int>>();
+            _ = imageKeyAndSizeDict.TryAdd("method", _iconRoot);
+            _ = imageKeyAndSizeDict.TryAdd("folder", _iconGroup);
+            DateTime start = DateTime.Now;
+            int c = 0;
+            foreach (AppNodeHandler appNode in appNodes)
+            {
+                RaiseUpdateEvent(new TaskUpdateEventArgs(this, string.Format(Application.LanguageHandler.AllText.Messages.Informations.T1_Testing, appNode.DisplayName), true));
+                try
+                {
+                    // A regex, when given, takes precedence over the plain pattern and case flag.
+                    SortedDictionary<string, SortedDictionary<int, string>> matches = _rx != null
+                        ? appNode.SearchCode(this, _rx)
+                        : appNode.SearchCode(this, _pattern, _isCaseSensitive);
+                    if (matches != null && matches.Count > 0)
+                    {
+                        if (!SearchResultDict.ContainsKey(appNode.LocalID))
+                        {
+                            SearchResultDict.Add(appNode.LocalID, new List<AppSearchResult>());
+                        }
+                        SearchResultDict[appNode.LocalID].Add(new AppSearchResult(appNode.App, imageKeyAndSizeDict, matches));
+                    }
+                }
+                catch
+                {
+                }
+                RaiseProgressEvent(c, c, appNodes.Count, start);
+                if (token.IsCancellationRequested)
+                {
+                    RaiseCanceledEvent(new TaskCanceledEventArgs(this));
+                    return;
+                }
+                c++;
+            }
+            RaiseFinishedEvent(new TaskFinishedEventArgs(this));
+        }
+
+        /// <summary>The app nodes (with an app) of a branch, depth-first in tree order.</summary>
+        internal static void CollectAppNodes(BaseNodeHandler node, List<AppNodeHandler> appNodes)
+        {
+            if (node is AppNodeHandler appNode && appNode.App != null)
+            {
+                appNodes.Add(appNode);
+            }
+            foreach (BaseNodeHandler child in node.Children)
+            {
+                CollectAppNodes(child, appNodes);
+            }
         }
     }
 }

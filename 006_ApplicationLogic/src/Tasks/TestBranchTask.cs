@@ -1,6 +1,8 @@
 using ApplicationLogic.Tree;
 using System;
+using System.Collections.Generic;
 using System.Threading;
+using static ApplicationLogic.Tasks.TaskEventArgs;
 
 namespace ApplicationLogic.Tasks
 {
@@ -18,9 +20,41 @@ namespace ApplicationLogic.Tasks
             _iconGroup = iconGroup;
         }
 
+        /// <summary>
+        /// The app nodes whose test failed, in tree order, each with its error.
+        /// </summary>
+        public List<(AppNodeHandler Node, Exception Error)> TestErrors { get; } = new List<(AppNodeHandler Node, Exception Error)>();
+
+        /// <summary>
+        /// Tests the app nodes of the branch in tree order; a failing node is recorded and the
+        /// test goes on with the next one. Cancellation is checked after each node.
+        /// </summary>
         protected override void DoAction(CancellationToken token)
         {
-            throw new NotImplementedException();
+            List<AppNodeHandler> appNodes = new List<AppNodeHandler>();
+            SearchBranchTask.CollectAppNodes(NodeHandler, appNodes);
+            DateTime start = DateTime.Now;
+            int c = 0;
+            foreach (AppNodeHandler appNode in appNodes)
+            {
+                RaiseUpdateEvent(new TaskUpdateEventArgs(this, string.Format(Application.LanguageHandler.AllText.Messages.Informations.T1_Testing, appNode.DisplayName), true));
+                try
+                {
+                    appNode.Test(this);
+                }
+                catch (Exception e)
+                {
+                    TestErrors.Add((appNode, e));
+                }
+                RaiseProgressEvent(c, c, appNodes.Count, start);
+                if (token.IsCancellationRequested)
+                {
+                    RaiseCanceledEvent(new TaskCanceledEventArgs(this));
+                    return;
+                }
+                c++;
+            }
+            RaiseFinishedEvent(new TaskFinishedEventArgs(this));
         }
     }
 }

@@ -134,5 +134,7 @@ public class ScriptingTests
         Assert.Equal(script.SourceCode, loaded.SourceCode);
         Assert.Equal(SourceCodeLanguage.VB, loaded.Language);
         Assert.Equal(script.ImportReferences.Select(r => r.Namespace), loaded.ImportReferences.Select(r => r.Namespace));
+        // A source stored in another form (the original product's encryption) is refused by name.
+        Assert.Contains("'Main'", Assert.Throws<OAException>(() => loaded.EncrypredSourceCode = "#encrypted#").Message);
     }
 }

@@ -1,14 +1,16 @@
+using ApplicationLogic.Exceptions;
 using ApplicationLogic.Scripting.Compiling;
 using System;
 using System.Collections.Generic;
+using System.Text;
 using System.Xml.Serialization;
 
 namespace ApplicationLogic.Scripting.ScriptTemplates
 {
     /// <summary>
     /// A script of an app: its name, language, source and the namespaces it imports. The source
-    /// is stored in EncrypredSourceCode as plain text (the original encryption of that field is
-    /// not part of this repository).
+    /// is stored in EncrypredSourceCode as Base64 of its UTF-8 text (the original encryption of
+    /// that field is not part of this repository).
     /// </summary>
     [Serializable]
     [XmlInclude(typeof(EmptyScript))]
@@ -25,16 +27,40 @@ namespace ApplicationLogic.Scripting.ScriptTemplates
 
         public List<ImportReference> ImportReferences { get; set; } = new List<ImportReference>();
 
+        private string _SourceCode = string.Empty;
+        private string _EncrypredSourceCode;
+
         [XmlIgnore]
-        public string SourceCode { get; set; } = string.Empty;
+        public string SourceCode
+        {
+            get => _SourceCode;
+            set
+            {
+                _SourceCode = value ?? string.Empty;
+                _EncrypredSourceCode = null;
+            }
+        }
 
         /// <summary>
-        /// The stored form of SourceCode.
+        /// The stored form of SourceCode: Base64 of its UTF-8 text, as XML would turn the source's
+        /// CRLF line breaks into LF. Kept until SourceCode changes, so it is the same string on
+        /// every read. Sources stored by the original product (encrypted) can't be read.
         /// </summary>
         public string EncrypredSourceCode
         {
-            get => SourceCode;
-            set => SourceCode = value;
+            get => _EncrypredSourceCode ??= Convert.ToBase64String(Encoding.UTF8.GetBytes(_SourceCode));
+            set
+            {
+                try
+                {
+                    _SourceCode = string.IsNullOrEmpty(value) ? string.Empty : Encoding.UTF8.GetString(Convert.FromBase64String(value));
+                }
+                catch (FormatException ex)
+                {
+                    throw new OAException($"The source of script '{Name}' is not stored in the form this program writes (scripts encrypted by the original product can't be read).", 0, ex);
+                }
+                _EncrypredSourceCode = value;
+            }
         }
 
         protected BaseScript()

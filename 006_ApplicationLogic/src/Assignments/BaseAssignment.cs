@@ -1,5 +1,6 @@
 using ApplicationLogic.DataObjects;
 using System;
+using System.Collections.Generic;
 using System.Xml.Serialization;
 
 namespace ApplicationLogic.Assignments
@@ -20,9 +21,21 @@ namespace ApplicationLogic.Assignments
 
         /// <summary>The assigned value: a data object, or a list of data objects.</summary>
         [XmlIgnore]
-        public virtual object AssignedValue => throw new NotImplementedException();
+        public virtual object AssignedValue => DataObject;
 
+        /// <summary>The assigned data object, or the first of a list; null when there is none.</summary>
         [XmlIgnore]
-        public virtual BaseDataObject FirstAssignedDataObject => throw new NotImplementedException();
+        public virtual BaseDataObject FirstAssignedDataObject
+        {
+            get
+            {
+                object value = AssignedValue;
+                if (value is List<BaseDataObject> list)
+                {
+                    return list.Count > 0 ? list[0] : null;
+                }
+                return value as BaseDataObject;
+            }
+        }
     }
 }

@@ -12,11 +12,18 @@ namespace ApplicationLogic.Assignments
 
         /// <summary>
         /// A new assignment with a fresh data object of the signature's kind, added to the
-        /// signature.
+        /// signature. The data object stays null where the kind has none to make (an abstract
+        /// or missing type).
         /// </summary>
         public ValueAssignment(ParameterSignatures.BaseParameterSignature signature, Project project)
         {
-            throw new NotImplementedException();
+            Type type = signature.DataObjectType;
+            if (type != null && !type.IsAbstract && typeof(BaseDataObject).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+            {
+                DataObject = (BaseDataObject)Activator.CreateInstance(type);
+            }
+            Project = project;
+            signature.AddAssignment(this);
         }
 
         public ValueAssignment(BaseDataObject dataObject, Project project)

@@ -1,10 +1,17 @@
+using ApplicationLogic.DataObjects;
+using ApplicationLogic.DataTypes.Validation;
 using System;
+using System.Linq;
+using System.Xml.Serialization;
 
 namespace ApplicationLogic.ParameterSignatures
 {
     [Serializable]
     public class ColumnMappingParameterSignature : BaseParameterSignature
     {
+        [XmlIgnore]
+        public override Type DataObjectType => typeof(ColumnMappingDataObject);
+
         /// <summary>
         /// The column types a mapping of this signature may take.
         /// </summary>
@@ -35,6 +42,27 @@ namespace ApplicationLogic.ParameterSignatures
 
         public ColumnMappingParameterSignature()
         {
+        }
+
+        /// <summary>
+        /// Beyond the checks of every signature: each mapping selects at least MinColumns columns.
+        /// </summary>
+        public override ValidationStatus ValidateAssignments()
+        {
+            ValidationStatus status = base.ValidateAssignments();
+            if (status.Code != ValidationStatus.ValidationCode.OK)
+            {
+                return status;
+            }
+            foreach (ColumnMappingDataObject mapping in Assignments.Select(assignment => assignment.FirstAssignedDataObject).OfType<ColumnMappingDataObject>())
+            {
+                if (mapping.ColumnNames.Count < MinColumns)
+                {
+                    return new ValidationStatus(ValidationStatus.ValidationCode.InvalidValue,
+                        string.Format(Application.LanguageHandler.AllText.Messages.Errors.T1_ParamCheck_NotEnoughColumnsSelected, string.IsNullOrWhiteSpace(DisplayName) ? Name : DisplayName, MinColumns));
+                }
+            }
+            return status;
         }
     }
 }

@@ -45,14 +45,23 @@ namespace ApplicationLogic.DataObjects.ColumnMappingSettings
             ColumnName = columnName;
         }
 
+        /// <summary>
+        /// A deep copy, made the way the project file keeps the settings (XML); the copy's filter
+        /// assignment has no project until RebuildAfterLoad.
+        /// </summary>
         public ColumnMappingSettings Clone()
         {
-            throw new NotImplementedException();
+            return (ColumnMappingSettings)OAAppFrame.Common.XMLFunctions.StringToObject(
+                OAAppFrame.Common.XMLFunctions.ObjectToString(this, null), typeof(ColumnMappingSettings));
         }
 
+        /// <summary>Gives the filter's assignment the project it resolves its reference in.</summary>
         public void RebuildAfterLoad(Project project)
         {
-            throw new NotImplementedException();
+            if (FilterSettings?.Assignment != null)
+            {
+                FilterSettings.Assignment.Project = project;
+            }
         }
     }
 }

@@ -14,6 +14,7 @@ namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Aggregates
     [XmlInclude(typeof(TimeAggregateSettings))]
     [XmlInclude(typeof(BoolAggregateSettings))]
     [XmlInclude(typeof(GuidAggregateSettings))]
+    [XmlInclude(typeof(NumberAggregateSettings))]
     public abstract class BaseAggregateSettings
     {
     }

@@ -7,6 +7,8 @@ namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Aggregates
     /// The aggregates of number columns, shared by long and decimal columns.
     /// </summary>
     [Serializable]
+    [XmlInclude(typeof(LongAggregateSettings))]
+    [XmlInclude(typeof(DecimalAggregateSettings))]
     public abstract class NumberAggregateSettings : BaseAggregateSettings
     {
         [XmlType("NumberAggregateAggregateTypes")]

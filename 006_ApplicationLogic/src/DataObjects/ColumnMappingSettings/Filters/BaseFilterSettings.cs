@@ -13,9 +13,23 @@ namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
     [XmlInclude(typeof(DateFilterSettings))]
     [XmlInclude(typeof(TimeFilterSettings))]
     [XmlInclude(typeof(BoolFilterSettings))]
+    [XmlInclude(typeof(NumberFilterSettings))]
     public abstract class BaseFilterSettings
     {
-        /// <summary>A reference assignment when the compared value comes from another node.</summary>
+        /// <summary>
+        /// What the column is compared with: a value assignment holding the compared value (as the
+        /// project files have kept it since version 1.1), or a reference assignment when the value
+        /// comes from another node.
+        /// </summary>
         public Assignments.BaseAssignment Assignment { get; set; }
+
+        /// <summary>The value of a value assignment, null otherwise.</summary>
+        protected object CompareDataObjectValue => (Assignment as Assignments.ValueAssignment)?.DataObject?.Value;
+
+        /// <summary>Replaces the assignment by a value assignment holding the data object.</summary>
+        protected void SetCompareDataObject(BaseDataObject dataObject)
+        {
+            Assignment = new Assignments.ValueAssignment(dataObject, Assignment?.Project);
+        }
     }
 }

@@ -18,6 +18,12 @@ namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
 
         public FilterCriteria Criteria { get; set; }
 
-        public bool CompareValue { get; set; }
+        /// <summary>The value compared with (a BoolDataObject of the assignment).</summary>
+        [XmlIgnore]
+        public bool CompareValue
+        {
+            get => CompareDataObjectValue is true;
+            set => SetCompareDataObject(new BoolDataObject(value));
+        }
     }
 }

@@ -28,9 +28,23 @@ namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
 
         public FilterCriteria Criteria { get; set; }
 
-        public DateTime CompareValue { get; set; }
+        /// <summary>
+        /// The moment compared with (a DateDataObject of the assignment; a TimeDataObject for
+        /// time columns).
+        /// </summary>
+        [XmlIgnore]
+        public DateTime CompareValue
+        {
+            get => CompareDataObjectValue is DateTime moment ? moment : default;
+            set => SetCompareDataObject(this is TimeFilterSettings ? new TimeDataObject { Value = value } : new DateDataObject(value));
+        }
 
-        /// <summary>The day of week, day of month or month compared with.</summary>
-        public int CompareNumber { get; set; }
+        /// <summary>The day of week, day of month or month compared with (a NumberDataObject of the assignment).</summary>
+        [XmlIgnore]
+        public int CompareNumber
+        {
+            get => CompareDataObjectValue is decimal number ? (int)number : 0;
+            set => SetCompareDataObject(new NumberDataObject(value));
+        }
     }
 }

@@ -1,10 +1,17 @@
 using System;
+using System.Xml.Serialization;
 
 namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
 {
     [Serializable]
     public class LongFilterSettings : NumberFilterSettings
     {
-        public long CompareValue { get; set; }
+        /// <summary>The number compared with (a NumberDataObject of the assignment).</summary>
+        [XmlIgnore]
+        public long CompareValue
+        {
+            get => CompareDataObjectValue is decimal number ? (long)number : 0L;
+            set => SetCompareDataObject(new NumberDataObject(value));
+        }
     }
 }

@@ -7,6 +7,8 @@ namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
     /// The filter criteria of number columns, shared by long and decimal columns.
     /// </summary>
     [Serializable]
+    [XmlInclude(typeof(LongFilterSettings))]
+    [XmlInclude(typeof(DecimalFilterSettings))]
     public abstract class NumberFilterSettings : BaseFilterSettings
     {
         [XmlType("NumberFilterFilterCriteria")]

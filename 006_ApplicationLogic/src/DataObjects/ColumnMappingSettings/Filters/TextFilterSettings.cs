@@ -36,9 +36,21 @@ namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
 
         public FilterCriteria Criteria { get; set; }
 
-        public string CompareValue { get; set; } = string.Empty;
+        /// <summary>The text compared with (a TextDataObject of the assignment).</summary>
+        [XmlIgnore]
+        public string CompareValue
+        {
+            get => CompareDataObjectValue as string ?? string.Empty;
+            set => SetCompareDataObject(new TextDataObject(value));
+        }
 
-        public int CompareLength { get; set; }
+        /// <summary>The length compared with by the length criteria (a NumberDataObject of the assignment).</summary>
+        [XmlIgnore]
+        public int CompareLength
+        {
+            get => CompareDataObjectValue is decimal length ? (int)length : 0;
+            set => SetCompareDataObject(new NumberDataObject(value));
+        }
 
         public bool CaseSensitive { get; set; }
 

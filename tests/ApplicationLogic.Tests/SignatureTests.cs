@@ -117,6 +117,10 @@ public class SignatureTests
         var found = new List<(int Call, Tree.AppNodeHandler Node)>();
         table.FindDependencies(project, ref found, 0);
         Assert.Equal("n1", Assert.Single(found).Node.LocalID);
+
+        var mapping = new ColumnMappingParameterSignature { Name = "map", MinColumns = 2 };
+        mapping.AddAssignment(new ValueAssignment(new ColumnMappingDataObject { ColumnLanes = { new List<Settings> { new("a") } } }, project));
+        Assert.Equal(string.Format(Errors.T1_ParamCheck_NotEnoughColumnsSelected, "map", 2), mapping.ValidateAssignments().Message);
     }
 
     [Fact]

@@ -100,7 +100,8 @@ namespace ApplicationLogic.ParameterSignatures
         /// <summary>
         /// Adds the app nodes this signature's references depend on (with the call depth).
         /// Only nodes whose referenced result or parameter is not available are added, and
-        /// their own references are followed one call deeper.
+        /// their own references are followed one call deeper, as are the references of a
+        /// referenced parameter.
         /// </summary>
         public void FindDependencies(Project project, ref List<(int Call, Tree.AppNodeHandler Node)> found, int call)
         {
@@ -108,8 +109,14 @@ namespace ApplicationLogic.ParameterSignatures
             foreach (AppNodeReference reference in GetReferences())
             {
                 Tree.AppNodeHandler node = project?.GetAppNode(reference.NodeID);
-                if (node?.App == null || reference.Validate(project).IsValid)
+                if (node?.App == null)
                 {
+                    continue;
+                }
+                if (reference.Validate(project).IsValid)
+                {
+                    // A parameter's value may itself wait for a result.
+                    (reference as ParameterReference)?.GetParameterSignature(project).FindDependencies(project, ref found, call + 1);
                     continue;
                 }
                 if (found.Any(entry => ReferenceEquals(entry.Node, node)))

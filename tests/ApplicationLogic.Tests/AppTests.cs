@@ -238,6 +238,11 @@ public class Script
 
         node.FreezeApp(new NonCancelableTask(() => { }));
         Assert.True(node.App.IsFrozen);
+        // The backups are written in the background: wait until the job registered and ended.
+        for (int i = 0; i < 100 && (project.ResultRestore.IsBusy || (project.ResultRestore.GetRestoreInfos(node.LocalID)?.Count ?? 0) == 0); i++)
+        {
+            Thread.Sleep(100);
+        }
         // A frozen app keeps its results through clearing and a run (no script runs, no licence asked).
         node.ClearResults();
         node.App.Run(node, new ExecuteAppTask(node));
@@ -253,5 +258,42 @@ public class Script
         Assert.Empty(project.ResultRestore.GetRestoreInfos(node.LocalID) ?? new HashSet<Results.ResultRestore.BaseResultRestoreInfo>());
         node.ClearResults();
         Assert.Empty(node.App.Results);
+    }
+
+    [Fact]
+    public void SignatureData_CoversScriptsAndSurvivesXmlCopy_CheckRefusesUnsignedApp()
+    {
+        var project = Projects.Bare();
+        var app = NewApp<CalculationApp>(project, "public class Script { }");
+        app.GlobalID = "calc_1";
+        string signed = OAAppFrame.Common.ReflectionHelper.ObjectToSignatureData(app);
+
+        Assert.Equal(signed, OAAppFrame.Common.ReflectionHelper.ObjectToSignatureData(app.Clone(true, project)));
+        // Renaming the node renames the app: the name is not signed.
+        app.Name = "renamed";
+        Assert.Equal(signed, OAAppFrame.Common.ReflectionHelper.ObjectToSignatureData(app));
+        app.Scripts[0].SourceCode = "public class Script { static int x; }";
+        Assert.NotEqual(signed, OAAppFrame.Common.ReflectionHelper.ObjectToSignatureData(app));
+
+        Assert.Equal(BaseApp.SignatureMissing, app.CheckSignature(null));
+        app.Signature = "AAAA";
+        Assert.Equal(BaseApp.SignatureVendorMissing, app.CheckSignature(null));
+    }
+
+    [Fact]
+    public void Documentation_InALanguage_FallsBackToOwnTexts()
+    {
+        var project = Projects.Bare();
+        var app = NewApp<ImportApp>(project, "", new TextParameterSignature { Name = "File", DisplayName = "Datei", Description = "Pfad der Datei" });
+        app.Name = "Einlesen";
+        app.Keywords.Add("csv");
+        app.LocalizationItems["en"] = new OAAppFrame.GeneralTypes.SerializableDictionary<string, string> { [BaseApp.NameItemID] = "Import", ["File"] = "File" };
+
+        var english = app.GetDocumentation("en-GB");
+        var own = app.GetDocumentation("dev");
+
+        Assert.Equal(("Import", "Import", "File", "Pfad der Datei", "Text"), (english.Name, english.Role, english.Parameters[0].DisplayText, english.Parameters[0].Description, english.Parameters[0].Type));
+        Assert.Equal(("Einlesen", "Datei"), (own.Name, own.Parameters[0].DisplayText));
+        Assert.Equal(new[] { "csv" }, own.Keywords);
     }
 }

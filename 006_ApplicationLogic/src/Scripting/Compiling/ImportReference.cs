@@ -1,4 +1,5 @@
 using System;
+using OAAppFrame.Attributes;
 
 namespace ApplicationLogic.Scripting.Compiling
 {
@@ -8,6 +9,7 @@ namespace ApplicationLogic.Scripting.Compiling
     [Serializable]
     public class ImportReference
     {
+        [IncludeInSignature]
         public string Namespace { get; set; }
 
         public ImportReference()

@@ -1,5 +1,6 @@
 using ApplicationLogic.Exceptions;
 using ApplicationLogic.Scripting.Compiling;
+using OAAppFrame.Attributes;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -21,10 +22,13 @@ namespace ApplicationLogic.Scripting.ScriptTemplates
     [XmlInclude(typeof(FunctionCallerScript))]
     public abstract class BaseScript
     {
+        [IncludeInSignature]
         public string Name { get; set; }
 
+        [IncludeInSignature]
         public SourceCodeLanguage Language { get; set; }
 
+        [IncludeInSignature]
         public List<ImportReference> ImportReferences { get; set; } = new List<ImportReference>();
 
         private string _SourceCode = string.Empty;
@@ -46,6 +50,7 @@ namespace ApplicationLogic.Scripting.ScriptTemplates
         /// CRLF line breaks into LF. Kept until SourceCode changes, so it is the same string on
         /// every read. Sources stored by the original product (encrypted) can't be read.
         /// </summary>
+        [IncludeInSignature]
         public string EncrypredSourceCode
         {
             get => _EncrypredSourceCode ??= Convert.ToBase64String(Encoding.UTF8.GetBytes(_SourceCode));

@@ -68,6 +68,11 @@ public class LicenseFileTests
         LicenseFile oChanged = LicenseFile.LoadFromXmlString(sXml.Replace("Professional", "Enterprise"));
         Assert.False(oChanged.VerifySignature(oKey.GetPublicKey()));
         Assert.False(oChanged.CheckAll(oKey.GetPublicKey(), oDir.Path));
+
+        // The file signatures are part of the signed content.
+        LicenseFile oSwapped = LicenseFile.LoadFromXmlString(sXml);
+        oSwapped.FileSignatures[0].Signature = oSwapped.FileSignatures[1].Signature;
+        Assert.False(oSwapped.VerifySignature(oKey.GetPublicKey()));
     }
 
     [Fact]

@@ -1,0 +1,5 @@
+using Database.TableOperations.Filters;
+
+namespace Database.TableOperations.Filters.Schemas;
+
+public sealed class IsDecimalNotEqual(string colName, decimal compValue) : BaseCondition<decimal>(colName, compValue);

@@ -1,0 +1,5 @@
+using Database.TableOperations.Filters;
+
+namespace Database.TableOperations.Filters.Schemas;
+
+public sealed class IsLongLesser(string colName, long compValue) : BaseCondition<long>(colName, compValue);

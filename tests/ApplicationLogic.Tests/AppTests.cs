@@ -53,9 +53,16 @@ public class Script
         return signature;
     }
 
+    private static BaseParameterSignature FileParameter(string name, string path, Project project)
+    {
+        var signature = new FileReferenceParameterSignature { Name = name };
+        signature.AddAssignment(new ValueAssignment(new FileReferenceDataObject(path), project));
+        return signature;
+    }
+
     private static BaseParameterSignature Reference(string name, AppNodeHandler node, string resultName, Project project)
     {
-        var signature = new TextParameterSignature { Name = name };
+        var signature = new TableReferenceParameterSignature { Name = name };
         signature.AddAssignment(new ReferenceAssignment(new PropertyReference(node.LocalID, resultName), project));
         return signature;
     }
@@ -72,8 +79,8 @@ public class Script
     {
         var project = Projects.WithDatabase(_dir);
         string csv = Path.Combine(_dir.Path, "in.csv");
-        File.WriteAllText(csv, "name;amount\na;1.5\nb;2\nc;4\n");
-        var node = Node(NewApp<ImportApp>(project, ImportSource, Text("File", csv, project)), project);
+        System.IO.File.WriteAllText(csv, "name;amount\na;1.5\nb;2\nc;4\n");
+        var node = Node(NewApp<ImportApp>(project, ImportSource, FileParameter("File", csv, project)), project);
         node.App.Execute(node, new ExecuteAppTask(node));
         return (project, node);
     }
@@ -149,11 +156,11 @@ public class Script
         dataProvider.ExecutingApp.CreateResult(""File"", new FileReferenceDataObject(path), null);
     }
 }";
-        var node = Node(NewApp<ExportApp>(project, source, Reference("Input", import, "Table", project), Text("Target", target, project)), project);
+        var node = Node(NewApp<ExportApp>(project, source, Reference("Input", import, "Table", project), FileParameter("Target", target, project)), project);
 
         node.App.Execute(node, new ExecuteAppTask(node));
 
-        Assert.Equal(new[] { "name|amount", "a|1.5", "b|2", "c|4" }, File.ReadAllLines(target));
+        Assert.Equal(new[] { "name|amount", "a|1.5", "b|2", "c|4" }, System.IO.File.ReadAllLines(target));
         var result = Assert.IsType<FileReferenceResult>(Assert.Single(node.App.Results));
         Assert.Equal(target, result.DataObject.Value);
     }
@@ -225,7 +232,7 @@ public class Script
 
         node.App.Run(node, new ExecuteAppTask(node));
 
-        Assert.False(File.Exists(marker));
+        Assert.False(System.IO.File.Exists(marker));
         Assert.Equal(BaseApp.Status.Failed, node.App.ExecutionStatus);
         string expected = string.Format(Application.LanguageHandler.AllText.Messages.Warnings.T1_ExecuteNotLicensed, node.App.Name);
         Assert.Equal(expected, Assert.Single(node.App.Results).DataObject.Value);
@@ -288,6 +295,9 @@ public class Script
         app.Name = "Einlesen";
         app.Keywords.Add("csv");
         app.LocalizationItems["en"] = new OAAppFrame.GeneralTypes.SerializableDictionary<string, string> { [BaseApp.NameItemID] = "Import", ["File"] = "File" };
+
+        // The texts are saved with the app.
+        app = (ImportApp)app.Clone(true, project);
 
         var english = app.GetDocumentation("en-GB");
         var own = app.GetDocumentation("dev");

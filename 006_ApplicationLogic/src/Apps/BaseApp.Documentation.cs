@@ -118,8 +118,11 @@ namespace ApplicationLogic.Apps
                 signature.IsHidden,
                 ParameterTypeName(signature),
                 false,
-                signature is ValueListParameterSignature valueList && valueList.OnlyAllowValuesFromValueList,
-                new List<AppValueListItemDto>(),
+                signature is ValueListParameterSignature binding && binding.OnlyAllowValuesFromValueList,
+                ((signature as ValueListParameterSignature)?.ValueList ?? new List<ValueListItem>())
+                    .Where(item => item != null)
+                    .Select(item => new AppValueListItemDto(Convert.ToString(item.Value, System.Globalization.CultureInfo.InvariantCulture), item.DisplayValue))
+                    .ToList(),
                 signature.MaxAssignments,
                 false,
                 false,

@@ -887,6 +887,10 @@ namespace ApplicationLogic.Tree
                     Project.ResultRestore.CreateShadowBackupFiles(Project, shadowBackupRefs, LocalID, this);
                 }
 
+                // The jobs register themselves on pool threads, and the wait below sees a job only
+                // once it has: so first wait (10 s at most) until they have registered their files.
+                System.Threading.SpinWait.SpinUntil(() => Project.ResultRestore.GetRegisteredBackupFiles(LocalID).Count >= pendingFastJobs, TimeSpan.FromSeconds(10));
+
                 // Wait for freeze completion - exceptions logged in project.ResultRestore.jobExceptions
                 _ = Project.WaitForResultStoreIdle(pendingFastJobs, task).Result;
             }

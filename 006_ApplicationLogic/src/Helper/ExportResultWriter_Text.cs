@@ -29,7 +29,8 @@ namespace ApplicationLogic.Helper
             File.WriteAllText(validFilePath, content, Encoding.UTF8);
 
             setup.Length = content.Length;
-            setup.RowCount = content.Length == 0 ? 0 : content.Split('\n').Length;
+            // A closing line break ends the last row and starts none.
+            setup.RowCount = content.Length == 0 ? 0 : content.TrimEnd('\n').Split('\n').Length;
 
             string written = validFilePath;
             if (setup.CompressAfterExport)

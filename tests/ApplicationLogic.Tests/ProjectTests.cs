@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Xml.Linq;
 using System.Text;
 using ApplicationLogic.Apps;
 using ApplicationLogic.Assignments;
@@ -76,17 +77,17 @@ internal static class ProjectFixture
     /// Writes the .oapx as Project.SaveProject does: an empty zip first, then metadata, project
     /// and the backup files added in an update.
     /// </summary>
-    public static void WriteProjectFile(Project project, string path, string createdUnder = null, string minRequired = "1.0.0", string backupDir = null)
+    public static void WriteProjectFile(Project project, string path, string createdUnder = null, string minRequired = "1.0.0", string backupDir = null, string projectVersion = null, string projectXml = null)
     {
         var metaData = new ProjectMetadata
         {
-            ProjectVersion = Project.ProjectVersion,
+            ProjectVersion = projectVersion ?? Project.ProjectVersion,
             CreatedUnderProgramVersion = createdUnder ?? Application.ApplicationVersion,
             MinimalProgramVersionRequired = minRequired,
             CultureName = CultureInfo.CurrentCulture.Name,
         };
         string metadataXml = XMLFunctions.ObjectToString(metaData, Application.EXTRA_TYPES);
-        string projectXml = XMLFunctions.ObjectToString(project, Application.EXTRA_TYPES);
+        projectXml ??= XMLFunctions.ObjectToString(project, Application.EXTRA_TYPES);
 
         using (var zOut = new ZipOutputStream(File.Create(path)) { IsStreamOwner = true, UseZip64 = UseZip64.On })
         {
@@ -207,6 +208,26 @@ public class ProjectFileTests
             ? string.Format(texts.T2_ProjectRequiresVersionX, path, minRequired)
             : string.Format(texts.T2_ProjectCreatedUnderNewerVersion, path, createdUnder);
         Assert.Equal(expected, e.Message);
+    }
+
+    [Fact]
+    public void ProjectFile_OfFormat1_1_IsConvertedOnLoad()
+    {
+        using var dir = new TempDir();
+        string path = Path.Combine(dir.Path, "old" + Application.ProjectFileExtension);
+        var project = Projects.Bare();
+        project.RegisterProjectData("imp", "a.oabk");
+        // format 1.1 kept one backup file per node: the value is a string, not a list of strings
+        var xml = XDocument.Parse(XMLFunctions.ObjectToString(project, Application.EXTRA_TYPES));
+        foreach (var list in xml.Descendants("ProjectData").Descendants("ArrayOfString").ToList())
+        {
+            list.ReplaceWith(list.Elements());
+        }
+        ProjectFixture.WriteProjectFile(null, path, projectVersion: "1.1", projectXml: xml.ToString());
+
+        Project loaded = Project.DeserializeProjectFile(path);
+
+        Assert.Equal(new[] { "a.oabk" }, loaded.ProjectData["imp"]);
     }
 
     [Fact]

@@ -306,4 +306,19 @@ public class Script
         Assert.Equal(("Einlesen", "Datei"), (own.Name, own.Parameters[0].DisplayText));
         Assert.Equal(new[] { "csv" }, own.Keywords);
     }
+
+    [Fact]
+    public void RunTest_ChecksEveryEntryPointWithoutRunning()
+    {
+        var project = Projects.WithDatabase(_dir);
+        var template = Node((ImportApp)Activator.CreateInstance(typeof(ImportApp), "Template", null, null, "", SourceCodeLanguage.CSharp, BaseApp.Categories.Import, null, project)!, project);
+        var withoutPreLoad = Node(NewApp<ImportApp>(project, ImportSource), project);
+
+        template.Test(new ExecuteAppTask(template));
+        var error = Assert.Throws<Exceptions.OAException>(() => withoutPreLoad.Test(new ExecuteAppTask(withoutPreLoad)));
+
+        Assert.Contains("PreLoad", error.Message);
+        Assert.Empty(withoutPreLoad.App.Results);
+        Assert.False(project.Database.TableExists("imported"));
+    }
 }

@@ -391,6 +391,14 @@ namespace ApplicationLogic.Apps
                     if (assignment != null)
                     {
                         assignment.Project = project;
+                        if (assignment.DataObject is ColumnMappingDataObject mapping)
+                        {
+                            mapping.Project = project;
+                            foreach (var settings in (mapping.ColumnLanes ?? new()).SelectMany(lane => lane ?? new()))
+                            {
+                                settings?.RebuildAfterLoad(project);
+                            }
+                        }
                     }
                 }
             }

@@ -56,6 +56,7 @@ public sealed class OaxMcpServer : IAsyncDisposable
         new SessionToolProvider(context),
         new AppStoreToolProvider(context),
         new ConceptDocsToolProvider(context),
+        new AppDocsToolProvider(context),
         new ProjectStructureToolProvider(context),
         new ProjectViewToolProvider(context),
         new ProjectEditToolProvider(context),

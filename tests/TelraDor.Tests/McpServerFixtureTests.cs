@@ -97,6 +97,7 @@ public sealed class McpServerFixture : IAsyncLifetime
         inserter.InsertRecord(32m, "bb");
         inserter.Finish();
         Calc.App.CreateTableResult("Out", new TableReferenceDataObject("T1"), null!, null!, null!);
+        Calc.App.ExecutionStatus = BaseApp.Status.Executed;
 
         Server = OaxMcpServer.Start(Application, Project, NullMcpLog.Instance, () => Store,
             new OaxEgressPolicy(Enum.GetValues<OaxDataClass>()));
@@ -170,7 +171,8 @@ public sealed class McpServerFixture : IAsyncLifetime
 
     /// <summary>The short id the tools give a node.</summary>
     public string IdOf(BaseNodeHandler node) =>
-        Server.Context.BuildFromProjectAsync(access => access.Ids.ShortenNode(((AppNodeHandler)node).LocalID).ToString()!, CancellationToken.None).Result;
+        Server.Context.BuildFromProjectAsync(access => TelraDor.Providers.OaxProjectTreeBuilder.ShortIdOf(access.Ids, node).ToString()!,
+            CancellationToken.None).Result;
 
     public async Task DisposeAsync()
     {

@@ -85,6 +85,13 @@ public sealed class McpServerReadTests(McpServerFixture fixture) : IClassFixture
         var missing = await fixture.CallAsync("oax_explain_concept", new { topic = "ergebnisse" });
         Assert.True(missing.Failed);
 
+        var profiles = await fixture.CallAsync("oax_list_app_profiles");
+        Assert.False(profiles.Failed, Text(profiles.Answer));
+        Assert.Contains("computes a column", Text(profiles.Answer));
+        var explained = await fixture.CallAsync("oax_explain_app", new { globalId = McpServerFixture.CalcId });
+        Assert.Contains("Computes one column per row.", Text(explained.Answer));
+        var format = await fixture.CallAsync("oax_explain_doc_format");
+        Assert.Equal(3, format.Answer.GetProperty("docVersion").GetInt32());
     }
 
     [Fact]

@@ -524,7 +524,8 @@ public sealed partial class OaxMcpContext
 
     public void MarkCustomAppReviewed(AppNodeHandler node, string via)
     {
-        if (!IsReviewableCustomApp(node))
+        // The tool has checked IsReviewableCustomApp and asked the user; the mark belongs to the signature.
+        if (node?.App == null || string.IsNullOrEmpty(node.SignatureHash))
             return;
         CustomAppReviews.Mark(new CustomAppReview(node.SignatureHash, node.App.GlobalID, node.App.VersionString,
             Environment.UserName, DateTime.UtcNow, via));

@@ -293,7 +293,7 @@ public sealed partial class OaxMcpContext : IOaxMcpContext
     {
         var table = TableOf(result);
         return table?.GetAllColumns().Skip(Math.Max(0, offset)).Take(Math.Max(0, limit))
-            .Select(column => new OaxTableColumn(column.GetName(), column.GetName(), column.GetDataType()?.Name))
+            .Select(column => new OaxTableColumn(column.GetName(), column.GetName(), OaxColumnTypeName.Of(column)))
             .ToList();
     }
 
@@ -317,7 +317,7 @@ public sealed partial class OaxMcpContext : IOaxMcpContext
                 continue;
             }
 
-            string type = column.GetDataType()?.Name;
+            string type = OaxColumnTypeName.Of(column);
             if (!_project.Database.TryGetColumnStatistics(table, column, out var s) || s == null)
             {
                 columns.Add(OaxColumnStatistics.NotComputed(name, type));

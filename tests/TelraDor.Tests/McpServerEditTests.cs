@@ -122,6 +122,43 @@ public sealed class McpServerEditTests(McpServerFixture fixture) : IClassFixture
     }
 
     [Fact]
+    public async Task In_the_auto_approve_mode_a_package_of_steps_runs_unasked_and_the_next_asks_the_package_question()
+    {
+        var context = fixture.Server.Context;
+        await fixture.CallAsync("oax_get_project_overview");
+        string session = context.Pins.HolderSessionId!;
+        Assert.True(context.RunThrough.SwitchOn(session, context.Levels, 2));
+        try
+        {
+            string calc = fixture.IdOf(fixture.Calc);
+            int asked = fixture.Asked.Count;
+            Assert.False((await fixture.CallAsync("oax_show_node", new { localId = calc })).Failed);
+            Assert.False((await fixture.CallAsync("oax_show_node", new { localId = calc })).Failed);
+            Assert.Equal(asked, fixture.Asked.Count);
+
+            // The package is used up: the third step puts the package question.
+            Assert.False((await fixture.CallAsync("oax_show_node", new { localId = calc })).Failed);
+            Assert.Equal(asked + 1, fixture.Asked.Count);
+            Assert.StartsWith(ApplicationLogic.Application.LanguageHandler.AllText.Messages.Informations.T3_McpRunThroughPackageQuestion.Split('{')[0],
+                fixture.Asked.Last());
+            Assert.Equal(1, context.RunThrough.Describe().Used);
+
+            var closed = await fixture.CallAsync("oax_close_approval_package");
+            Assert.Equal("closed", closed.Answer.GetProperty("status").GetString());
+            var again = await fixture.CallAsync("oax_close_approval_package");
+            Assert.Equal("alreadyClosed", again.Answer.GetProperty("status").GetString());
+        }
+        finally
+        {
+            context.RunThrough.End(OaxRunThroughEndReason.SwitchedOff);
+        }
+
+        // The end is told once, to the session that held the mode.
+        var ended = await fixture.CallAsync("oax_close_approval_package");
+        Assert.Equal("ended", ended.Answer.GetProperty("status").GetString());
+    }
+
+    [Fact]
     public async Task Closing_the_approval_package_outside_the_auto_approve_mode_changes_nothing()
     {
         var closed = await fixture.CallAsync("oax_close_approval_package");

@@ -115,10 +115,10 @@ public sealed class McpServerFixture : IAsyncLifetime
         File.WriteAllText(Path.Combine(appDocs, "_format.md"), "@DocVersion 3\n@note Word it plainly.\n@examples only examples\n");
     }
 
-    public async Task<McpClient> ConnectAsync(bool elicitation)
+    public async Task<McpClient> ConnectAsync(bool elicitation, string? endpoint = null)
     {
         var tcp = new TcpClient();
-        var port = int.Parse(Server.Endpoint.Split(':')[1]);
+        var port = int.Parse((endpoint ?? Server.Endpoint).Split(':')[1]);
         await tcp.ConnectAsync(IPAddress.Loopback, port).WaitAsync(Bound);
         var stream = tcp.GetStream();
         var handlers = new McpClientHandlers();

@@ -137,6 +137,15 @@ public sealed class McpServerReadTests(McpServerFixture fixture) : IClassFixture
         var tools = (await fixture.Client.ListToolsAsync()).Count;
         Assert.True(tools > 20);
 
+        await using (var client = await fixture.ConnectAsync(elicitation: true, narrow.Endpoint))
+        {
+            var listed = (await client.ListToolsAsync()).Select(t => t.Name).ToList();
+            Assert.DoesNotContain("oax_get_project_overview", listed);
+            var refused = await Assert.ThrowsAsync<ModelContextProtocol.McpProtocolException>(
+                () => McpServerFixture.CallAsync(client, "oax_get_project_overview"));
+            Assert.Contains("Unknown tool", refused.Message);
+        }
+
         var registry = narrow.Registry;
         var offered = registry.GetTools().Select(t => t.Name).ToList();
         Assert.Contains("oax_list_concepts", offered);

@@ -61,6 +61,43 @@ public sealed class McpServerMappingTests(McpServerFixture fixture) : IClassFixt
         Assert.Contains(fixture.Asked, question => question.Contains("„Pick“"));
     }
 
+    [Fact]
+    public async Task An_import_mapping_s_rows_are_changed_when_approved()
+    {
+        var app = new CalculationApp("Load", null!, null!, "loads", SourceCodeLanguage.CSharp, BaseApp.Categories.Calculation, null!, fixture.Project)
+        { GlobalID = "load_5f1d7b62-0000-4000-8000-000000000005" };
+        var import = new ColumnMappingParameterSignature { Name = "import", IsImportMapping = true, MaxColumns = 100 };
+        app.ParameterSignatures.Add(import);
+        var node = AppNodeHandler.Create(app, fixture.Project);
+        fixture.Project.RootNode.AddChild(node);
+        node.RegisterNode();
+        // The mapping as the user's column dialog stored it from the source's preview.
+        var stored = node.App.GetParameterSignature("import");
+        var rows = new List<ApplicationLogic.DataObjects.ColumnMappingSettings.ColumnMappingSettings>
+        {
+            new("a") { ImportMappingSettings = new("a", ApplicationLogic.DataObjects.ColumnMappingSettings.ImportMappings.DataType.Text) { SourceColumnPosition = 0 } },
+            new("b") { ImportMappingSettings = new("b", ApplicationLogic.DataObjects.ColumnMappingSettings.ImportMappings.DataType.Text) { SourceColumnPosition = 1, DestColumnPosition = 1 } },
+        };
+        var mapping = new ColumnMappingDataObject { Project = fixture.Project, ColumnLanes = [rows] };
+        stored.AddAssignment(new ApplicationLogic.Assignments.ValueAssignment(mapping, fixture.Project));
+        string id = fixture.IdOf(node);
+        var change = new
+        {
+            nodeId = id, parameter = "import",
+            columns = new object[] { new { position = 0, importTargetName = "Customer" }, new { position = 1, importTargetType = "WholeNumber" } },
+        };
+
+        var declined = await DeclinedAsync("oax_set_import_mapping", change);
+        Assert.True(declined.Failed);
+        Assert.Equal("a", rows[0].ImportMappingSettings.DestColumnName);
+
+        var set = await fixture.CallAsync("oax_set_import_mapping", change);
+        Assert.False(set.Failed, Text(set.Answer));
+        var now = ((ColumnMappingDataObject)stored.GetAssignedDataObject()).ColumnLanes.SelectMany(lane => lane).ToList();
+        Assert.Equal("Customer", now[0].ImportMappingSettings.DestColumnName);
+        Assert.Equal(ApplicationLogic.DataObjects.ColumnMappingSettings.ImportMappings.DataType.WholeNumber, now[1].ImportMappingSettings.DestinationType);
+    }
+
     private async Task<(bool Failed, JsonElement Answer)> DeclinedAsync(string tool, object arguments)
     {
         fixture.Accept = false;

@@ -62,6 +62,35 @@ public sealed class McpServerMappingTests(McpServerFixture fixture) : IClassFixt
     }
 
     [Fact]
+    public async Task The_conditions_of_a_stored_filter_are_changed_when_approved()
+    {
+        fixture.Calc.App.CreateTableResult("Out", new TableReferenceDataObject("T1"), null!, null!, null!);
+        fixture.Calc.App.Properties["Out"] = new TableReferenceDataObject("T1");
+        fixture.Calc.App.ExecutionStatus = BaseApp.Status.Executed;
+        var pick = Pick();
+        // The filter as the user's dialog stored it: on Calc's table, one condition.
+        var rows = pick.App.GetParameterSignature("rows");
+        var amount = new ApplicationLogic.DataObjects.ColumnMappingSettings.ColumnMappingSettings("Amount")
+        {
+            FilterSettings = new ApplicationLogic.DataObjects.ColumnMappingSettings.Filters.DecimalFilterSettings
+            { Criteria = ApplicationLogic.DataObjects.ColumnMappingSettings.Filters.NumberFilterSettings.FilterCriteria.Greater, CompareValue = 20 },
+        };
+        var stored = new ColumnMappingDataObject(fixture.Project, new ApplicationLogic.PropertyReference(fixture.Calc.LocalID, "Out"))
+        { TableName = "T1", ColumnLanes = [[amount]] };
+        rows.AddAssignment(new ApplicationLogic.Assignments.ValueAssignment(stored, fixture.Project));
+        var change = new { nodeId = fixture.IdOf(pick), parameter = "rows", add = new[] { new { column = "Name", criteria = "Equal", value = "bb" } } };
+
+        var declined = await DeclinedAsync("oax_set_filter_conditions", change);
+        Assert.True(declined.Failed);
+        Assert.Single(stored.ColumnLanes.SelectMany(lane => lane));
+
+        var changed = await fixture.CallAsync("oax_set_filter_conditions", change);
+        Assert.False(changed.Failed, Text(changed.Answer));
+        var now = (ColumnMappingDataObject)rows.GetAssignedDataObject();
+        Assert.Equal(["Amount", "Name"], now.ColumnNames);
+    }
+
+    [Fact]
     public async Task An_import_mapping_s_rows_are_changed_when_approved()
     {
         var app = new CalculationApp("Load", null!, null!, "loads", SourceCodeLanguage.CSharp, BaseApp.Categories.Calculation, null!, fixture.Project)

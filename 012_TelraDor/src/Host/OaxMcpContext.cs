@@ -145,7 +145,8 @@ public sealed partial class OaxMcpContext : IOaxMcpContext
 
     public OaxActivity GetActivity(out string? hint)
     {
-        if (_runningTask is { IsCompleted: false } || ExecutionHeartbeat.IsExecuting)
+        // The runs of this instance are the ones the tools start; no window starts others.
+        if (_runningTask is { IsCompleted: false })
         {
             hint = "A run of the open project is under way.";
             return OaxActivity.LongOperation;

@@ -373,9 +373,23 @@ public sealed partial class OaxMcpContext
     {
         if (_runningTask is { IsCompleted: false })
             return OaxRunState.NotStarted;
-        var node = await BuildFromProjectAsync(access => request.ResolveTarget(access), ct).ConfigureAwait(false) as ExecutableNodeHandler;
+        var (node, missing) = await BuildFromProjectAsync(access =>
+        {
+            var target = request.ResolveTarget(access) as ExecutableNodeHandler;
+            // The steps above it whose results it reads and that have none, top first.
+            var above = new List<AppNodeHandler>();
+            for (var parent = target?.ParentHandler; parent != null; parent = parent.ParentHandler)
+            {
+                if (parent is AppNodeHandler app && app.App != null && app.App.ExecutionStatus != BaseApp.Status.Executed)
+                    above.Insert(0, app);
+            }
+
+            return (target, above);
+        }, ct).ConfigureAwait(false);
         if (node == null)
             return OaxRunState.NotStarted;
+        if (missing.Count > 0 && !request.RunDependencies)
+            return OaxRunState.PredecessorsMissing;
 
         ExecuteAppTask task;
         if (request.Branch)
@@ -389,15 +403,16 @@ public sealed partial class OaxMcpContext
             task = node.GetExecuteTask();
         }
 
-        bool failed = false;
-        task.Failed += (_, e) =>
+        var run = Task.Run(() =>
         {
-            failed = true;
-            _log.Warn("MCP: the run of '" + node.DisplayName + "' failed.", e.Exception);
-        };
-        task.Canceled += (_, _) => failed = true;
+            foreach (var predecessor in missing)
+            {
+                if (!RunTask(predecessor.GetExecuteTask(), predecessor) || predecessor.App.ExecutionStatus == BaseApp.Status.Failed)
+                    return OaxRunState.PredecessorsFailed;
+            }
 
-        var run = task.Start();
+            return RunTask(task, node) ? OaxRunState.Completed : OaxRunState.Aborted;
+        });
         _runningTask = run;
         if (!run.IsCompleted)
             request.Started?.Invoke();
@@ -405,23 +420,38 @@ public sealed partial class OaxMcpContext
         if (await Task.WhenAny(run, delay).ConfigureAwait(false) != run)
             return OaxRunState.StillRunning;
 
+        OaxRunState state;
         try
         {
-            await run.ConfigureAwait(false);
+            state = await run.ConfigureAwait(false);
         }
         catch (Exception exception)
         {
-            failed = true;
             _log.Warn("MCP: the run of '" + node.DisplayName + "' ended with an error.", exception);
+            state = OaxRunState.Aborted;
         }
         finally
         {
             IdHashes.InvalidateNodes();
         }
 
-        if (failed)
+        if (state is OaxRunState.Aborted or OaxRunState.PredecessorsFailed)
             RunThrough.End(OaxRunThroughEndReason.RunFailed);
-        return failed ? OaxRunState.Aborted : OaxRunState.Completed;
+        return state;
+    }
+
+    /// <summary>Runs one execute task on this thread; false when it failed or was cancelled.</summary>
+    private bool RunTask(ExecuteAppTask task, BaseNodeHandler node)
+    {
+        bool failed = false;
+        task.Failed += (_, e) =>
+        {
+            failed = true;
+            _log.Warn("MCP: the run of '" + node.DisplayName + "' failed.", e.Exception);
+        };
+        task.Canceled += (_, _) => failed = true;
+        task.Run();
+        return !failed;
     }
 
     public async Task<OaxStatisticsReadOutcome> AskAndComputeColumnStatisticsAsync(OaxStatisticsReadRequest request, CancellationToken ct)

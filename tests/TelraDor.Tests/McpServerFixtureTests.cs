@@ -202,5 +202,13 @@ public sealed class McpServerFixtureTests(McpServerFixture fixture) : IClassFixt
         Assert.DoesNotContain("oax_get_app_source", tools);
         Assert.DoesNotContain("oax_list_custom_apps", tools);
         Assert.DoesNotContain("oax_mark_custom_app", tools);
+
+        // The instance file names the endpoint; the limits follow the settings.
+        string descriptor = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(fixture.Dir, "mcp"), "*.mcpinstance.json")));
+        Assert.Contains(fixture.Server.Endpoint, descriptor);
+        var settings = new OAAppFrame.Settings.McpSettings { McpMaxSessions = 2, McpKeepAlivePingSeconds = 0 };
+        var limits = OaxMcpServer.LimitsFrom(settings);
+        Assert.Equal(2, limits.MaxSessions);
+        Assert.False(limits.KeepAliveEnabled);
     }
 }

@@ -29,7 +29,7 @@ internal static class ColumnMappingApply
 
         ColumnMappingDataObject mapping = new ColumnMappingDataObject(
             project,
-            new PropertyReference(source.NodeLocalId, source.ResultName));
+            new PropertyReference(source.NodeLocalId, source.ResultName)) { TableName = source.TableName };
 
         // Back the mapping with a standard value assignment on the signature.
         signature.AddAssignment(
@@ -75,7 +75,7 @@ internal static class ColumnMappingApply
         ArgumentNullException.ThrowIfNull(source);
 
         ColumnMappingDataObject fresh = new ColumnMappingDataObject(
-            project, new PropertyReference(source.NodeLocalId, source.ResultName));
+            project, new PropertyReference(source.NodeLocalId, source.ResultName)) { TableName = source.TableName };
         ValueAssignment freshAssignment = new ValueAssignment(fresh, project);
         // The list is copied before RemoveAllAssignments runs, so clearing the signature cannot
         // empty the snapshot. Null assignments give an empty snapshot. The assignment objects

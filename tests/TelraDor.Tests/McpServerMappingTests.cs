@@ -50,6 +50,12 @@ public sealed class McpServerMappingTests(McpServerFixture fixture) : IClassFixt
         });
         Assert.False(filter.Failed, Text(filter.Answer));
         Assert.True(pick.App.GetParameterSignature("rows").IsAssigned);
+        // the filter just set knows its table, so its conditions can be changed at once
+        var more = await fixture.CallAsync("oax_set_filter_conditions", new
+        {
+            nodeId = id, parameter = "rows", add = new[] { new { column = "Name", criteria = "Equal", value = "bb" } },
+        });
+        Assert.False(more.Failed, Text(more.Answer));
 
         var columns = await fixture.CallAsync("oax_set_column_mapping", new
         {

@@ -30,11 +30,11 @@ public sealed class OaxEgressPolicy : IOaxEgressPolicy
         var allowed = new List<OaxDataClass>();
         if (!string.IsNullOrWhiteSpace(configuredClasses))
         {
-            // Both separators are accepted, and blank entries are dropped: "TableData; ;tabledata"
+            // Both separators are accepted, and blank entries are dropped: "ProjectData; ;projectdata"
             // yields one class.
             foreach (var token in configuredClasses.Split([';', ','], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
             {
-                // Case-insensitive, so "tabledata" and "TableData" parse alike.
+                // Case-insensitive, so "projectdata" and "ProjectData" parse alike.
                 if (Enum.TryParse(token, ignoreCase: true, out OaxDataClass parsed))
                     allowed.Add(parsed);
                 else

@@ -1162,7 +1162,7 @@ internal class OpenAnalyzerXCL {
 					foreach (PropertyReference p in project.ProjectResults) {
 						BaseResult? ret = p.GetCorrespondingResult(project);
 						if (ret == null) { continue; }
-						resultsFileReg.Add(ret.Name?.Replace(";", "") ?? string.Empty);
+						resultsFileReg.Add(project.GetProjectResultDisplayName(p).Replace(";", ""));
 
 						if (ret.DataObject is FileReferenceDataObject fref) {
 							if (fref.Value is string p_str && !string.IsNullOrWhiteSpace(p_str)) {

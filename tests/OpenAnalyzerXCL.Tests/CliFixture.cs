@@ -1,3 +1,5 @@
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 using ApplicationLogic;
 using ApplicationLogic.Apps;
 using ApplicationLogic.DataObjects;
@@ -53,6 +55,20 @@ internal static class CliFixture
         inserter.Finish();
         return AddResult(node, new TableReferenceResult(name, new TableReferenceDataObject(name), null, null, null, project));
     }
+}
+
+/// <summary>The program's private mode methods and its -service flag, reached by reflection.</summary>
+internal static class Cli
+{
+    private static readonly Type Program = Type.GetType("HeadlessFramework.OpenAnalyzerXCL, OpenAnalyzerXCL", true)!;
+
+    public static object? Call(string method, params object[] args)
+    {
+        try { return Program.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, args); }
+        catch (TargetInvocationException e) { ExceptionDispatchInfo.Throw(e.InnerException!); throw; }
+    }
+
+    public static void Service(bool on) => Program.GetField("flagService", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, on);
 }
 
 public sealed class TempDir : IDisposable

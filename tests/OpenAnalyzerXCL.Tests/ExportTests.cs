@@ -10,9 +10,10 @@ using ApplicationLogic.Tree;
 namespace OpenAnalyzerXCL.Tests;
 
 /// <summary>
-/// execute's result export (Do_ExportResults): the target each setup resolves to, the writers it
-/// calls and the catalogue written after them.
+/// execute's result export (the program's Do_ExportResults): each setup written to the target it
+/// resolves to, then the catalogue.
 /// </summary>
+[Collection(nameof(Cli))]
 public class ExportTests
 {
     private static (Project Project, AppNodeHandler Node, TableReferenceResult Table) Sales(TempDir dir)
@@ -25,25 +26,32 @@ public class ExportTests
         return (project, node, table);
     }
 
-    private static string WriteTable(Project project, AppNodeHandler node, TableReferenceResult table, ProjectResultExportSetupTable setup)
+    private static JsonElement Export(Project project, params ProjectResultExportSetupBase[] setups)
     {
-        string target = setup.GetResolvedTargetFilePath(project, table);
-        return ExportResultWriter_Table.WriteExportFile(table, node, project, new BaseResultResultExportWrapper(setup, project), setup, target, null);
+        foreach (var setup in setups)
+        {
+            project.ProjectResultExportDict.Add("setup" + project.ProjectResultExportDict.Count, setup);
+        }
+        Cli.Call("Do_ExportResults", project);
+        using JsonDocument json = JsonDocument.Parse(File.ReadAllText(Path.ChangeExtension(project.ProjectSaveFilePath, null) + "_ExportResultsReport.json"));
+        return json.RootElement.Clone();
     }
 
     [Fact]
     public void Export_Table_AsCsvJsonAndBackup_NextToTheProject()
     {
         using var dir = new TempDir();
-        var (project, node, table) = Sales(dir);
+        var (project, _, _) = Sales(dir);
         var reference = new PropertyReference("imp", "Sales");
-
-        string csv = WriteTable(project, node, table, new ProjectResultExportSetupTable { ResultReference = reference, Type = ProjectResultExportSetupTableType.CSV });
-        Assert.Equal(Path.Combine(dir.Path, "Sales.csv"), csv);
-        Assert.Equal(["Region;Amount EUR", "North;1.5", "\"South;East\";20"], File.ReadAllLines(csv));
-
         var jsonSetup = new ProjectResultExportSetupTable { ResultReference = reference, Type = ProjectResultExportSetupTableType.JSON };
-        using (JsonDocument json = JsonDocument.Parse(File.ReadAllText(WriteTable(project, node, table, jsonSetup))))
+
+        JsonElement report = Export(project,
+            new ProjectResultExportSetupTable { ResultReference = reference, Type = ProjectResultExportSetupTableType.CSV },
+            jsonSetup,
+            new ProjectResultExportSetupTable { ResultReference = reference, Type = ProjectResultExportSetupTableType.OATable });
+
+        Assert.Equal(["Region;Amount EUR", "North;1.5", "\"South;East\";20"], File.ReadAllLines(Path.Combine(dir.Path, "Sales.csv")));
+        using (JsonDocument json = JsonDocument.Parse(File.ReadAllText(Path.Combine(dir.Path, "Sales.json"))))
         {
             JsonElement rows = json.RootElement.GetProperty("rows");
             Assert.Equal(2, rows.GetArrayLength());
@@ -54,58 +62,43 @@ public class ExportTests
         Assert.Equal((2, 2), (jsonSetup.DimensionCols, jsonSetup.DimensionRows));
 
         // the .oabk is the database's own backup: it restores to the same table
-        string oabk = WriteTable(project, node, table, new ProjectResultExportSetupTable { ResultReference = reference, Type = ProjectResultExportSetupTableType.OATable });
-        Assert.Equal(Path.Combine(dir.Path, "Sales.oabk"), oabk);
-        File.Copy(oabk, Path.Combine(project.Database.GetBackupLocation(), "copy.oabk"));
+        File.Copy(Path.Combine(dir.Path, "Sales.oabk"), Path.Combine(project.Database.GetBackupLocation(), "copy.oabk"));
         Assert.Equal(2, project.Database.RestoreTable("copy.oabk").GetRowCount());
+
+        JsonElement csvEntry = report.GetProperty("exportResults")[0];
+        Assert.Equal(3, report.GetProperty("count").GetInt32());
+        Assert.Equal(".csv", csvEntry.GetProperty("extension").GetString());
+        Assert.Equal(new FileInfo(Path.Combine(dir.Path, "Sales.csv")).Length, csvEntry.GetProperty("fileWrittenSize").GetInt64());
+        Assert.Equal(["Region", "Amount EUR"], csvEntry.GetProperty("headers").EnumerateArray().Select(h => h.GetString()));
     }
 
     [Fact]
-    public void Export_Compressed_WritesAZipHoldingTheBareName()
+    public void Export_Compressed_WritesAZipHoldingTheBareName_AndMarksAMissingResult()
     {
         using var dir = new TempDir();
-        var (project, node, table) = Sales(dir);
+        var (project, node, _) = Sales(dir);
+        CliFixture.AddResult(node, new TextResult("Note", new TextDataObject("a\nb"), null, project));
+        var textSetup = new ProjectResultExportSetupText { ResultReference = new PropertyReference("imp", "Note"), CompressAfterExport = true };
 
-        string zip = WriteTable(project, node, table, new ProjectResultExportSetupTable { ResultReference = new PropertyReference("imp", "Sales"), Type = ProjectResultExportSetupTableType.CSV, CompressAfterExport = true });
-        Assert.Equal(Path.Combine(dir.Path, "Sales.csv.zip"), zip);
-        using (ZipArchive archive = ZipFile.OpenRead(zip))
+        JsonElement report = Export(project,
+            new ProjectResultExportSetupTable { ResultReference = new PropertyReference("imp", "Sales"), Type = ProjectResultExportSetupTableType.CSV, CompressAfterExport = true },
+            textSetup,
+            new ProjectResultExportSetupText { ResultReference = new PropertyReference("imp", "NotRun") });
+
+        using (ZipArchive archive = ZipFile.OpenRead(Path.Combine(dir.Path, "Sales.csv.zip")))
         {
             Assert.Equal("Sales.csv", Assert.Single(archive.Entries).FullName);
         }
-
-        var text = CliFixture.AddResult(node, new TextResult("Note", new TextDataObject("a\nb"), null, project));
-        var textSetup = new ProjectResultExportSetupText { ResultReference = new PropertyReference("imp", "Note"), CompressAfterExport = true };
-        string textZip = ExportResultWriter_Text.WriteTextFile(text, textSetup, textSetup.GetResolvedTargetFilePath(project, text), "a\nb");
-        using (ZipArchive archive = ZipFile.OpenRead(textZip))
+        using (ZipArchive archive = ZipFile.OpenRead(Path.Combine(dir.Path, "Note.txt.zip")))
         {
             using var reader = new StreamReader(Assert.Single(archive.Entries, e => e.FullName == "Note.txt").Open());
             Assert.Equal("a\nb", reader.ReadToEnd());
         }
         Assert.Equal((3, 2), (textSetup.Length, textSetup.RowCount));
-    }
 
-    [Fact]
-    public void Catalogue_ListsEachSetupWithWhatTheExportWrote()
-    {
-        using var dir = new TempDir();
-        var (project, node, table) = Sales(dir);
-        var tableSetup = new ProjectResultExportSetupTable { ResultReference = new PropertyReference("imp", "Sales"), Type = ProjectResultExportSetupTableType.CSV };
-        tableSetup.FileWrittenPath = WriteTable(project, node, table, tableSetup);
-        var missing = new ProjectResultExportSetupText { ResultReference = new PropertyReference("imp", "NotRun"), ExportError = true };
-
-        string report = new ProjectResultExportSetupJSONReporter([tableSetup, missing], project).GetJSONReport();
-
-        using JsonDocument json = JsonDocument.Parse(report);
-        Assert.Equal("proj", json.RootElement.GetProperty("project").GetString());
-        JsonElement entries = json.RootElement.GetProperty("exportResults");
-        Assert.Equal(2, json.RootElement.GetProperty("count").GetInt32());
-        Assert.Equal("Table", entries[0].GetProperty("sourceType").GetString());
-        Assert.Equal(".csv", entries[0].GetProperty("extension").GetString());
-        Assert.Equal(tableSetup.FileWrittenPath, entries[0].GetProperty("fileWrittenPath").GetString());
-        Assert.Equal(new FileInfo(tableSetup.FileWrittenPath).Length, entries[0].GetProperty("fileWrittenSize").GetInt64());
-        Assert.Equal(["Region", "Amount EUR"], entries[0].GetProperty("headers").EnumerateArray().Select(h => h.GetString()));
-        Assert.False(entries[1].GetProperty("resultAvailable").GetBoolean());
-        Assert.True(entries[1].GetProperty("exportError").GetBoolean());
-        Assert.Equal(JsonValueKind.Null, entries[1].GetProperty("fileWrittenPath").ValueKind);
+        JsonElement missing = report.GetProperty("exportResults")[2];
+        Assert.False(missing.GetProperty("resultAvailable").GetBoolean());
+        Assert.True(missing.GetProperty("exportError").GetBoolean());
+        Assert.Equal(JsonValueKind.Null, missing.GetProperty("fileWrittenPath").ValueKind);
     }
 }

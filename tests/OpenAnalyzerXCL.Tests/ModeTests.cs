@@ -4,16 +4,16 @@ using ApplicationLogic.Apps;
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataObjects.Results;
 using ApplicationLogic.Helper;
-using ApplicationLogic.Tasks;
 using ApplicationLogic.Tree;
 using OAAppFrame.Common;
 
 namespace OpenAnalyzerXCL.Tests;
 
 /// <summary>
-/// execute (ProjectExecutor, then the export of each setup and the catalogue) and results
-/// (the project's results and export setups as the file stores them).
+/// The modes execute (run, export, results.txt), results and export-catalog, through the program's
+/// own methods on the project as the file stores it.
 /// </summary>
+[Collection(nameof(Cli))]
 public class ModeTests
 {
     /// <summary>root / frozen import "imp" (table Sales, text Summary) / calculation "calc"; both results exported.</summary>
@@ -33,57 +33,61 @@ public class ModeTests
         return project;
     }
 
+    private static Project Stored(TempDir dir)
+    {
+        Project tree = Tree(dir);
+        var project = (Project)XMLFunctions.StringToObject(XMLFunctions.ObjectToString(tree, Application.EXTRA_TYPES), typeof(Project), Application.EXTRA_TYPES);
+        project.ProjectSaveFilePath = tree.ProjectSaveFilePath;
+        project.RootNode.RebuildNodesAfterLoad(project, true, false);
+        return project;
+    }
+
     [Fact]
-    public void Execute_RunsTheTree_RefusesTheUnlicensedApp_AndExportsTheSetups()
+    public void Execute_RunsTheTree_RefusesTheUnlicensedApp_ExportsTheSetups_AndListsThemInResultsTxt()
     {
         using var dir = new TempDir();
         Project project = Tree(dir);
 
-        var exec = new ProjectExecutor(project);
-        exec.Execute();
-
+        Cli.Service(true);
         // no template licence: the app is refused, the run fails (exit code 1), the frozen results stay
+        Assert.False((bool)Cli.Call("ExecuteProject", project, new SortedDictionary<int, ParameterArgsWrapper>())!);
         AppNodeHandler calc = project.GetAppNode("calc");
-        Assert.True(exec.TaskFailed);
         Assert.Equal(BaseApp.Status.Failed, calc.App.ExecutionStatus);
         Assert.Equal(string.Format(Application.LanguageHandler.AllText.Messages.Warnings.T1_ExecuteNotLicensed, "calc"),
             Assert.Single(calc.App.Results).DataObject.Value);
 
-        // Do_ExportResults: each setup to the target it resolves to, then the catalogue
-        List<ProjectResultExportSetupBase> setups = project.GetAvailableProjectExportResultSetups(false);
-        foreach (ProjectResultExportSetupBase setup in setups)
-        {
-            BaseResult result = setup.ResultReference.GetCorrespondingResult(project);
-            string target = setup.GetResolvedTargetFilePath(project, result);
-            setup.FileWrittenPath = setup switch
-            {
-                ProjectResultExportSetupTable table => ExportResultWriter_Table.WriteExportFile((TableReferenceResult)result, project.GetAppNode("imp"), project, new BaseResultResultExportWrapper(table, project), table, target, null),
-                ProjectResultExportSetupText text => ExportResultWriter_Text.WriteTextFile((TextResult)result, text, target, (string)result.DataObject.Value),
-                _ => null,
-            };
-        }
-        Assert.Equal([Path.Combine(dir.Path, "Sales.csv"), Path.Combine(dir.Path, "Short summary.txt.zip")], setups.Select(s => s.FileWrittenPath));
-        Assert.All(setups, s => Assert.True(File.Exists(s.FileWrittenPath)));
-
-        using JsonDocument json = JsonDocument.Parse(new ProjectResultExportSetupJSONReporter(setups, project).GetJSONReport());
-        Assert.Equal(setups.Select(s => s.FileWrittenPath), json.RootElement.GetProperty("exportResults").EnumerateArray().Select(e => e.GetProperty("fileWrittenPath").GetString()));
+        string sales = Path.Combine(dir.Path, "Sales.csv"), summary = Path.Combine(dir.Path, "Short summary.txt.zip");
+        string catalogue = Path.Combine(dir.Path, "proj_ExportResultsReport.json"), file = typeof(FileReferenceResult).FullName!;
+        Assert.Equal(["Region;Amount", "North;1.5"], File.ReadAllLines(sales));
+        Assert.True(File.Exists(summary));
+        Assert.Equal([$"Short summary;{typeof(TextResult).FullName};1 row", $"Sales;{file};{sales}", $"Summary;{file};{summary}", $"_ExportResultsReport;{file};{catalogue}"],
+            File.ReadAllLines(Path.Combine(dir.Path, "results.txt")));
+        using JsonDocument json = JsonDocument.Parse(File.ReadAllText(catalogue));
+        Assert.Equal([sales, summary], json.RootElement.GetProperty("exportResults").EnumerateArray().Select(e => e.GetProperty("fileWrittenPath").GetString()));
         Assert.Equal(1, json.RootElement.GetProperty("exportResults")[0].GetProperty("dimensionRows").GetInt32());
     }
 
     [Fact]
-    public void Results_ListsResultsAndExportSetups_OfTheStoredProject()
+    public void Results_ListsResultsExportSetupsAndCatalogue_InResultsPreview()
     {
         using var dir = new TempDir();
-        Project stored = Tree(dir);
-        // the project as its file holds it (XML), rebuilt as the loader does
-        var project = (Project)XMLFunctions.StringToObject(XMLFunctions.ObjectToString(stored, Application.EXTRA_TYPES), typeof(Project), Application.EXTRA_TYPES);
-        project.RootNode.RebuildNodesAfterLoad(project, true, false);
+        Cli.Service(true);
+        Cli.Call("GetProjectResults", Stored(dir));
 
-        PropertyReference result = Assert.Single(project.GetConfiguredProjectResults());
-        Assert.Equal("Short summary", project.GetProjectResultDisplayName(result));
-        List<ProjectResultExportSetupBase> setups = project.GetAvailableProjectExportResultSetups(false);
-        Assert.Equal([".csv", ".txt.zip"], setups.Select(s => s.GetExtension()));
-        Assert.Equal(["Sales", "Summary"], setups.Select(s => s.ResultReference.ItemID));
-        Assert.IsType<ProjectResultExportSetupTable>(setups[0]);
+        Assert.Equal(["Name;SourceType;ResultType;Extension", "Short summary;ProjectResult;;", "Sales;ExportResult;Table;.csv", "Summary;ExportResult;Text;.txt.zip", "_ExportResultsReport;ExportCatalog;File;.json"],
+            File.ReadAllLines(Path.Combine(dir.Path, "results_preview.csv")));
+    }
+
+    [Fact]
+    public void ExportCatalog_WritesTheSetupsOfTheStoredProject_NothingExported()
+    {
+        using var dir = new TempDir();
+        Cli.Call("GetExportResultCatalog", Stored(dir));
+
+        using JsonDocument json = JsonDocument.Parse(File.ReadAllText(Path.Combine(dir.Path, "proj_ExportResultsReport.json")));
+        Assert.Equal(2, json.RootElement.GetProperty("count").GetInt32());
+        JsonElement entries = json.RootElement.GetProperty("exportResults");
+        Assert.Equal(["Table", "Text"], entries.EnumerateArray().Select(e => e.GetProperty("sourceType").GetString()));
+        Assert.All(entries.EnumerateArray(), e => Assert.Equal(JsonValueKind.Null, e.GetProperty("fileWrittenPath").ValueKind));
     }
 }

@@ -605,7 +605,7 @@ public static class ExportResultWriter_Chart
     /// Quotes values that contain the separator, quotes or line breaks and doubles inner quotes.
     /// a"b becomes "a""b", and a;b becomes "a;b".
     /// </summary>
-    private static string EscapeCSVString(string input)
+    internal static string EscapeCSVString(string input)
     {
         if (string.IsNullOrEmpty(input))
             return string.Empty;

@@ -87,7 +87,7 @@ namespace ApplicationLogic.Helper
         private static string WriteTableFile_CSV(DatabaseWrapper.Table table, List<string> columnNames, List<string> headers, string targetFile, BaseNonCancelableTask task)
         {
             using var writer = new StreamWriter(targetFile, false, Encoding.UTF8);
-            writer.WriteLine(string.Join(";", headers.ConvertAll(EscapeCSVString)));
+            writer.WriteLine(string.Join(";", headers.ConvertAll(ExportResultWriter_Chart.EscapeCSVString)));
 
             int total = table.GetRowCount();
             int count = 0;
@@ -107,7 +107,7 @@ namespace ApplicationLogic.Helper
                         {
                             line.Append(';');
                         }
-                        line.Append(EscapeCSVString(FormatValue(row[i])));
+                        line.Append(ExportResultWriter_Chart.EscapeCSVString(FormatValue(row[i])));
                     }
                     writer.WriteLine(line);
                     task?.RaiseProgressEvent(++count, count, total, start);
@@ -184,18 +184,6 @@ namespace ApplicationLogic.Helper
                 default:
                     return value.ToString();
             }
-        }
-
-        private static string EscapeCSVString(string input)
-        {
-            if (string.IsNullOrEmpty(input))
-                return string.Empty;
-
-            if (input.Contains(";") || input.Contains("\"") || input.Contains("\n") || input.Contains("\r"))
-            {
-                return "\"" + input.Replace("\"", "\"\"") + "\"";
-            }
-            return input;
         }
 
         private static void WriteJsonValue(Utf8JsonWriter writer, object value)

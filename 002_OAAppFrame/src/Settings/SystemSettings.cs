@@ -201,7 +201,7 @@ namespace OAAppFrame.Settings
         /// Like <see cref="System.Environment.ExpandEnvironmentVariables"/>; on platforms other than
         /// Windows the <c>$VAR</c> and <c>${VAR}</c> syntax is expanded as well.
         /// </summary>
-        internal static string ExpandEnvVarsXPlat(string input)
+        public static string ExpandEnvVarsXPlat(string input)
         {
             if (string.IsNullOrWhiteSpace(input))
                 return input;

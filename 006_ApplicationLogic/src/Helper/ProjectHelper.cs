@@ -4,8 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text.Encodings.Web;
-using System.Text.Json;
 
 namespace ApplicationLogic.Helper
 {
@@ -21,9 +19,9 @@ namespace ApplicationLogic.Helper
         /// The project's parameters, indexed as -parN addresses them (the position in
         /// ProjectParameters): "cmdTemp" (one comment line per parameter, then the execute command
         /// with the current values, list values joined by forceMultiEntryDelim), "parameters"
-        /// (the lines of parameters.csv, service mode only) and "json" (the same information as
-        /// JSON). Values of passwords and sensitive parameters are never written; parameters that
-        /// can't be set from a string are listed but left out of the command.
+        /// (the lines of parameters.csv, service mode only). Values of passwords and sensitive
+        /// parameters are never written; parameters that can't be set from a string are listed but
+        /// left out of the command.
         /// </summary>
         public static Dictionary<string, object> GetProjectParameterInfoContent(Project prj, string forceMultiEntryDelim, bool isServiceMode, bool json_pretty)
         {
@@ -126,24 +124,10 @@ namespace ApplicationLogic.Helper
                         info.Index.ToString(CultureInfo.InvariantCulture), info.Name, info.DisplayName, info.Type,
                         info.IsList.ToString(), info.IsOptional.ToString(), info.Assignable.ToString(), info.ParseFormat,
                         string.Join(forceMultiEntryDelim, info.Values), OneLine(info.Description)
-                    }.Select(EscapeCSVString)));
+                    }.Select(ExportResultWriter_Chart.EscapeCSVString)));
                 }
                 result["parameters"] = parameters;
             }
-
-            result["json"] = JsonSerializer.Serialize(infos.Select(info => new
-            {
-                index = info.Index,
-                name = info.Name,
-                displayName = info.DisplayName,
-                type = info.Type,
-                isList = info.IsList,
-                isOptional = info.IsOptional,
-                assignable = info.Assignable,
-                parseFormat = info.ParseFormat,
-                values = info.Values,
-                description = info.Description
-            }).ToList(), new JsonSerializerOptions { WriteIndented = json_pretty, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
 
             return result;
         }
@@ -170,18 +154,6 @@ namespace ApplicationLogic.Helper
         private static string OneLine(string text)
         {
             return (text ?? string.Empty).Replace("\r", " ").Replace("\n", " ").Trim();
-        }
-
-        private static string EscapeCSVString(string input)
-        {
-            if (string.IsNullOrEmpty(input))
-                return string.Empty;
-
-            if (input.Contains(";") || input.Contains("\"") || input.Contains("\n") || input.Contains("\r"))
-            {
-                return "\"" + input.Replace("\"", "\"\"") + "\"";
-            }
-            return input;
         }
     }
 }

@@ -1,9 +1,6 @@
 using System;
-using System.Globalization;
-using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
-using System.Text.RegularExpressions;
 
 namespace ApplicationLogic.Helper
 {
@@ -25,37 +22,19 @@ namespace ApplicationLogic.Helper
             return Convert.ToHexString(SHA512.HashData(Encoding.UTF8.GetBytes(text ?? string.Empty))).ToLowerInvariant();
         }
 
-        /// <summary>Bytes as B, KB, MB, GB or TB (1024 steps), one decimal from KB on.</summary>
+        /// <summary>Bytes as B, KB, MB, ... (1024 steps), as the frame writes sizes.</summary>
         public static string GetFileSizeString(long bytes)
         {
-            string[] units = { "B", "KB", "MB", "GB", "TB" };
-            double size = bytes;
-            int unit = 0;
-            while (Math.Abs(size) >= 1024 && unit < units.Length - 1)
-            {
-                size /= 1024;
-                unit++;
-            }
-            return unit == 0 ? $"{bytes} {units[0]}" : string.Format(CultureInfo.CurrentCulture, "{0:0.0} {1}", size, units[unit]);
+            return OAAppFrame.Common.StringFunctions.FileSizeNotation(bytes);
         }
 
         /// <summary>
-        /// Expands %VAR% everywhere and, on platforms other than Windows, $VAR and ${VAR} as well.
-        /// Variables that are not set keep their text.
+        /// Expands %VAR% everywhere and, on platforms other than Windows, $VAR and ${VAR} as well,
+        /// as the system settings expand their paths. Variables that are not set keep their text.
         /// </summary>
         public static string ExpandEnvironmentVariablesXPlat(string input)
         {
-            if (string.IsNullOrWhiteSpace(input))
-            {
-                return input;
-            }
-            input = Environment.ExpandEnvironmentVariables(input);
-            if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
-            {
-                input = Regex.Replace(input, @"\$\{([^}]+)\}", m => Environment.GetEnvironmentVariable(m.Groups[1].Value) ?? m.Value);
-                input = Regex.Replace(input, @"\$([A-Za-z_][A-Za-z0-9_]*)", m => Environment.GetEnvironmentVariable(m.Groups[1].Value) ?? m.Value);
-            }
-            return input;
+            return OAAppFrame.Settings.SystemSettings.ExpandEnvVarsXPlat(input);
         }
     }
 }

@@ -314,7 +314,7 @@ internal sealed class PondSection : IDrinkingWater
         var snails = 2 + rng.Next(3);
         for (var i = 0; i < snails; i++)
         {
-            var snail = new WaterSnail(rng, this, rng.NextDouble() < 0.5 ? SnailKind.Snail : SnailKind.Limpet);
+            var snail = new WaterSnail(rng, this, rng.NextDouble() < 0.5 ? SnailKind.Snail : SnailKind.RamsHorn);
             // The first snail rides the biggest stone and the second a random plant; the rest
             // start wherever WaterSnail puts them.
             if (i == 0 && Stones.Count > 0) snail.StartOn(Stones[0]);

@@ -1,4 +1,4 @@
 namespace BalanceGame.Game;
 
 /// <summary>Kinds of water snail.</summary>
-internal enum SnailKind { Snail, Limpet, RamsHorn }
+internal enum SnailKind { Snail, RamsHorn }

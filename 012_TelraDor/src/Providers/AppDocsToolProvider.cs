@@ -189,7 +189,7 @@ public sealed class AppDocsToolProvider : IOaxSubToolProvider
     private async Task<object> ExplainAppAsync(OaxToolArguments args, CancellationToken ct)
     {
         string id = args.GetString("globalId", MaxIdLength, required: true);
-        string? language = ReadLanguage(args) ?? ApplicationLogic.Application.LanguageHandler?.LoadedLanguage;
+        string? language = AppStoreToolProvider.ReadLanguage(args) ?? ApplicationLogic.Application.LanguageHandler?.LoadedLanguage;
 
         var library = RequireLibrary();
         var installed = await InstalledAppsAsync(library, ct).ConfigureAwait(false);
@@ -330,21 +330,6 @@ public sealed class AppDocsToolProvider : IOaxSubToolProvider
         }
 
         return installed;
-    }
-
-    private static string? ReadLanguage(OaxToolArguments args)
-    {
-        string? language = args.GetString("language", MaxLanguageLength);
-        if (string.IsNullOrWhiteSpace(language))
-            return null;
-
-        foreach (char c in language)
-        {
-            if (!char.IsAsciiLetterOrDigit(c) && c != '-' && c != '_')
-                throw new OaxArgumentException("Argument 'language' must be a language id such as 'de-DE'.");
-        }
-
-        return language;
     }
 
     private OaxAppDocLibrary RequireLibrary()

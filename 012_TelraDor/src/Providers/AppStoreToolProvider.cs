@@ -539,7 +539,7 @@ namespace TelraDor.Providers
                 .ToList();
         }
 
-        private static string? ReadLanguage(OaxToolArguments args)
+        internal static string? ReadLanguage(OaxToolArguments args)
         {
             string? language = args.GetString("language", MaxLanguageLength);
             if (string.IsNullOrWhiteSpace(language))

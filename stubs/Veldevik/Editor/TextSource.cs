@@ -39,9 +39,10 @@ namespace Veldevik.Editor.Common
         public bool CanUndo => undo.Count > 0;
         public bool CanRedo => redo.Count > 0;
 
+        /// <summary>Does nothing while read-only.</summary>
         public void Undo(bool all)
         {
-            if (!CanUndo)
+            if (ReadOnly || !CanUndo)
                 return;
             while (CanUndo)
             {
@@ -54,9 +55,10 @@ namespace Veldevik.Editor.Common
             Modified = true;
         }
 
+        /// <summary>Does nothing while read-only.</summary>
         public void Redo()
         {
-            if (!CanRedo)
+            if (ReadOnly || !CanRedo)
                 return;
             undo.Add(text);
             SetText(redo[^1]);

@@ -1,10 +1,8 @@
 using System.Reflection;
 using System.Text;
-using System.Xml.Serialization;
 using ApplicationLogic;
-using ApplicationLogic.Helper;
 using ApplicationLogic.Tasks;
-using NLog;
+using HeadlessFramework;
 using TelraDor.Host;
 
 namespace TelraDor.McpStart;
@@ -13,39 +11,35 @@ namespace TelraDor.McpStart;
 /// Starts the MCP server of openAnalyzerX over one project: initialises the application as the
 /// command line does (settings, language, licence chain), opens the project, and serves it while
 /// the MCP licence switches the server on. Ctrl+C stops it.
-/// Usage: TelraDor.McpStart -p Project.oapx [-port N]. Exit codes: 0 after Ctrl+C, 1 otherwise.
+/// Usage: TelraDor.McpStart -p Project.oapx. Exit codes: 0 after Ctrl+C, 1 otherwise.
 /// </summary>
 internal static class Program
 {
-    private static readonly Logger _Logger = LogManager.GetLogger("Framework");
-
     private static int Main(string[] args)
     {
         Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
         string shellWorkDir = Directory.GetCurrentDirectory();
 
         string? projectPath = null;
-        int port = 0;
         for (int i = 0; i < args.Length; i++)
         {
             if (args[i] is "-p" && i + 1 < args.Length)
                 projectPath = args[++i];
-            else if (args[i] is "-port" && i + 1 < args.Length && int.TryParse(args[++i], out var p))
-                port = p;
         }
 
         if (string.IsNullOrWhiteSpace(projectPath))
         {
-            Write("Usage: TelraDor.McpStart -p <project.oapx> [-port <tcp port on 127.0.0.1>]");
+            Write("Usage: TelraDor.McpStart -p <project.oapx>");
             return 1;
         }
 
         // Relative paths name files in the shell's directory; the application changes it.
         projectPath = Path.GetFullPath(projectPath, shellWorkDir);
 
-        var application = LoadApplication();
-        if (application == null)
-            return 1;
+        // The command line's start: settings, language, application; it exits with code 1 when
+        // the licence chain refuses.
+        OpenAnalyzerXCL.LoadApplication();
+        var application = OpenAnalyzerXCL.Application!;
 
         if (!File.Exists(projectPath))
         {
@@ -74,7 +68,7 @@ internal static class Program
                 return 1;
             }
 
-            return Serve(application, project, port).GetAwaiter().GetResult();
+            return Serve(application, project).GetAwaiter().GetResult();
         }
         finally
         {
@@ -83,7 +77,7 @@ internal static class Program
         }
     }
 
-    private static async Task<int> Serve(Application application, Project project, int port)
+    private static async Task<int> Serve(Application application, Project project)
     {
         var stopped = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
         Console.CancelKeyPress += (_, e) =>
@@ -92,7 +86,9 @@ internal static class Program
             stopped.TrySetResult();
         };
 
-        await using var server = OaxMcpServer.Start(application, project, port: port);
+        var log = new NLogMcpLog();
+        var apps = OaxMcpServer.LoadAppStore(application, log);
+        await using var server = OaxMcpServer.Start(application, project, log, () => apps);
         Write("MCP endpoint: " + server.Endpoint);
         Write("PIN: " + server.Pin);
         Write("Data classes: " + server.Policy.Describe());
@@ -102,98 +98,7 @@ internal static class Program
         return 0;
     }
 
-    /// <summary>The command line's start: settings, language, application, licence chain. Null when it refuses.</summary>
-    private static Application? LoadApplication()
-    {
-        var assemblyVersion = Assembly.GetExecutingAssembly().GetName().Version;
-        var application = new Application();
-        Application.ApplicationVersion = assemblyVersion.ToString(3);
-        Application.ApplicationVersionRevision = string.Format("{0} ({1})", assemblyVersion.ToString(3), assemblyVersion.Revision);
-        var startPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-        string sysConfigPath = Path.Combine(startPath, "SystemConfig.xml");
+    private static void Write(string? msg) => OpenAnalyzerXCL.WriteConsoleOutput(msg);
 
-        OAAppFrame.Settings.SystemSettings sysSet;
-        try
-        {
-            sysSet = Deserialize<OAAppFrame.Settings.SystemSettings>(sysConfigPath);
-        }
-        catch (Exception ex)
-        {
-            _Logger.Error(ex, "Error loading SystemConfig");
-            Write("No valid <SystemConfig.xml> could be loaded. Please put a valid <SystemConfig.xml> file to this location: " + sysConfigPath + ".");
-            return null;
-        }
-
-        sysSet.SetMainAppVersion(assemblyVersion);
-        OAAppFrame.Settings.UserSettings usrSet;
-        try
-        {
-            usrSet = Deserialize<OAAppFrame.Settings.UserSettings>(Path.Combine(sysSet.ResolvedUserDir, "UserConfig_v1_5.xml"));
-        }
-        catch
-        {
-            usrSet = new OAAppFrame.Settings.UserSettings();
-        }
-
-        if (string.IsNullOrWhiteSpace(usrSet.LanguageFile) && !string.IsNullOrWhiteSpace(sysSet.DefaultLanguageFile))
-            usrSet.LanguageFile = sysSet.DefaultLanguageFile.Trim().ToUpper();
-        if (string.IsNullOrWhiteSpace(usrSet.FeatureFile) && !string.IsNullOrWhiteSpace(sysSet.DefaultFeatureFile))
-            usrSet.FeatureFile = sysSet.DefaultFeatureFile.Trim();
-
-        OAAppFrame.Handlers.LanguageHandler langH;
-        try
-        {
-            var langPath = Path.Combine(startPath, sysSet.RepositorySubDir, Application.LanguageSubDir, usrSet.LanguageFile + ".xml");
-            langH = File.Exists(langPath) ? Application.LoadLanguage(langPath, usrSet.LanguageFile) : new OAAppFrame.Handlers.LanguageHandler();
-        }
-        catch
-        {
-            langH = new OAAppFrame.Handlers.LanguageHandler();
-        }
-
-        try
-        {
-            application.InitApplication(startPath, sysConfigPath, sysSet, usrSet, langH);
-        }
-        catch (Exception ex)
-        {
-            WriteException(ex);
-            return null;
-        }
-
-        var texts = Application.LanguageHandler.AllText.Messages.Warnings;
-        if (Application.InitLegacyListErrors?.Count > 0)
-        {
-            Write(texts.T_StartupLicenseCertIssuesHeader);
-            foreach (var msg in Application.InitLegacyListErrors)
-                Write(msg);
-            Write(texts.T_StartupContactSupport);
-        }
-
-        if (Application.InitLicenseErrors?.Count > 0)
-        {
-            Write(texts.T_StartupLicenseCertIssuesHeader);
-            foreach (var err in Application.InitLicenseErrors)
-                Write(err);
-            return null;
-        }
-
-        return application;
-    }
-
-    private static T Deserialize<T>(string path)
-    {
-        var serializer = new XmlSerializer(typeof(T));
-        using var reader = new StreamReader(path, Encoding.UTF8);
-        return (T)serializer.Deserialize(reader)!;
-    }
-
-    private static void Write(string? msg) =>
-        Console.WriteLine(ConsolePrintHelper.GetConsoleReadyMessageLine(msg ?? string.Empty, false));
-
-    private static void WriteException(Exception ex)
-    {
-        _Logger.Error(ex.Message);
-        Write(ConsolePrintHelper.GetConsoleReadyMessageLine(ex.Message, throwError: true));
-    }
+    private static void WriteException(Exception ex) => OpenAnalyzerXCL.WriteException(ex);
 }

@@ -12,6 +12,7 @@ using ApplicationLogic;
 using ApplicationLogic.Assignments;
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataObjects.Results;
+using ApplicationLogic.Exceptions;
 using ApplicationLogic.Helper;
 using ApplicationLogic.ParameterSignatures;
 using ApplicationLogic.Tasks;
@@ -61,7 +62,7 @@ internal class OpenAnalyzerXCL {
 	/// <summary>
 	/// Set by LoadApplication; all messages are read from its LanguageHandler.
 	/// </summary>
-	private static Application? Application;
+	internal static Application? Application;
 
 
 	private static Project? loProject;
@@ -501,7 +502,15 @@ internal class OpenAnalyzerXCL {
 
 		var task = new NonCancelableTask();
 
-		loProject = Project.LoadProject(projectFilePath, Application, task, false);
+		// A refusal (e.g. a locked project) ends with its message and exit code 1.
+		try {
+			loProject = Project.LoadProject(projectFilePath, Application, task, false);
+		}
+		catch (OAException ex) {
+			WriteException(ex);
+			Environment.Exit(1);
+			return;
+		}
 
 		if (mode == Mode.Execute) {
 			loProject.RootNode.RestoreResults(false);
@@ -553,16 +562,24 @@ internal class OpenAnalyzerXCL {
 				// current directory; it is restored right after.
 				var startPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
-				if (!string.IsNullOrWhiteSpace(wd_from_arg)) {
-					// ProjectWorkingDirectory is where scripts should build paths from if 
-					// accessing files or folders from within scripts, or create calls like
-					//	Path.Combine(Directory.GetCurrentDirectory(), path) 
-					loProject.SetWorkingDirectory(wd_from_arg);
-					bResult = ExecuteProject(loProject, parWrappers);
+				// A refused -parN value ends with its message and exit code 1.
+				try {
+					if (!string.IsNullOrWhiteSpace(wd_from_arg)) {
+						// ProjectWorkingDirectory is where scripts should build paths from if 
+						// accessing files or folders from within scripts, or create calls like
+						//	Path.Combine(Directory.GetCurrentDirectory(), path) 
+						loProject.SetWorkingDirectory(wd_from_arg);
+						bResult = ExecuteProject(loProject, parWrappers);
+					}
+					else {
+						// execute without an explicit working directory
+						bResult = ExecuteProject(loProject, parWrappers);
+					}
 				}
-				else {
-					// execute without an explicit working directory
-					bResult = ExecuteProject(loProject, parWrappers);
+				catch (OAException ex) {
+					WriteException(ex);
+					Environment.Exit(1);
+					return;
 				}
 
 				// restore current directory to startup path
@@ -722,7 +739,7 @@ internal class OpenAnalyzerXCL {
 	/// <summary>
 	/// Null or blank input prints an empty line, used as a separator.
 	/// </summary>
-	private static void WriteConsoleOutput(string? msg) {
+	internal static void WriteConsoleOutput(string? msg) {
 		if (string.IsNullOrWhiteSpace(msg)) { msg = string.Empty; }
 		Console.WriteLine(ConsolePrintHelper.GetConsoleReadyMessageLine(msg, false));
 	}
@@ -1726,7 +1743,7 @@ internal class OpenAnalyzerXCL {
 		return sysSet;
 	}
 
-	private static void LoadApplication() {
+	internal static void LoadApplication() {
 		OAAppFrame.Logging.TraceEnterMethods();
 		_Logger.Info("[======== StartUp (Headless) ========]");
 
@@ -1809,7 +1826,7 @@ internal class OpenAnalyzerXCL {
 		OAAppFrame.Logging.TraceLeaveMethods();
 	}
 
-	private static void WriteException(Exception ex) {
+	internal static void WriteException(Exception ex) {
 		_Logger.Error(ex.Message);
 		WriteConsoleOutput(ConsolePrintHelper.GetConsoleReadyMessageLine(ex.Message, throwError: true));
 	}

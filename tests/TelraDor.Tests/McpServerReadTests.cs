@@ -1,4 +1,7 @@
 using System.Text.Json;
+using ApplicationLogic;
+using ApplicationLogic.Apps;
+using ApplicationLogic.Scripting.ScriptTemplates;
 using dorvitec.SylaNo.Logging;
 using ModelContextProtocol.Client;
 using TelraDor.Host;
@@ -71,6 +74,30 @@ public sealed class McpServerReadTests(McpServerFixture fixture) : IClassFixture
         var app = await fixture.CallAsync("oax_get_app", new { globalId = McpServerFixture.CalcId });
         Assert.False(app.Failed, Text(app.Answer));
         Assert.Contains("cutoff", Text(app.Answer));
+    }
+
+    [Fact]
+    public async Task The_app_store_of_the_start_is_read_from_the_template_folder_and_unlicensed_here()
+    {
+        var settings = fixture.Application.SystemSettings;
+        settings.TemplateDir = Directory.CreateDirectory(Path.Combine(fixture.Dir, "apps")).FullName;
+        settings.ProgramTemplateDir = Path.Combine(fixture.Dir, "no_apps");
+        var app = new CalculationApp("Stored", null!, null!, "read from a file", SourceCodeLanguage.CSharp, BaseApp.Categories.Calculation, null!, fixture.Project)
+        { GlobalID = "stored_3d9b5f40-0000-4000-8000-000000000003" };
+        File.WriteAllText(Path.Combine(settings.TemplateDir, "stored" + Application.TemplateFileExtension),
+            OAAppFrame.Common.XMLFunctions.ObjectToString(app, Application.EXTRA_TYPES));
+        File.WriteAllText(Path.Combine(settings.TemplateDir, "broken" + Application.TemplateFileExtension), "<CalculationApp><Name>");
+
+        var loaded = OaxMcpServer.LoadAppStore(fixture.Application, NullMcpLog.Instance);
+        await using var server = OaxMcpServer.Start(fixture.Application, fixture.Project, NullMcpLog.Instance, () => loaded,
+            new OaxEgressPolicy(Enum.GetValues<OaxDataClass>()));
+        await using var client = await fixture.ConnectAsync(elicitation: true, server.Endpoint);
+
+        var all = (await McpServerFixture.CallAsync(client, "oax_get_catalogue")).Answer.GetProperty("apps");
+        Assert.Equal("Stored", Assert.Single(all.EnumerateArray()).GetProperty("name").GetString());
+        Assert.False(all[0].GetProperty("licensed").GetBoolean());
+        var licensed = await McpServerFixture.CallAsync(client, "oax_get_catalogue", new { includeUnlicensed = false });
+        Assert.Equal(0, licensed.Answer.GetProperty("apps").GetArrayLength());
     }
 
     [Fact]

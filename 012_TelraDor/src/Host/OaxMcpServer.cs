@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Xml.Linq;
 using ApplicationLogic;
 using ApplicationLogic.Apps;
 using dorvitec.SylaNo.Hosting;
@@ -6,6 +7,7 @@ using dorvitec.SylaNo.Instances;
 using dorvitec.SylaNo.Logging;
 using dorvitec.SylaNo.Service;
 using dorvitec.SylaNo.Transport;
+using OAAppFrame.Common;
 using TelraDor.Providers;
 
 namespace TelraDor.Host;
@@ -75,12 +77,49 @@ public sealed class OaxMcpServer : IAsyncDisposable
     };
 
     /// <summary>
+    /// The app store of the start: one app per <c>*.oatx</c> file in the installed apps
+    /// (<c>ResolvedTemplateDir</c>) and the apps shipped with the program
+    /// (<c>ResolvedProgramTemplateDir</c>), each the XML of <c>XMLFunctions.ObjectToString(app,
+    /// Application.EXTRA_TYPES)</c>, read into the app kind its root element names. A file that
+    /// can't be read is logged and skipped; a missing folder is no error. The template licences
+    /// decide which apps count as not licensed.
+    /// </summary>
+    public static List<BaseApp> LoadAppStore(Application application, IMcpLog log)
+    {
+        var apps = new List<BaseApp>();
+        foreach (string dir in new[] { application.SystemSettings.ResolvedTemplateDir, application.SystemSettings.ResolvedProgramTemplateDir })
+        {
+            if (string.IsNullOrWhiteSpace(dir) || !Directory.Exists(dir))
+                continue;
+            foreach (string file in Directory.GetFiles(dir, "*" + Application.TemplateFileExtension))
+            {
+                try
+                {
+                    string xml = File.ReadAllText(file);
+                    Type? kind = typeof(BaseApp).Assembly.GetType(typeof(BaseApp).Namespace + "." + XDocument.Parse(xml).Root!.Name.LocalName);
+                    if (kind == null || !kind.IsSubclassOf(typeof(BaseApp)))
+                        throw new InvalidDataException("The root element names no app kind.");
+                    var app = (BaseApp)XMLFunctions.StringToObject(xml, kind, Application.EXTRA_TYPES);
+                    app.IsNotLicensedToolTip = application.TemplateLicenses?.HasExecuteRights(app) != true;
+                    apps.Add(app);
+                }
+                catch (Exception exception)
+                {
+                    log.Warn("MCP: the app file " + file + " could not be read; it is left out.", exception);
+                }
+            }
+        }
+
+        return apps;
+    }
+
+    /// <summary>
     /// Starts the server over the open project. The caller checks
     /// <c>SystemSettings.Mcp.EnableMcpServer</c> first; a policy passed in replaces the one of the
     /// settings (tests).
     /// </summary>
     public static OaxMcpServer Start(Application application, Project project, IMcpLog? log = null,
-        Func<IReadOnlyList<BaseApp>>? appStore = null, IOaxEgressPolicy? policy = null, int port = 0)
+        Func<IReadOnlyList<BaseApp>>? appStore = null, IOaxEgressPolicy? policy = null)
     {
         ArgumentNullException.ThrowIfNull(application);
         var settings = application.SystemSettings.Mcp;
@@ -95,7 +134,7 @@ public sealed class OaxMcpServer : IAsyncDisposable
         log.Info("MCP: data classes served: " + policy.Describe() + ".");
         var context = new OaxMcpContext(application, project, policy, log, appStore);
         var registry = new OaxToolRegistry(context, policy, log, CreateProviders(context), settings.EnableMcpFirstCallBriefing);
-        var listener = new McpTcpListener(port);
+        var listener = new McpTcpListener();
         string channel = settings.McpServiceServerName + "-" + Environment.ProcessId;
         McpServiceRegistrar? registrar = settings.EnableMcpServiceRegistration
             ? new McpServiceRegistrar(new McpServiceRegistrarOptions

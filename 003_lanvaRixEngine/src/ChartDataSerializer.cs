@@ -75,10 +75,11 @@ internal static class ChartDataSerializer
     /// <exception cref="InvalidDataException">The JSON is malformed or has an unexpected structure.</exception>
     internal static ChartDataContainer Deserialize(string json)
     {
-        using var doc = JsonDocument.Parse(json);
+        using var doc = ParseJson(json);
 
         // ── Auto-detect: OAX-JSON document (has structureType at root) ────
-        if (doc.RootElement.TryGetProperty("structureType", out _))
+        if (doc.RootElement.ValueKind == JsonValueKind.Object &&
+            doc.RootElement.TryGetProperty("structureType", out _))
         {
             var jsonBytes = System.Text.Encoding.UTF8.GetBytes(json);
             using var ms  = new MemoryStream(jsonBytes);
@@ -143,6 +144,18 @@ internal static class ChartDataSerializer
             return container;
         }
         catch (Exception ex) when (ex is not InvalidDataException)
+        {
+            throw new InvalidDataException("data.json konnte nicht gelesen werden.", ex);
+        }
+    }
+
+    private static JsonDocument ParseJson(string json)
+    {
+        try
+        {
+            return JsonDocument.Parse(json);
+        }
+        catch (JsonException ex)
         {
             throw new InvalidDataException("data.json konnte nicht gelesen werden.", ex);
         }

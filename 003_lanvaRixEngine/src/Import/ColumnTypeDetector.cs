@@ -74,13 +74,13 @@ internal sealed class ColumnTypeDetector
             if (_canDecimal[c] && !decimal.TryParse(value, NumberStyles.Number, _culture, out _))
                 _canDecimal[c] = false;
 
-            // Early bail-out: once at most one candidate type is left,
+            // Early bail-out: once no candidate type is left,
             // stop analysing this column.
-            if (CountCandidates(c) <= 1 || IsStringOnly(c))
+            if (CountCandidates(c) == 0 || IsStringOnly(c))
             {
-                // Finished columns are skipped above, so each is counted once. A parsable date
-                // fails both number checks and settles the column at once. A value parsing only as
-                // decimal leaves Decimal alone.
+                // Finished columns are skipped above, so each is counted once. A column settles
+                // only when every candidate type has been ruled out, since a later value may still
+                // rule out the last one.
                 _finished[c] = true;
                 _finishedCount++;
             }

@@ -263,7 +263,7 @@ internal sealed class CsvReader : IDisposable
         if (len > 0)
         {
             return hasEscaped
-                ? line.Slice(start, len).ToString().Replace("\"\"", "\"")
+                ? line.Slice(start, len).ToString().Replace(new string(line[firstQualPos], 2), line[firstQualPos].ToString())
                 : line.Slice(start, len).ToString();
         }
 

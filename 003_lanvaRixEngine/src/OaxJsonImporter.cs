@@ -380,7 +380,7 @@ public static class OaxJsonImporter
         return typeName switch
         {
             "String" or "Guid" => reader.GetString(),
-            "DateTime" => reader.TokenType == JsonTokenType.String && DateTime.TryParse(reader.GetString(), null, DateTimeStyles.RoundtripKind, out var d) ? d : null,
+            "DateTime" => reader.TokenType == JsonTokenType.String && DateTime.TryParse(reader.GetString(), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out var d) ? d : null,
             "Int32" => reader.TokenType == JsonTokenType.Number && reader.TryGetInt32(out var i32) ? i32 : null,
             "Int64" => reader.TokenType == JsonTokenType.Number && reader.TryGetInt64(out var i64) ? i64 : null,
             "Decimal" or "Double" => reader.TokenType == JsonTokenType.Number && reader.TryGetDecimal(out var dec) ? dec : null,

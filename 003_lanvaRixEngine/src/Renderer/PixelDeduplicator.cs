@@ -138,8 +138,8 @@ namespace lanvaRix.Engine.Renderer
                 }
             }
 
-            // Floored at 1.0 in transformed units so a flat core band cannot divide by zero.
-            double yVisSpan = Math.Max(1.0, yP99 - yP01);
+            // Falls back to 1.0 in transformed units when the core band is flat, so it cannot divide by zero.
+            double yVisSpan = (yP99 - yP01) > 0 ? yP99 - yP01 : 1.0;
             bool   hasLowOut  = yP01 > minVal;
             bool   hasHighOut = yP99 < maxVal;
 
@@ -182,6 +182,7 @@ namespace lanvaRix.Engine.Renderer
                     sy = (h - stripHiH) + (int)Math.Clamp((valLocal - yP99) / (maxVal - yP99) * (stripHiH - 1), 0, stripHiH - 1);
                 else
                     sy = stripLoH + (int)(((valLocal - yP01) / yVisSpan) * (activeCanvasH - 1));
+                sy = Math.Clamp(sy, 0, h - 1);
 
                 int bIdx = (sy * w) + bucketX;
 

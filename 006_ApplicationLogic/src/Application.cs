@@ -683,7 +683,7 @@ namespace ApplicationLogic
             fah.FullName = Application.ApplicationName;
             fah.ProperName = "dorvitec openAnalyzerX Project";
             fah.IconPath = Path.Combine(Application.ApplicationStartupPath, "repository", Application.IconsSubDir, "Application.ico");
-            fah.AddCommand("open", Path.Combine(Application.ApplicationStartupPath, "OpenAnalyzerX.exe") + " \"%1\"");
+            fah.AddCommand("open", "\"" + Path.Combine(Application.ApplicationStartupPath, "OpenAnalyzerX.exe") + "\" \"%1\"");
             // The registry is written only when the stored association differs. "%1" is quoted so
             // a project path with spaces arrives as one argument.
             try

@@ -113,7 +113,8 @@ public class ColumnMappingParameterHistory : ParameterHistory
         }
         // Handle converted types: this simply maintains old functionality from previous versions where long and decimal are converted freely
         // aggregate settings are retained...
-        else if (colType == typeof(LongColumnHandler) || colType == typeof(DecimalColumnHandler))
+        else if ((colType == typeof(LongColumnHandler) || colType == typeof(DecimalColumnHandler))
+            && (settings.AggregateSettings is LongAggregateSettings || settings.AggregateSettings is DecimalAggregateSettings))
         {
             return GetConvertedColumnMappingSettingsClone(colType, settings);
         }

@@ -274,8 +274,9 @@ namespace ApplicationLogic.DatabaseWrapper
         public void Load(string rootDir)
         {
             DBLogger.Debug("Load Database from " + rootDir);
-            // Only the handler is replaced. The statistics cache is left as it is.
+            // The handler is replaced and the statistics cache of the previous database is cleared.
             _Database = DBHandling.DatabaseHandler.Load(rootDir);
+            _StatisticsCache.Clear();
         }
 
         public void UnlockDatabaseFile()

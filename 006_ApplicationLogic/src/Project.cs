@@ -1219,9 +1219,23 @@ namespace ApplicationLogic
             _Logger.Debug($"Export Project as '{path}' for target version '{targetVersion.ToString(3)}'");
 
             string oldProjectPath = ProjectSaveFilePath;
+            ProjectDataObserver oldDataObserver = DataObserver;
             ProjectSaveFilePath = path;
+            DataObserver = new ProjectDataObserver();
 
-            SaveProject(targetVersion);
+            try
+            {
+                SaveProject(targetVersion);
+            }
+            catch (Exception)
+            {
+                ProjectSaveFilePath = oldProjectPath;
+                throw;
+            }
+            finally
+            {
+                DataObserver = oldDataObserver;
+            }
 
             string dataFolder = GetProjectDataDirectory(ProjectSaveFilePath);
             // cleanup is best-effort and must never undo the export itself

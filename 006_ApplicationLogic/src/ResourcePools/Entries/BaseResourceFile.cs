@@ -189,6 +189,7 @@ namespace ApplicationLogic.ResourcePools.Entries
             else
             {
                 File.Move(this.ResourcePath, newFile);
+                this.ResourcePath = newFile;
                 this.ParentFolder.ReloadEntries();
             }
 

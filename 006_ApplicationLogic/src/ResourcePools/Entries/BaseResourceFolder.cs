@@ -172,6 +172,7 @@ namespace ApplicationLogic.ResourcePools.Entries
             {
                 this.Entries.Clear();
                 Directory.Move(this.ResourcePath, newFolder);
+                this.ResourcePath = newFolder;
                 this.ParentFolder.ReloadEntries();
             }
 
@@ -201,6 +202,7 @@ namespace ApplicationLogic.ResourcePools.Entries
                 }
 
                 this.ResourcePath = folder;
+                ReloadEntries();
             }
 
             return true;

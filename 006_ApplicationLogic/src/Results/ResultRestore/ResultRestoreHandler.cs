@@ -1430,9 +1430,9 @@ namespace ApplicationLogic.Results.ResultRestore
         public void RemoveResult(string nodeId, string resultName)
         {
             // The lookup trims the arguments, and removal uses the info it found.
-            BaseResultRestoreInfo currResInfo = FindResultInfo(nodeId, resultName);
             lock (dictLock)
             {
+                BaseResultRestoreInfo currResInfo = FindResultInfo(nodeId, resultName);
                 if (currResInfo != null)
                 {
                     RestoreInfoDict[nodeId].Remove(currResInfo);
@@ -1459,16 +1459,19 @@ namespace ApplicationLogic.Results.ResultRestore
             {
                 nodeId = nodeId.Trim();
                 resultName = resultName.Trim();
-                if (RestoreInfoDict.Count > 0 && RestoreInfoDict.ContainsKey(nodeId))
+                lock (dictLock)
                 {
-                    foreach (BaseResultRestoreInfo resInf in RestoreInfoDict[nodeId])
+                    if (RestoreInfoDict.Count > 0 && RestoreInfoDict.ContainsKey(nodeId))
                     {
-                        // Matches on the trimmed node ID and result name only, so infos of
-                        // different types with the same name look alike. The first one the set
-                        // yields is returned.
-                        if (resInf != null && string.Equals(resInf.NodeID, nodeId) && string.Equals(resInf.ResultName, resultName))
+                        foreach (BaseResultRestoreInfo resInf in RestoreInfoDict[nodeId])
                         {
-                            return resInf;
+                            // Matches on the trimmed node ID and result name only, so infos of
+                            // different types with the same name look alike. The first one the set
+                            // yields is returned.
+                            if (resInf != null && string.Equals(resInf.NodeID, nodeId) && string.Equals(resInf.ResultName, resultName))
+                            {
+                                return resInf;
+                            }
                         }
                     }
                 }

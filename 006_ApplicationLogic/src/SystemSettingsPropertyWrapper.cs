@@ -95,7 +95,7 @@ public class SystemSettingsPropertyWrapper
             {
                 overrideString = "(**) ";
             }
-            return overrideString + _sysSettings.AutoUpdateAppsOnStartup.ToString().ToUpper();
+            return overrideString + _sysSettings.AutoInstallAppsOnStartup.ToString().ToUpper();
         }
     }
 

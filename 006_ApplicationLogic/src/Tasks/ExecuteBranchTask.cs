@@ -25,6 +25,8 @@ namespace ApplicationLogic.Tasks
 
         public bool SkipExecutedApps { get; set; }
 
+        private bool canceledEventRaised;
+
         /// <summary>
         /// Unlike the single-app task, no canceled event is raised here. ExecuteBranch raises it
         /// when it next checks the token.
@@ -45,6 +47,7 @@ namespace ApplicationLogic.Tasks
             Directory.SetCurrentDirectory(currDirectory);
 
             ExecutionHeartbeat.BeginExecution();
+            canceledEventRaised = false;
             try
             {
                 try
@@ -61,7 +64,10 @@ namespace ApplicationLogic.Tasks
                 NodeHandler.Project?.EnterWorkingDirectory();
                 Logging.TraceEnterMethods();
                 ExecuteBranch(NodeHandler, token);
-                RaiseFinishedEvent(new TaskFinishedEventArgs(this));
+                if (!canceledEventRaised)
+                {
+                    RaiseFinishedEvent(new TaskFinishedEventArgs(this));
+                }
                 Logging.TraceLeaveMethods();
             }
             catch (Exception exception)
@@ -193,7 +199,7 @@ namespace ApplicationLogic.Tasks
                     // abort signal?
                     if (token.IsCancellationRequested)
                     {
-                        RaiseCanceledEvent(new TaskCanceledEventArgs(this));
+                        RaiseCanceledEventOnce();
                         return;
                     }
                 }
@@ -204,7 +210,7 @@ namespace ApplicationLogic.Tasks
                 // abort signal?
                 if (token.IsCancellationRequested)
                 {
-                    RaiseCanceledEvent(new TaskCanceledEventArgs(this));
+                    RaiseCanceledEventOnce();
                     return;
                 }
                 // Executable node?
@@ -216,6 +222,16 @@ namespace ApplicationLogic.Tasks
                     ExecuteBranch(executableChild, token);
                 }
             }
+        }
+
+        private void RaiseCanceledEventOnce()
+        {
+            if (canceledEventRaised)
+            {
+                return;
+            }
+            canceledEventRaised = true;
+            RaiseCanceledEvent(new TaskCanceledEventArgs(this));
         }
     }
 }

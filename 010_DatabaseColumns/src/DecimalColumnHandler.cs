@@ -282,10 +282,10 @@ public sealed class DecimalColumnHandler : NumberColumnHandler
         {
             // Seventeen fixed fractional digits turn the fraction into a fixed-width integer whose
             // size follows the fraction. For example, 2.5 splits into 2 and 50000000000000000.
-            string cu = dec.ToString("0.00000000000000000", CultureInfo.InvariantCulture);
-            string[] cuSplit = cu.Split(".");
-            long valpre = long.Parse(cuSplit[0]);
-            long valpost = long.Parse(cuSplit[1]);
+            // The integer part is the floor, so -2.5 splits into -3 and 50000000000000000.
+            decimal intPart = Math.Floor(dec);
+            long valpre = (long)intPart;
+            long valpost = (long)((dec - intPart) * 100000000000000000m);
 
             byte[] pre = BitConverter.GetBytes(valpre);
             byte[] post = BitConverter.GetBytes(valpost);
@@ -342,10 +342,9 @@ public sealed class DecimalColumnHandler : NumberColumnHandler
     {
         if (value is decimal dec)
         {
-            string cu = dec.ToString("0.00000000000000000", CultureInfo.InvariantCulture);
-            string[] cuSplit = cu.Split(".");
-            long valpre = long.Parse(cuSplit[0]);
-            long valpost = long.Parse(cuSplit[1]);
+            decimal intPart = Math.Floor(dec);
+            long valpre = (long)intPart;
+            long valpost = (long)((dec - intPart) * 100000000000000000m);
 
             Span<byte> pre = stackalloc byte[8];
             Span<byte> post = stackalloc byte[8];

@@ -418,17 +418,19 @@ internal sealed partial class SceneRenderer
         var p = new Point[n];
         for (int i = 0; i < n; i++) p[i] = pond.EdgePoint(i * Math.PI * 2 / n, scale);
         var geometry = new StreamGeometry();
-        using var ui = geometry.Open();
-        ui.BeginFigure(p[0], true, true);
-        for (int i = 0; i < n; i++)
+        using (var ui = geometry.Open())
         {
-            // Adding n before % keeps the index non-negative at i = 0, since C# % keeps the
-            // dividend's sign. The loop draws n segments, and the last one ends at p[0].
-            var a = p[(i - 1 + n) % n];
-            var b = p[i];
-            var c = p[(i + 1) % n];
-            var d = p[(i + 2) % n];
-            ui.BezierTo(b + (c - a) / 6, c - (d - b) / 6, c, true, true);
+            ui.BeginFigure(p[0], true, true);
+            for (int i = 0; i < n; i++)
+            {
+                // Adding n before % keeps the index non-negative at i = 0, since C# % keeps the
+                // dividend's sign. The loop draws n segments, and the last one ends at p[0].
+                var a = p[(i - 1 + n) % n];
+                var b = p[i];
+                var c = p[(i + 1) % n];
+                var d = p[(i + 2) % n];
+                ui.BezierTo(b + (c - a) / 6, c - (d - b) / 6, c, true, true);
+            }
         }
         return Frozen(geometry);
     }
@@ -440,12 +442,14 @@ internal sealed partial class SceneRenderer
         // Round with a 30 degree V bite at the east rim.
         Point On(double degrees) => new(Math.Cos(degrees * Math.PI / 180), Math.Sin(degrees * Math.PI / 180));
         var geometry = new StreamGeometry();
-        using var ui = geometry.Open();
-        ui.BeginFigure(new Point(0, 0), true, true);
-        ui.LineTo(On(15), true, false);
-        // A large clockwise arc from 15° to 345° sweeps 330°, leaving the notch between the two
-        // rim points and the centre.
-        ui.ArcTo(On(345), new Size(1, 1), 0, true, SweepDirection.Clockwise, true, false);
+        using (var ui = geometry.Open())
+        {
+            ui.BeginFigure(new Point(0, 0), true, true);
+            ui.LineTo(On(15), true, false);
+            // A large clockwise arc from 15° to 345° sweeps 330°, leaving the notch between the two
+            // rim points and the centre.
+            ui.ArcTo(On(345), new Size(1, 1), 0, true, SweepDirection.Clockwise, true, false);
+        }
         return Frozen(geometry);
     }
 

@@ -44,16 +44,16 @@ internal static class OaxRedactor
     // ------------------------------------------------------------------------------------------
     private static readonly Regex SecretPattern = new(
         @"(?:(?<=\\[nrtf])|\b)(?<key>" + SecretKeywords + @")\b(?<sep>\s*(?::=|[:=])\s*)(?<value>" +
-        @"\\u0022(?:(?!\\u0022).){0,400}\\u0022|\\u0027(?:(?!\\u0027).){0,400}\\u0027|" +
-        @"\\""(?:(?!\\"").){0,400}\\""|""[^""\r\n]{0,400}""|'[^'\r\n]{0,400}'|" +
-        @"\{(?:\}\}|[^}\r\n]){0,400}\}|\[[^\]\r\n]{0,400}\]|(?:\\[^nr]|[^;""\\\r\n]){1,400})",
+        @"\\u0022(?:(?!\\u0022).)*\\u0022|\\u0027(?:(?!\\u0027).)*\\u0027|" +
+        @"\\""(?:(?!\\"").)*\\""|""[^""\r\n]*""|'[^'\r\n]*'|" +
+        @"\{(?:\}\}|[^}\r\n])*\}|\[[^\]\r\n]*\]|(?:\\[^nr]|[^;""\\\r\n])+)",
         RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant, TimeSpan.FromSeconds(1));
 
     // a secret-looking property of a JSON payload, with its string, number or literal value.
     // ------------------------------------------------------------------------------------------
     private static readonly Regex JsonSecretPattern = new(
         "\"(?<key>" + SecretKeywords + @")""\s*:\s*" +
-        @"(?:""(?:\\.|[^""\\]){0,400}""|-?\d+(?:\.\d+)?|true|false|null)",
+        @"(?:""(?:\\.|[^""\\])*""|-?\d+(?:\.\d+)?|true|false|null)",
         RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant, TimeSpan.FromSeconds(1));
 
     // the password of a url that carries a user and a password before its host (REQ-125_BLD5).
@@ -208,7 +208,7 @@ internal static class OaxRedactor
             // the separator - an equals, a colon or := - and the value, made of the characters
             // the language's literal allows, ending where the first one it cannot hold stands.
             // -------------------------------------------------------------------------------
-            @"(?<sep>\s*(?::=|[:=])\s*)(?<value>" + valueChar + @"{1,400})",
+            @"(?<sep>\s*(?::=|[:=])\s*)(?<value>" + valueChar + @"+)",
         RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant,
         TimeSpan.FromSeconds(1));
 

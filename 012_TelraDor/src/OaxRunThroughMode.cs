@@ -214,8 +214,8 @@ namespace TelraDor {
 
          lock( _sync ) {
             // A stale generation means the mode ended, and perhaps was switched on again, since
-            // the question was asked.
-            if( !_on || generation != _generation )
+            // the question was asked. An open package has no question waiting to be accepted.
+            if( !_on || generation != _generation || _packageState == OaxRunThroughPackageState.Open )
                return false;
 
             OpenPackage();

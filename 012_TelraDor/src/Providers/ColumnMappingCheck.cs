@@ -161,7 +161,7 @@ namespace TelraDor.Providers
 				}
 			}
 
-			if (columns.Count == 0)
+			if ((columns?.Count ?? 0) == 0)
 			{
 				// Nothing named at all - the mapping is being cleared, which only a parameter
 				// without a minimum allows.

@@ -772,7 +772,7 @@ namespace TelraDor.Providers
 
             // Nothing new to say about the comparison - the value already there has to still fit
             // the criterion before it is simply left standing.
-            if (!hasValue && !linked && !ExistingValueFits(where, settings.FilterSettings, criteria, valueKind))
+            if (!hasValue && !linked && !ExistingValueFits(where, settings.FilterSettings, criteria, valueKind, columnDataType))
                 return null;
 
             var (caseSensitive, trimText) = CheckOptions(where, fields, columnDataType, valueKind);
@@ -826,7 +826,7 @@ namespace TelraDor.Providers
         /// complaint when it does not. Only consulted when this edit gives no value of its own.
         /// </summary>
         private bool ExistingValueFits(string where, BaseFilterSettings settings, string criteria,
-            OaxFilterValueKind kind)
+            OaxFilterValueKind kind, string columnDataType)
         {
             // A stored link satisfies every kind that takes a comparison, so it is left standing
             // whatever the new criterion is.
@@ -858,7 +858,8 @@ namespace TelraDor.Providers
             }
             // A number held for a criterion that compares a non-number column is left over from
             // its previous criterion.
-            if (kind == OaxFilterValueKind.ColumnValue && held == typeof(NumberDataObject) && !NumericColumn(settings))
+            if (kind == OaxFilterValueKind.ColumnValue && held == typeof(NumberDataObject) &&
+                columnDataType is not ("WholeNumber" or "RealNumber"))
             {
                 Complain($"{where}: '{criteria}' compares against the column's own type, and this " +
                          "condition holds a number from its previous criterion - send 'value'.");

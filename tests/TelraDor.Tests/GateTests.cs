@@ -78,6 +78,9 @@ public sealed class GateTests
 
         Assert.True(mode.AcceptPackage(full.Generation, OaxApprovalKind.MoveNode, out var step, out var size));
         Assert.Equal((1, 2), (step, size));
+        // A second accept finds the package open, with no question waiting.
+        Assert.False(mode.AcceptPackage(full.Generation, OaxApprovalKind.MoveNode, out _, out _));
+        Assert.Equal(1, mode.Describe().Used);
     }
 
     [Fact]
@@ -101,12 +104,14 @@ public sealed class GateTests
     public void The_redactor_masks_secrets_paths_and_the_machine_name()
     {
         var machine = Environment.MachineName;
-        var payload = "{\"password\":\"hunter2\",\"file\":\"C:\\\\Users\\\\anna\\\\report.xlsx\",\"note\":\"api_key=abc123; url ftp://anna:geheim@host/x on "
+        var token = new string('t', 500);
+        var payload = "{\"token\":\"" + token + "\",\"password\":\"hunter2\",\"file\":\"C:\\\\Users\\\\anna\\\\report.xlsx\",\"note\":\"api_key=abc123; url ftp://anna:geheim@host/x on "
                       + machine + "\"}";
 
         var masked = OaxRedactor.MaskIdentifiers(payload)!;
 
         Assert.DoesNotContain("hunter2", masked);
+        Assert.DoesNotContain(token, masked);
         Assert.DoesNotContain("abc123", masked);
         Assert.DoesNotContain("geheim", masked);
         Assert.DoesNotContain("anna\\\\report", masked);

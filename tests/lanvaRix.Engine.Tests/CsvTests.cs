@@ -53,5 +53,8 @@ public class CsvTests
         Assert.Equal(["Spalte 1", "Spalte 2", "Spalte 3", "Spalte 4"], names);
         // The header row is fed as data here, so every column holds text.
         Assert.All(types.Take(3), t => Assert.Equal(SeriesDataType.String, t));
+
+        // A date column that turns to text further down is text.
+        Assert.Equal([SeriesDataType.String], CsvDataImporter.DetectTypes(WriteCsv("Datum\n2024-01-01\n2024-01-02\nspäter\n"), Options).Types);
     }
 }

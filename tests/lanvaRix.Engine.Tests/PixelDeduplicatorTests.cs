@@ -16,5 +16,10 @@ public class PixelDeduplicatorTests
 
         var small = points.Take(PixelDeduplicator.DeduplicationThreshold).ToList();
         Assert.Same(small, PixelDeduplicator.Deduplicate(small, 1280, 800));
+
+        // Outliers on a canvas lower than its two outlier strips still land inside it.
+        points[0] = new ChartDataPoint { Arg = 0, Val = -1e6 };
+        points[1] = new ChartDataPoint { Arg = 1, Val = 1e6 };
+        Assert.NotEmpty(PixelDeduplicator.Deduplicate(points, 1280, 4));
     }
 }

@@ -84,6 +84,8 @@ public class SerializationTests
         var back = ChartDataSerializer.Deserialize("""{"series":[{"name":"a","dataType":"Gibt's nicht","values":[1]},{"name":"b","dataType":"Int32","values":[1,null]}]}""");
         Assert.Equal("b", Assert.Single(back.GetAllSeries()).Name);
         Assert.Throws<InvalidDataException>(() => ChartDataSerializer.Deserialize("""{"series":[{"name":"b","dataType":"Int32","values":["x"]}]}"""));
+        Assert.Throws<InvalidDataException>(() => ChartDataSerializer.Deserialize("kein JSON"));
+        Assert.Throws<InvalidDataException>(() => ChartDataSerializer.Deserialize("[1]"));
     }
 
     [Fact]

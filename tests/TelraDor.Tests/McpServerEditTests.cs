@@ -4,7 +4,7 @@ using ApplicationLogic.Tree;
 namespace TelraDor.Tests;
 
 /// <summary>
-/// Issue 25: the edit and run tools through the SDK client; every change is asked of the user by
+/// The edit and run tools through the SDK client; every change is asked of the user by
 /// elicitation, made when the client accepts and refused when it declines.
 /// </summary>
 public sealed class McpServerEditTests(McpServerFixture fixture) : IClassFixture<McpServerFixture>

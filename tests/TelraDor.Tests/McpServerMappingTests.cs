@@ -7,7 +7,7 @@ using ApplicationLogic.Tree;
 
 namespace TelraDor.Tests;
 
-/// <summary>Issue 25: filters and column mappings set through the SDK client after the user approves.</summary>
+/// <summary>Filters and column mappings set through the SDK client after the user approves.</summary>
 public sealed class McpServerMappingTests(McpServerFixture fixture) : IClassFixture<McpServerFixture>
 {
     private static string Text(JsonElement answer) => answer.ToString();

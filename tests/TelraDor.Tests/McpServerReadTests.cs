@@ -8,7 +8,7 @@ using TelraDor.Host;
 
 namespace TelraDor.Tests;
 
-/// <summary>Issue 24: pairing, the read tools and the gates, through the SDK client over 127.0.0.1.</summary>
+/// <summary>Pairing, the read tools and the gates, through the SDK client over 127.0.0.1.</summary>
 public sealed class McpServerReadTests(McpServerFixture fixture) : IClassFixture<McpServerFixture>
 {
     private static string Text(JsonElement answer) => answer.ToString();

@@ -407,9 +407,9 @@ namespace Veldevik.Editor.Common.Wpf
         /// <returns>A byte array.</returns>
         public byte[] TextAsBytes(Encoding? encoding = null)
         {
-            var s = Text;
+            var text = Text;
             encoding ??= Encoding.UTF8;
-            return encoding.GetBytes(s);
+            return encoding.GetBytes(text);
         }
 
         /// <summary>
@@ -515,10 +515,10 @@ namespace Veldevik.Editor.Common.Wpf
         {
             // The dialog starts at the current zero-based line, bounded by Lines.Count. The caret
             // moves only if the dialog returns true.
-            var new_line_index = Position.Y;
-            if (GotoLineDialog.Execute(this, Lines.Count, ref new_line_index))
+            var newLineIndex = Position.Y;
+            if (GotoLineDialog.Execute(this, Lines.Count, ref newLineIndex))
             {
-                MoveToLine(new_line_index);
+                MoveToLine(newLineIndex);
             }
         }
 

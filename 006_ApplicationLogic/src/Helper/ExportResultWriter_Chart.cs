@@ -62,7 +62,7 @@ public static class ExportResultWriter_Chart
             targetFile = targetFile.Substring(0, targetFile.LastIndexOf(".zip", StringComparison.OrdinalIgnoreCase));
         }
 
-        String? csvFile = null;
+        String? writtenFile = null;
         // When compressing, data goes to a temporary file that is packed and then deleted.
         String? validFilePath = chartSetup.CompressAfterExport ? Path.GetTempFileName() : targetFile;
 
@@ -72,38 +72,38 @@ public static class ExportResultWriter_Chart
             {
                 case ProjectResultExportSetupChartType.CSV:
                     {
-                        csvFile = WriteChartFile_CSV(chartRes, validFilePath, task);
+                        writtenFile = WriteChartFile_CSV(chartRes, validFilePath, task);
 
                     }
                     break;
 
                 case ProjectResultExportSetupChartType.JSON:
                     {
-                        csvFile = WriteChartFile_JSON(chartRes, validFilePath, task);
+                        writtenFile = WriteChartFile_JSON(chartRes, validFilePath, task);
                     }
                     break;
             }
         }
 
         // Packs only when a file was actually produced.
-        if (chartSetup.CompressAfterExport == true && string.IsNullOrWhiteSpace(csvFile) == false && File.Exists(csvFile))
+        if (chartSetup.CompressAfterExport == true && string.IsNullOrWhiteSpace(writtenFile) == false && File.Exists(writtenFile))
         {
-            String zipFilePath = FileHelper.CreateZipFile(targetFile + ".zip", (csvFile, Path.GetFileName(targetFile)));
+            String zipFilePath = FileHelper.CreateZipFile(targetFile + ".zip", (writtenFile, Path.GetFileName(targetFile)));
 
             // A failed delete of the temporary file is ignored, so a finished archive is still
             // returned.
             try
             {
-                File.Delete(csvFile);
+                File.Delete(writtenFile);
 
             }
             catch { }
 
             // The caller gets the archive path, not the removed temporary file.
-            csvFile = zipFilePath;
+            writtenFile = zipFilePath;
         }
 
-        return csvFile;
+        return writtenFile;
     }
 
     /// <summary>
@@ -132,7 +132,7 @@ public static class ExportResultWriter_Chart
     /// </summary>
     private static String? WriteChartFile_JSON(ChartResult chartRes, String targetFile, NonCancelableFunctionTask<string>? task)
     {
-        if (chartRes.DataObject is not ChartDataObject cdo2)
+        if (chartRes.DataObject is not ChartDataObject chartData)
             return null;
 
         try
@@ -162,7 +162,7 @@ public static class ExportResultWriter_Chart
             }
 
             // xAxisIsNumeric
-            writer.WriteBoolean("xAxisIsNumeric", cdo2.XAxisIsNumeric);
+            writer.WriteBoolean("xAxisIsNumeric", chartData.XAxisIsNumeric);
 
             // Series
             writer.WritePropertyName("series");
@@ -170,8 +170,8 @@ public static class ExportResultWriter_Chart
 
             // Every series is loaded in full (limit int.MaxValue) before writing, so the total for
             // progress is known up front. All points are held in memory at once.
-            var allSeriesData = new Dictionary<string, object?>(cdo2.DataSeries.Count);
-            foreach (var kvp in cdo2.DataSeries)
+            var allSeriesData = new Dictionary<string, object?>(chartData.DataSeries.Count);
+            foreach (var kvp in chartData.DataSeries)
             {
                 // ToList yields List<T>, and both the totalCount sum (via ICollection) and the
                 // later "is List<...>" checks depend on that. Another collection type would leave
@@ -179,9 +179,9 @@ public static class ExportResultWriter_Chart
                 // and gets no value fields.
                 allSeriesData[kvp.Key] = kvp.Value switch
                 {
-                    SingleValueColumnDataSeries svdc => svdc.GetSeriesPoints(chartRes.Project, cdo2.Reference, int.MaxValue, null, CancellationToken.None)?.ToList(),
-                    DoubleValueColumnDataSeries svdc => svdc.GetSeriesPoints(chartRes.Project, cdo2.Reference, int.MaxValue, null, CancellationToken.None)?.ToList(),
-                    FourValueColumnDataSeries svdc => svdc.GetSeriesPoints(chartRes.Project, cdo2.Reference, int.MaxValue, null, CancellationToken.None)?.ToList(),
+                    SingleValueColumnDataSeries svdc => svdc.GetSeriesPoints(chartRes.Project, chartData.Reference, int.MaxValue, null, CancellationToken.None)?.ToList(),
+                    DoubleValueColumnDataSeries dvdc => dvdc.GetSeriesPoints(chartRes.Project, chartData.Reference, int.MaxValue, null, CancellationToken.None)?.ToList(),
+                    FourValueColumnDataSeries fvdc => fvdc.GetSeriesPoints(chartRes.Project, chartData.Reference, int.MaxValue, null, CancellationToken.None)?.ToList(),
                     _ => null
                 };
             }
@@ -194,7 +194,7 @@ public static class ExportResultWriter_Chart
             DateTime start = DateTime.Now;
 
 
-            foreach (var kvp in cdo2.DataSeries)
+            foreach (var kvp in chartData.DataSeries)
             {
                 var seriesName = kvp.Key;
                 var series = kvp.Value;
@@ -442,8 +442,8 @@ public static class ExportResultWriter_Chart
             object? data = kvp.Value switch
             {
                 SingleValueColumnDataSeries svdc => svdc.GetSeriesPoints(chartRes.Project, chartData.Reference, int.MaxValue, null, CancellationToken.None)?.ToList(),
-                DoubleValueColumnDataSeries svdc => svdc.GetSeriesPoints(chartRes.Project, chartData.Reference, int.MaxValue, null, CancellationToken.None)?.ToList(),
-                FourValueColumnDataSeries svdc => svdc.GetSeriesPoints(chartRes.Project, chartData.Reference, int.MaxValue, null, CancellationToken.None)?.ToList(),
+                DoubleValueColumnDataSeries dvdc => dvdc.GetSeriesPoints(chartRes.Project, chartData.Reference, int.MaxValue, null, CancellationToken.None)?.ToList(),
+                FourValueColumnDataSeries fvdc => fvdc.GetSeriesPoints(chartRes.Project, chartData.Reference, int.MaxValue, null, CancellationToken.None)?.ToList(),
                 _ => null
             };
 
@@ -454,29 +454,29 @@ public static class ExportResultWriter_Chart
         // first.
         using var writer = new StreamWriter(csvFilePath, false, System.Text.Encoding.UTF8);
 
-        var headerBuilder = new StringBuilder();
-        headerBuilder.Append("Index");
+        var lineBuilder = new StringBuilder();
+        lineBuilder.Append("Index");
 
         foreach (var (name, series, _) in seriesDataList)
         {
             // Attribute mit Punkt (.) als Dezimal- und Semikolon (;) als Trennzeichen
             if (series is SingleValueColumnDataSeries)
             {
-                headerBuilder.Append(';').Append(name);
+                lineBuilder.Append(';').Append(name);
             }
             else if (series is DoubleValueColumnDataSeries)
             {
                 // Each series adds 1, 2 or 4 columns, and the row loop must append the same number
                 // of cells. Example header: "Index;Temp;Range_Min;Range_Max".
-                headerBuilder.Append(';').Append(name).Append("_Min;").Append(name).Append("_Max");
+                lineBuilder.Append(';').Append(name).Append("_Min;").Append(name).Append("_Max");
             }
             else if (series is FourValueColumnDataSeries)
             {
-                headerBuilder.Append(';').Append(name).Append("_Min;").Append(name).Append("_Max;").Append(name).Append("_Open;").Append(name).Append("_Close");
+                lineBuilder.Append(';').Append(name).Append("_Min;").Append(name).Append("_Max;").Append(name).Append("_Open;").Append(name).Append("_Close");
             }
         }
 
-        writer.WriteLine(headerBuilder);
+        writer.WriteLine(lineBuilder);
 
         int totalCount = 0;
         foreach (var (key, series, data) in seriesDataList)
@@ -497,7 +497,7 @@ public static class ExportResultWriter_Chart
         // Determine number of data rows based on first series that has data
         for (int i = 0; i < totalCount; i++)
 {
-    headerBuilder.Clear();
+    lineBuilder.Clear();
 
     // Erste Spalte: Label der ersten Series mit Data
     if (seriesDataList.Count > 0)
@@ -505,7 +505,7 @@ public static class ExportResultWriter_Chart
         // The label cell stays empty when the first series has no list or no point at this index.
         if (seriesDataList[0].Data is System.Collections.IList firstList && i < firstList.Count)
         {
-            headerBuilder.Append(EscapeCSVString(GetPointLabel(firstList[i] as BaseDataPoint)));
+            lineBuilder.Append(EscapeCSVString(GetPointLabel(firstList[i] as BaseDataPoint)));
         }
     }
 
@@ -519,32 +519,32 @@ public static class ExportResultWriter_Chart
                 {
                     // The separator goes in before the value check, so a missing value still
                     // leaves an empty cell and keeps later columns aligned.
-                    headerBuilder.Append(';');
+                    lineBuilder.Append(';');
                     if (i >= svList.Count || !svList[i].Value1.HasValue) continue;
                     // Invariant culture keeps the decimal point, for example 1.5, on any system
                     // locale, so it never clashes with the ';' separator.
-                    headerBuilder.Append(svList[i].Value1.Value.ToString("G", CultureInfo.InvariantCulture));
+                    lineBuilder.Append(svList[i].Value1.Value.ToString("G", CultureInfo.InvariantCulture));
                 }
                 break;
 
             case DoubleValueColumnDataSeries:
                 if (data is List<DoubleValueDataPoint> dvList)
                 {
-                    headerBuilder.Append(';');
+                    lineBuilder.Append(';');
                     if (i < dvList.Count)
                     {
                         var p = dvList[i];
                         if (p.Value1.HasValue)
-                            headerBuilder.Append(p.Value1.Value.ToString("G", CultureInfo.InvariantCulture));
-                        headerBuilder.Append(';');
+                            lineBuilder.Append(p.Value1.Value.ToString("G", CultureInfo.InvariantCulture));
+                        lineBuilder.Append(';');
                         if (p.Value2.HasValue)
-                            headerBuilder.Append(p.Value2.Value.ToString("G", CultureInfo.InvariantCulture));
+                            lineBuilder.Append(p.Value2.Value.ToString("G", CultureInfo.InvariantCulture));
                     }
                     else
                     {
                         // Together with the separator above, this leaves two empty cells, matching
                         // the _Min and _Max header columns.
-                        headerBuilder.Append(';');
+                        lineBuilder.Append(';');
                     }
                 }
                 break;
@@ -552,34 +552,34 @@ public static class ExportResultWriter_Chart
             case FourValueColumnDataSeries:
                 if (data is List<FourValueDataPoint> fvList)
                 {
-                    headerBuilder.Append(';');
+                    lineBuilder.Append(';');
                     if (i < fvList.Count)
                     {
                         var p = fvList[i];
                         if (p.Value1.HasValue)
-                            headerBuilder.Append(p.Value1.Value.ToString("G", CultureInfo.InvariantCulture));
-                        headerBuilder.Append(';');
+                            lineBuilder.Append(p.Value1.Value.ToString("G", CultureInfo.InvariantCulture));
+                        lineBuilder.Append(';');
                         if (p.Value2.HasValue)
-                            headerBuilder.Append(p.Value2.Value.ToString("G", CultureInfo.InvariantCulture));
-                        headerBuilder.Append(';');
+                            lineBuilder.Append(p.Value2.Value.ToString("G", CultureInfo.InvariantCulture));
+                        lineBuilder.Append(';');
                         if (p.Value3.HasValue)
-                            headerBuilder.Append(p.Value3.Value.ToString("G", CultureInfo.InvariantCulture));
-                        headerBuilder.Append(';');
+                            lineBuilder.Append(p.Value3.Value.ToString("G", CultureInfo.InvariantCulture));
+                        lineBuilder.Append(';');
                         if (p.Value4.HasValue)
-                            headerBuilder.Append(p.Value4.Value.ToString("G", CultureInfo.InvariantCulture));
+                            lineBuilder.Append(p.Value4.Value.ToString("G", CultureInfo.InvariantCulture));
                     }
                     else
                     {
                         // With the leading separator this makes four empty cells, one per
                         // _Min/_Max/_Open/_Close column.
-                        headerBuilder.Append(";;;");
+                        lineBuilder.Append(";;;");
                     }
                 }
                 break;
         }
     }
 
-    writer.WriteLine(headerBuilder);
+    writer.WriteLine(lineBuilder);
 
     // ++currCount is evaluated before the second argument, so both arguments get the new value, 1
     // on the first row.

@@ -68,24 +68,24 @@ namespace ApplicationLogic.Tasks
                         List<string> resultText = new List<string>();
                         resultText.Add($"App GlobalID: {key}");
                         resultText.Add($"");
-                        int c = 1;
-                        int cMax = SearchResultDict[key].Count;
+                        int nodeNumber = 1;
+                        int nodeCount = SearchResultDict[key].Count;
                         foreach (AppSearchResult appSearchResult in SearchResultDict[key])
                         {
                             resultText.Add($"AppNode: [{appSearchResult.DisplayName}] Version {appSearchResult.VersionString}");
-                            foreach (string ifoo in appSearchResult.SearchResultMatches.Keys)
+                            foreach (string scriptKey in appSearchResult.SearchResultMatches.Keys)
                             {
-                                resultText.Add($"  {ifoo}:");
-                                foreach (int lineNumber in appSearchResult.SearchResultMatches[ifoo].Keys)
+                                resultText.Add($"  {scriptKey}:");
+                                foreach (int lineNumber in appSearchResult.SearchResultMatches[scriptKey].Keys)
                                 {
-                                    resultText.Add($"    {lineNumber}: {appSearchResult.SearchResultMatches[ifoo][lineNumber]}");
+                                    resultText.Add($"    {lineNumber}: {appSearchResult.SearchResultMatches[scriptKey][lineNumber]}");
                                 }
                             }
-                            if (c < cMax)
+                            if (nodeNumber < nodeCount)
                             {
                                 resultText.Add("");
                             }
-                            c++;
+                            nodeNumber++;
                         }
                         returnList.Add(string.Join("\r\n", resultText));
                     }
@@ -155,7 +155,7 @@ namespace ApplicationLogic.Tasks
             {
                 return;
             }
-            int c = 0;
+            int doneCount = 0;
             foreach (BaseApp app in _searchApps)
             {
                 RaiseUpdateEvent(new TaskUpdateEventArgs(this, string.Format(Application.LanguageHandler.AllText.Messages.Informations.T1_Testing, app.Name), true));
@@ -186,8 +186,8 @@ namespace ApplicationLogic.Tasks
                 catch
                 {
                 }
-                // c counts the apps done before this one, so reports run from 0 to N-1 of N.
-                RaiseProgressEvent(c, c, _searchApps.Count, _start);
+                // doneCount counts the apps done before this one, so reports run from 0 to N-1 of N.
+                RaiseProgressEvent(doneCount, doneCount, _searchApps.Count, _start);
                 // Cancellation is checked after each app, and results found so far stay in
                 // SearchResultDict.
                 if (token.IsCancellationRequested)
@@ -195,7 +195,7 @@ namespace ApplicationLogic.Tasks
                     RaiseCanceledEvent(new TaskCanceledEventArgs(this));
                     return;
                 }
-                c++;
+                doneCount++;
             }
             RaiseFinishedEvent(new TaskFinishedEventArgs(this));
         }

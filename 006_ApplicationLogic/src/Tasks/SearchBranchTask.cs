@@ -49,7 +49,7 @@ namespace ApplicationLogic.Tasks
             _ = imageKeyAndSizeDict.TryAdd("method", _iconRoot);
             _ = imageKeyAndSizeDict.TryAdd("folder", _iconGroup);
             DateTime start = DateTime.Now;
-            int c = 0;
+            int doneCount = 0;
             foreach (AppNodeHandler appNode in appNodes)
             {
                 RaiseUpdateEvent(new TaskUpdateEventArgs(this, string.Format(Application.LanguageHandler.AllText.Messages.Informations.T1_Testing, appNode.DisplayName), true));
@@ -71,13 +71,13 @@ namespace ApplicationLogic.Tasks
                 catch
                 {
                 }
-                RaiseProgressEvent(c, c, appNodes.Count, start);
+                RaiseProgressEvent(doneCount, doneCount, appNodes.Count, start);
                 if (token.IsCancellationRequested)
                 {
                     RaiseCanceledEvent(new TaskCanceledEventArgs(this));
                     return;
                 }
-                c++;
+                doneCount++;
             }
             RaiseFinishedEvent(new TaskFinishedEventArgs(this));
         }

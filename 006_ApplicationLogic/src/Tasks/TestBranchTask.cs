@@ -34,7 +34,7 @@ namespace ApplicationLogic.Tasks
             List<AppNodeHandler> appNodes = new List<AppNodeHandler>();
             SearchBranchTask.CollectAppNodes(NodeHandler, appNodes);
             DateTime start = DateTime.Now;
-            int c = 0;
+            int doneCount = 0;
             foreach (AppNodeHandler appNode in appNodes)
             {
                 RaiseUpdateEvent(new TaskUpdateEventArgs(this, string.Format(Application.LanguageHandler.AllText.Messages.Informations.T1_Testing, appNode.DisplayName), true));
@@ -46,13 +46,13 @@ namespace ApplicationLogic.Tasks
                 {
                     TestErrors.Add((appNode, e));
                 }
-                RaiseProgressEvent(c, c, appNodes.Count, start);
+                RaiseProgressEvent(doneCount, doneCount, appNodes.Count, start);
                 if (token.IsCancellationRequested)
                 {
                     RaiseCanceledEvent(new TaskCanceledEventArgs(this));
                     return;
                 }
-                c++;
+                doneCount++;
             }
             RaiseFinishedEvent(new TaskFinishedEventArgs(this));
         }

@@ -210,8 +210,8 @@ namespace ApplicationLogic.Tree
             if (App.Results == null || App.Results.Count == 0) { return null; }
             // Both getters here fill in missing property references as a side effect, using
             // LocalID and the result name.
-            int cProject = 0;
-            int cExport = 0;
+            int projectResultCount = 0;
+            int exportResultCount = 0;
             foreach (var res in App.Results)
             {
                 // Some scripts create different results templates of the same TableRef result.
@@ -221,22 +221,22 @@ namespace ApplicationLogic.Tree
                     res.SetPropertyReference(new PropertyReference(LocalID, res.Name));
                 }
 
-                if (res != null && res.IsProjectResult) { cProject++; }
-                if (res != null && res.IsExportResult) { cExport++; }
+                if (res != null && res.IsProjectResult) { projectResultCount++; }
+                if (res != null && res.IsExportResult) { exportResultCount++; }
             }
 
-            if (cProject + cExport > 0)
+            if (projectResultCount + exportResultCount > 0)
             {
-                string tt = string.Empty;
-                if (cProject > 0)
+                string tooltip = string.Empty;
+                if (projectResultCount > 0)
                 {
-                    tt += string.Format(Application.LanguageHandler.AllText.ToolTips.T1_NodeProjectResults, cProject);
+                    tooltip += string.Format(Application.LanguageHandler.AllText.ToolTips.T1_NodeProjectResults, projectResultCount);
                 }
-                if (cExport > 0)
+                if (exportResultCount > 0)
                 {
-                    tt += string.Format(Application.LanguageHandler.AllText.ToolTips.T1_NodeProjectExportResults, cExport);
+                    tooltip += string.Format(Application.LanguageHandler.AllText.ToolTips.T1_NodeProjectExportResults, exportResultCount);
                 }
-                if (!string.IsNullOrWhiteSpace(tt)) { return tt.Trim(); }
+                if (!string.IsNullOrWhiteSpace(tooltip)) { return tooltip.Trim(); }
             }
             return null;
         }
@@ -1045,8 +1045,8 @@ namespace ApplicationLogic.Tree
                 // The position is offset by tree depth. For example, a position of 2 with
                 // CountParents() of 3 and a multiplier of 10 gives 2 + 2 * 10 = 22. A value of -1
                 // means not found and is passed through.
-                int cParent = CountParents() - 1;
-                return reply + (cParent * App.Project.Application.UserSettings.NodeDepthMuliplier);
+                int ancestorCount = CountParents() - 1;
+                return reply + (ancestorCount * App.Project.Application.UserSettings.NodeDepthMuliplier);
             }
             return -1;
         }
@@ -1200,9 +1200,9 @@ namespace ApplicationLogic.Tree
 
             foreach (var child in Children)
             {
-                if(child is ExecutableNodeHandler childApp)
+                if(child is ExecutableNodeHandler executableChild)
                 {
-                    childApp.ClearResults();
+                    executableChild.ClearResults();
                 }      
             }
             NotifyTotalsChangedUpwards();
@@ -1219,9 +1219,9 @@ namespace ApplicationLogic.Tree
 
             foreach (var child in Children)
             {
-                if (child is ExecutableNodeHandler childApp)
+                if (child is ExecutableNodeHandler executableChild)
                 {
-                    childApp.ClearProperties();
+                    executableChild.ClearProperties();
                 }
             }
         }

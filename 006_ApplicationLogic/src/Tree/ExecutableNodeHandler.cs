@@ -118,8 +118,8 @@ public abstract class ExecutableNodeHandler : BaseNodeHandler {
     // everything under them add nothing.
     int count = 1;
     foreach (var item in Children) {
-      if (item is ExecutableNodeHandler exectuableNodeHandler)
-        count += exectuableNodeHandler.CountProgressSteps();
+      if (item is ExecutableNodeHandler executableChild)
+        count += executableChild.CountProgressSteps();
     }
     return count;
   }

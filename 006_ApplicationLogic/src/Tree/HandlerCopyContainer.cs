@@ -70,9 +70,9 @@ namespace ApplicationLogic.Tree
                 return;
             }
 
-            foreach (var itm in app.App.Properties)
+            foreach (var property in app.App.Properties)
             {
-                if (itm.Value is ApplicationLogic.DataObjects.TableReferenceDataObject tabProp &&
+                if (property.Value is ApplicationLogic.DataObjects.TableReferenceDataObject tabProp &&
                     app.Project.Database.TableExists(tabProp.TableName))
                 {
                     Table table = app.Project.Database.GetTable(tabProp.TableName);
@@ -120,39 +120,39 @@ namespace ApplicationLogic.Tree
             // Cleared first so renames from an earlier call never carry over.
             this.ColumnRenameDict.Clear();
 
-            Dictionary<string, string> currCIList = [];
+            Dictionary<string, string> tableColumnTypes = [];
 
             foreach (string col in table.GetColumnNames())
             {
-                _ = currCIList.TryAdd(col, table.GetColumn(col).GetDataType().ToString());
+                _ = tableColumnTypes.TryAdd(col, table.GetColumn(col).GetDataType().ToString());
             }
 
             foreach (HandlerCopyContainerTabRefColumnInfo cInfo in this.ColumnInfoList)
             {
-                int rowCounter = 0;
+                int matchCount = 0;
 
                 foreach (string colName in colNames)
                 {
                     // First check whether colname refers to an existing column of the same type
-                    if (currCIList.ContainsKey(colName)
+                    if (tableColumnTypes.ContainsKey(colName)
                         && cInfo.ColTypeDict.ContainsKey(colName)
-                        && string.Equals(currCIList[colName], cInfo.ColTypeDict[colName]))
+                        && string.Equals(tableColumnTypes[colName], cInfo.ColTypeDict[colName]))
                     {
-                        rowCounter++;
+                        matchCount++;
                     }
-                    else if (!currCIList.ContainsKey(colName) && cInfo.DisplayNameDict.Count > 0)
+                    else if (!tableColumnTypes.ContainsKey(colName) && cInfo.DisplayNameDict.Count > 0)
                     {
                         // Display name check. Check whether we got the disp name
-                        foreach (string colName2 in cInfo.DisplayNameDict.Keys)
+                        foreach (string storedColName in cInfo.DisplayNameDict.Keys)
                         {
-                            if (colName2.Equals(colName)
-                                && cInfo.ColTypeDict.ContainsKey(colName2)
-                                && currCIList.ContainsKey(cInfo.DisplayNameDict[colName2])
-                                && cInfo.ColTypeDict[colName2].Equals(currCIList[cInfo.DisplayNameDict[colName2]]))
+                            if (storedColName.Equals(colName)
+                                && cInfo.ColTypeDict.ContainsKey(storedColName)
+                                && tableColumnTypes.ContainsKey(cInfo.DisplayNameDict[storedColName])
+                                && cInfo.ColTypeDict[storedColName].Equals(tableColumnTypes[cInfo.DisplayNameDict[storedColName]]))
                             {
-                                _ = this.ColumnRenameDict.TryAdd(colName2, cInfo.DisplayNameDict[colName2]);
+                                _ = this.ColumnRenameDict.TryAdd(storedColName, cInfo.DisplayNameDict[storedColName]);
 
-                                rowCounter++;
+                                matchCount++;
 
                                 break;
                             }
@@ -162,7 +162,7 @@ namespace ApplicationLogic.Tree
 
                 // Every name must match within the same set; matches are not combined across sets,
                 // and a failed set's renames are discarded.
-                if (rowCounter == colNames.Count)
+                if (matchCount == colNames.Count)
                 {
                     return true;
                 }

@@ -58,9 +58,9 @@ namespace ApplicationLogic.IOWrapper.Writer
                 // Bijective base 26 has no zero digit, so one is subtracted before taking the
                 // remainder. Example: 27 gives remainder 0 ("A"), then 27 / 26 = 1 gives another
                 // "A".
-                int lInt = (columnNumber - 1) % 26;
-                retVal = Convert.ToChar(65 + lInt) + retVal;
-                columnNumber = (columnNumber - lInt) / 26;
+                int remainder = (columnNumber - 1) % 26;
+                retVal = Convert.ToChar(65 + remainder) + retVal;
+                columnNumber = (columnNumber - remainder) / 26;
             }
             return retVal;
         }

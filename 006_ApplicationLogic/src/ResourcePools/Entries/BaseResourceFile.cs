@@ -117,7 +117,7 @@ namespace ApplicationLogic.ResourcePools.Entries
                 _ => null,
             };
 
-            (res as BaseResourceFile)?.TakeSize(file);
+            res?.TakeSize(file);
 
             return res;
         }
@@ -141,12 +141,12 @@ namespace ApplicationLogic.ResourcePools.Entries
 
         public string GetDuplicateName()
         {
-            HashSet<string> res = new HashSet<string>();
+            HashSet<string> existingNames = new HashSet<string>();
             foreach (BaseResourcePoolEntry entry in ParentFolder.Entries)
             {
                 if (entry is BaseResourceFile file) 
                 { 
-                    res.Add(Path.GetFileName(file.ResourcePath).Trim().ToLower()); 
+                    existingNames.Add(Path.GetFileName(file.ResourcePath).Trim().ToLower()); 
                 }
             }
 
@@ -155,7 +155,7 @@ namespace ApplicationLogic.ResourcePools.Entries
             int c = 2;
             string sugName = string.Format("{0}({1}){2}", nameWoExt, c, ext).Trim();
 
-            while (res.Contains(sugName.Trim().ToLower()))
+            while (existingNames.Contains(sugName.Trim().ToLower()))
             {
                 c++;
                 sugName = string.Format("{0}({1}){2}", nameWoExt, c, ext).Trim();

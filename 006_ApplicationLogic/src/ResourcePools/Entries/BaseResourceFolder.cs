@@ -122,12 +122,12 @@ namespace ApplicationLogic.ResourcePools.Entries
                 {
                     if (Application.ResourcePoolExtWhiteList != null && Application.ResourcePoolExtWhiteList.Count > 0)
                     {
-                        string exts = file.Extension;
-                        if (String.IsNullOrWhiteSpace(exts)) continue;
+                        string extension = file.Extension;
+                        if (String.IsNullOrWhiteSpace(extension)) continue;
                         else
                         {
-                            exts = exts.Trim().ToLower().TrimStart('.');
-                            if (!Application.ResourcePoolExtWhiteList.Contains(exts)) continue;
+                            extension = extension.Trim().ToLower().TrimStart('.');
+                            if (!Application.ResourcePoolExtWhiteList.Contains(extension)) continue;
                             if (!IsVisibleFile(file)) continue;
                         }
                     }
@@ -188,10 +188,10 @@ namespace ApplicationLogic.ResourcePools.Entries
             }
             else
             {
-                string rootA = Path.GetPathRoot(ResourcePath);
-                string rootB = Path.GetPathRoot(folder);
+                string sourceRoot = Path.GetPathRoot(ResourcePath);
+                string targetRoot = Path.GetPathRoot(folder);
 
-                if (rootA != rootB)
+                if (sourceRoot != targetRoot)
                 {
                     IOHelper.CopyDirectory(this.ResourcePath, folder, true);
                     Directory.Delete(ResourcePath, true);

@@ -1008,10 +1008,10 @@ namespace ApplicationLogic.Results.ResultRestore
                 // when the reference is missing or the moved file is not found.
                 DatabaseWrapper.Table realTable = proj.Database.GetTable(propRef.NodeID);
                 DatabaseWrapper.Table shadowTable = realTable.Clone(Guid.NewGuid().ToString());
-                string shdBakFileName= proj.Database.BackupTable(shadowTable.GetName());
+                string shdBakFileNameTmp= proj.Database.BackupTable(shadowTable.GetName());
                 proj.Database.DropTable(shadowTable);
 
-                string shdBakPathTmp = Path.Combine(proj.Database.GetBackupLocation(), shdBakFileName);
+                string shdBakPathTmp = Path.Combine(proj.Database.GetBackupLocation(), shdBakFileNameTmp);
                 string shdBakPath = Path.Combine(proj.Database.GetBackupLocation(), shadowBakFileName);
                 proj.SecureClaimedBackupFileBeforeWrite(shadowBakFileName);
                 File.Move(shdBakPathTmp, shdBakPath, true);
@@ -1091,10 +1091,10 @@ namespace ApplicationLogic.Results.ResultRestore
             // the database.
             DatabaseWrapper.Table realTable = proj.Database.GetTable(tabRes.TableName);
             DatabaseWrapper.Table shadowTable = realTable.Clone(Guid.NewGuid().ToString());
-            string tabBakFileName = proj.Database.BackupTable(shadowTable.GetName());
+            string tmpBakFileName = proj.Database.BackupTable(shadowTable.GetName());
             proj.Database.DropTable(shadowTable);
 
-            string tmpBakFile = Path.Combine(proj.Database.GetBackupLocation(), tabBakFileName);
+            string tmpBakFile = Path.Combine(proj.Database.GetBackupLocation(), tmpBakFileName);
             string bakFile = Path.Combine(proj.Database.GetBackupLocation(), tableBakFileName);
 
             proj.SecureClaimedBackupFileBeforeWrite(tableBakFileName);

@@ -90,11 +90,11 @@ namespace OAAppFrame.Handlers
                 if (poObject.GetType().GetField(asSearch) != null)
                 {
                     //gefunden
-                    var o = poObject.GetType().InvokeMember(asSearch, BindingFlags.GetField, null, poObject, null);
+                    var fieldValue = poObject.GetType().InvokeMember(asSearch, BindingFlags.GetField, null, poObject, null);
                     // The remainder is cut from the untrimmed key, with its own dot position.
                     // Leading blanks only end up in the first segment, which was already trimmed,
                     // and the recursive call trims the remainder again.
-                    Result = _GetValueByString(o, Strings.Mid(KeyNameSpace, Strings.InStr(KeyNameSpace, ".", CompareMethod.Binary) + 1));
+                    Result = _GetValueByString(fieldValue, Strings.Mid(KeyNameSpace, Strings.InStr(KeyNameSpace, ".", CompareMethod.Binary) + 1));
                 }
             }
             else
@@ -217,10 +217,10 @@ namespace OAAppFrame.Handlers
         /// </summary>
         public void DoSubstitutionsAllEntriesRecursive()
         {
-            Dictionary<string, string> _substitutions = new Dictionary<string, string>();
+            Dictionary<string, string> substitutions = new Dictionary<string, string>();
             // The dictionary is new, so TryAdd always adds this single pair.
-            _substitutions.TryAdd(_patternAtSign, "@");
-            DoSubstitutionsAllEntriesRecursive(this, _substitutions);
+            substitutions.TryAdd(_patternAtSign, "@");
+            DoSubstitutionsAllEntriesRecursive(this, substitutions);
         }
 
         /// <summary>
@@ -269,23 +269,23 @@ namespace OAAppFrame.Handlers
                         // Substitutions run in dictionary order on the already replaced text. A
                         // replacement value that contains a later key would be replaced again;
                         // with the single pair used here this cannot happen.
-                        foreach (var item in substitutions.Keys)
+                        foreach (var key in substitutions.Keys)
                         {
                             // Blank keys are skipped because String.Replace rejects an empty
                             // search string.
-                            if (!string.IsNullOrWhiteSpace(item))
+                            if (!string.IsNullOrWhiteSpace(key))
                             {
-                                if (sValue.Contains(item))
+                                if (sValue.Contains(key))
                                 {
                                     // An empty replacement removes the key, so "a{_AT_}b" becomes
                                     // "ab"; with "@" it becomes "a@b".
-                                    if (string.IsNullOrEmpty(substitutions[item]))
+                                    if (string.IsNullOrEmpty(substitutions[key]))
                                     {
-                                        sValue = sValue.Replace(item, string.Empty);
+                                        sValue = sValue.Replace(key, string.Empty);
                                     }
                                     else
                                     {
-                                        sValue = sValue.Replace(item, substitutions[item]);
+                                        sValue = sValue.Replace(key, substitutions[key]);
                                     }
                                 }
                             }

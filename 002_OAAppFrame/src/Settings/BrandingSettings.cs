@@ -42,7 +42,7 @@ namespace OAAppFrame.Settings
         public SerializableColor ApplicationTint = Color.FromArgb(60, 60, 60);
 
         [NonSerialized]
-        private List<string> _GrpahicListKeys = null;
+        private List<string> _GraphicListKeys = null;
 
         [NonSerialized]
         private List<Image> _GraphicList = null;
@@ -60,9 +60,9 @@ namespace OAAppFrame.Settings
         /// </summary>
         public Image Image(GraphicKeys peGraphicKey)
         {
-            for (int i = 0; i <= _GrpahicListKeys.Count - 1; i++)
+            for (int i = 0; i <= _GraphicListKeys.Count - 1; i++)
             {
-                if (_GrpahicListKeys[i] == GetGraphicKey(peGraphicKey))
+                if (_GraphicListKeys[i] == GetGraphicKey(peGraphicKey))
                 {
                     return _GraphicList[i];
                 }
@@ -92,28 +92,28 @@ namespace OAAppFrame.Settings
         internal bool LoadGraphics(string psImagePath)
         {
             _GraphicList = null;
-            _GrpahicListKeys = null;
+            _GraphicListKeys = null;
 
-            long i = 0;
-            string[] _AllowedImgFormats = new string[] { ".png" };
+            long imageCount = 0;
+            string[] allowedImgFormats = new string[] { ".png" };
 
             try
             {
                 string[] filesImg = Directory.GetFiles(psImagePath, "*.*", SearchOption.AllDirectories);
                 _GraphicList = new List<Image>();
-                _GrpahicListKeys = new List<string>();
+                _GraphicListKeys = new List<string>();
                 foreach (string f in filesImg)
                 {
-                    foreach (string ext2 in _AllowedImgFormats)
+                    foreach (string allowedFormat in allowedImgFormats)
                     {
-                        if (ext2 == Path.GetExtension(f))
+                        if (allowedFormat == Path.GetExtension(f))
                         {
                             System.Drawing.Bitmap img = (System.Drawing.Bitmap)System.Drawing.Image.FromFile(f);
-                            _GrpahicListKeys.Add(Path.GetFileNameWithoutExtension(f));
+                            _GraphicListKeys.Add(Path.GetFileNameWithoutExtension(f));
                             _GraphicList.Add(System.Drawing.Image.FromFile(f));
-                            i += 1;
+                            imageCount += 1;
                             // The 51st matching file throws, so at most 50 images are loaded.
-                            if (i > 50)
+                            if (imageCount > 50)
                             {
                                 throw new Exception("Maximum number of imported images was reached!");
                             }

@@ -22,10 +22,9 @@ namespace OAAppFrame.Settings
         public long GetNumericValue(string psKey, long plDefaultValue)
         {
             long retVal = plDefaultValue;
-            string aValueName = psKey;
-            if (NumericValueList.ContainsKey(aValueName))
+            if (NumericValueList.ContainsKey(psKey))
             {
-                retVal = NumericValueList[aValueName];
+                retVal = NumericValueList[psKey];
             }
             return retVal;
         }
@@ -36,21 +35,19 @@ namespace OAAppFrame.Settings
         /// </summary>
         public void SetStringValue(string psKey, string psValue)
         {
-            string aValueName = psKey;
-            if (StringValueList.ContainsKey(aValueName))
+            if (StringValueList.ContainsKey(psKey))
             {
-                StringValueList.Remove(aValueName);
+                StringValueList.Remove(psKey);
             }
-            StringValueList.Add(aValueName, psValue);
+            StringValueList.Add(psKey, psValue);
         }
 
         public string GetStringValue(string psKey, string psDefaultValue)
         {
             string retVal = psDefaultValue;
-            string aValueName = psKey;
-            if (StringValueList.ContainsKey(aValueName))
+            if (StringValueList.ContainsKey(psKey))
             {
-                retVal = StringValueList[aValueName];
+                retVal = StringValueList[psKey];
             }
             return retVal;
         }
@@ -60,12 +57,11 @@ namespace OAAppFrame.Settings
         /// </summary>
         public void SetNumericValue(string psKey, long plValue)
         {
-            string aValueName = psKey;
-            if (NumericValueList.ContainsKey(aValueName))
+            if (NumericValueList.ContainsKey(psKey))
             {
-                NumericValueList.Remove(aValueName);
+                NumericValueList.Remove(psKey);
             }
-            NumericValueList.Add(aValueName, plValue);
+            NumericValueList.Add(psKey, plValue);
         }
     }
 }

@@ -89,7 +89,7 @@ namespace OAAppFrame.Settings
         public int KeepProjectBackupFilesMaxDays = 30;
 
         /// <summary>
-        ///  //Improvement ticket #2821 (defines that CustomDB-folders older than X-Days will be deleted.)
+        ///  //Defines that CustomDB-folders older than X-Days will be deleted.
         /// </summary>
         public int DeleteCustomDBFoldersOlderThanMinDays = 3;
 
@@ -268,12 +268,12 @@ namespace OAAppFrame.Settings
             HashSet<string> retVal = new HashSet<string>();
             if (string.IsNullOrWhiteSpace(ResourcePoolExtensionWhiteList) == false)
             {
-                string[] arr = ResourcePoolExtensionWhiteList.Split(';');
-                foreach (var s in arr)
+                string[] extensions = ResourcePoolExtensionWhiteList.Split(';');
+                foreach (var extension in extensions)
                 {
-                    if (string.IsNullOrWhiteSpace(s) == false)
+                    if (string.IsNullOrWhiteSpace(extension) == false)
                     {
-                        retVal.Add(s.Trim().ToLower());
+                        retVal.Add(extension.Trim().ToLower());
                     }
                 }
             }
@@ -393,7 +393,7 @@ namespace OAAppFrame.Settings
 
 
         /// <summary>
-        /// Checks the write permission for all key directories (#2618).
+        /// Checks the write permission for all key directories.
         /// </summary>
         /// <param name="sessionMD5"></param>
         /// <param name="logErr"></param>
@@ -410,7 +410,7 @@ namespace OAAppFrame.Settings
             relevantDirs.Add(ResolvedApplicationBuildDir);
             relevantDirs.Add(ResolvedApplicationVersionFlagDir);
             relevantDirs.Add(ResolvedBackupDir);
-            //improvement ticket #2890 (Damit der Test die korrekten Verzeichnisse verwendet muessen die effektiven vorher geholt werden)
+            //Damit der Test die korrekten Verzeichnisse verwendet, muessen die effektiven vorher geholt werden.
             if (EnableCustomDatabaseRoot)
             {
                 relevantDirs.Add(ResolvedCustomDatabaseRootDir);
@@ -438,7 +438,7 @@ namespace OAAppFrame.Settings
                 }
                 else
                 {
-                    //improvement ticket 2890 (Die Effektivtbank für eine erfolgreiche Verwendung wird hier festgelegt)
+                    //Die Effektivtbank für eine erfolgreiche Verwendung wird hier festgelegt.
                     if (EnableCustomDatabaseRoot && string.IsNullOrWhiteSpace(ResolvedCustomDatabaseRootDir) == false && Directory.Exists(ResolvedCustomDatabaseRootDir.Trim()) && dir.Trim().ToLower().Equals(ResolvedCustomDatabaseRootDir.Trim().ToLower()))
                     {
                         // The custom root is adopted only when it exists and passed the write

@@ -54,13 +54,13 @@ public sealed class CachedStrVariableColumnHandler : StringColumnHandler
     {
         // Leaves the cursor on the row after this one.
         currentIndex = index + 1;
-        int num = IndexSet.IndexAt(index);
+        int referencedIndex = IndexSet.IndexAt(index);
         // -1 means the row has no stored value.
-        if (num == -1)
+        if (referencedIndex == -1)
         {
             return DBNull.Value;
         }
-        string? result = Reader.ReadAt(num);
+        string? result = Reader.ReadAt(referencedIndex);
         if (result == null)
             return DBNull.Value;
 

@@ -128,7 +128,7 @@ public sealed class ColumnStatistics
         _totalGroupsCount = 0;
         foreach (KeyValuePair<object, int> entry in data.OrderByDescending(entry => entry.Value))
         {
-            if (((double)entry.Value / Count) < 0.05)
+            if (((double)entry.Value / Count) < GroupCutoff)
             {
                 rest_count += entry.Value;
                 sKey = entry.Key == DBNull.Value ? "<NULL>" : entry.Key.ToString()!;

@@ -38,13 +38,13 @@ public class DateColumnHandler : BaseColumnHandler
     public override object GetValueAt(int index)
     {
         currentIndex = index + 1;
-        int num = IndexSet.IndexAt(index);
-        if (num == -1)
+        int referencedIndex = IndexSet.IndexAt(index);
+        if (referencedIndex == -1)
         {
             return DBNull.Value;
         }
 
-        DateTime dateTime = Reader.ReadAt(num);
+        DateTime dateTime = Reader.ReadAt(referencedIndex);
         if (dateTime == NULL_VALUE)
         {
             return DBNull.Value;
@@ -64,13 +64,13 @@ public class DateColumnHandler : BaseColumnHandler
     public object GetFullValueAt(int index)
     {
         currentIndex = index + 1;
-        int num = IndexSet.IndexAt(index);
-        if (num == -1)
+        int referencedIndex = IndexSet.IndexAt(index);
+        if (referencedIndex == -1)
         {
             return DBNull.Value;
         }
 
-        DateTime dateTime = Reader.ReadAt(num);
+        DateTime dateTime = Reader.ReadAt(referencedIndex);
         if (dateTime == NULL_VALUE)
         {
             return DBNull.Value;
@@ -235,11 +235,11 @@ public class DateColumnHandler : BaseColumnHandler
     public override ColumnStatistics CalcStats()
     {
         ColumnStatistics columnStatistics = new ColumnStatistics();
-        DateTime dateTime = DateTime.MaxValue;
-        DateTime dateTime2 = DateTime.MinValue;
-        int num = 0;
-        bool flag = false;
-        Dictionary<object, int> dictionary = [];
+        DateTime minDate = DateTime.MaxValue;
+        DateTime maxDate = DateTime.MinValue;
+        int nullCount = 0;
+        bool cancelled = false;
+        Dictionary<object, int> uniqueValuesCounter = [];
         // Start time passed to CancelCallback, which can end the scan early.
         DateTime now = DateTime.Now;
         StartReading();
@@ -249,29 +249,29 @@ public class DateColumnHandler : BaseColumnHandler
             for (int i = 0; i < Count(); i++)
             {
                 object nextValue = GetNextValue();
-                if (dictionary.ContainsKey(nextValue))
+                if (uniqueValuesCounter.ContainsKey(nextValue))
                 {
-                    dictionary[nextValue]++;
+                    uniqueValuesCounter[nextValue]++;
                 }
                 else
                 {
-                    dictionary.Add(nextValue, 1);
+                    uniqueValuesCounter.Add(nextValue, 1);
                 }
 
                 // Min and max start at opposite extremes, so they only move once a non-null date
                 // is seen.
-                if (nextValue is DateTime dateTime4)
+                if (nextValue is DateTime date)
                 {
-                    dateTime = (dateTime4.CompareTo(dateTime) == -1) ? dateTime4 : dateTime;
-                    dateTime2 = (dateTime4.CompareTo(dateTime2) == 1) ? dateTime4 : dateTime2;
+                    minDate = (date.CompareTo(minDate) == -1) ? date : minDate;
+                    maxDate = (date.CompareTo(maxDate) == 1) ? date : maxDate;
                 }
                 else
                 {
-                    num++;
+                    nullCount++;
                 }
                 if (ParentTable.Database.CancelCallback(i, 0, Count(), now))
                 {
-                    flag = true;
+                    cancelled = true;
                     break;
                 }
             }
@@ -281,32 +281,32 @@ public class DateColumnHandler : BaseColumnHandler
             FinishReading();
         }
         // If every row is null, the extremes never moved, so "<NULL>" is shown instead.
-        if (num == Count())
+        if (nullCount == Count())
         {
             columnStatistics.MinValue = "<NULL>";
             columnStatistics.MaxValue = "<NULL>";
         }
         else
         {
-            columnStatistics.MinValue = dateTime.ToString("d");
-            columnStatistics.MaxValue = dateTime2.ToString("d");
+            columnStatistics.MinValue = minDate.ToString("d");
+            columnStatistics.MaxValue = maxDate.ToString("d");
         }
-        columnStatistics.CountNull = num.ToString("#,##0");
+        columnStatistics.CountNull = nullCount.ToString("#,##0");
         columnStatistics.Count = Count();
         // On cancel, the typed fields stay unset and TypedValuesComplete stays false. The text
         // fields and groups then cover only the rows already read.
-        if (!flag)
+        if (!cancelled)
         {
-            columnStatistics.CountNullValue = num;
-            if (num < Count())
+            columnStatistics.CountNullValue = nullCount;
+            if (nullCount < Count())
             {
-                columnStatistics.MinDate = dateTime;
-                columnStatistics.MaxDate = dateTime2;
+                columnStatistics.MinDate = minDate;
+                columnStatistics.MaxDate = maxDate;
             }
             columnStatistics.TypedValuesComplete = true;
         }
         // Count was set above because grouping divides by it.
-        columnStatistics.TransformReduceAndSortData(dictionary);
+        columnStatistics.TransformReduceAndSortData(uniqueValuesCounter);
         return columnStatistics;
     }
     protected override byte[] GetSortBytes(object value, bool ascending, HashSet<int> longTextDict)
@@ -315,14 +315,14 @@ public class DateColumnHandler : BaseColumnHandler
         // tick 0 and sorts first when ascending.
         if (value is DBNull)
             value = DateTime.MinValue;
-        long num = ((DateTime)value).Ticks;
+        long ticks = ((DateTime)value).Ticks;
         if (!ascending)
         {
             // XOR with long.MaxValue flips every bit except the sign. This reverses the order
             // while keeping the value non-negative, so null sorts last.
-            num ^= long.MaxValue;
+            ticks ^= long.MaxValue;
         }
-        byte[] bytes = BitConverter.GetBytes(num);
+        byte[] bytes = BitConverter.GetBytes(ticks);
         if (BitConverter.IsLittleEndian)
             Array.Reverse(bytes);
 
@@ -333,19 +333,19 @@ public class DateColumnHandler : BaseColumnHandler
     {
         // Must produce the same bytes as the array overload. The span needs 8 free bytes from
         // start.
-        long num = value is DBNull ? DateTime.MinValue.Ticks : ((DateTime)value).Ticks;
+        long ticks = value is DBNull ? DateTime.MinValue.Ticks : ((DateTime)value).Ticks;
         if (!ascending)
         {
-            num ^= long.MaxValue;
+            ticks ^= long.MaxValue;
         }
-        Span<byte> span2 = stackalloc byte[8];
-        BitConverter.TryWriteBytes(span2, num);
+        Span<byte> tickBytes = stackalloc byte[8];
+        BitConverter.TryWriteBytes(tickBytes, ticks);
         if (BitConverter.IsLittleEndian)
-            span2.Reverse();
+            tickBytes.Reverse();
 
-        for (int i = 0; i < span2.Length; i++)
+        for (int i = 0; i < tickBytes.Length; i++)
         {
-            span[i + start] = span2[i];
+            span[i + start] = tickBytes[i];
         }
     }
 

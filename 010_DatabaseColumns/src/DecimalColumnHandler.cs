@@ -45,12 +45,12 @@ public sealed class DecimalColumnHandler : NumberColumnHandler
     public override object GetValueAt(int index)
     {
         currentIndex = index + 1;
-        int num = IndexSet.IndexAt(index);
-        if (num == -1)
+        int referencedIndex = IndexSet.IndexAt(index);
+        if (referencedIndex == -1)
         {
             return DBNull.Value;
         }
-        object value = Reader.ReadAt(num);
+        object value = Reader.ReadAt(referencedIndex);
         if ((decimal)value == decimal.MinValue)
         {
             return DBNull.Value;
@@ -181,17 +181,17 @@ public sealed class DecimalColumnHandler : NumberColumnHandler
     public override ColumnStatistics CalcStats()
     {
         ColumnStatistics columnStatistics = new ColumnStatistics();
-        decimal num = decimal.MaxValue;
-        decimal num2 = decimal.MinValue;
-        decimal num3 = default;
-        int num4 = 0;
-        bool flag = false;
+        decimal min = decimal.MaxValue;
+        decimal max = decimal.MinValue;
+        decimal sum = default;
+        int nullCount = 0;
+        bool cancelled = false;
         int valueCount = 0;
         // Running mean and squared-delta sum in double, so spread comes from a single pass.
         // Example: 2 then 4 gives mean 2 and M2 0, then mean 3 and M2 2.
         double mean = 0;
         double M2 = 0;
-        Dictionary<object, int> dictionary = [];
+        Dictionary<object, int> uniqueValuesCounter = [];
         DateTime now = DateTime.Now;
         StartReading();
 
@@ -200,35 +200,35 @@ public sealed class DecimalColumnHandler : NumberColumnHandler
             for (int i = 0; i < Count(); i++)
             {
                 object nextValue = GetNextValue();
-                if (dictionary.ContainsKey(nextValue))
+                if (uniqueValuesCounter.ContainsKey(nextValue))
                 {
-                    dictionary[nextValue]++;
+                    uniqueValuesCounter[nextValue]++;
                 }
                 else
                 {
-                    dictionary.Add(nextValue, 1);
+                    uniqueValuesCounter.Add(nextValue, 1);
                 }
 
                 if (nextValue is decimal)
                 {
-                    decimal num5 = (decimal)nextValue;
-                    num3 += num5;
-                    num = Math.Min(num,num5);
-                    num2 = Math.Max(num2, num5);
+                    decimal number = (decimal)nextValue;
+                    sum += number;
+                    min = Math.Min(min,number);
+                    max = Math.Max(max, number);
                     valueCount++;
 
-                    double doubleValue = (double)num5;
-                    double rounding = doubleValue - mean;
-                    mean += rounding / valueCount;
-                    M2 += rounding * (doubleValue - mean);
+                    double doubleValue = (double)number;
+                    double delta = doubleValue - mean;
+                    mean += delta / valueCount;
+                    M2 += delta * (doubleValue - mean);
                 }
                 else
                 {
-                    num4++;
+                    nullCount++;
                 }
                 if (ParentTable.Database.CancelCallback(i, 0, Count(), now))
                 {
-                    flag = true;
+                    cancelled = true;
                     break;
                 }
             }
@@ -238,7 +238,7 @@ public sealed class DecimalColumnHandler : NumberColumnHandler
             FinishReading();
         }
         // If every row is null, min and max never moved from their starting extremes.
-        if (num4 == Count())
+        if (nullCount == Count())
         {
             columnStatistics.MinValue = "<NULL>";
             columnStatistics.MaxValue = "<NULL>";
@@ -247,31 +247,31 @@ public sealed class DecimalColumnHandler : NumberColumnHandler
         }
         else
         {
-            columnStatistics.MinValue = num.ToString("#,##0.##");
-            columnStatistics.MaxValue = num2.ToString("#,##0.##");
-            columnStatistics.SumValue = num3.ToString("#,##0.##");
+            columnStatistics.MinValue = min.ToString("#,##0.##");
+            columnStatistics.MaxValue = max.ToString("#,##0.##");
+            columnStatistics.SumValue = sum.ToString("#,##0.##");
             // The average divides by non-null rows only: three values summing to 9 among five rows
             // average 3.
-            columnStatistics.AvgValue = (num3 / (Count() - num4)).ToString("#,##0.##");
+            columnStatistics.AvgValue = (sum / (Count() - nullCount)).ToString("#,##0.##");
         }
-        columnStatistics.CountNull = num4.ToString("#,##0");
+        columnStatistics.CountNull = nullCount.ToString("#,##0");
         columnStatistics.Count = Count();
         // On cancel, the typed fields and spread stay unset and TypedValuesComplete stays false.
         // The text fields reflect only the rows already read.
-        if (!flag)
+        if (!cancelled)
         {
-            columnStatistics.CountNullValue = num4;
-            if (num4 < Count())
+            columnStatistics.CountNullValue = nullCount;
+            if (nullCount < Count())
             {
-                columnStatistics.MinNumber = num;
-                columnStatistics.MaxNumber = num2;
-                columnStatistics.SumNumber = num3;
-                columnStatistics.AvgNumber = num3 / (Count() - num4);
+                columnStatistics.MinNumber = min;
+                columnStatistics.MaxNumber = max;
+                columnStatistics.SumNumber = sum;
+                columnStatistics.AvgNumber = sum / (Count() - nullCount);
                 columnStatistics.SetSpread(valueCount, M2);
             }
             columnStatistics.TypedValuesComplete = true;
         }
-        columnStatistics.TransformReduceAndSortData(dictionary);
+        columnStatistics.TransformReduceAndSortData(uniqueValuesCounter);
         return columnStatistics;
     }
 

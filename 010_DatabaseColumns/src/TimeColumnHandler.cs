@@ -70,8 +70,8 @@ public sealed class TimeColumnHandler : DateColumnHandler
 		TimeSpan time = value is DateTime ? ((DateTime)value).TimeOfDay : DateTime.ParseExact(value.ToString()!, DataFormat, CultureInfo.InvariantCulture).TimeOfDay;
 		// Every time shares one date, so values compare by time of day only. For example, 14:30:00
 		// is stored as 2 January 0001 14:30:00.
-		DateTime parsed1 = DateTime.MinValue.AddDays(1).AddMilliseconds(time.TotalMilliseconds);
-		base.WriteValue(parsed1);
+		DateTime storedTime = DateTime.MinValue.AddDays(1).AddMilliseconds(time.TotalMilliseconds);
+		base.WriteValue(storedTime);
 	}
 
 	/// <inheritdoc/>
@@ -92,19 +92,19 @@ public sealed class TimeColumnHandler : DateColumnHandler
 		{
 			for (int i = 0; i < Count(); i++)
 			{
-				object obj = GetNextValue();
+				object nextValue = GetNextValue();
 
 				// All nulls are DBNull.Value and share one counter entry.
-				if (uniqueValuesCounter.TryGetValue(obj, out _))
+				if (uniqueValuesCounter.TryGetValue(nextValue, out _))
 				{
-					uniqueValuesCounter[obj]++;
+					uniqueValuesCounter[nextValue]++;
 				}
 				else
 				{
-					uniqueValuesCounter.Add(obj, 1);
+					uniqueValuesCounter.Add(nextValue, 1);
 				}
 
-				if (obj is DateTime date)
+				if (nextValue is DateTime date)
 				{
 					Min = date.CompareTo(Min) == -1 ? date : Min;
 					Max = date.CompareTo(Max) == 1 ? date : Max;

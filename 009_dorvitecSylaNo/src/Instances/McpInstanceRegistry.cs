@@ -62,7 +62,7 @@ public sealed class McpInstanceRegistry
     {
         ArgumentNullException.ThrowIfNull( descriptor );
 
-        Directory_CreateDirectory();
+        EnsureDirectoryExists();
 
         // The path is fixed by the first Publish and stays until Withdraw clears it. Later
         // publishes overwrite that file even if descriptor.ProcessId differs.
@@ -213,7 +213,7 @@ public sealed class McpInstanceRegistry
         }
     }
 
-    private void Directory_CreateDirectory()
+    private void EnsureDirectoryExists()
     {
         System.IO.Directory.CreateDirectory( _directory );
     }

@@ -399,7 +399,7 @@ public sealed class McpServiceRegistrar : IMcpServiceAttachSource, IAsyncDisposa
             PipeDirection.InOut,
             PipeOptions.CurrentUserOnly | PipeOptions.Asynchronous );
 
-        object? failure = null;
+        Exception? failure = null;
         bool   everReached = false; // true once a service was reached
         try {
             // The connect ends after ConnectTimeout or when the host stops, whichever comes first.
@@ -501,7 +501,7 @@ public sealed class McpServiceRegistrar : IMcpServiceAttachSource, IAsyncDisposa
 
         if( failure is not null ) {
             // Rethrow so the outer loop logs it.
-            ExceptionDispatchInfo.Capture( (Exception) failure ).Throw();
+            ExceptionDispatchInfo.Capture( failure ).Throw();
         }
 
         return everReached;

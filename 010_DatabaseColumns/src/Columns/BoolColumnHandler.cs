@@ -28,10 +28,10 @@ public sealed class BoolColumnHandler : BaseColumnHandler
     public override object GetValueAt(int index)
     {
         currentIndex = index + 1;
-        int num = IndexSet.IndexAt(index);
-        if (num == -1)
+        int referencedIndex = IndexSet.IndexAt(index);
+        if (referencedIndex == -1)
             return DBNull.Value;
-        bool? value = Reader.ReadAt(num);
+        bool? value = Reader.ReadAt(referencedIndex);
         return value.HasValue ? value.Value : DBNull.Value;
     }
 

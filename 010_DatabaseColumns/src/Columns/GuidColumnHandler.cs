@@ -25,10 +25,10 @@ public sealed class GuidColumnHandler : BaseColumnHandler
     public override object GetValueAt(int index)
     {
         currentIndex = index + 1;
-        int num = IndexSet.IndexAt(index);
-        if (num == -1)
+        int referencedIndex = IndexSet.IndexAt(index);
+        if (referencedIndex == -1)
             return DBNull.Value;
-        Guid value = Reader.ReadAt(num);
+        Guid value = Reader.ReadAt(referencedIndex);
         return value == Guid.Empty ? DBNull.Value : value;
     }
 

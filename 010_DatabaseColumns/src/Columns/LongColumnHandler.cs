@@ -35,10 +35,10 @@ public sealed class LongColumnHandler : NumberColumnHandler
     public override object GetValueAt(int index)
     {
         currentIndex = index + 1;
-        int num = IndexSet.IndexAt(index);
-        if (num == -1)
+        int referencedIndex = IndexSet.IndexAt(index);
+        if (referencedIndex == -1)
             return DBNull.Value;
-        long value = Reader.ReadAt(num);
+        long value = Reader.ReadAt(referencedIndex);
         return value == NULL_VALUE ? DBNull.Value : value;
     }
 

@@ -48,10 +48,10 @@ public abstract class StringColumnHandler : BaseColumnHandler
     public override object GetValueAt(int index)
     {
         currentIndex = index + 1;
-        int num = IndexSet.IndexAt(index);
-        if (num == -1)
+        int referencedIndex = IndexSet.IndexAt(index);
+        if (referencedIndex == -1)
             return DBNull.Value;
-        string? value = Reader.ReadAt(num);
+        string? value = Reader.ReadAt(referencedIndex);
         if (value == null || (NULL_VALUE != null && value == NULL_VALUE))
             return DBNull.Value;
         return value;

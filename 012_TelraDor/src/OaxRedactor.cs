@@ -6,21 +6,21 @@ using System.Text.RegularExpressions;
 namespace TelraDor;
 
 /// <summary>Reduces arbitrary text - error messages, script output, field values, AI answers -
-/// to the form safe for the mirror [REQ-341_BLD5]. Three content rules are applied wherever the
+/// to the form safe for the mirror. Three content rules are applied wherever the
 /// runtime's words reach the mirror:
-///   1. control characters are dropped and a value is cut to its length [REQ-341_BLD5];
-///   2. a secret-looking assignment is masked [REQ-125_BLD5];
-///   3. a server path loses its directory parts [REQ-032_BLD5].
+///   1. control characters are dropped and a value is cut to its length;
+///   2. a secret-looking assignment is masked;
+///   3. a server path loses its directory parts.
 /// </summary>
 internal static class OaxRedactor
 {
-    /// <summary>The longest any of the mirror's values runs [REQ-341_BLD5]. The limit is applied
+    /// <summary>The longest any of the mirror's values runs. The limit is applied
     /// at exactly this length, cut or passed through unchanged.
     /// </summary>
     public const int MaxTextLength = 4000;
 
     /// <summary>The longest a short value runs - a message, an error, a diff line, a path, a
-    /// report entry, a trigger, a table note, an id [REQ-341_BLD5; REQ-143_BLD5].
+    /// report entry, a trigger, a table note, an id.
     /// </summary>
     public const int ShortTextLength = 400;
 
@@ -30,8 +30,7 @@ internal static class OaxRedactor
         new(@"[A-Za-z]:\\\\[^""\s]{1,400}|\\\\\\\\[^""\s]{1,400}",
             RegexOptions.Compiled | RegexOptions.CultureInvariant, TimeSpan.FromSeconds(1));
 
-    // the keys that name a secret, shared by every pattern that looks for one
-    // (REQ-125_BLD5; REQ-341_BLD5).
+    // the keys that name a secret, shared by every pattern that looks for one.
     // ------------------------------------------------------------------------------
     private const string SecretKeywords =
         @"passwor[dt]|passwd|passphrase|pwd|pw|pass|client[_\- ]?secret|secret|api[_\- ]?key|" +
@@ -56,7 +55,7 @@ internal static class OaxRedactor
         @"(?:""(?:\\.|[^""\\])*""|-?\d+(?:\.\d+)?|true|false|null)",
         RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant, TimeSpan.FromSeconds(1));
 
-    // the password of a url that carries a user and a password before its host (REQ-125_BLD5).
+    // the password of a url that carries a user and a password before its host.
     // --------------------------------------------------------------------------------
     private static readonly Regex UrlCredentialPattern = new(
         @"(?<scheme>[A-Za-z][A-Za-z0-9+.\-]{1,15}://)(?<user>[^\s:/@""]{1,80}):" +
@@ -65,11 +64,11 @@ internal static class OaxRedactor
 
     /// <summary>The markers <see cref="MaskIdentifiers"/> and <see cref="MaskSecretsInCode"/>
     /// write where a value stood - what the mirror checks a host's text for, so a reading that
-    /// has taken one home is held back rather than passed (REQ-341_BLD5).
+    /// has taken one home is held back rather than passed.
     /// </summary>
     private static readonly string[] MaskMarkers = { "<secret>", "<path>", "<machine>", "<domain>" };
 
-    /// <summary>Sanitizes a value the runtime supplied (REQ-341_BLD5). A tab becomes a space, a
+    /// <summary>Sanitizes a value the runtime supplied. A tab becomes a space, a
     /// line break is kept, and every other control character is dropped. Long values are cut
     /// <paramref name="maxLength"/> characters in, with a marker.
     /// </summary>
@@ -125,7 +124,7 @@ internal static class OaxRedactor
 
     /// <summary>Sanitizes a value to <paramref name="maxLength"/> and makes it a single line:
     /// where its first line runs past 40 characters the rest is cut off, otherwise its line
-    /// breaks become spaces [REQ-341_BLD5; REQ-143_BLD5].
+    /// breaks become spaces.
     /// </summary>
     public static string? Shorten(string? text, int maxLength = ShortTextLength)
     {
@@ -140,8 +139,8 @@ internal static class OaxRedactor
         return newLine <= 40 ? sanitized.Replace('\n', ' ') : sanitized[..newLine].Trim();
     }
 
-    /// <summary>Reduces a server or project path to its file name
-    /// [REQ-341_BLD5; REQ-032_BLD5], or to a placeholder where it names no file.
+    /// <summary>Reduces a server or project path to its file name,
+    /// or to a placeholder where it names no file.
     /// </summary>
     public static string? FileNameOnly(string? path)
     {
@@ -160,7 +159,7 @@ internal static class OaxRedactor
     }
 
     /// <summary>The first mask marker <paramref name="text"/> carries, or null where it carries
-    /// none (REQ-341_BLD5). The mirror checks a host's text for the markers
+    /// none. The mirror checks a host's text for the markers
     /// <see cref="MaskIdentifiers"/> and <see cref="MaskSecretsInCode"/> write where a value
     /// stood, so a reading that has already taken one home is held back rather than passed
     /// through to wherever it was going.
@@ -177,7 +176,7 @@ internal static class OaxRedactor
 
     // -- reading a host's text in program code ------------------------------------------
     //
-    // a string literal in BASIC or C# as a host wrote it (REQ-331_BLD5; REQ-125_BLD5):
+    // a string literal in BASIC or C# as a host wrote it:
     // "..." in both, with the quote doubled in BASIC and in C#'s verbatim literal. An
     // ordinary literal holds no line break, so the match cannot run past its own close and
     // out over the rest of the code.
@@ -221,8 +220,8 @@ internal static class OaxRedactor
     // -----------------------------------------------------------------------------------------
     private static readonly Regex CSharpLiteralSecretPattern = LiteralSecretPattern(@"[^;&""\\\r\n]");
 
-    /// <summary>Masks the value of a secret-looking key a string literal holds in program code
-    /// [REQ-331_BLD5; REQ-341_BLD5]. The literals are found by the rules of the language the
+    /// <summary>Masks the value of a secret-looking key a string literal holds in program code.
+    /// The literals are found by the rules of the language the
     /// code is written in, and inside each only a key (see <see cref="SecretKeywords"/>) followed
     /// by a separator and a value is masked - a key a literal names without a value following it
     /// goes out in the clear. <paramref name="maskedCount"/> tells how many values were masked.
@@ -250,8 +249,7 @@ internal static class OaxRedactor
         return result;
     }
 
-    /// <summary>Removes predictable identifiers and values from mirrored files
-    /// [REQ-032_BLD5; REQ-031_BLD5; REQ-341_BLD5].
+    /// <summary>Removes predictable identifiers and values from mirrored files.
     /// </summary>
     public static string? MaskIdentifiers(string? payload, bool maskPaths = true)
     {

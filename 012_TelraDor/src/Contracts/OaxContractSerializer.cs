@@ -8,11 +8,11 @@ namespace TelraDor.Contracts;
 /// Die einzige Serialisierungsstelle des Servers (L2: "OAX-Contract-Serializer").
 ///
 /// Einmal typed aufgesetzt — keine <c>JsonObject</c>-Anonymitäten an den
-/// Serverkanten (ADR-009).
+/// Serverkanten.
 ///
 /// Der <see cref="OaxContractResolver"/> weist jeden Typ außerhalb des
 /// Katalogs mit <see cref="OaxContractViolationException"/> ab: es gibt keinen
-/// Reflection-Fallback, der ein neues Feld still durchreichte (AP-06).
+/// Reflection-Fallback, der ein neues Feld still durchreichte.
 /// </summary>
 internal static class OaxContractSerializer
 {
@@ -20,7 +20,7 @@ internal static class OaxContractSerializer
     {
         TypeInfoResolver = new OaxContractResolver(),
         PropertyNamingPolicy = JsonNamingPolicy.CamelCase,
-        // Null-Felder werden NICHT gestripped (ADR: explizit null ist gültig).
+        // Null-Felder werden NICHT gestripped (explizit null ist gültig).
         DefaultIgnoreCondition = JsonIgnoreCondition.Never,
         WriteIndented = false,
         MaxDepth = 16,
@@ -106,13 +106,13 @@ internal sealed class OaxContractResolver : IJsonTypeInfoResolver
 
         if (type.IsGenericType)
         {
-            var gtd = type.GetGenericTypeDefinition();
+            var genericDefinition = type.GetGenericTypeDefinition();
 
             // Only these sequence shapes are accepted, so a Dictionary or HashSet is refused even
             // when its elements are allowed.
-            if (gtd == typeof(List<>) || gtd == typeof(IReadOnlyList<>)
-                || gtd == typeof(IList<>) || gtd == typeof(IEnumerable<>)
-                || gtd == typeof(OaxRows<>))
+            if (genericDefinition == typeof(List<>) || genericDefinition == typeof(IReadOnlyList<>)
+                || genericDefinition == typeof(IList<>) || genericDefinition == typeof(IEnumerable<>)
+                || genericDefinition == typeof(OaxRows<>))
             {
                 return IsAllowed(type.GetGenericArguments()[0]);
             }
@@ -125,7 +125,7 @@ internal sealed class OaxContractResolver : IJsonTypeInfoResolver
 /// <summary>
 /// Ein Typ hat versucht, nach außen zu serialisieren, ohne im typed Katalog
 /// zu stehen. Kein Reflection-Fallback existiert — das ist ein Entwicklungs-
-/// Fehler, der laut auf den Aufrufer zeigt (AP-06).
+/// Fehler, der laut auf den Aufrufer zeigt.
 /// </summary>
 public sealed partial class OaxContractViolationException : Exception
 {

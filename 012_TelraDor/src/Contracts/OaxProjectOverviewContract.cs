@@ -43,7 +43,7 @@ public sealed record OaxProjectOverviewContract(
     OaxWorkingDirectoryContract? WorkingDirectory = null);
 
 /// <summary>
-/// XBase++ culture of one culture facet (ADR-0030) — how numeric and
+/// XBase++ culture of one culture facet — how numeric and
 /// date literals are read.
 /// </summary>
 public sealed record OaxCultureContract(
@@ -54,6 +54,6 @@ public sealed record OaxCultureContract(
     string ShortDatePattern);
 
 /// <summary>
-/// An app‑specific culture override (ADR‑0030) with its local id.
+/// An app‑specific culture override with its local id.
 /// </summary>
 public sealed record OaxAppCultureContract(OaxNodeId LocalId, string Culture);

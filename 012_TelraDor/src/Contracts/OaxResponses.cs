@@ -2,13 +2,13 @@ using System.Text.Json.Serialization;
 
 namespace TelraDor.Contracts;
 
-// Kompilierte Antwort-Verträge (ADR-009).
+// Kompilierte Antwort-Verträge.
 //
 // Einmal typed hier, serialisiert einheitlich über OaxContractSerializer.
 // Kein JsonObject an den Serverkanten: der OaxContractResolver hat damit
 // etwas, das er abweisen kann.
 
-/// <summary>OAX.CustomApp.Mark (M4'): emittierte Markierung einer OAX-CustomApp. <c>localId</c> ist eine Read-Time-ID — Stale-Handling wie bei jedem <c>loc:</c>-Ziel.</summary>
+/// <summary>OAX.CustomApp.Mark: emittierte Markierung einer OAX-CustomApp. <c>localId</c> ist eine Read-Time-ID — Stale-Handling wie bei jedem <c>loc:</c>-Ziel.</summary>
 public sealed record OaxCustomAppMarkContract(
     OaxNodeId LocalId,
     string GlobalId,
@@ -18,7 +18,7 @@ public sealed record OaxCustomAppMarkContract(
     string SignatureSha256,
     string Next);
 
-/// <summary>OAX.App.Source.Script (M4'): enthaltenes Skript als *.macc — teacher-export, NICHT generate-roundtrip-stabil; Masking-Transparenz wie OAX.File.Read. <c>localId</c> ist eine Read-Time-ID.</summary>
+/// <summary>OAX.App.Source.Script: enthaltenes Skript als *.macc — teacher-export, NICHT generate-roundtrip-stabil; Masking-Transparenz wie OAX.File.Read. <c>localId</c> ist eine Read-Time-ID.</summary>
 public sealed record OaxAppSourceScriptContract(
     OaxNodeId LocalId,
     string File,

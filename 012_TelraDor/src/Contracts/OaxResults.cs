@@ -2,13 +2,13 @@ using System.Text.Json.Serialization;
 
 namespace TelraDor.Contracts;
 
-// Antwort-Verträge für zopen (ADR-006 Schnitt I).
+// Antwort-Verträge für zopen.
 //
 // Einmal typed hier, serialisiert einheitlich über OaxContractSerializer —
-// kein JsonObject an den Serverkanten (ADR-009). Null-Felder werden NICHT
+// kein JsonObject an den Serverkanten. Null-Felder werden NICHT
 // gestripped (OAX-zopen-Interface-Spec): explizit null trägt Semantik.
 
-/// <summary>zopen.instance.info (M0): versioniertes Instanz-Handshake (ADR-006).</summary>
+/// <summary>zopen.instance.info: versioniertes Instanz-Handshake.</summary>
 public sealed record OaxInstanceInfoContract(
     string Application,
     string InstanceId,
@@ -23,7 +23,7 @@ public sealed record OaxInstanceInfoContract(
     [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     string? AppSource = null);
 
-/// <summary>zopen.pairing.info (ADR-006 Pairing-v2). <c>attemptsLeft</c> ist ein diagnostischer Hinweis.</summary>
+/// <summary>zopen.pairing.info (Pairing-v2). <c>attemptsLeft</c> ist ein diagnostischer Hinweis.</summary>
 public sealed record OaxPairingContract(
     string Status,
     bool Paired,

@@ -319,7 +319,7 @@ public sealed partial class OaxMcpContext : IOaxMcpContext
             }
 
             string type = OaxColumnTypeName.Of(column);
-            if (!_project.Database.TryGetColumnStatistics(table, column, out var s) || s == null)
+            if (!_project.Database.TryGetColumnStatistics(table, column, out var stats) || stats == null)
             {
                 columns.Add(OaxColumnStatistics.NotComputed(name, type));
                 continue;
@@ -328,13 +328,13 @@ public sealed partial class OaxMcpContext : IOaxMcpContext
             columns.Add(new OaxColumnStatistics
             {
                 Name = name, DataType = type, State = OaxColumnStatisticsState.Available,
-                RowCount = s.Count, CountNull = s.CountNullValue, CountDistinct = s.CountDistinctValue,
-                MinNumber = s.MinNumber, MaxNumber = s.MaxNumber, SumNumber = s.SumNumber, AvgNumber = s.AvgNumber,
-                VariancePopulation = s.VariancePopulation, StdDevPopulation = s.StdDevPopulation,
-                VarianceSample = s.VarianceSample, StdDevSample = s.StdDevSample,
-                MinDate = s.MinDate, MaxDate = s.MaxDate, MinTime = s.MinTime, MaxTime = s.MaxTime,
-                MinTextLength = s.MinTextLength, MaxTextLength = s.MaxTextLength,
-                CountFalse = s.CountFalse, CountTrue = s.CountTrue,
+                RowCount = stats.Count, CountNull = stats.CountNullValue, CountDistinct = stats.CountDistinctValue,
+                MinNumber = stats.MinNumber, MaxNumber = stats.MaxNumber, SumNumber = stats.SumNumber, AvgNumber = stats.AvgNumber,
+                VariancePopulation = stats.VariancePopulation, StdDevPopulation = stats.StdDevPopulation,
+                VarianceSample = stats.VarianceSample, StdDevSample = stats.StdDevSample,
+                MinDate = stats.MinDate, MaxDate = stats.MaxDate, MinTime = stats.MinTime, MaxTime = stats.MaxTime,
+                MinTextLength = stats.MinTextLength, MaxTextLength = stats.MaxTextLength,
+                CountFalse = stats.CountFalse, CountTrue = stats.CountTrue,
             });
         }
 

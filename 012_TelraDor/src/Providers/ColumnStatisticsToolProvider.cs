@@ -173,7 +173,7 @@ public sealed class ColumnStatisticsToolProvider : IOaxSubToolProvider
         }
 
         // The default and bounds match the schema's waitSeconds.
-        int waitSeconds = args.GetInt("waitSeconds", 60, 1, 240);
+        int waitSeconds = args.GetInt("waitSeconds", OaxWaitSeconds.Default, 1, OaxWaitSeconds.Maximum);
 
         // Checked before the question, so the user is never asked about a result that cannot be read.
         OaxNodeId shortId = await _context.BuildFromProjectAsync(

@@ -178,7 +178,7 @@ public sealed class InstanceInfoToolProvider : IOaxSubToolProvider
             Handler = async (args, ct) =>
             {
                 // Default and bounds are the same as the schema's 'waitSeconds'.
-                int waitSeconds = args.GetInt("waitSeconds", 60, 0, 240);
+                int waitSeconds = args.GetInt("waitSeconds", OaxWaitSeconds.Default, 0, OaxWaitSeconds.Maximum);
                 // Both conditions must hold before anything is released or paused. With
                 // waitSeconds 0, or with nothing running, the call keeps its slot and its timeout
                 // and answers at once. The second argument's title is discarded here because the

@@ -836,8 +836,8 @@ internal static class OaxProjectTreeBuilder
 
         // An explicit selection cannot narrow further: it IS the question the user answered by
         // clicking. It also replaces the walk rather than using it - see the comment in the loop.
-        var ids = localIds is { Count: > 0 };
-        var filtering = ids || !string.Equals(select, "all", StringComparison.Ordinal);
+        var hasSelection = localIds is { Count: > 0 };
+        var filtering = hasSelection || !string.Equals(select, "all", StringComparison.Ordinal);
 
         // Every id the user asked for as it was asked, in the order given - beside what each
         // one resolves to, so a node that is no longer there can be named under the id the user
@@ -845,7 +845,7 @@ internal static class OaxProjectTreeBuilder
         List<(string Requested, string Resolved)> asked = null;
         HashSet<string> askedResolved = null;
         HashSet<string> found = null;  // which of them the walk actually met
-        if (ids)
+        if (hasSelection)
         {
             asked = new List<(string, string)>(localIds.Count);
             askedResolved = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
@@ -870,7 +870,7 @@ internal static class OaxProjectTreeBuilder
 
         // A selection always walks from the project root and ignores rootLocalId, so an asked-for
         // node is found wherever it sits.
-        var start = ids ? project.RootNode : ResolveStart(access, rootLocalId);
+        var start = hasSelection ? project.RootNode : ResolveStart(access, rootLocalId);
         // Counts only the ancestors that carry an id, so a link without one adds nothing. That is
         // the same depth the walk gives a node, because the walk only descends through executable
         // nodes. A start two id-bearing levels below the root therefore begins at depth 2.
@@ -912,7 +912,7 @@ internal static class OaxProjectTreeBuilder
             }
 
             var localId = LocalIdOf(visited.Node);
-            if (ids)
+            if (hasSelection)
             {
                 if (string.IsNullOrEmpty(localId) || !askedResolved.Contains(localId))
                 {
@@ -979,7 +979,7 @@ internal static class OaxProjectTreeBuilder
 
         // A partial answer names what it left out.
         List<string> unresolved = null;
-        if (ids)
+        if (hasSelection)
         {
             unresolved = new List<string>();
             // With the ceiling hit, the list stays empty rather than null. The caller then sees
@@ -1001,13 +1001,13 @@ internal static class OaxProjectTreeBuilder
 
         // Precedence: a selection wins over a filter, and a filter over a start node. Only a null
         // rootLocalId reads as the whole project.
-        var scope = ids ? "selection" : filtering ? "filter" : rootLocalId is null ? "project" : "subtree";
+        var scope = hasSelection ? "selection" : filtering ? "filter" : rootLocalId is null ? "project" : "subtree";
 
         return new OaxProjectTreeContract(
             OaxRedactor.Sanitize(project.ProjectName, 200),
             ApplicationLogic.Application.LanguageHandler?.LoadedLanguage,
             scope,
-            ids ? default : ShortIdOf(access.Ids, start),
+            hasSelection ? default : ShortIdOf(access.Ids, start),
             detail,
             select,
             nodes.Count,

@@ -1284,7 +1284,7 @@ public sealed class ProjectEditToolProvider : IOaxSubToolProvider
         var parameter = args.GetString("parameter", MaxIdLength, true)!;
         // 200 matches maxItems of 'conditions'. The list is required, and its emptiness is judged
         // later, not here.
-        var conditions = args.GetObjectList("conditions", 200,
+        var conditions = args.GetObjectList("conditions", FilterAssignmentCheck.MaxConditions,
                                             FilterAssignmentCheck.ConditionFields, true);
         var sourceNodeId = args.GetString("fromNode", MaxIdLength, false);
         var sourceResultName = args.GetString("fromResult", MaxIdLength, false);
@@ -1352,13 +1352,13 @@ public sealed class ProjectEditToolProvider : IOaxSubToolProvider
     {
         var nodeId = args.GetString("nodeId", MaxIdLength, true)!;
         var parameter = args.GetString("parameter", MaxIdLength, true)!;
-        var change = args.GetObjectList("change", 200,
+        var change = args.GetObjectList("change", FilterAssignmentCheck.MaxConditions,
                                         FilterAssignmentCheck.ChangeFields, false);
         // At most 200 entries, each in 0..199, the same bounds the schema gives 'remove' and a
         // condition's 'position'.
-        var remove = args.GetIntList("remove", 200, 0,
-                                     199);
-        var add = args.GetObjectList("add", 200,
+        var remove = args.GetIntList("remove", FilterAssignmentCheck.MaxConditions, 0,
+                                     FilterAssignmentCheck.MaxConditions - 1);
+        var add = args.GetObjectList("add", FilterAssignmentCheck.MaxConditions,
                                      FilterAssignmentCheck.ConditionFields, false);
 
         var verdict = await _context.BuildFromProjectAsync(access =>
@@ -2378,13 +2378,12 @@ public sealed class ProjectEditToolProvider : IOaxSubToolProvider
         // Stored rows with a changed value, the same count the answer reports. Added rows count
         // separately as RowsAdded.
         var changed = check.Accepted.Count(column => !column.IsNew && column.Changed);
-        var value = new ProjectEditToolProvider.OaxColumnMappingVerdict(check.RowsAdded, check.RowsRemoved, changed,
+        return new ProjectEditToolProvider.OaxColumnMappingVerdict(check.RowsAdded, check.RowsRemoved, changed,
                                       !AddressesAscend(check.Accepted),
                                       OaxProjectTreeBuilder.CountNodesLosingResults(node),
                                       check.ExistingFingerprint,
                                       ParameterDisplayNameOf(check.Signature, parameter), NodeDisplayNameOf(node),
                                       ModeWord(check.Mode), check.Replacing);
-        return value;
     }
 
     /// <summary>
@@ -2501,7 +2500,7 @@ public sealed class ProjectEditToolProvider : IOaxSubToolProvider
         var nodeId = args.GetString("nodeId", MaxIdLength, true)!;
         var parameter = args.GetString("parameter", MaxIdLength, true)!;
         // 1000 matches maxItems of 'columns' in the schema.
-        var columns = args.GetObjectList("columns", 1000, ColumnMappingCheck.ColumnFields, false);
+        var columns = args.GetObjectList("columns", ColumnMappingCheck.MaxColumns, ColumnMappingCheck.ColumnFields, false);
         var sourceNodeId = args.GetString("fromNode", MaxIdLength, false);
         var sourceResultName = args.GetString("fromResult", MaxIdLength, false);
         // The same both-or-neither rule as for filters. It is enforced before anything is read
@@ -2570,7 +2569,7 @@ public sealed class ProjectEditToolProvider : IOaxSubToolProvider
         var nodeId = args.GetString("nodeId", MaxIdLength, true)!;
         var parameter = args.GetString("parameter", MaxIdLength, true)!;
         // 1000 matches maxItems of 'columns' in the import mapping schema.
-        var columns = args.GetObjectList("columns", 1000, ImportMappingCheck.ColumnFields, false);
+        var columns = args.GetObjectList("columns", ImportMappingCheck.MaxColumns, ImportMappingCheck.ColumnFields, false);
 
         // Checked and translated BEFORE the question: a call that cannot be written does not put one on the screen, and
         // what the user decides from already names the step, the columns and the formats that will be saved.

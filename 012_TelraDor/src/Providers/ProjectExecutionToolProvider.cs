@@ -262,7 +262,7 @@ namespace TelraDor.Providers
             var runDependencies = args.GetBool("runDependencies");
             // The default of 60 and the range of 1 to 240 repeat the waitSeconds entry of the
             // input schema. Change both together.
-            var waitSeconds = args.GetInt("waitSeconds", 60, 1, 240);
+            var waitSeconds = args.GetInt("waitSeconds", OaxWaitSeconds.Default, 1, OaxWaitSeconds.Maximum);
             // This is checked before the project is read, so a misplaced keepResults is refused
             // without any build.
             if (!branch && keepResultsArg != null)

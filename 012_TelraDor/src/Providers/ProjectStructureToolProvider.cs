@@ -774,9 +774,7 @@ public sealed class ProjectStructureToolProvider : IOaxSubToolProvider
         // instances. The overview and directory objects that came back from the project access are
         // left as they were.
         var directory = overview.WorkingDirectory with { Exists = await DirectoryExistsAsync(path, ct).ConfigureAwait(false) };
-        var result = overview with { WorkingDirectory = directory };
-
-        return result;
+        return overview with { WorkingDirectory = directory };
     }
 
     /// <summary>

@@ -17,22 +17,20 @@ public sealed class BranchInsertCheckTests
   [InlineData(OaxAggregateFamily.Time,   new string[] { "Count", "Min", "Max" })]
   [InlineData(OaxAggregateFamily.Bool,   new string[] { "Count" })]
   [InlineData(OaxAggregateFamily.Guid,   new string[] { "Count" })]
-  public void The_functions_each_family_offers_currently_are_what_the_engine_reports(OaxAggregateFamily family, string[] expected) // COV-3
+  public void The_functions_each_family_offers_currently_are_what_the_engine_reports(OaxAggregateFamily family, string[] expected)
   {
-    // COV: COV-3
     // The values reported for each family are checked against the test's own literals.
     Assert.Equal(expected, ColumnMappingAggregates.ValuesOf(family));
   }
 
 
   [Theory]
-  [InlineData(OaxAggregateFamily.Number, nameof(DecimalAggregateSettings.AggregateTypes.Sum), typeof(LongAggregateSettings))]    // COV-3: a Number column is reached through "WholeNumber", which stores Long; the Decimal table shares the name
-  [InlineData(OaxAggregateFamily.Number, nameof(LongAggregateSettings.AggregateTypes.Sum),    typeof(LongAggregateSettings))]    // COV-3
-  [InlineData(OaxAggregateFamily.Time,   nameof(TimeAggregateSettings.AggregateTypes.Max),    typeof(TimeAggregateSettings))]    // COV-3
-  [InlineData(OaxAggregateFamily.Guid,   nameof(GuidAggregateSettings.AggregateTypes.Count),  typeof(GuidAggregateSettings))]   // COV-3
-  public void A_function_resolves_to_the_settings_type_its_own_editor_stores(OaxAggregateFamily family, string functionName, Type expected) // COV-3
+  [InlineData(OaxAggregateFamily.Number, nameof(DecimalAggregateSettings.AggregateTypes.Sum), typeof(LongAggregateSettings))]    // A Number column is reached through "WholeNumber", which stores Long; the Decimal table shares the name
+  [InlineData(OaxAggregateFamily.Number, nameof(LongAggregateSettings.AggregateTypes.Sum),    typeof(LongAggregateSettings))]
+  [InlineData(OaxAggregateFamily.Time,   nameof(TimeAggregateSettings.AggregateTypes.Max),    typeof(TimeAggregateSettings))]
+  [InlineData(OaxAggregateFamily.Guid,   nameof(GuidAggregateSettings.AggregateTypes.Count),  typeof(GuidAggregateSettings))]
+  public void A_function_resolves_to_the_settings_type_its_own_editor_stores(OaxAggregateFamily family, string functionName, Type expected)
   {
-    // COV: COV-3
     // The function names come from the engine's own enums, so this fails at compile time if one is renamed.
     Assert.Equal(expected, ColumnMappingAggregates.SettingsTypeOfColumnType(ColumnTypeOf(family)));
 
@@ -50,9 +48,8 @@ public sealed class BranchInsertCheckTests
   [InlineData(OaxAggregateFamily.Number, nameof(LongAggregateSettings.AggregateTypes.Sum))]
   [InlineData(OaxAggregateFamily.Time,   nameof(TimeAggregateSettings.AggregateTypes.Max))]
   [InlineData(OaxAggregateFamily.Guid,   nameof(GuidAggregateSettings.AggregateTypes.Count))]
-  public void The_settings_a_function_resolves_to_are_the_ones_its_own_family_stores(OaxAggregateFamily family, string functionName) // COV-3
+  public void The_settings_a_function_resolves_to_are_the_ones_its_own_family_stores(OaxAggregateFamily family, string functionName)
   {
-    // COV: COV-3
     // The settings-to-family mapping is checked against the settings objects themselves rather than
     // restated from the tables above.
     Assert.Equal(family, ColumnMappingAggregates.FamilyOf(ColumnMappingAggregates.Build(ColumnMappingAggregates.SettingsTypeOfColumnType(ColumnTypeOf(family))!, functionName)));
@@ -64,9 +61,8 @@ public sealed class BranchInsertCheckTests
   /// close one.
   /// </summary>
   [Fact]
-  public void An_unknown_function_is_rejected_by_name() // COV-3
+  public void An_unknown_function_is_rejected_by_name()
   {
-    // COV: COV-3
     Assert.Throws<ArgumentException>(() => ColumnMappingAggregates.Build(typeof(LongAggregateSettings), "Avaerage"));
   }
 
@@ -82,9 +78,8 @@ public sealed class BranchInsertCheckTests
   [InlineData(OaxAggregateFamily.Text)]
   [InlineData(OaxAggregateFamily.Bool)]
   [InlineData(OaxAggregateFamily.Guid)]
-  public void Every_family_has_a_readable_name_and_at_least_one_function(OaxAggregateFamily family) // COV-3
+  public void Every_family_has_a_readable_name_and_at_least_one_function(OaxAggregateFamily family)
   {
-    // COV: COV-3
     Assert.NotEmpty(ColumnMappingAggregates.ValuesOf(family));
 
     Assert.True(ColumnMappingAggregates.ValuesOf(family).Count >= 1);

@@ -193,8 +193,8 @@ public sealed class ChartContainerFile
             // createdAt is optional, and a container without it loads with DateTime.MinValue.
             // RoundtripKind keeps the Kind encoded by the "o" format, so a UTC value saved with a
             // Z suffix loads as Utc.
-            createdAt = m.TryGetProperty("createdAt", out var campEl)
-                ? DateTime.Parse(campEl.GetString()!, System.Globalization.CultureInfo.InvariantCulture,
+            createdAt = m.TryGetProperty("createdAt", out var createdAtEl)
+                ? DateTime.Parse(createdAtEl.GetString()!, System.Globalization.CultureInfo.InvariantCulture,
                     System.Globalization.DateTimeStyles.RoundtripKind)
                 : DateTime.MinValue;
         }
@@ -260,13 +260,13 @@ public sealed class ChartContainerFile
     /// <summary>Serializes the manifest metadata to a formatted JSON string.</summary>
     private string BuildManifestJson()
     {
-        var obj = new
+        var manifest = new
         {
             formatVersion = FormatVersion,
             rendererName  = RendererName,
             createdAt     = CreatedAt.ToString("o")
         };
-        return JsonSerializer.Serialize(obj, new JsonSerializerOptions { WriteIndented = true });
+        return JsonSerializer.Serialize(manifest, new JsonSerializerOptions { WriteIndented = true });
     }
 
     private static string SerializeData(ChartDataContainer data) =>

@@ -34,7 +34,7 @@ internal static class ChartDataSerializer
 
     internal static string Serialize(ChartDataContainer data)
     {
-        var arr = new JsonArray();
+        var seriesArray = new JsonArray();
         foreach (var series in data.GetAllSeries())
         {
             var vals = new JsonArray();
@@ -57,7 +57,7 @@ internal static class ChartDataSerializer
                 vals.Add(jv);
             }
             // dataType is the enum name, which the reader parses back with Enum.TryParse.
-            arr.Add(new JsonObject
+            seriesArray.Add(new JsonObject
             {
                 ["name"]     = series.Name,
                 ["dataType"] = series.DataType.ToString(),
@@ -65,7 +65,7 @@ internal static class ChartDataSerializer
             });
         }
 
-        var root = new JsonObject { ["series"] = arr };
+        var root = new JsonObject { ["series"] = seriesArray };
         return root.ToJsonString(WriteOpts);
     }
 

@@ -158,7 +158,7 @@ public static class OaxJsonImporter
         List<object?>? currentRow = null;
         int rowCellIndex = 0;
         // Depth counter for nested values being skipped.
-        int resumeSkip = 0;
+        int skipDepth = 0;
 
         var readBuffer = new byte[ChunkSize];
         // Holds the unconsumed tail of the previous chunk.
@@ -169,7 +169,7 @@ public static class OaxJsonImporter
 
         // The reader state carries nesting depth and options across chunks and is rebuilt into
         // each new reader.
-        var state2 = new JsonReaderState(new JsonReaderOptions { AllowTrailingCommas = true });
+        var readerState = new JsonReaderState(new JsonReaderOptions { AllowTrailingCommas = true });
         bool isFinal = false;
         while (!isFinal)
         {
@@ -192,7 +192,7 @@ public static class OaxJsonImporter
                 processingBuffer = bytesRead == readBuffer.Length ? readBuffer : readBuffer.AsSpan(0, bytesRead).ToArray();
             }
             int totalInBuffer = reassemblyLength + bytesRead;
-            var reader = new Utf8JsonReader(processingBuffer.AsSpan(0, totalInBuffer), isFinal, state2);
+            var reader = new Utf8JsonReader(processingBuffer.AsSpan(0, totalInBuffer), isFinal, readerState);
 
             while (reader.Read())
             {
@@ -301,16 +301,16 @@ public static class OaxJsonImporter
                     case ParseState.SkipValue:
                         if (reader.TokenType is JsonTokenType.StartObject or JsonTokenType.StartArray)
                         {
-                            resumeSkip = 1; state = ParseState.SkipNested;
+                            skipDepth = 1; state = ParseState.SkipNested;
                         }
                         else state = ParseState.Root;
                         break;
 
                     case ParseState.SkipNested:
-                        if (reader.TokenType is JsonTokenType.StartObject or JsonTokenType.StartArray) resumeSkip++;
+                        if (reader.TokenType is JsonTokenType.StartObject or JsonTokenType.StartArray) skipDepth++;
                         else if (reader.TokenType is JsonTokenType.EndObject or JsonTokenType.EndArray)
                         {
-                            if (--resumeSkip == 0) state = ParseState.Root;
+                            if (--skipDepth == 0) state = ParseState.Root;
                         }
                         break;
                 }
@@ -318,7 +318,7 @@ public static class OaxJsonImporter
 
             // BytesConsumed stops after the last complete token, so a token cut off at the chunk
             // end is left over. It is carried into the next round together with the reader state.
-            state2 = reader.CurrentState;
+            readerState = reader.CurrentState;
             int consumed = (int)reader.BytesConsumed;
             int leftover = totalInBuffer - consumed;
             // Only new file bytes are counted. Example: 10 leftover bytes plus a 65536-byte read

@@ -901,9 +901,9 @@ internal class OpenAnalyzerXCL {
 				// setups "sales" become "sales_1" and "sales_2".
 				var setupName = exportResultSetup.ResultReference?.ItemID?.Replace(";", "") ?? "unknown";
 				var setupDisplayName = setupName;
-				int s = 1;
+				int setupNameCnt = 1;
 				while (!usedNames.Add(setupDisplayName)) {
-					setupDisplayName = $"{setupName}_{s++}";
+					setupDisplayName = $"{setupName}_{setupNameCnt++}";
 				}
 
 				string sourceType;
@@ -1028,7 +1028,7 @@ internal class OpenAnalyzerXCL {
 
 						// --------------------------------------
 						// continue value assignment for parameters
-						if (dSig is IAssignableFromString item) {
+						if (dSig is IAssignableFromString assignable) {
 							// Assignments saved in the project are cleared so only command-line
 							// values apply.
 							dSig.RemoveAllAssignments();
@@ -1043,10 +1043,10 @@ internal class OpenAnalyzerXCL {
 										// uses the current culture.
 										var formatCult = CultureInfo.CurrentCulture;
 										if (parWrappers[p].Culture != null) { formatCult = parWrappers[p].Culture; }
-										item.AssignFromStringListParseExact(parVal, parWrappers[p].ListDelimiter, project, formatCult, parWrappers[p].DateTimeParseFormat);
+										assignable.AssignFromStringListParseExact(parVal, parWrappers[p].ListDelimiter, project, formatCult, parWrappers[p].DateTimeParseFormat);
 									}
 									else {
-										item.AssignFromStringList(parVal, parWrappers[p].ListDelimiter, project, parWrappers[p].Culture);
+										assignable.AssignFromStringList(parVal, parWrappers[p].ListDelimiter, project, parWrappers[p].Culture);
 									}
 								}
 								else {
@@ -1061,10 +1061,10 @@ internal class OpenAnalyzerXCL {
 								if (!string.IsNullOrWhiteSpace(parWrappers[p].DateTimeParseFormat)) {
 									var formatCult = CultureInfo.CurrentCulture;
 									if (parWrappers[p].Culture != null) { formatCult = parWrappers[p].Culture; }
-									item.AssignFromStringParseExact(parVal, project, formatCult, parWrappers[p].DateTimeParseFormat);
+									assignable.AssignFromStringParseExact(parVal, project, formatCult, parWrappers[p].DateTimeParseFormat);
 								}
 								else {
-									item.AssignFromString(parVal, project, parWrappers[p].Culture);
+									assignable.AssignFromString(parVal, project, parWrappers[p].Culture);
 								}
 							}
 
@@ -1127,7 +1127,7 @@ internal class OpenAnalyzerXCL {
 							_Logger.Warn(string.Format("results.txt: Projektergebnis '{0}' nicht verfügbar (nicht ausgeführt) - übersprungen.", project.GetProjectResultDisplayName(p)));
 							continue;
 						}
-						var dtxt = ret.DataObject.Value;
+						var resultValue = ret.DataObject.Value;
 
 						// resolve if file- or folder-reference
 						if (ret.DataObject is FileReferenceDataObject fref) {
@@ -1138,23 +1138,23 @@ internal class OpenAnalyzerXCL {
 								// takes fully qualified path as is
 								p_str = p_str.Trim();
 								if (Path.IsPathFullyQualified(p_str)) {
-									dtxt = p_str;
+									resultValue = p_str;
 								}
 								// relative vs project path
 								else if (!string.IsNullOrWhiteSpace(project.ProjectWorkingDirectory) && Path.IsPathFullyQualified(project.ProjectWorkingDirectory.Trim())) {
-									dtxt = Path.GetFullPath(
+									resultValue = Path.GetFullPath(
 										path: p_str,
 										basePath: project.ProjectWorkingDirectory.Trim()
 									);
 								}
 								// defaults to command line call current work dir
 								else {
-									dtxt = Path.GetFullPath(p_str);
+									resultValue = Path.GetFullPath(p_str);
 								}
 							}
 						}
 						// write all other results type only
-						outputFile.WriteLine($"{project.GetProjectResultDisplayName(p).Replace(";", "")};{ret.GetType()};{dtxt}");
+						outputFile.WriteLine($"{project.GetProjectResultDisplayName(p).Replace(";", "")};{ret.GetType()};{resultValue}");
 					}
 				}
 			}
@@ -1269,12 +1269,12 @@ internal class OpenAnalyzerXCL {
 
 			// The one-based position of the setup, used in messages. It counts every setup,
 			// including skipped ones.
-			var makedFilesCount = 0;
+			var setupNumber = 0;
 
 			foreach (ProjectResultExportSetupBase exportResultSetup in exportResultSetups) {
 				string? targetPath = null;
 
-				makedFilesCount++;
+				setupNumber++;
 				if (exportResultSetup != null) {
 					// These are reset so values from an earlier export of this setup don't carry
 					// into the catalogue.
@@ -1290,7 +1290,7 @@ internal class OpenAnalyzerXCL {
 						result = exportResultSetup.ResultReference.GetCorrespondingResult(project);
 					}
 					if (result == null) {
-						WriteConsoleOutput(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T2_ExportResultNotAvailable, makedFilesCount, exportResultSetup?.ResultReference?.ToString()));
+						WriteConsoleOutput(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T2_ExportResultNotAvailable, setupNumber, exportResultSetup?.ResultReference?.ToString()));
 
 						if (exportResultSetup != null) {
 							exportResultSetup.ExportError = true;
@@ -1305,7 +1305,7 @@ internal class OpenAnalyzerXCL {
 
 					// empty path validation | exisiting path
 					if (string.IsNullOrWhiteSpace(targetPath)) {
-						WriteException(new Exception(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T2_ExportResultTargetPathUnresolvable, makedFilesCount, exportResultSetup?.ResultReference?.ToString())));
+						WriteException(new Exception(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T2_ExportResultTargetPathUnresolvable, setupNumber, exportResultSetup?.ResultReference?.ToString())));
 
 						if (exportResultSetup != null) {
 							exportResultSetup.ExportError = true;
@@ -1319,7 +1319,7 @@ internal class OpenAnalyzerXCL {
 							Directory.CreateDirectory(targetPathDir);
 						}
 						catch {
-							WriteException(new Exception(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T3_ExportResultTargetDirectoryNotFound, makedFilesCount, targetPathDir, exportResultSetup?.ResultReference?.ToString())));
+							WriteException(new Exception(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T3_ExportResultTargetDirectoryNotFound, setupNumber, targetPathDir, exportResultSetup?.ResultReference?.ToString())));
 
 							if (exportResultSetup != null) {
 								exportResultSetup.ExportError = true;
@@ -1340,11 +1340,11 @@ internal class OpenAnalyzerXCL {
 
 						// PNG charts are not written here, and FileWrittenPath stays null.
 						if (exChartSetup.Type == ProjectResultExportSetupChartType.PNG) {
-							WriteConsoleOutput(string.Format(Application.LanguageHandler.AllText.Labels.T2_HeadlessModeExportResultPNGChartSkipped, makedFilesCount, targetPath));
+							WriteConsoleOutput(string.Format(Application.LanguageHandler.AllText.Labels.T2_HeadlessModeExportResultPNGChartSkipped, setupNumber, targetPath));
 						}
 						else {
 
-							WriteConsoleOutput(string.Format(Application.LanguageHandler.AllText.Labels.T3_HeadlessModeExportResultWriting, makedFilesCount, targetPath, "CHART"));
+							WriteConsoleOutput(string.Format(Application.LanguageHandler.AllText.Labels.T3_HeadlessModeExportResultWriting, setupNumber, targetPath, "CHART"));
 							stopwatch = Stopwatch.StartNew();
 
 							var pathWritten = ExportResultWriter_Chart.WriteExportFile(chartResult, exChartSetup, targetPath, null);
@@ -1364,7 +1364,7 @@ internal class OpenAnalyzerXCL {
 						// Blank text is not written, and the setup is marked as failed.
 						if (textResult.DataObject is TextDataObject txtDo && txtDo.Value is string txtContent && !string.IsNullOrWhiteSpace(txtContent)) {
 
-							WriteConsoleOutput(string.Format(Application.LanguageHandler.AllText.Labels.T3_HeadlessModeExportResultWriting, makedFilesCount, targetPath, "TEXT"));
+							WriteConsoleOutput(string.Format(Application.LanguageHandler.AllText.Labels.T3_HeadlessModeExportResultWriting, setupNumber, targetPath, "TEXT"));
 							stopwatch = Stopwatch.StartNew();
 
 							var pathWritten = ExportResultWriter_Text.WriteTextFile(textResult, exTextSetup, targetPath, txtContent);
@@ -1377,7 +1377,7 @@ internal class OpenAnalyzerXCL {
 							}
 						}
 						else {
-							WriteConsoleOutput(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T3_ExportResultTextNoValue, makedFilesCount, targetPath, exportResultSetup?.ResultReference?.ToString()));
+							WriteConsoleOutput(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T3_ExportResultTextNoValue, setupNumber, targetPath, exportResultSetup?.ResultReference?.ToString()));
 
 							exportResultSetup.ExportError = true;
 						}
@@ -1393,7 +1393,7 @@ internal class OpenAnalyzerXCL {
 						}
 
 						if (tableAppNode != null) {
-							WriteConsoleOutput(string.Format(Application.LanguageHandler.AllText.Labels.T3_HeadlessModeExportResultWriting, makedFilesCount, targetPath, "TABLE"));
+							WriteConsoleOutput(string.Format(Application.LanguageHandler.AllText.Labels.T3_HeadlessModeExportResultWriting, setupNumber, targetPath, "TABLE"));
 							stopwatch = Stopwatch.StartNew();
 
 							var pathWritten = ExportResultWriter_Table.WriteExportFile(tableResult, tableAppNode, project, new BaseResultResultExportWrapper(exTableSetup, project), exTableSetup, targetPath, null);
@@ -1406,7 +1406,7 @@ internal class OpenAnalyzerXCL {
 							}
 						}
 						else {
-							WriteConsoleOutput(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T3_ExportResultTableAppNodeNotFound, makedFilesCount, targetPath, exportResultSetup?.ResultReference?.ToString()));
+							WriteConsoleOutput(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T3_ExportResultTableAppNodeNotFound, setupNumber, targetPath, exportResultSetup?.ResultReference?.ToString()));
 							exportResultSetup.ExportError = true;
 						}
 					}
@@ -1421,7 +1421,7 @@ internal class OpenAnalyzerXCL {
 
 								// ----------------
 								if (resPath == null || string.IsNullOrWhiteSpace(resPath)) {
-									WriteConsoleOutput(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T3_ExportResultFileNoPath, makedFilesCount, targetPath, exportResultSetup?.ResultReference?.ToString()));
+									WriteConsoleOutput(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T3_ExportResultFileNoPath, setupNumber, targetPath, exportResultSetup?.ResultReference?.ToString()));
 									exportResultSetup.ExportError = true;
 								}
 								else {
@@ -1434,7 +1434,7 @@ internal class OpenAnalyzerXCL {
 										// rather than zipped again.
 										bool compressIt = fileSetup.CompressAfterExport && !resPath.Trim().EndsWith(".zip", StringComparison.OrdinalIgnoreCase);
 
-										WriteConsoleOutput(string.Format(Application.LanguageHandler.AllText.Labels.T3_HeadlessModeExportResultWriting, makedFilesCount, targetPath, "FILE"));
+										WriteConsoleOutput(string.Format(Application.LanguageHandler.AllText.Labels.T3_HeadlessModeExportResultWriting, setupNumber, targetPath, "FILE"));
 
 
 										// default: don't copy if it's The Same File
@@ -1507,7 +1507,7 @@ internal class OpenAnalyzerXCL {
 										}
 									}
 									else {
-										WriteConsoleOutput(string.Format(Application.LanguageHandler.AllText.Labels.T3_HeadlessModeExportResultWritingFileNotExist, makedFilesCount, resPath, "FILE"));
+										WriteConsoleOutput(string.Format(Application.LanguageHandler.AllText.Labels.T3_HeadlessModeExportResultWritingFileNotExist, setupNumber, resPath, "FILE"));
 									}
 								}
 							}
@@ -1594,9 +1594,9 @@ internal class OpenAnalyzerXCL {
 		if (parID >= 0 && sig != null && sig.IsAssigned && sig.Assignments != null) {
 			List<string> assignedVal_texts = new List<string>();
 			foreach (var item in sig.Assignments) {
-				if (item is ValueAssignment assigniAble) {
-					if (assigniAble.AssignedValue != null) {
-						if (assigniAble.AssignedValue is BaseDataObject dataO) {
+				if (item is ValueAssignment valueAssignment) {
+					if (valueAssignment.AssignedValue != null) {
+						if (valueAssignment.AssignedValue is BaseDataObject dataO) {
 							assignedVal_texts.Add(string.Format("'{0}'", dataO.Value));
 							continue;
 						}

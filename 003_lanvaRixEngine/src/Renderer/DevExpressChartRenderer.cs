@@ -489,7 +489,7 @@ public class DevExpressChartRenderer : IChartRenderer
                 data.TryGetSeries(seriesKey, out valSeries);
 
             // An explicit per-series type wins, then the axis template's default, then
-            // VerticalBar. Radial containers ignore the result in CreateDxSeries.
+            // Bar. Radial containers ignore the result in CreateDxSeries.
             SeriesChartType seriesType = seriesTemplate.ChartType != SeriesChartType.UseChartDefault
                 ? seriesTemplate.ChartType
                 : template is AxisChartTemplate axisT ? axisT.DefaultSeriesType : SeriesChartType.Bar;
@@ -911,8 +911,8 @@ public class DevExpressChartRenderer : IChartRenderer
         if (chartControl is not ChartControl chart)
             throw new ArgumentException($"Expected {nameof(ChartControl)}, got {chartControl?.GetType().Name}.", nameof(chartControl));
 
-        var template = DetectTemplateType(chart);
-        var extractedTemplate = BuildExtractedTemplate(chart, template);
+        var templateType = DetectTemplateType(chart);
+        var extractedTemplate = BuildExtractedTemplate(chart, templateType);
         var extractedData = BuildExtractedData(chart);
 
         extractedTemplate.PreviewLimitEnabled = false;
@@ -1253,7 +1253,7 @@ public class DevExpressChartRenderer : IChartRenderer
     {
         var t = series.GetType();
         // Exact type comparison, not "is": a derived series type is never taken for its base, and
-        // the order of the checks does not matter. Unknown types fall back to VerticalBar.
+        // the order of the checks does not matter. Unknown types fall back to Bar.
         if (t == typeof(BarSideBySideSeries2D)) return SeriesChartType.Bar;
         if (t == typeof(BarSideBySideStackedSeries2D)) return SeriesChartType.StackedBar;
         if (t == typeof(BarSideBySideFullStackedSeries2D)) return SeriesChartType.FullStackedBar;

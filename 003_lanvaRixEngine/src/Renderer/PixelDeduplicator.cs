@@ -119,19 +119,19 @@ namespace lanvaRix.Engine.Renderer
             // Targets count every point, but NaN values never enter the histogram. With 20,000
             // points the targets are 200 and 19,800. If the running count never reaches targetP99,
             // yP99 stays at maxVal.
-            long countP01 = 0, targetP01 = (long)(points.Count * 0.01);
+            long cumulativeCount = 0, targetP01 = (long)(points.Count * 0.01);
             long targetP99 = (long)(points.Count * 0.99);
             bool foundP01 = false;
 
             for (int i = 0; i < BINS; i++)
             {
-                countP01 += histogram[i];
-                if (!foundP01 && countP01 >= targetP01)
+                cumulativeCount += histogram[i];
+                if (!foundP01 && cumulativeCount >= targetP01)
                 {
                     yP01 = minVal + ((i / (double)(BINS - 1)) * yTotalRange);
                     foundP01 = true;
                 }
-                if (countP01 >= targetP99)
+                if (cumulativeCount >= targetP99)
                 {
                     yP99 = minVal + ((i / (double)(BINS - 1)) * yTotalRange);
                     break;
@@ -156,7 +156,7 @@ namespace lanvaRix.Engine.Renderer
             // ── Stage 2: One point per pixel cell ───────────────────────────────
             var bucketBins = new bool[w * h];
             var validPoints = new List<ChartDataPoint>();
-            var validOriginalIndices = new List<int>();
+            var validBucketColumns = new List<int>();
 
             foreach (var p in points)
             {
@@ -167,7 +167,7 @@ namespace lanvaRix.Engine.Renderer
                 if (double.IsNaN(argLocal) || double.IsNaN(valLocal))
                 {
                     validPoints.Add(p);
-                    validOriginalIndices.Add(-1);
+                    validBucketColumns.Add(-1);
                     continue;
                 }
 
@@ -192,50 +192,50 @@ namespace lanvaRix.Engine.Renderer
                 {
                     bucketBins[bIdx] = true;
                     validPoints.Add(p);
-                    validOriginalIndices.Add(bucketX);
+                    validBucketColumns.Add(bucketX);
                 }
             }
 
             if (validPoints.Count <= MaxRenderPoints) return validPoints;
 
             // ── Stage 3: Extract Extremes Per Pixel-Column ──────────────────────
-            var dropLo_Idx = new int[w];
-            var dropLo_Val = new double[w];
+            var colMin_Idx = new int[w];
+            var colMin_Val = new double[w];
 
-            var dropHi_Idx = new int[w];
-            var dropHi_Val = new double[w];
+            var colMax_Idx = new int[w];
+            var colMax_Val = new double[w];
 
             for (int i = 0; i < w; i++)
             {
-                dropLo_Idx[i] = -1; dropHi_Idx[i] = -1;
-                dropLo_Val[i] = double.MaxValue; dropHi_Val[i] = double.MinValue;
+                colMin_Idx[i] = -1; colMax_Idx[i] = -1;
+                colMin_Val[i] = double.MaxValue; colMax_Val[i] = double.MinValue;
             }
 
             for (int i = 0; i < validPoints.Count; i++)
             {
-                int bx = validOriginalIndices[i];
+                int bx = validBucketColumns[i];
                 if (bx < 0) continue; // Non-numeric rows excluded from scan columns
 
                 double v = YV(validPoints[i].Val);
 
                 // Strict comparisons keep the earliest point on ties. A column with one point
                 // yields the same index twice, which the set below merges.
-                if (v > dropHi_Val[bx])
+                if (v > colMax_Val[bx])
                 {
-                    dropHi_Val[bx] = v;
-                    dropHi_Idx[bx] = i;
+                    colMax_Val[bx] = v;
+                    colMax_Idx[bx] = i;
                 }
-                if (v < dropLo_Val[bx])
+                if (v < colMin_Val[bx])
                 {
-                    dropLo_Val[bx] = v; dropLo_Idx[bx] = i;
+                    colMin_Val[bx] = v; colMin_Idx[bx] = i;
                 }
             }
 
-            var dropSet = new HashSet<int>();
+            var extremeSet = new HashSet<int>();
             for (int bx = 0; bx < w; bx++)
             {
-                if (dropHi_Idx[bx] >= 0) dropSet.Add(dropHi_Idx[bx]);
-                if (dropLo_Idx[bx] >= 0) dropSet.Add(dropLo_Idx[bx]);
+                if (colMax_Idx[bx] >= 0) extremeSet.Add(colMax_Idx[bx]);
+                if (colMin_Idx[bx] >= 0) extremeSet.Add(colMin_Idx[bx]);
             }
 
             // Kept points come first in stage-2 order and sampled interior points are appended
@@ -245,7 +245,7 @@ namespace lanvaRix.Engine.Renderer
 
             for (int i = 0; i < validPoints.Count; i++)
             {
-                if (dropSet.Contains(i) || validOriginalIndices[i] < 0)
+                if (extremeSet.Contains(i) || validBucketColumns[i] < 0)
                     sortedOutput.Add(validPoints[i]);
                 else
                     interiorPool.Add(validPoints[i]);

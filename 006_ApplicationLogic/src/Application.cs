@@ -450,12 +450,12 @@ namespace ApplicationLogic
             // The unmodified clone is saved when one exists; otherwise the active handler is
             // saved. It is cleared afterwards, so each SetLanguageHandlerOriginal call serves a
             // single init.
-            var tmpLH = LanguageHandlerOrg;
+            var languageHandlerToSave = LanguageHandlerOrg;
             if (LanguageHandlerOrg == null)
             {
-                tmpLH = LanguageHandler;
+                languageHandlerToSave = LanguageHandler;
             }
-            SaveLanguage(tmpLH, Path.Combine(SystemSettings.ResolvedApplicationTempDir, this.UserSettings.LanguageFile + ".xml.new"));
+            SaveLanguage(languageHandlerToSave, Path.Combine(SystemSettings.ResolvedApplicationTempDir, this.UserSettings.LanguageFile + ".xml.new"));
             // Every other XX.xml in the repository language folder is rewritten to the temp dir as
             // XX.xml.new. The loaded language is skipped, and a file that cannot be read aborts
             // InitApplication.
@@ -678,21 +678,21 @@ namespace ApplicationLogic
 
         private void Do_WindowsFileAssociation()
         {
-            var fah = new FileAssociationHandler();
-            fah.Extension = Application.ProjectFileExtension;
-            fah.FullName = Application.ApplicationName;
-            fah.ProperName = "dorvitec openAnalyzerX Project";
-            fah.IconPath = Path.Combine(Application.ApplicationStartupPath, "repository", Application.IconsSubDir, "Application.ico");
-            fah.AddCommand("open", "\"" + Path.Combine(Application.ApplicationStartupPath, "OpenAnalyzerX.exe") + "\" \"%1\"");
+            var fileAssociation = new FileAssociationHandler();
+            fileAssociation.Extension = Application.ProjectFileExtension;
+            fileAssociation.FullName = Application.ApplicationName;
+            fileAssociation.ProperName = "dorvitec openAnalyzerX Project";
+            fileAssociation.IconPath = Path.Combine(Application.ApplicationStartupPath, "repository", Application.IconsSubDir, "Application.ico");
+            fileAssociation.AddCommand("open", "\"" + Path.Combine(Application.ApplicationStartupPath, "OpenAnalyzerX.exe") + "\" \"%1\"");
             // The registry is written only when the stored association differs. "%1" is quoted so
             // a project path with spaces arrives as one argument.
             try
             {
                 Application.ApplicationLogger.Info("Do_WindowsFileAssociation(): CHECK...");
-                if (!fah.IsUpToDate())
+                if (!fileAssociation.IsUpToDate())
                 {
                     Application.ApplicationLogger.Info("Do_WindowsFileAssociation() CREATE...");
-                    fah.Create();
+                    fileAssociation.Create();
                 }
             }
             catch
@@ -749,9 +749,9 @@ namespace ApplicationLogic
             StreamReader streamIn = null;
             try
             {
-                XmlSerializer x = new XmlSerializer(typeof(LanguageHandler));
+                XmlSerializer serializer = new XmlSerializer(typeof(LanguageHandler));
                 streamIn = new StreamReader(languagePath, Encoding.UTF8);
-                var langHandler = (x.Deserialize(streamIn) as LanguageHandler);
+                var langHandler = (serializer.Deserialize(streamIn) as LanguageHandler);
                 streamIn.Close();
                 streamIn.Dispose();
                 // The language ID comes from the caller, not from the file name. A deserialization
@@ -766,9 +766,9 @@ namespace ApplicationLogic
                         // can differ.
                         var filenameRegex = new Regex(@"^[A-Z]{2}$");
                         DirectoryInfo di = new DirectoryInfo(Path.GetDirectoryName(languagePath));
-                        foreach (var lpthFI in di.GetFiles("*.xml", SearchOption.TopDirectoryOnly))
+                        foreach (var languageFile in di.GetFiles("*.xml", SearchOption.TopDirectoryOnly))
                         {
-                            var fName = Path.GetFileNameWithoutExtension(lpthFI.FullName).Trim();
+                            var fName = Path.GetFileNameWithoutExtension(languageFile.FullName).Trim();
                             if (filenameRegex.IsMatch(fName))
                             {
                                 langHandler.AvailableLanguages.Add(fName.ToLower());
@@ -967,7 +967,7 @@ namespace ApplicationLogic
                 return false;
             }
             var versionFilename = string.Format("OA_VersionFlag_{0}", Application.ApplicationVersion.Trim());
-            var fnVersionFlagFg = Path.Combine(versionFlagDir, versionFilename);
+            var versionFlagPath = Path.Combine(versionFlagDir, versionFilename);
             DirectoryInfo di = new DirectoryInfo(versionFlagDir);
             var versionFiles = di.GetFiles("OA_VersionFlag_*", SearchOption.TopDirectoryOnly);
             if (versionFiles.Length > 3)
@@ -992,11 +992,11 @@ namespace ApplicationLogic
                     }
                 }
             }
-            if (File.Exists(fnVersionFlagFg))
+            if (File.Exists(versionFlagPath))
             {
                 return false;
             }
-            using (StreamWriter sw = new StreamWriter(fnVersionFlagFg, false))
+            using (StreamWriter sw = new StreamWriter(versionFlagPath, false))
             {
                 sw.WriteLine(string.Format("Timestamp: {0}", DateTime.Now.ToString()));
                 sw.WriteLine(string.Format("Version: {0}", Application.ApplicationVersion.Trim()));
@@ -1102,16 +1102,16 @@ namespace ApplicationLogic
                     var lang = Path.GetFileNameWithoutExtension(fi.FullName).Trim().ToUpper();
                     if (!string.Equals(loadedLanguage, lang))
                     {
-                        LanguageHandler orgMLH = null;
+                        LanguageHandler otherLanguageHandler = null;
                         using (StreamReader srLang = new StreamReader(fi.FullName, System.Text.Encoding.UTF8))
                         {
-                            orgMLH = xsSave.Deserialize(srLang) as LanguageHandler;
+                            otherLanguageHandler = xsSave.Deserialize(srLang) as LanguageHandler;
                         }
-                        if (orgMLH != null)
+                        if (otherLanguageHandler != null)
                         {
                             using (StreamWriter streamOut = new StreamWriter(Path.Combine(targetFolder, lang + ".xml.new"), false, Encoding.UTF8))
                             {
-                                xsSave.Serialize(streamOut, orgMLH);
+                                xsSave.Serialize(streamOut, otherLanguageHandler);
                             }
                         }
                     }
@@ -1280,9 +1280,9 @@ namespace ApplicationLogic
                     return string.Format(Application.LanguageHandler.AllText.Messages.Informations.T1_NewApplicationVersionAvailable, newVersion);
                 }
             }
-            catch (Exception dbEx)
+            catch (Exception ex)
             {
-                throw new OAException(Application.LanguageHandler.AllText.Messages.Errors.T_ApplicationUpdateCheckFailed, 100, dbEx);
+                throw new OAException(Application.LanguageHandler.AllText.Messages.Errors.T_ApplicationUpdateCheckFailed, 100, ex);
             }
             return null;
         }

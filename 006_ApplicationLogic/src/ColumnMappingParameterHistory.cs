@@ -130,20 +130,20 @@ public class ColumnMappingParameterHistory : ParameterHistory
         Logging.TraceEnterMethods();
         if (parameter.Assignments.Count > 0)
         {
-            if (parameter.Assignments[0].AssignedValue is ColumnMappingDataObject colMapSign)
+            if (parameter.Assignments[0].AssignedValue is ColumnMappingDataObject colMapDO)
             {
-                if (project.Database.TableExists(colMapSign.TableName))
+                if (project.Database.TableExists(colMapDO.TableName))
                 {
-                    var colDict = project.Database.GetTable(colMapSign.TableName).GetColumnTypeDict();
+                    var colDict = project.Database.GetTable(colMapDO.TableName).GetColumnTypeDict();
                     if (LaneHistory == null)
                     {
                         return;
                     }
                     // Held so the current mapping can be put back if nothing from the history
                     // survives.
-                    var backupLanes = colMapSign.ColumnLanes;
-                    // clear set colMapSign
-                    colMapSign.ColumnLanes = new List<List<ColumnMappingSettings>>();
+                    var backupLanes = colMapDO.ColumnLanes;
+                    // clear set colMapDO
+                    colMapDO.ColumnLanes = new List<List<ColumnMappingSettings>>();
                     foreach (var lane in LaneHistory)
                     {
                         var newLane = new List<ColumnMappingSettings>();
@@ -165,14 +165,14 @@ public class ColumnMappingParameterHistory : ParameterHistory
                         }
                         if (newLane.Count > 0)
                         {
-                            colMapSign.ColumnLanes.Add(newLane);
+                            colMapDO.ColumnLanes.Add(newLane);
                         }
                     }
                     // Never leaves the mapping empty. For example, if every historic column was
                     // renamed, the lanes that were there before are restored.
-                    if (colMapSign.ColumnLanes.Count == 0)
+                    if (colMapDO.ColumnLanes.Count == 0)
                     {
-                        colMapSign.ColumnLanes = backupLanes;
+                        colMapDO.ColumnLanes = backupLanes;
                     }
                 }
             }

@@ -836,15 +836,15 @@ namespace ApplicationLogic
         private void RemoveEmptyProjectDataHashes()
         {
             if (ProjectData == null || ProjectData.Count == 0) { return; }
-            HashSet<String> earasables = new HashSet<String>();
+            HashSet<String> emptyKeys = new HashSet<String>();
             foreach (var key in ProjectData.Keys)
             {
                 if (ProjectData[key] == null || ProjectData[key].Count == 0)
                 {
-                    earasables.Add(key);
+                    emptyKeys.Add(key);
                 }
             }
-            foreach (var item in earasables)
+            foreach (var item in emptyKeys)
             {
                 ProjectData.Remove(item);
             }
@@ -1817,12 +1817,12 @@ namespace ApplicationLogic
             }
             metaData.MinimalProgramVersionRequired = GetMinimalRequiredProgramVersion(RootNode);
             metaData.CultureName = CultureInfo.CurrentCulture.Name;
-            String project_metadata_json = OAAppFrame.Common.XMLFunctions.ObjectToString(metaData, Application.EXTRA_TYPES);
+            String project_metadata_xml = OAAppFrame.Common.XMLFunctions.ObjectToString(metaData, Application.EXTRA_TYPES);
 
             /*
              * Save Project Object
              */
-            String project_serialized_json = OAAppFrame.Common.XMLFunctions.ObjectToString(this, Application.EXTRA_TYPES);
+            String project_serialized_xml = OAAppFrame.Common.XMLFunctions.ObjectToString(this, Application.EXTRA_TYPES);
 
             /*
              * Delete obsolete backup files in Zip
@@ -1873,8 +1873,8 @@ namespace ApplicationLogic
             using (ZipFile zip = new ZipFile(File.OpenRead(this.ProjectSaveFilePath))
                                 { IsStreamOwner = true, UseZip64 = UseZip64.On })
             {
-                streamMetadata = new MemoryStream(System.Text.Encoding.Default.GetBytes(project_metadata_json));
-                streamProject = new MemoryStream(System.Text.Encoding.Default.GetBytes(project_serialized_json));
+                streamMetadata = new MemoryStream(System.Text.Encoding.Default.GetBytes(project_metadata_xml));
+                streamProject = new MemoryStream(System.Text.Encoding.Default.GetBytes(project_serialized_xml));
 
                 zip.BeginUpdate();
                 zip.Password = "<zip-password>";
@@ -2076,11 +2076,11 @@ namespace ApplicationLogic
             // nur setzen wenn nicht schon gesperrt
             if (ProjectIsLocked(path, application) == false)
             {
-                string fileName = application.SystemSettings.GetCustomDatabaseRootDir();
+                string customRootDir = application.SystemSettings.GetCustomDatabaseRootDir();
                 string cachePath = null;
-                if (!string.IsNullOrWhiteSpace(fileName))
+                if (!string.IsNullOrWhiteSpace(customRootDir))
                 {
-                    cachePath = string.Format("\r\nDB root dir | {0}", Path.Combine(fileName, md5Cache));
+                    cachePath = string.Format("\r\nDB root dir | {0}", Path.Combine(customRootDir, md5Cache));
                 }
 
                 List<string> lockFileContent = new List<string>();
@@ -2325,8 +2325,8 @@ namespace ApplicationLogic
                     Application.LanguageHandler.AllText.Messages.Errors.T1_FileNotExist, path), 100);
             }
 
-            string project_serialized_json = "";
-            string project_version_json = "";
+            string project_serialized_xml = "";
+            string project_version = "";
             using (ZipFile zip = new ZipFile(File.OpenRead(path))
                                                     { IsStreamOwner = true, UseZip64 = UseZip64.On })
             {
@@ -2337,8 +2337,8 @@ namespace ApplicationLogic
                     zip.GetInputStream(entryMetadata).CopyTo(sMs);
                     sMs.Seek(0, SeekOrigin.Begin);
                     StreamReader r = new StreamReader(sMs);
-                    string project_metadata_json = r.ReadToEnd();
-                    ProjectMetadata metaData = XMLFunctions.StringToObject(project_metadata_json, typeof(ProjectMetadata), Application.EXTRA_TYPES) as ProjectMetadata;
+                    string project_metadata_xml = r.ReadToEnd();
+                    ProjectMetadata metaData = XMLFunctions.StringToObject(project_metadata_xml, typeof(ProjectMetadata), Application.EXTRA_TYPES) as ProjectMetadata;
 
                     if (ProjectMetadata.CompareVersions(metaData.MinimalProgramVersionRequired, Application.ApplicationVersion) == 1)
                     {
@@ -2352,7 +2352,7 @@ namespace ApplicationLogic
                             Application.LanguageHandler.AllText.Messages.Informations.T2_ProjectCreatedUnderNewerVersion, path, metaData.CreatedUnderProgramVersion), 1000);
                     }
 
-                    project_version_json = metaData.ProjectVersion;
+                    project_version = metaData.ProjectVersion;
                 }
                 ZipEntry entryProject = zip.GetEntry("project");
                 using (MemoryStream sMs = new MemoryStream())
@@ -2361,21 +2361,21 @@ namespace ApplicationLogic
                     sMs.Seek(0, SeekOrigin.Begin);
                     using (StreamReader r = new StreamReader(sMs))
                     {
-                        project_serialized_json = r.ReadToEnd();
+                        project_serialized_xml = r.ReadToEnd();
                     }
                 }
 
-                if (ProjectMetadata.CompareVersions(project_version_json, Project.ProjectVersion) != 0)
+                if (ProjectMetadata.CompareVersions(project_version, Project.ProjectVersion) != 0)
                 {
                     // Convert Serialized Project Data
                     NonCancelableTask task = new NonCancelableTask();
-                    int steps = ProjectConverter.GetRequiredConversionSteps(project_version_json, Project.ProjectVersion);
+                    int steps = ProjectConverter.GetRequiredConversionSteps(project_version, Project.ProjectVersion);
                     task.AddProgressSteps(steps);
-                    project_serialized_json = ProjectConverter.Convert(project_serialized_json, project_version_json, Project.ProjectVersion, task);
+                    project_serialized_xml = ProjectConverter.Convert(project_serialized_xml, project_version, Project.ProjectVersion, task);
                 }
 
                 // Create our Project Object
-                ourProject = XMLFunctions.StringToObject(project_serialized_json, typeof(Project), Application.EXTRA_TYPES) as Project;
+                ourProject = XMLFunctions.StringToObject(project_serialized_xml, typeof(Project), Application.EXTRA_TYPES) as Project;
             }
 
             return ourProject;
@@ -2406,8 +2406,8 @@ namespace ApplicationLogic
 
             try
             {
-                string project_serialized_json = "";
-                string project_version_json = "";
+                string project_serialized_xml = "";
+                string project_version = "";
                 string createdUnderOaxVersion = "";
                 string projectMinRequiredOaxVersion = "";
                 using (ZipFile zip = new ZipFile(File.OpenRead(path))
@@ -2421,8 +2421,8 @@ namespace ApplicationLogic
                         zip.GetInputStream(entryMetadata).CopyTo(sMs);
                         sMs.Seek(0, SeekOrigin.Begin);
                         StreamReader r = new StreamReader(sMs);
-                        string project_metadata_json = r.ReadToEnd();
-                        ProjectMetadata metaData = XMLFunctions.StringToObject(project_metadata_json, typeof(ProjectMetadata), Application.EXTRA_TYPES) as ProjectMetadata;
+                        string project_metadata_xml = r.ReadToEnd();
+                        ProjectMetadata metaData = XMLFunctions.StringToObject(project_metadata_xml, typeof(ProjectMetadata), Application.EXTRA_TYPES) as ProjectMetadata;
 
                         if (ProjectMetadata.CompareVersions(metaData.MinimalProgramVersionRequired, Application.ApplicationVersion) == 1)
                         {
@@ -2436,7 +2436,7 @@ namespace ApplicationLogic
                                 Application.LanguageHandler.AllText.Messages.Informations.T2_ProjectCreatedUnderNewerVersion, path, metaData.CreatedUnderProgramVersion), 1000);
                         }
 
-                        project_version_json = metaData.ProjectVersion;
+                        project_version = metaData.ProjectVersion;
                         createdUnderOaxVersion = metaData.CreatedUnderProgramVersion;
                         projectMinRequiredOaxVersion = metaData.MinimalProgramVersionRequired;
                     }
@@ -2447,23 +2447,23 @@ namespace ApplicationLogic
                             sMs.Seek(0, SeekOrigin.Begin);
                             using (StreamReader r = new StreamReader(sMs))
                             {
-                                project_serialized_json = r.ReadToEnd();
+                                project_serialized_xml = r.ReadToEnd();
                             }
                     }
 
                     bool flagHasAlreadyBeenConverted = false;
-                    if (ProjectMetadata.CompareVersions(project_version_json, Project.ProjectVersion) != 0)
+                    if (ProjectMetadata.CompareVersions(project_version, Project.ProjectVersion) != 0)
                     {
                         // Convert Serialized Project Data
-                        int steps = ProjectConverter.GetRequiredConversionSteps(project_version_json, Project.ProjectVersion);
+                        int steps = ProjectConverter.GetRequiredConversionSteps(project_version, Project.ProjectVersion);
                         task.AddProgressSteps(steps);
-                        project_serialized_json = ProjectConverter.Convert(project_serialized_json, 
-                                                    project_version_json, Project.ProjectVersion, task);
+                        project_serialized_xml = ProjectConverter.Convert(project_serialized_xml, 
+                                                    project_version, Project.ProjectVersion, task);
                         flagHasAlreadyBeenConverted = true;
                     }
 
                     // Create our Project Object
-                    ourProject = XMLFunctions.StringToObject(project_serialized_json, typeof(Project), Application.EXTRA_TYPES) as Project;
+                    ourProject = XMLFunctions.StringToObject(project_serialized_xml, typeof(Project), Application.EXTRA_TYPES) as Project;
 
                     // Stamp this run's environment onto the project
                     ourProject.ApplyStateAfterDeserialize(application, path, createdUnderOaxVersion, projectMinRequiredOaxVersion);
@@ -2474,7 +2474,7 @@ namespace ApplicationLogic
                         ourProject.ProjConvInfo = new ProjectConversionInfo()
                         {
                             Path = ourProject.ProjectSaveFilePath,
-                            ProjectVersionFrom = project_version_json,
+                            ProjectVersionFrom = project_version,
                             ProjectVersionTo = Project.ProjectVersion,
                             CreatedUnderOAxVersion = createdUnderOaxVersion,
                         };

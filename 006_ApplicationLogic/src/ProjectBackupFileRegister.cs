@@ -70,7 +70,7 @@ namespace ApplicationLogic
 		{
 			List<Tuple<string, string>> result = new List<Tuple<string, string>>();
 			// Find obsolete backup-files and filter out BackupFileList for cleanup
-			List<ProjectBackupFile> itemsForCleanup = new List<ProjectBackupFile>();
+			List<ProjectBackupFile> remainingItems = new List<ProjectBackupFile>();
 			// Find for each fingerprint the last Backup
 			Dictionary<string, ProjectBackupFile> fingerprints = new Dictionary<string, ProjectBackupFile>();
 			foreach (ProjectBackupFile bakFile in this.BackupFileList)
@@ -103,11 +103,11 @@ namespace ApplicationLogic
 				}
 				else
 				{
-					itemsForCleanup.Add(bakFile); // only add if still needed
+					remainingItems.Add(bakFile); // only add if still needed
 				}
 			}
 			// Set backupfilelist to filterd list
-			this.BackupFileList = itemsForCleanup;
+			this.BackupFileList = remainingItems;
 			// Return result of obsolete files (by arg maxFileAgeDays)
 			return result;
 		}

@@ -110,7 +110,7 @@ namespace ApplicationLogic
 				var compareValue = compareValueMatch.Value.Trim();
 				// Cuts off "<CompareValue>" (14 chars) and "</CompareValue>" (15). Every match
 				// must contain a CompareValue line, or this slice throws.
-				compareValue = compareValue[14..^15].ToString().Replace("{{", "{").Replace("}}", "}");
+				compareValue = compareValue[14..^15].Replace("{{", "{").Replace("}}", "}");
 				// With no type or an unknown type, the slot stays null. string.Format writes null
 				// as empty text, so that setting disappears from the output.
 				if (varTypeMatch.Success)

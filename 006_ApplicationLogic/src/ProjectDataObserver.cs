@@ -98,21 +98,21 @@ namespace ApplicationLogic
 		public SortedSet<string> FindUpdateKeys(Dictionary<string, string> currentDataDict)
 		{
 			SortedSet<string> resultToBeUpdatedKeys = new SortedSet<string>();
-			foreach (string currenKey in currentDataDict.Keys)
+			foreach (string currentKey in currentDataDict.Keys)
 			{//could be updated because no existing entry was found or the fingerprint does not match
-				if (this.FileMd5FingerprintDict.Count > 0 && this.FileMd5FingerprintDict.ContainsKey(currenKey))
+				if (this.FileMd5FingerprintDict.Count > 0 && this.FileMd5FingerprintDict.ContainsKey(currentKey))
 				{// Check if fingerprint differs
-					var fi = new FileInfo(currentDataDict[currenKey]);
-					var fingerPrint = CalcFileMd5Fingerprint(fi, currenKey);
+					var fi = new FileInfo(currentDataDict[currentKey]);
+					var fingerPrint = CalcFileMd5Fingerprint(fi, currentKey);
 					if (!string.IsNullOrWhiteSpace(fingerPrint) &&
-						!string.Equals(this.FileMd5FingerprintDict[currenKey], fingerPrint))
+						!string.Equals(this.FileMd5FingerprintDict[currentKey], fingerPrint))
 					{
-						resultToBeUpdatedKeys.Add(currenKey);
+						resultToBeUpdatedKeys.Add(currentKey);
 					}
 				}
 				else
 				{// No existing entry found
-					resultToBeUpdatedKeys.Add(currenKey);
+					resultToBeUpdatedKeys.Add(currentKey);
 				}
 			}
 			return resultToBeUpdatedKeys;

@@ -176,12 +176,11 @@ namespace ApplicationLogic
 		/// </summary>
 		public static ParameterCustomization Combine(ParameterCustomization first, ParameterCustomization second)
 		{
-			var result = new ParameterCustomization
+			return new ParameterCustomization
 			{
 				CustomName = first.CustomName ?? second.CustomName,
 				CustomDescription = first.CustomDescription ?? second.CustomDescription
 			};
-			return result;
 		}
 	}
 }

@@ -51,32 +51,32 @@ namespace ApplicationLogic
         public override string GetMetaDataInfo(Project project, BaseResult? res)
         {
             string baseInfo = base.GetMetaDataInfo(project, res);
-            List<string> sb = new List<string>();
+            List<string> lines = new List<string>();
 
             if (!string.IsNullOrWhiteSpace(baseInfo))
             {
-                sb.Add(baseInfo);
+                lines.Add(baseInfo);
             }
 
-            sb.Add(string.Empty);
-            sb.Add(string.Format(Application.LanguageHandler.AllText.ToolTips.T1_ProjectResultExportMetaInfoExtension, GetExtension()));
-            sb.Add(string.Format(Application.LanguageHandler.AllText.ToolTips.T1_ProjectResultExportMetaInfoType, Type));
+            lines.Add(string.Empty);
+            lines.Add(string.Format(Application.LanguageHandler.AllText.ToolTips.T1_ProjectResultExportMetaInfoExtension, GetExtension()));
+            lines.Add(string.Format(Application.LanguageHandler.AllText.ToolTips.T1_ProjectResultExportMetaInfoType, Type));
             // The dimensions line appears when either count is positive, so a 0-column, 5-row
             // table still reports "0, 5".
             if (this.DimensionCols > 0||this.DimensionRows>0)
             {
-                sb.Add(string.Format(Application.LanguageHandler.AllText.ToolTips.T2_ProjectResultExportMetaInfoTableDimensions, DimensionCols, DimensionRows));
+                lines.Add(string.Format(Application.LanguageHandler.AllText.ToolTips.T2_ProjectResultExportMetaInfoTableDimensions, DimensionCols, DimensionRows));
             }
             // The target path is only shown when it resolves to non-blank text.
             string target = GetResolvedTargetFilePath(project, res);
             if (!string.IsNullOrWhiteSpace(target))
             {
-                sb.Add(string.Empty);
-                sb.Add(string.Format(Application.LanguageHandler.AllText.ToolTips.T1_ProjectResultExportMetaInfoTargetPath, target));
+                lines.Add(string.Empty);
+                lines.Add(string.Format(Application.LanguageHandler.AllText.ToolTips.T1_ProjectResultExportMetaInfoTargetPath, target));
             }
 
             // Lines are joined with CRLF whatever the platform.
-            return sb.Count > 0 ? string.Join("\r\n", sb).Trim() : string.Empty;
+            return lines.Count > 0 ? string.Join("\r\n", lines).Trim() : string.Empty;
         }
     }
 }

@@ -38,30 +38,30 @@ namespace ApplicationLogic
         public override string GetMetaDataInfo(Project project, BaseResult? res)
         {
             string baseInfo = base.GetMetaDataInfo(project, res);
-            List<string> sb = new List<string>(); 
+            List<string> lines = new List<string>(); 
             if (!string.IsNullOrWhiteSpace(baseInfo))
             {
-                sb.Add(baseInfo);
+                lines.Add(baseInfo);
             }
-            sb.Add(string.Empty);
-            sb.Add(string.Format(Application.LanguageHandler.AllText.ToolTips.T1_ProjectResultExportMetaInfoExtension, GetExtension()));
+            lines.Add(string.Empty);
+            lines.Add(string.Format(Application.LanguageHandler.AllText.ToolTips.T1_ProjectResultExportMetaInfoExtension, GetExtension()));
             // A zero length is left out of the summary.
             if (this.Length > 0)
             {
-                sb.Add(string.Format(Application.LanguageHandler.AllText.ToolTips.T1_ProjectResultExportMetaInfoLengthChars, Length));
+                lines.Add(string.Format(Application.LanguageHandler.AllText.ToolTips.T1_ProjectResultExportMetaInfoLengthChars, Length));
             }
             if (this.RowCount >= 0)
             {
-                sb.Add(string.Format(Application.LanguageHandler.AllText.ToolTips.T1_ProjectResultExportMetaInfoRowCount, RowCount));
+                lines.Add(string.Format(Application.LanguageHandler.AllText.ToolTips.T1_ProjectResultExportMetaInfoRowCount, RowCount));
             }
             string target = GetResolvedTargetFilePath(project, res);
             if (!string.IsNullOrWhiteSpace(target))
             {
-                sb.Add(string.Empty);
-                sb.Add(string.Format(Application.LanguageHandler.AllText.ToolTips.T1_ProjectResultExportMetaInfoTargetPath, target));
+                lines.Add(string.Empty);
+                lines.Add(string.Format(Application.LanguageHandler.AllText.ToolTips.T1_ProjectResultExportMetaInfoTargetPath, target));
             }
 
-            return sb.Count > 0 ? string.Join("\r\n", sb).Trim() : string.Empty;
+            return lines.Count > 0 ? string.Join("\r\n", lines).Trim() : string.Empty;
 
         }
 

@@ -44,9 +44,9 @@ public class ProjectPropertyWrapper
 				{
 					try
 					{
-						string text = value.Trim();
-						System.Globalization.CultureInfo.GetCultureInfo(text);
-						_project.SetCultureInfo(text);
+						string cultureName = value.Trim();
+						System.Globalization.CultureInfo.GetCultureInfo(cultureName);
+						_project.SetCultureInfo(cultureName);
 					}
 					catch
 					{
@@ -259,14 +259,14 @@ public abstract class ProjectResultExportSetupBase
 			}
 			if (project.ProjectResultLayoutDict != null && project.ProjectResultLayoutDict.Count > 0)
 			{
-				string text = ResultReference.ToString();
-				if (!string.IsNullOrWhiteSpace(text))
+				string layoutKey = ResultReference.ToString();
+				if (!string.IsNullOrWhiteSpace(layoutKey))
 				{
-					text = text.Trim().ToLower();
+					layoutKey = layoutKey.Trim().ToLower();
 				}
-				if (project.ProjectResultLayoutDict.ContainsKey(text) && !string.IsNullOrWhiteSpace(project.ProjectResultLayoutDict[text].DisplayName))
+				if (project.ProjectResultLayoutDict.ContainsKey(layoutKey) && !string.IsNullOrWhiteSpace(project.ProjectResultLayoutDict[layoutKey].DisplayName))
 				{
-					return project.ProjectResultLayoutDict[text].DisplayName.Trim();
+					return project.ProjectResultLayoutDict[layoutKey].DisplayName.Trim();
 				}
 			}
 			if (!string.IsNullOrWhiteSpace(ResultReference.ItemID))
@@ -331,36 +331,36 @@ public abstract class ProjectResultExportSetupBase
 		{
 			try
 			{
-				string text = ((!string.IsNullOrWhiteSpace(CustomExportTarget_Name)) ? CustomExportTarget_Name.Trim() : res.DisplayName);
-				string text2 = null;
-				if (!string.IsNullOrWhiteSpace(text))
+				string fileName = ((!string.IsNullOrWhiteSpace(CustomExportTarget_Name)) ? CustomExportTarget_Name.Trim() : res.DisplayName);
+				string folderPath = null;
+				if (!string.IsNullOrWhiteSpace(fileName))
 				{
-					text = text.Trim();
+					fileName = fileName.Trim();
 				}
 				else
 				{
-					text = "UNKNOWN";
+					fileName = "UNKNOWN";
 				}
 				if (!string.IsNullOrWhiteSpace(CustomExportTarget_Directory))
 				{
-					text2 = CustomExportTarget_Directory.Trim();
+					folderPath = CustomExportTarget_Directory.Trim();
 				}
 				else if (!string.IsNullOrWhiteSpace(project.ProjectWorkingDirectory))
 				{
-					text2 = project.ProjectWorkingDirectory.Trim();
+					folderPath = project.ProjectWorkingDirectory.Trim();
 				}
 				else if (!string.IsNullOrWhiteSpace(project.ProjectSaveFilePath) && Directory.Exists(Path.GetDirectoryName(project.ProjectSaveFilePath)))
 				{
-					text2 = Path.GetDirectoryName(project.ProjectSaveFilePath).Trim();
+					folderPath = Path.GetDirectoryName(project.ProjectSaveFilePath).Trim();
 				}
-				if (!string.IsNullOrWhiteSpace(text2))
+				if (!string.IsNullOrWhiteSpace(folderPath))
 				{
-					text2 = GetResolvedTargetFolderPath(project, text2);
-					if (string.IsNullOrWhiteSpace(text2))
+					folderPath = GetResolvedTargetFolderPath(project, folderPath);
+					if (string.IsNullOrWhiteSpace(folderPath))
 					{
 						return null;
 					}
-					return Path.Combine(text2, text + GetExtension());
+					return Path.Combine(folderPath, fileName + GetExtension());
 				}
 			}
 			catch
@@ -461,23 +461,23 @@ public class ProjectResultExportSetupChart : ProjectResultExportSetupBase
 	/// </summary>
 	public override string GetExtension()
 	{
-		string text = string.Empty;
+		string extension = string.Empty;
 		switch (Type)
 		{
 		case ProjectResultExportSetupChartType.JSON:
-			text = ".json";
+			extension = ".json";
 			break;
 		case ProjectResultExportSetupChartType.CSV:
-			text = ".csv";
+			extension = ".csv";
 			break;
 		case ProjectResultExportSetupChartType.PNG:
-			text = ".png";
+			extension = ".png";
 			break;
 		case ProjectResultExportSetupChartType.ContainerFile:
-			text = ".hfpchart";
+			extension = ".hfpchart";
 			break;
 		}
-		return text + (CompressAfterExport ? ".zip" : string.Empty);
+		return extension + (CompressAfterExport ? ".zip" : string.Empty);
 	}
 
 	public override string? GetMetaDataInfo(Project project, BaseResult res)
@@ -698,8 +698,8 @@ public class ProjectResultExportSetupChartSizeConverter : EnumConverter
 	{
 		if (destinationType == typeof(string) && value is ProjectResultExportSetupChartSize)
 		{
-			ProjectResultExportSetupChartSize value2 = (ProjectResultExportSetupChartSize)value;
-			return ToDisplayString(value2);
+			ProjectResultExportSetupChartSize size = (ProjectResultExportSetupChartSize)value;
+			return ToDisplayString(size);
 		}
 		return base.ConvertTo(context, culture, value, destinationType);
 	}
@@ -708,8 +708,8 @@ public class ProjectResultExportSetupChartSizeConverter : EnumConverter
 	{
 		if (value is string text)
 		{
-			ProjectResultExportSetupChartSize[] array = (ProjectResultExportSetupChartSize[])Enum.GetValues(typeof(ProjectResultExportSetupChartSize));
-			foreach (ProjectResultExportSetupChartSize result in array)
+			ProjectResultExportSetupChartSize[] sizes = (ProjectResultExportSetupChartSize[])Enum.GetValues(typeof(ProjectResultExportSetupChartSize));
+			foreach (ProjectResultExportSetupChartSize result in sizes)
 			{
 				// Reverse lookup by exact display text; the first member with matching text wins.
 				// Text that matches no member falls through to EnumConverter's own parsing.

@@ -249,9 +249,9 @@ namespace ApplicationLogic.DatabaseWrapper
             DBLogger.Debug("Restore Backup File: " + fileName);
             // A restored table may reuse the name of an earlier table. Its cache entry is reset so
             // no statistics from that earlier table survive.
-            Table t = new(_Database.RestoreTable(fileName));
-            _StatisticsCache[t.GetName()] = [];
-            return t;
+            Table table = new(_Database.RestoreTable(fileName));
+            _StatisticsCache[table.GetName()] = [];
+            return table;
         }
 
         public void Close()

@@ -261,14 +261,14 @@ namespace ApplicationLogic.DatabaseWrapper
             var names = _Table.GetColumnNames();
             var types = _Table.GetColumnTypes();
 
-            var deict = new Dictionary<string, Type>();
+            var typeDict = new Dictionary<string, Type>();
 
             for (int i = 0; i < names.Count; i++)
             {
-                deict.TryAdd(names[i], types[i]);
+                typeDict.TryAdd(names[i], types[i]);
             }
 
-            return deict;
+            return typeDict;
         }
 
         public List<Type> GetColumnTypes()
@@ -285,14 +285,14 @@ namespace ApplicationLogic.DatabaseWrapper
             var names = _Table.GetColumnNames();
             var types = _Table.GetColumnDataTypes();
 
-            var deict = new Dictionary<string, Type>();
+            var dataTypeDict = new Dictionary<string, Type>();
 
             for (int i = 0; i < names.Count; i++)
             {
-                deict.TryAdd(names[i], types[i]);
+                dataTypeDict.TryAdd(names[i], types[i]);
             }
 
-            return deict;
+            return dataTypeDict;
         }
         public List<Type> GetColumnDataTypes()
         {

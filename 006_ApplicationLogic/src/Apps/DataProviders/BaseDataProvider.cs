@@ -230,24 +230,24 @@ namespace ApplicationLogic.Apps.DataProviders
             // no assignments.
             if (this.ExecutingApp.ParameterSignatureExists(parameterName))
             {
-                BaseParameterSignature bps = this.ExecutingApp.GetParameterSignature(parameterName);
-                List<BaseAssignment> assList = bps.Assignments;
-                if (assList.Count > 0)
+                BaseParameterSignature signature = this.ExecutingApp.GetParameterSignature(parameterName);
+                List<BaseAssignment> assignments = signature.Assignments;
+                if (assignments.Count > 0)
                 {
-                    return ExpandIfFileReference(assList[0].FirstAssignedDataObject);
+                    return ExpandIfFileReference(assignments[0].FirstAssignedDataObject);
                 }
-                if (bps.IsOptional)
+                if (signature.IsOptional)
                 {
                     // Dynamic types should return their currently default (or user assigned) value if they can
-                    if (bps is TableLayoutParameterSignature T)
+                    if (signature is TableLayoutParameterSignature tableLayoutSignature)
                     {
-                        return T.AssignOptionalValue(this.Project);
+                        return tableLayoutSignature.AssignOptionalValue(this.Project);
                     }
-                    else if (bps is ChartLayoutParameterSignature C)
+                    else if (signature is ChartLayoutParameterSignature chartLayoutSignature)
                     {
-                        return C.AssignOptionalValue(this.Project);
+                        return chartLayoutSignature.AssignOptionalValue(this.Project);
                     }
-                    return ExpandIfFileReference(bps.OptionalValue); // Expand (for data type: FileReferenceDataObject)
+                    return ExpandIfFileReference(signature.OptionalValue); // Expand (for data type: FileReferenceDataObject)
                 }
                 return null; 
             }
@@ -263,29 +263,29 @@ namespace ApplicationLogic.Apps.DataProviders
             if (this.ExecutingApp.ParameterSignatureExists(parameterName))
             {
                 List<BaseDataObject> dataObjectList = new List<BaseDataObject>();
-                BaseParameterSignature bps = this.ExecutingApp.GetParameterSignature(parameterName);
+                BaseParameterSignature signature = this.ExecutingApp.GetParameterSignature(parameterName);
 
-                foreach (BaseAssignment ass in bps.Assignments)
+                foreach (BaseAssignment assignment in signature.Assignments)
                 {
                     // An assignment whose value is a list contributes all of its items; any other
                     // assignment contributes only its first data object.
-                    List<BaseDataObject> assList = ass.AssignedValue as List<BaseDataObject>;
-                    if (assList != null)
+                    List<BaseDataObject> listItems = assignment.AssignedValue as List<BaseDataObject>;
+                    if (listItems != null)
                     {
-                        foreach (BaseDataObject item in assList)
+                        foreach (BaseDataObject item in listItems)
                         {
                             dataObjectList.Add(ExpandIfFileReference(item));
                         }
                         continue;
                     }
-                    dataObjectList.Add(ExpandIfFileReference(ass.FirstAssignedDataObject));
+                    dataObjectList.Add(ExpandIfFileReference(assignment.FirstAssignedDataObject));
                 }
 
                 // The optional value is added only when nothing is assigned and its Value is not
                 // null.
-                if (!bps.IsAssigned && bps.IsOptional && bps.OptionalValue.Value != null)
+                if (!signature.IsAssigned && signature.IsOptional && signature.OptionalValue.Value != null)
                 {
-                    dataObjectList.Add(ExpandIfFileReference(bps.OptionalValue));
+                    dataObjectList.Add(ExpandIfFileReference(signature.OptionalValue));
                 }
 
                 return dataObjectList;

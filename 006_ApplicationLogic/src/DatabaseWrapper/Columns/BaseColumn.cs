@@ -85,7 +85,7 @@ namespace ApplicationLogic.DatabaseWrapper.Columns
         /// </summary>
         public void StartReading()
         {
-            DatabaseWrapper.DBLogger.Debug((string)$"Start Reading from Column '{GetName()}'");
+            DatabaseWrapper.DBLogger.Debug($"Start Reading from Column '{GetName()}'");
 
             // FileNotFoundException derives from IOException, so its catch must stay first, or the
             // compiler rejects the later one. A NullReferenceException while starting is reported
@@ -114,7 +114,7 @@ namespace ApplicationLogic.DatabaseWrapper.Columns
 
         public void FinishReading()
         {
-            DatabaseWrapper.DBLogger.Debug((string)$"Finish Reading from Column '{GetName()}'");
+            DatabaseWrapper.DBLogger.Debug($"Finish Reading from Column '{GetName()}'");
 
             _Column.FinishReading();
         }
@@ -125,7 +125,7 @@ namespace ApplicationLogic.DatabaseWrapper.Columns
         /// </summary>
         public string StartWriting(int buffersize = 1000)
         {
-            DatabaseWrapper.DBLogger.Debug((string)$"Start Writing to Column '{GetName()}', Buffersize {buffersize}");
+            DatabaseWrapper.DBLogger.Debug($"Start Writing to Column '{GetName()}', Buffersize {buffersize}");
 
             try
             {
@@ -143,7 +143,7 @@ namespace ApplicationLogic.DatabaseWrapper.Columns
         /// </summary>
         public string FinishWriting(bool useResultAsNewDataSet = true)
         {
-            DatabaseWrapper.DBLogger.Debug((string)$"Finish Writing to Column '{GetName()}', Use as new DataSet '{useResultAsNewDataSet}'");
+            DatabaseWrapper.DBLogger.Debug($"Finish Writing to Column '{GetName()}', Use as new DataSet '{useResultAsNewDataSet}'");
 
             return _Column.FinishWriting(useResultAsNewDataSet);
         }

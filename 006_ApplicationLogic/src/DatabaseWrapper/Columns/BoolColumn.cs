@@ -12,7 +12,7 @@ namespace ApplicationLogic.DatabaseWrapper.Columns
     {
         public override BaseColumn Clone()
         {
-            DatabaseWrapper.DBLogger.Debug((string)$"Clone Column '{GetName()}'");
+            DatabaseWrapper.DBLogger.Debug($"Clone Column '{GetName()}'");
 
             return new BoolColumn() { _Column = _Column.Clone() };
         }
@@ -23,7 +23,7 @@ namespace ApplicationLogic.DatabaseWrapper.Columns
         /// </summary>
         public override void CreateColumn(DatabaseWrapper database, string colName, bool isOriginal = true)
         {
-            DatabaseWrapper.DBLogger.Debug((string)$"Create Boolean Column '{colName}'");
+            DatabaseWrapper.DBLogger.Debug($"Create Boolean Column '{colName}'");
 
             _Column = DB_Columns.BaseColumnHandler.CreateColumnHandler(database._Database, colName, typeof(DB_Columns.BoolColumnHandler), isOriginal, (DB_Sets.DataSet)null);
         }

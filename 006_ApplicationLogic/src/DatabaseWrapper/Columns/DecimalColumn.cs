@@ -17,14 +17,14 @@ namespace ApplicationLogic.DatabaseWrapper.Columns
         public const string DefaultFormat = "#,###,##0.0###";
         public override BaseColumn Clone()
         {
-            DatabaseWrapper.DBLogger.Debug((string)$"Clone Column '{GetName()}'");
+            DatabaseWrapper.DBLogger.Debug($"Clone Column '{GetName()}'");
 
             return new DecimalColumn() { _Column = _Column.Clone() };
         }
 
         public override void CreateColumn(DatabaseWrapper database, string colName, bool isOriginal = true)
         {
-            DatabaseWrapper.DBLogger.Debug((string)$"Create Deciaml Column '{colName}'");
+            DatabaseWrapper.DBLogger.Debug($"Create Deciaml Column '{colName}'");
 
             _Column = DB_Columns.BaseColumnHandler.CreateColumnHandler(database._Database, colName, typeof(DB_Columns.DecimalColumnHandler), isOriginal, (DB_Sets.DataSet)null);
         }

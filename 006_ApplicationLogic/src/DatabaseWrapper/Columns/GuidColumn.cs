@@ -13,14 +13,14 @@ namespace ApplicationLogic.DatabaseWrapper.Columns
     {
         public override BaseColumn Clone()
         {
-            DatabaseWrapper.DBLogger.Debug((string)$"Clone Column '{GetName()}'");
+            DatabaseWrapper.DBLogger.Debug($"Clone Column '{GetName()}'");
 
             return new GuidColumn() { _Column = _Column.Clone() };
         }
         
         public override void CreateColumn(DatabaseWrapper database, string colName, bool isOriginal = true)
         {
-            DatabaseWrapper.DBLogger.Debug((string)$"Create Guid Column '{colName}'");
+            DatabaseWrapper.DBLogger.Debug($"Create Guid Column '{colName}'");
 
             _Column = DB_Columns.BaseColumnHandler.CreateColumnHandler(database._Database, colName, typeof(DB_Columns.GuidColumnHandler), isOriginal, (DB_Sets.DataSet)null);
         }

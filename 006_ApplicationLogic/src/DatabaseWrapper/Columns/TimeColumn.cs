@@ -12,14 +12,14 @@ namespace ApplicationLogic.DatabaseWrapper.Columns
     {
         public override BaseColumn Clone()
         {
-            DatabaseWrapper.DBLogger.Debug((string)$"Clone Column '{GetName()}'");
+            DatabaseWrapper.DBLogger.Debug($"Clone Column '{GetName()}'");
 
             return new TimeColumn() { _Column = _Column.Clone() };
         }
 
         public override void CreateColumn(DatabaseWrapper database, string colName, bool isOriginal = true)
         {
-            DatabaseWrapper.DBLogger.Debug((string)$"Create Time Column '{colName}'");
+            DatabaseWrapper.DBLogger.Debug($"Create Time Column '{colName}'");
 
             _Column = DB_Columns.BaseColumnHandler.CreateColumnHandler(database._Database, colName, typeof(DB_Columns.TimeColumnHandler), isOriginal, (DB_Sets.DataSet)null);
         }

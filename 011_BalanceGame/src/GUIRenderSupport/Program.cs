@@ -43,10 +43,10 @@ public static class RenderSurface
             opened.WindowStartupLocation = owner is null ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner;
             opened.ShowInTaskbar = true;
             opened.FitToWorkArea();
-            var reopen = opened;
+            var window = opened;
             // Clears the slot only if it still holds this window, so a late Closed from another
             // window cannot clear the current one.
-            opened.Closed += (_, _) => { if (ReferenceEquals(current, reopen)) current = null; };
+            opened.Closed += (_, _) => { if (ReferenceEquals(current, window)) current = null; };
             current = opened;
             opened.Show();
         }

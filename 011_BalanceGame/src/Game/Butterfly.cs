@@ -43,8 +43,8 @@ internal sealed class Butterfly
         visitsLeft = 1 + rng.Next(3);
         ForeHue = rng.NextDouble() * 360;
         HindHue = Wrap360(ForeHue + (rng.NextDouble() - 0.5) * 80);
-        SpotHue = Wrap360(ForeHue + SheepMargin + rng.NextDouble() * SheepEdge);
-        Saturation = 0.6 + rng.NextDouble() * SheepChance;
+        SpotHue = Wrap360(ForeHue + 150 + rng.NextDouble() * 60);
+        Saturation = 0.6 + rng.NextDouble() * 0.35;
         Size = 0.9 + rng.NextDouble() * 0.3;
         // She enters 30 px beyond her starting side, somewhere from flightTop to flightTop + 110.
         path = new Point(fromLeft ? -30 : GameWorld.Width + 30, flightTop + rng.NextDouble() * 110);

@@ -27,7 +27,7 @@ internal sealed class DivingBeetle
         this.rng = rng; this.section = section; Position = at;
         // She starts facing straight right or straight left.
         Heading = rng.NextDouble() < 0.5 ? 0 : Math.PI;
-        airTimer = Arrived + rng.NextDouble() * 30;
+        airTimer = 10 + rng.NextDouble() * 30;
         stroke = rng.NextDouble();
         ChooseGoal();
     }
@@ -54,7 +54,7 @@ internal sealed class DivingBeetle
                 Heading += Math.Clamp(Math.PI / 2 - Heading, -TurnRate * dt, TurnRate * dt);
                 Position = new Point(Position.X + Math.Sin(section.Time * 0.8) * 2 * dt,
                     section.SurfaceY(Position.X) + HalfLength - 1);
-                Legs = StrokeTime;
+                Legs = 0.6;
                 // Done breathing, she lets a bubble go and swims off with fresh air.
                 if ((stay -= dt) <= 0)
                 {

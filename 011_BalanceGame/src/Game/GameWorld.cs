@@ -53,7 +53,7 @@ internal sealed class GameWorld
         Ambient = ambient;
         Wind = new Wind(rng);
         Seesaw = new Seesaw(new Point(640, 420));
-        Seesaw.StopHit += i => SeesawStopHit?.Invoke(i);
+        Seesaw.StopHit += impact => SeesawStopHit?.Invoke(impact);
         Bubble = new Bubble();
         Windsock = new Windsock();
         Bubble.Reset(Seesaw);
@@ -269,7 +269,7 @@ internal sealed class GameWorld
             Underwater = true;
             RestartHint();
         }
-        else if (Underwater && p.Y < 195)
+        else if (Underwater && p.Y < PondSection.Surface)
         {
             Underwater = false;
             EndHint();
@@ -415,7 +415,7 @@ internal sealed class GameWorld
             ? Bubble.Position.X + (rng.NextDouble() * 2 - 1) * 60
             : 180 + rng.NextDouble() * (Width - 360);
         Color color = LeafColors[rng.Next(LeafColors.Length)];
-        Leaves.Add(new Leaf(rng, x, -40, 26 + rng.NextDouble() * 22, rng.Next(6), color,
+        Leaves.Add(new Leaf(rng, x, -40, 26 + rng.NextDouble() * 22, rng.Next(Leaf.ShapeCount), color,
             Lerp(70, 140, difficulty) * (0.85 + rng.NextDouble() * 0.3), false, null));
     }
 
@@ -431,7 +431,7 @@ internal sealed class GameWorld
             {
                 var position = new Point(leaf.X, leaf.Y);
                 if (Phase == GamePhase.Playing && Bubble.State != BubbleState.Popped &&
-                    (position - Bubble.Position).Length < 26 + leaf.HitRadius)
+                    (position - Bubble.Position).Length < Bubble.Radius + leaf.HitRadius)
                 {
                     if (leaf.IsNote)
                     {
@@ -542,7 +542,7 @@ internal sealed class GameWorld
         // The cradle is a box 66 px wide and 44 px tall, starting 22 px below the plank, centred
         // on the weight.
         return Math.Abs(localX - Seesaw.WeightPosition) <= 33 + r &&
-               height > CradleDepth - r && height < CradleDepth + 44 + r;
+               height > CradleDepth - r && height < CradleDepth + Seesaw.WeightHeight + r;
     }
 
     private void Pop(PopCause cause)
@@ -569,8 +569,8 @@ internal sealed class GameWorld
             double speed = 120 + rng.NextDouble() * 200;
             Particles.Add(new Particle
             {
-                X = PopPosition.X + Math.Cos(angle) * 26,
-                Y = PopPosition.Y + Math.Sin(angle) * 26,
+                X = PopPosition.X + Math.Cos(angle) * Bubble.Radius,
+                Y = PopPosition.Y + Math.Sin(angle) * Bubble.Radius,
                 VelocityX = Math.Cos(angle) * speed,
                 VelocityY = Math.Sin(angle) * speed,
                 Life = 0.5 + rng.NextDouble() * 0.4, MaxLife = 0.9,

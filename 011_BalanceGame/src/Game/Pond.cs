@@ -205,7 +205,7 @@ namespace BalanceGame.Game
             // Jump height 35..60 px, size 0.8..1.2.
             Fish = new(start, end, 35 + rng.NextDouble() * 25, size, FishBodies[rng.Next(FishBodies.Length)]);
             FishJumped?.Invoke(start, size);
-            AddRipple(start, FishPauseMax * size);
+            AddRipple(start, 14 * size);
         }
     }
 
@@ -413,12 +413,12 @@ namespace BalanceGame.Game
         /// or at the pad itself if that spot is not in the water.
         private Point EmergePoint(double time)
         {
-            Point target = PadPoint(this.target!, time);
+            Point padAt = PadPoint(target!, time);
             // He surfaces on the side of the pad nearer his dive point, facing the pad.
-            int side = target.X >= hopTo.X ? 1 : -1;
-            Point point = new(target.X - side * WaterOffset * Size, target.Y + 3);
+            int side = padAt.X >= hopTo.X ? 1 : -1;
+            Point point = new(padAt.X - side * WaterOffset * Size, padAt.Y + 3);
             Facing = side;
-            return pond.Contains(point, 0.05) ? point : target;
+            return pond.Contains(point, 0.05) ? point : padAt;
         }
 
         private Point PadPoint(LilyPad pad, double time)

@@ -130,7 +130,7 @@ sealed class WaterSnail
 		stalk = plant;
 		side = rng.NextDouble() < 0.5 ? 1 : -1;
 		// The snail turns back somewhere between 30% and 70% of the stalk's height.
-		stalkTop = StalkChance + rng.NextDouble() * 0.4;
+		stalkTop = 0.3 + rng.NextDouble() * 0.4;
 		along = rng.NextDouble() * stalkTop;
 		Place();
 	}

@@ -133,9 +133,9 @@ internal sealed class PondSection : IDrinkingWater
                 Pond.FishColors[rng.Next(Pond.FishColors.Count)], RandomOpenWater()));
         }
         // Two swarms, one over each half of the water.
-        var dip = (WaterLeft + WaterRight) / 2;
-        Swarms.Add(new MidgeSwarm(rng, WaterLeft + 60, dip));
-        Swarms.Add(new MidgeSwarm(rng, dip, WaterRight - 60));
+        var middle = (WaterLeft + WaterRight) / 2;
+        Swarms.Add(new MidgeSwarm(rng, WaterLeft + 60, middle));
+        Swarms.Add(new MidgeSwarm(rng, middle, WaterRight - 60));
         foreach (var s in Swarms)
             while (s.Members < s.Size)
             {
@@ -708,9 +708,9 @@ internal sealed class PondSection : IDrinkingWater
                 if (Pads.Any(p => Math.Abs(p.X - x) < p.Size + size + 20)) continue;
                 // The second point lies up to 50 px sideways from the pad, on the bottom, and
                 // inside the same margins.
-                var denom = Math.Clamp(x + (rng.NextDouble() - 0.5) * 100, left, right);
+                var rootX = Math.Clamp(x + (rng.NextDouble() - 0.5) * 100, left, right);
                 Pads.Add(new SectionPad(rng, x, size, lily.HasFlower, lily.FlowerColor,
-                    new Point(denom, GroundY(denom) + 1)));
+                    new Point(rootX, GroundY(rootX) + 1)));
                 // Stops at the first spot that fits. A lily that finds none in 60 tries gets no
                 // pad, so Pads can be shorter than pond.LilyPads.
                 break;
@@ -724,6 +724,6 @@ internal sealed class PondSection : IDrinkingWater
         var ry = radius * flatness;
         // The centre sits 0.35 of the vertical radius above the bottom, so part of the stone sinks
         // into the mud.
-        Stones.Add(new Stone(x, GroundY(x) - ry * 0.35, radius, ry, rng.Next(4), (rng.NextDouble() - 0.5) * 16));
+        Stones.Add(new Stone(x, GroundY(x) - ry * 0.35, radius, ry, rng.Next(Stone.ShadeCount), (rng.NextDouble() - 0.5) * 16));
     }
 }

@@ -239,7 +239,7 @@ internal sealed class SectionFish(Random rng, PondSection section, double size, 
             var top = Math.Max(low, ground - 200);
             // The spot lies between that top and 40 px off the ground. Max(0) pins it to the top
             // where the water is shallow.
-            goal = new Point(x, top + rng.NextDouble() * Math.Max(0, ground - TurnBehind - top));
+            goal = new Point(x, top + rng.NextDouble() * Math.Max(0, ground - 40 - top));
             arrived = false;
             stay = 6 + rng.NextDouble() * 8;
             State = SectionFishState.Hiding;
@@ -315,21 +315,21 @@ internal sealed class SectionFish(Random rng, PondSection section, double size, 
     /// </summary>
     private void Fly(double dt)
     {
-        var fish = Jump;
+        var jump = Jump;
         // At most one catch per leap; caught is reset in Leap.
         if (!caught)
         {
-            var nearest = section.NearestMidge(fish.Position);
-            if (nearest != null && (nearest.Position - fish.Position).Length < CatchDistance)
+            var nearest = section.NearestMidge(jump.Position);
+            if (nearest != null && (nearest.Position - jump.Position).Length < CatchDistance)
                 caught = section.CatchMidge(nearest);
         }
         // True means the fish is still airborne.
-        if (fish.Update(dt))
+        if (jump.Update(dt))
             return;
         Splashed = true;
         // The fish re-enters 8 px below the landing point, nose down.
-        Position = new Point(fish.End.X, fish.End.Y + 8);
-        Facing = fish.End.X >= fish.Start.X ? 1 : -1;
+        Position = new Point(jump.End.X, jump.End.Y + 8);
+        Facing = jump.End.X >= jump.Start.X ? 1 : -1;
         Pitch = 0.5;
         Jump = null;
         Cruise();
@@ -360,7 +360,7 @@ internal sealed class SectionFish(Random rng, PondSection section, double size, 
         {
             // Inside the settling radius the fish heads straight for the point, so nothing
             // drifts past the goal.
-            var step = Math.Min(distance, speed * PitchLimit * dt);
+            var step = Math.Min(distance, speed * 0.6 * dt);
             x = Position.X + offset.X / Math.Max(distance, 1e-6) * step;
             y = Position.Y + offset.Y / Math.Max(distance, 1e-6) * step;
         }

@@ -31,7 +31,7 @@ internal sealed class SectionFrog
     private bool tongueOut;
     private Point leapFrom;
     private Point leapTo;
-    private Point caughtAt;
+    private Point aimPoint;
     private SectionPad? target;
     private Midge? prey;
     private readonly List<Point> route = [];
@@ -207,7 +207,7 @@ internal sealed class SectionFrog
         // The tongue then retracts from the last tracked point, whether or not the catch
         // succeeded.
         if (t < 0.5)
-            caughtAt = prey!.Position;
+            aimPoint = prey!.Position;
         else if (!tongueOut)
         {
             tongueOut = true;
@@ -215,7 +215,7 @@ internal sealed class SectionFrog
         }
         Tongue = Math.Sin(Math.PI * t);
         var mouth = Mouth;
-        TongueTip = mouth + (caughtAt - mouth) * Tongue;
+        TongueTip = mouth + (aimPoint - mouth) * Tongue;
     }
 
     /// <summary>Picks a free pad and leaps into the water, away from the nearer bank.</summary>
@@ -261,7 +261,7 @@ internal sealed class SectionFrog
             var top = 255.0;
             // Depth is between 255 and 40 px above the ground; over shallow ground it is midway
             // between 195 and the ground.
-            var y = floor > top ? top + rng.NextDouble() * (floor - top) : (195 + section.GroundY(x)) / 2;
+            var y = floor > top ? top + rng.NextDouble() * (floor - top) : (PondSection.Surface + section.GroundY(x)) / 2;
             route.Add(new Point(x, y));
         }
         // The frog comes up on the side of the pad facing the last waypoint, 20 px beyond its

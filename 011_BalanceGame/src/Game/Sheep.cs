@@ -43,7 +43,7 @@ sealed class Sheep
 	/// <summary>True on the single update a bleat fires.</summary>
 	public bool Bleated { get; private set; }
 
-	bool OnScreen => X > 0 && X < 1280;
+	bool OnScreen => X > 0 && X < GameWorld.Width;
 	public Rect Bounds
 	{
 		get
@@ -83,14 +83,14 @@ sealed class Sheep
 	/// Gone is at least 120, so the sheep is well past the screen edge: 120 at Scale 2.4, 150 at
 	/// Scale 6.
 	/// </summary>
-	public bool Finished => Direction > 0 ? X > 1280 + Gone : X < -Gone;
+	public bool Finished => Direction > 0 ? X > GameWorld.Width + Gone : X < -Gone;
 	double Gone => Math.Max(120, 25 * Scale);
 	bool WellOnScreen => X is > 130 and < 1150;
 
 	/// <summary>Nose reach ahead (scaled by sprite scale).</summary>
 	const double NoseReach = 20;
 	/// <summary>Extra reach of the muzzle beyond the nose.</summary>
-	const double SizeFactor = 3;
+	const double MuzzleReach = 3;
 	/// <summary>Stride swing amplitude.</summary>
 	public const double LegSwing = 3.2;
 
@@ -158,7 +158,7 @@ sealed class Sheep
 					lapTimer = 0.5 + rng.NextDouble() * 0.3;
 					// The ripple sits at the muzzle on the ground line, a little beyond the point
 					// WaterAhead tested.
-					pond?.AddRipple(new Point(X + Direction * (NoseReach + SizeFactor) * Scale, GroundY), 9);
+					pond?.AddRipple(new Point(X + Direction * (NoseReach + MuzzleReach) * Scale, GroundY), 9);
 				}
 				stateTimer -= dt;
 				if (stateTimer <= 0)

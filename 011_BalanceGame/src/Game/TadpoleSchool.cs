@@ -44,7 +44,7 @@ sealed class TadpoleSchool
 				? section.WaterLeft + 50 + rng.NextDouble() * 100
 				: section.WaterRight - 50 - rng.NextDouble() * 100;
 			// Halfway between y 195 and the bed at x.
-			home = new Point(x, (195 + section.GroundY(x)) / 2);
+			home = new Point(x, (PondSection.Surface + section.GroundY(x)) / 2);
 		}
 		else if (roll < 0.75 && section.Plants.Count > 0)
 		{

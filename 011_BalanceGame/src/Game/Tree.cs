@@ -30,14 +30,13 @@ sealed class Tree
 	public void Update(double dt, double wind, double time)
 	{
 		// Willows follow the wind most, poplars a little less, other trees least.
-		var form = Kind switch { TreeKind.Willow => 1.0, TreeKind.Poplar => 0.9, _ => 0.6 };
-		var heaviness = form;
+		var heaviness = Kind switch { TreeKind.Willow => 1.0, TreeKind.Poplar => 0.9, _ => 0.6 };
 		// Stiffer when small.
 		var stiffness = 5 + (1 - Size) * 4;
 		var breeze = 0.15 * Math.Sin(time * 0.9 + Phase) + 0.08 * Math.Sin(time * 2.3 + Phase * 1.7);
 		// The 0.3 floor keeps trees swaying a little even with no wind.
-		var motivated = (0.3 + Math.Abs(wind)) * breeze;
-		var target = wind * heaviness + motivated;
+		var scaledBreeze = (0.3 + Math.Abs(wind)) * breeze;
+		var target = wind * heaviness + scaledBreeze;
 		// Damped spring toward the target. Stiffness runs from 5 at Size 1 to 7.2 at Size 0.45,
 		// and damping is fixed at 1.5.
 		swayVelocity += (stiffness * (target - Sway) - 1.5 * swayVelocity) * dt;

@@ -38,9 +38,9 @@ sealed class Wind
 		// Slowly chase the target.
 		baseValue += (target - baseValue) * (1 - Math.Exp(-dt / 1.4));
 		// Small gusts on top of the base value.
-		var motivated = (0.4 + Math.Abs(baseValue)) * (0.08 * Math.Sin(time * 1.7) + 0.05 * Math.Sin(time * 3.1 + 1.3));
+		var gust = (0.4 + Math.Abs(baseValue)) * (0.08 * Math.Sin(time * 1.7) + 0.05 * Math.Sin(time * 3.1 + 1.3));
 		// Gusts can push past ±1; the clamp holds the range.
-		Value = Math.Clamp(baseValue + motivated, -1, 1);
+		Value = Math.Clamp(baseValue + gust, -1, 1);
 		// At full wind, Travel grows by 420 per second.
 		Travel += Value * dt * 420;
 	}

@@ -187,8 +187,8 @@ internal sealed class GameView : FrameworkElement
     {
         // For example, 0.0172 s is 2.06 steps, which rounds to 0.01667 and lies 0.5 ms off, so it
         // snaps. 0.0208 s lies 4.1 ms from 0.01667, so it is kept.
-        var steps = Math.Round(dt / (1.0 / 120.0));
-        var snapped = steps * (1.0 / 120.0);
+        var steps = Math.Round(dt / GameWorld.Step);
+        var snapped = steps * GameWorld.Step;
         return Math.Abs(dt - snapped) <= SnapTolerance ? snapped : dt;
     }
 
@@ -211,13 +211,13 @@ internal sealed class GameView : FrameworkElement
 
     private void UpdateAudio()
     {
-        var a = audio;
-        if (a is null) return;
+        var engine = audio;
+        if (engine is null) return;
         var seesaw = world.Seesaw;
         var live = !world.Paused;
         // Slide volume scales linearly with speed, so 350 gives 0.5 and anything at or above 700
         // gives 1. Tilt is position / 390, so 195 gives 0.5.
-        a.Update((float)world.Wind.Value,
+        engine.Update((float)world.Wind.Value,
             weightSpeed: live ? (float)Math.Min(1, Math.Abs(seesaw.WeightVelocity) / SlideSoundFullSpeed) : 0,
             weightPosition: (float)(seesaw.WeightPosition / 390.0));
         // When the meadow rests and a section exists, its bees are heard instead of the world's.
@@ -226,7 +226,7 @@ internal sealed class GameView : FrameworkElement
         {
             // Slots without a bee, and all slots while paused, are set silent every frame so a
             // freed slot stops humming.
-            if (i >= bees.Count || world.Paused) { a.SetBee(i, 0, 0, 1); continue; }
+            if (i >= bees.Count || world.Paused) { engine.SetBee(i, 0, 0, 1); continue; }
             var bee = bees[i];
             var x = bee.Position.X;
             // Bees fade out as they approach the edges of the scene.
@@ -235,7 +235,7 @@ internal sealed class GameView : FrameworkElement
             // Faster flight raises the hum slightly.
             var pitch = bee.VoicePitch * (0.95 + Math.Min(bee.Velocity.Length, 140.0) / 140.0 * 0.15);
             // Pan runs from -1 at x = 0 through 0 at x = 640 to 1 at x = 1280.
-            a.SetBee(i, (float)loudness, (float)((x - 640) / 640), (float)pitch);
+            engine.SetBee(i, (float)loudness, (float)((x - 640) / 640), (float)pitch);
         }
     }
 

@@ -47,7 +47,7 @@ internal static class LeafShapes
         };
         // The shape count must equal Leaf.ShapeCount, because leaves index these arrays directly
         // by shape.
-        if (set.Length != 6) throw new InvalidOperationException("Leaf shape table does not match Leaf.ShapeCount.");
+        if (set.Length != Game.Leaf.ShapeCount) throw new InvalidOperationException("Leaf shape table does not match Leaf.ShapeCount.");
         Outlines = set.Select(s => (Geometry)Frozen(s.outline)).ToArray();
         Veins = set.Select(s => (Geometry)Frozen(s.veins)).ToArray();
     }

@@ -226,8 +226,8 @@ internal sealed partial class SceneRenderer
     private void DrawSeesaw(DrawingContext dc, Seesaw s)
     {
         Point p = s.Pivot;
-        const double top = 390;    // distance from pivot to the ends of the beam
-        const double thickness = 16;
+        const double halfLength = 390;    // distance from pivot to the ends of the beam
+        const double thickness = Seesaw.Thickness;
 
         // RotateTransform takes degrees, while Angle is in radians.
         dc.PushTransform(new RotateTransform(s.Angle * 180 / Math.PI, p.X, p.Y));
@@ -235,34 +235,34 @@ internal sealed partial class SceneRenderer
         // Supports: the beam hangs on bolts.
         double beamBottom = p.Y + thickness / 2;
         double bar = beamBottom + 6;
-        dc.DrawLine(hangerPen, new Point(p.X - top + 14, beamBottom), new Point(p.X - top + 14, bar));
-        dc.DrawLine(hangerPen, new Point(p.X + top - 14, beamBottom), new Point(p.X + top - 14, bar));
-        dc.DrawLine(railPen, new Point(p.X - top + 12, bar), new Point(p.X + top - 12, bar));
+        dc.DrawLine(hangerPen, new Point(p.X - halfLength + 14, beamBottom), new Point(p.X - halfLength + 14, bar));
+        dc.DrawLine(hangerPen, new Point(p.X + halfLength - 14, beamBottom), new Point(p.X + halfLength - 14, bar));
+        dc.DrawLine(railPen, new Point(p.X - halfLength + 12, bar), new Point(p.X + halfLength - 12, bar));
 
         // Weight: a metal block with the PRIVEBEX logo, hanging below the moving bar.
-        double wx = p.X + s.WeightPosition;
-        double top5 = p.Y + thickness / 2 + 14;
-        dc.DrawLine(hangerPen, new Point(wx - 18, bar), new Point(wx - 12, top5 + 2));
-        dc.DrawLine(hangerPen, new Point(wx + 18, bar), new Point(wx + 12, top5 + 2));
-        dc.DrawEllipse(bolt, darkPen, new Point(wx - 18, bar), 4.5, 4.5);
-        dc.DrawEllipse(bolt, darkPen, new Point(wx + 18, bar), 4.5, 4.5);
-        dc.DrawRoundedRectangle(metal, darkPen, new Rect(wx - 33, top5, 66, 44), 6, 6);
-        const int sealSize = 32;
+        double weightX = p.X + s.WeightPosition;
+        double blockTop = p.Y + thickness / 2 + 14;
+        dc.DrawLine(hangerPen, new Point(weightX - 18, bar), new Point(weightX - 12, blockTop + 2));
+        dc.DrawLine(hangerPen, new Point(weightX + 18, bar), new Point(weightX + 12, blockTop + 2));
+        dc.DrawEllipse(bolt, darkPen, new Point(weightX - 18, bar), 4.5, 4.5);
+        dc.DrawEllipse(bolt, darkPen, new Point(weightX + 18, bar), 4.5, 4.5);
+        dc.DrawRoundedRectangle(metal, darkPen, new Rect(weightX - 33, blockTop, Seesaw.WeightWidth, Seesaw.WeightHeight), 6, 6);
+        const int logoSize = 32;
         // The logo is null when loading failed; the text is the fallback.
         if (privebexLogo32 is not null)
         {
             // The logo is centred on the block, 22 below its top, which is half of its 44 height.
-            dc.DrawImage(privebexLogo32, new Rect(wx - sealSize / 2, top5 + 22 - sealSize / 2, sealSize, sealSize));
+            dc.DrawImage(privebexLogo32, new Rect(weightX - logoSize / 2, blockTop + 22 - logoSize / 2, logoSize, logoSize));
         }
         else
         {
-            DrawText(dc, "5 kg", 13, wx, top5 + 22 - 9, 0.5);
+            DrawText(dc, "5 kg", 13, weightX, blockTop + 22 - 9, 0.5);
         }
 
         // Beam: wood with grain lines.
-        dc.DrawRoundedRectangle(wood, woodEdge, new Rect(p.X - top, p.Y - thickness / 2, top * 2, thickness), 4, 4);
-        dc.DrawLine(grainPen, new Point(p.X - top + 20, p.Y - 2), new Point(p.X - 60, p.Y - 2));
-        dc.DrawLine(grainPen, new Point(p.X + 30, p.Y + 3), new Point(p.X + top - 40, p.Y + 3));
+        dc.DrawRoundedRectangle(wood, woodEdge, new Rect(p.X - halfLength, p.Y - thickness / 2, halfLength * 2, thickness), 4, 4);
+        dc.DrawLine(grainPen, new Point(p.X - halfLength + 20, p.Y - 2), new Point(p.X - 60, p.Y - 2));
+        dc.DrawLine(grainPen, new Point(p.X + 30, p.Y + 3), new Point(p.X + halfLength - 40, p.Y + 3));
         dc.DrawLine(grainPen, new Point(p.X - 180, p.Y + 4), new Point(p.X + 10, p.Y + 4));
         dc.DrawEllipse(bolt, darkPen, p, 7, 7);
 
@@ -322,9 +322,9 @@ internal sealed partial class SceneRenderer
             dc.Pop();
             dc.Pop();
 
-            Point hs = new(p.X - Bubble.Radius * 0.38, p.Y - Bubble.Radius * 0.42);
-            dc.PushTransform(new RotateTransform(-35, hs.X, hs.Y));
-            dc.DrawEllipse(highlight, null, hs, Bubble.Radius * 0.24, Bubble.Radius * 0.13);
+            Point highlightAt = new(p.X - Bubble.Radius * 0.38, p.Y - Bubble.Radius * 0.42);
+            dc.PushTransform(new RotateTransform(-35, highlightAt.X, highlightAt.Y));
+            dc.DrawEllipse(highlight, null, highlightAt, Bubble.Radius * 0.24, Bubble.Radius * 0.13);
             dc.Pop();
             dc.DrawEllipse(highlightSmall, null,
                            new Point(p.X + Bubble.Radius * 0.45, p.Y + Bubble.Radius * 0.4),
@@ -400,7 +400,7 @@ internal sealed partial class SceneRenderer
 
     /// <summary>Brightness of the shield's halo and glow, pulsing gently.</summary>
     private static double ShieldPulse(GameWorld world) =>
-        SockScale + 0.25 * Math.Sin(world.Time * 4);
+        0.55 + 0.25 * Math.Sin(world.Time * 4);
 
     /// <summary>Protective vertical bars standing on both ends of the beam during a shield, with a glow on each tip.</summary>
     private void DrawBarriers(DrawingContext dc, GameWorld world)
@@ -413,7 +413,7 @@ internal sealed partial class SceneRenderer
         Seesaw s = world.Seesaw;
         Point p = s.Pivot;
         // This must match the beam half-length in DrawSeesaw, or the bars leave the beam ends.
-        const double top = 390;    // distance from pivot to the ends of the beam
+        const double halfLength = 390;    // distance from pivot to the ends of the beam
 
         dc.PushTransform(new RotateTransform(s.Angle * 180 / Math.PI, p.X, p.Y));
         // The beam is 16 thick, so it extends 8 above the pivot.
@@ -423,12 +423,12 @@ internal sealed partial class SceneRenderer
         double barTop = beamTop - 31;
         foreach (int side in BarrierSides)
         {
-            double x = p.X + side * (top - 4);
+            double x = p.X + side * (halfLength - 4);
             dc.PushOpacity(ShieldPulse(world));
             dc.DrawEllipse(barrierGlow, null, new Point(x, barTop), 16, 43);
             dc.Pop();
             dc.DrawRoundedRectangle(barrierFill, barrierEdge,
-                                    new Rect(x - 4, beamTop - 62, 8, 62), 4, 4);
+                                    new Rect(x - 4, beamTop - Seesaw.BarrierHeight, Seesaw.BarrierWidth, Seesaw.BarrierHeight), 4, 4);
         }
         dc.Pop();
     }
@@ -518,19 +518,19 @@ internal sealed partial class SceneRenderer
         dc.PushTransform(new MatrixTransform(transform));
 
         Point top = new(0, 0);
-        dc.DrawRoundedRectangle(post, null, new Rect(-4, 0, 8, 136.36363636363635), 2, 2);
+        dc.DrawRoundedRectangle(post, null, new Rect(-4, 0, 8, SockPostLength / SockScale), 2, 2);
 
         // The bag: a chain from the mast towards the flying end, slimmer towards it.
-        Point[] nodes = new Point[7];
-        Vector[] directions = new Vector[6];
+        Point[] nodes = new Point[Windsock.Segments + 1];
+        Vector[] directions = new Vector[Windsock.Segments];
         nodes[0] = new Point(top.X, top.Y + 10);
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < Windsock.Segments; i++)
         {
             double angle = sock.SegmentAngle(i);
             directions[i] = new Vector(Math.Sin(angle), Math.Cos(angle));
-            nodes[i + 1] = nodes[i] + directions[i] * 15;
+            nodes[i + 1] = nodes[i] + directions[i] * Windsock.SegmentLength;
         }
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < Windsock.Segments; i++)
         {
             Vector normalA = NodeNormal(directions, i);
             Vector normalB = NodeNormal(directions, i + 1);

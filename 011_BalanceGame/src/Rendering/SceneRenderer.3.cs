@@ -23,15 +23,15 @@ internal sealed partial class SceneRenderer
 
     private static Geometry Arc(double radius, double fromDegrees, double toDegrees)
     {
-        Point At(double c, double degrees) =>
-            new(c * Math.Cos(degrees * Math.PI / 180), c * Math.Sin(degrees * Math.PI / 180));
+        Point At(double distance, double degrees) =>
+            new(distance * Math.Cos(degrees * Math.PI / 180), distance * Math.Sin(degrees * Math.PI / 180));
         var streamGeometry = new StreamGeometry();
-        using (var ui = streamGeometry.Open())
+        using (var context = streamGeometry.Open())
         {
-            ui.BeginFigure(At(radius, fromDegrees), false, false);
+            context.BeginFigure(At(radius, fromDegrees), false, false);
             // isLargeArc is set when the sweep exceeds 180°. The arc is centred on the origin and
             // is neither filled nor closed.
-            ui.ArcTo(At(radius, toDegrees), new Size(radius, radius), 0, toDegrees - fromDegrees > 180, SweepDirection.Clockwise, true, false);
+            context.ArcTo(At(radius, toDegrees), new Size(radius, radius), 0, toDegrees - fromDegrees > 180, SweepDirection.Clockwise, true, false);
         }
         return Frozen(streamGeometry);
     }
@@ -125,10 +125,10 @@ internal sealed partial class SceneRenderer
     private static Geometry Polygon(IReadOnlyList<Point> points)
     {
         var geometry = new StreamGeometry();
-        using (var ui = geometry.Open())
+        using (var context = geometry.Open())
         {
-            ui.BeginFigure(points[0], true, true);
-            for (int i = 1; i < points.Count; i++) ui.LineTo(points[i], true, true);
+            context.BeginFigure(points[0], true, true);
+            for (int i = 1; i < points.Count; i++) context.LineTo(points[i], true, true);
         }
         return Frozen(geometry);
     }
@@ -238,8 +238,7 @@ internal sealed partial class SceneRenderer
         dc.DrawEllipse(frogDark, null, new Point(6.2, -1.3), 2, 1.2);
         if (inflation > 0.02)
         {
-            double fill = inflation;
-            dc.DrawEllipse(frogSac, frogSacEdge, new Point(6.3, -4.9 + 0.6 * fill), 4.2 * fill, 3.4 * fill);
+            dc.DrawEllipse(frogSac, frogSacEdge, new Point(6.3, -4.9 + 0.6 * inflation), 4.2 * inflation, 3.4 * inflation);
         }
         dc.Pop();
     }
@@ -279,7 +278,7 @@ internal sealed partial class SceneRenderer
 
     private void DrawLotus(DrawingContext dc, Point at, Color color)
     {
-        var petalBrush = LeafPaint(color).Item1;
+        var petalBrush = LeafPaint(color).fill;
         // The upright 0° petal is listed last so it paints over the side petals.
         foreach (double angle in new[] { -55.0, -28, 28, 55, 0 })
         {
@@ -386,8 +385,8 @@ internal sealed partial class SceneRenderer
         {
             if (rng.NextDouble() < 0.3) continue;
             // Staggered along the back shore, just beyond the reeds.
-            double bAngle = -Math.PI * (0.83 - 0.66 * (i + 0.5 + (rng.NextDouble() - 0.5) * 0.6) / numBushes);
-            var bAt = pond.EdgePoint(bAngle, 1.04);
+            double bushAngle = -Math.PI * (0.83 - 0.66 * (i + 0.5 + (rng.NextDouble() - 0.5) * 0.6) / numBushes);
+            var bushAt = pond.EdgePoint(bushAngle, 1.04);
             double width = 30 + rng.NextDouble() * 30, height = 18 + rng.NextDouble() * 12;
             int blobCount = 4 + rng.Next(3);
             var blobs = new (double, double, double, int)[blobCount];
@@ -400,7 +399,7 @@ internal sealed partial class SceneRenderer
                 int shade = dy < -height * 0.5 ? 2 : rng.Next(2);   // bright from half the height
                 blobs[b] = ((rng.NextDouble() - 0.5) * width, dy, r, shade);
             }
-            bushList.Add(new Bush(bAt, blobs.OrderBy(b => b.Item4).ToArray(), rng.NextDouble() * Math.PI * 2));
+            bushList.Add(new Bush(bushAt, blobs.OrderBy(b => b.Item4).ToArray(), rng.NextDouble() * Math.PI * 2));
         }
         bushes = bushList.OrderBy(b => b.Base.Y).ToArray();
 
@@ -418,9 +417,9 @@ internal sealed partial class SceneRenderer
         var p = new Point[n];
         for (int i = 0; i < n; i++) p[i] = pond.EdgePoint(i * Math.PI * 2 / n, scale);
         var geometry = new StreamGeometry();
-        using (var ui = geometry.Open())
+        using (var context = geometry.Open())
         {
-            ui.BeginFigure(p[0], true, true);
+            context.BeginFigure(p[0], true, true);
             for (int i = 0; i < n; i++)
             {
                 // Adding n before % keeps the index non-negative at i = 0, since C# % keeps the
@@ -429,7 +428,7 @@ internal sealed partial class SceneRenderer
                 var b = p[i];
                 var c = p[(i + 1) % n];
                 var d = p[(i + 2) % n];
-                ui.BezierTo(b + (c - a) / 6, c - (d - b) / 6, c, true, true);
+                context.BezierTo(b + (c - a) / 6, c - (d - b) / 6, c, true, true);
             }
         }
         return Frozen(geometry);
@@ -442,13 +441,13 @@ internal sealed partial class SceneRenderer
         // Round with a 30 degree V bite at the east rim.
         Point On(double degrees) => new(Math.Cos(degrees * Math.PI / 180), Math.Sin(degrees * Math.PI / 180));
         var geometry = new StreamGeometry();
-        using (var ui = geometry.Open())
+        using (var context = geometry.Open())
         {
-            ui.BeginFigure(new Point(0, 0), true, true);
-            ui.LineTo(On(15), true, false);
+            context.BeginFigure(new Point(0, 0), true, true);
+            context.LineTo(On(15), true, false);
             // A large clockwise arc from 15° to 345° sweeps 330°, leaving the notch between the two
             // rim points and the centre.
-            ui.ArcTo(On(345), new Size(1, 1), 0, true, SweepDirection.Clockwise, true, false);
+            context.ArcTo(On(345), new Size(1, 1), 0, true, SweepDirection.Clockwise, true, false);
         }
         return Frozen(geometry);
     }
@@ -516,10 +515,10 @@ internal sealed partial class SceneRenderer
             var tip = new Point(attach.X * 1.3 + wave, attach.Y + length);
             var reach = new Point(attach.X * 1.35 + wave * 0.25, attach.Y + 8);
             var geometry = new StreamGeometry();
-            using (var ui = geometry.Open())
+            using (var context = geometry.Open())
             {
-                ui.BeginFigure(attach, false, false);
-                ui.QuadraticBezierTo(reach, tip, true, true);
+                context.BeginFigure(attach, false, false);
+                context.QuadraticBezierTo(reach, tip, true, true);
             }
             dc.DrawGeometry(null, pens[i % pens.Length], geometry);
         }

@@ -37,7 +37,7 @@ internal sealed partial class SceneRenderer
 			// A unit point (u, v) maps to x = X + u·Width + v·BeamTilt·BeamDepth and y = 195 +
 			// v·BeamDepth, so the bottom of the beam is sheared sideways by the tilt.
 			dc.PushTransform(new MatrixTransform(
-				new Matrix(beam.Width, 0, section.BeamTilt * BeamDepth, BeamDepth, beam.X, 195)));
+				new Matrix(beam.Width, 0, section.BeamTilt * BeamDepth, BeamDepth, beam.X, PondSection.Surface)));
 			dc.DrawGeometry(beamLight, null, beamShape);
 			dc.Pop();
 			dc.Pop();
@@ -176,7 +176,7 @@ internal sealed partial class SceneRenderer
 				case SectionFrogState.Sitting:
 					// This uses the same 3.3 × Size scale as DrawSwimmingFrog, so a frog keeps its
 					// size when it changes state.
-					DrawSittingFrog(dc, frog.Position, 3.3 * frog.Size, frog.Facing, frog.Inflation);
+					DrawSittingFrog(dc, frog.Position, SectionFrog.Scale * frog.Size, frog.Facing, frog.Inflation);
 					if (frog.Tongue > 0)
 					{
 						dc.DrawLine(tonguePen, frog.Mouth, frog.TongueTip);
@@ -266,7 +266,7 @@ internal sealed partial class SceneRenderer
 		}
 		dc.DrawEllipse(tadpoleBody, null, new Point(0, 0), 3.6, 2.6);
 		dc.DrawEllipse(tadpoleBelly, null, new Point(0.6, 0.9), 2.2, 1.0);
-		dc.DrawEllipse(fishEye, null, new Point(2.0, -0.9), SockScale, SockScale);
+		dc.DrawEllipse(fishEye, null, new Point(2.0, -0.9), 0.55, 0.55);
 		dc.Pop();
 	}
 
@@ -316,7 +316,7 @@ internal sealed partial class SceneRenderer
 
 	private void DrawSwimmingFrog(DrawingContext dc, SectionFrog frog)
 	{
-		var scale = 3.3 * frog.Size;
+		var scale = SectionFrog.Scale * frog.Size;
 		var mirrored = Math.Cos(frog.Heading) < 0;
 		var matrix = Matrix.Identity;
 		matrix.Scale(mirrored ? -scale : scale, scale);
@@ -383,7 +383,7 @@ internal sealed partial class SceneRenderer
 		var angle = fish.Pitch * 180 / Math.PI;
 		// With a negative facing the x axis is mirrored, which reverses the sense of rotation, so
 		// the pitch angle is negated to keep nose-up meaning nose-up.
-		DrawFishBody(dc, fish.Position, 3 * fish.Size, facing, facing >= 0 ? angle : -angle,
+		DrawFishBody(dc, fish.Position, SectionFish.Scale * fish.Size, facing, facing >= 0 ? angle : -angle,
 			fish.Body, 18 * Math.Sin(fish.TailPhase));
 	}
 
@@ -513,7 +513,7 @@ internal sealed partial class SceneRenderer
 		];
 		sectionFarShore = RollingHills(rng, 162, 176, 201, 14);
 		var bushList = new List<Bush>();
-		for (var x = 20.0 + rng.NextDouble() * 80; x < W; x += 120 + rng.NextDouble() * WindsockX)
+		for (var x = 20.0 + rng.NextDouble() * 80; x < W; x += 120 + rng.NextDouble() * 160)
 		{
 			var spread = 30 + rng.NextDouble() * 40;
 			var baseSize = 12 + rng.NextDouble() * 10;
@@ -532,7 +532,7 @@ internal sealed partial class SceneRenderer
 		shoreBushes = bushList.ToArray();
 		// Grass along both banks, reaching two pixels past each bank's edge.
 		var blades = new List<Blade>();
-		foreach (var (from, to) in new[] { (0.0, section.LeftBank + 2), (section.RightBank - 2, (double)W) })
+		foreach (var (from, to) in new[] { (0.0, section.LeftBank + 2), (section.RightBank - 2, W) })
 		{
 			for (var x = from; x < to; x += 2 + rng.NextDouble() * 3)
 				blades.Add(new Blade(x, 181, 8 + rng.NextDouble() * 12, rng.Next(grassPens.Length)));

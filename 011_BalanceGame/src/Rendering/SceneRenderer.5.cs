@@ -9,8 +9,8 @@ namespace BalanceGame.Rendering;
 
 /// <summary>
 /// Turns a <see cref="GameWorld"/> snapshot into WPF drawing instructions.
-/// Brushes, pens and shapes are frozen <c>static</c> resources: built once for the whole program
-/// and, because they are frozen, free to be drawn from any thread.
+/// Brushes, pens and shapes are built once, when the renderer is constructed, and frozen, so
+/// they are free to be drawn from any thread.
 /// </summary>
 internal sealed partial class SceneRenderer
 {
@@ -58,7 +58,7 @@ internal sealed partial class SceneRenderer
     private void DrawBunny(DrawingContext dc, Bunny bunny)
     {
         // The inner array is indexed from tint -2, so Tint must be at least -2.
-        BunnyFur f = bunnyFurs[bunny.Fur][bunny.Tint + 2];
+        BunnyFur fur = bunnyFurs[bunny.Fur][bunny.Tint + 2];
         double scale = bunny.Scale;
         // Shrinks the shadow as the bunny rises. Lift 0 gives 1.0 and Lift 10 gives 0.75; from
         // Lift 20 up it stays at 0.5.
@@ -80,18 +80,18 @@ internal sealed partial class SceneRenderer
         // The head rides forward as the body stretches.
         var head = new Point(9.0 + 2.0 * stretch, -15.0 + drop);
         // The far ear goes first so the body covers its base.
-        DrawEar(dc, f.Dark, null, new Point(head.X - 3.5, head.Y - 4.0), -30.0 - 15.0 * stretch);
+        DrawEar(dc, fur.Dark, null, new Point(head.X - 3.5, head.Y - 4.0), -30.0 - 15.0 * stretch);
         // Haunch, body, back and front paw; the stretch pulls them apart.
-        dc.DrawEllipse(f.Dark, null, new Point(-6.0 - 7.0 * stretch, -1.5 + stretch), 6.5, 2.2);
-        dc.DrawEllipse(f.Main, null, new Point(-2.0, -9.0), 11.0 + 3.0 * stretch, 8.0 - 1.5 * stretch);
-        dc.DrawEllipse(f.Dark, null, new Point(-7.0 - 2.0 * stretch, -7.0), 6.0, 5.5 - stretch);
-        dc.DrawEllipse(f.Dark, null, new Point(7.0 + 5.0 * stretch, -2.0 - stretch), 3.0, 2.0);
+        dc.DrawEllipse(fur.Dark, null, new Point(-6.0 - 7.0 * stretch, -1.5 + stretch), 6.5, 2.2);
+        dc.DrawEllipse(fur.Main, null, new Point(-2.0, -9.0), 11.0 + 3.0 * stretch, 8.0 - 1.5 * stretch);
+        dc.DrawEllipse(fur.Dark, null, new Point(-7.0 - 2.0 * stretch, -7.0), 6.0, 5.5 - stretch);
+        dc.DrawEllipse(fur.Dark, null, new Point(7.0 + 5.0 * stretch, -2.0 - stretch), 3.0, 2.0);
         dc.DrawEllipse(bunnyTail, null, new Point(-13.0 - 2.0 * stretch, -11.0), 3.6, 3.6);
         // Head, eye, nose, and the near ear with its pink inside on top.
-        dc.DrawEllipse(f.Main, null, head, 6.2, 5.4);
+        dc.DrawEllipse(fur.Main, null, head, 6.2, 5.4);
         dc.DrawEllipse(bunnyEye, null, new Point(head.X + 2.6, head.Y - 1.2), 1.1, 1.1);
         dc.DrawEllipse(bunnyNose, null, new Point(head.X + 6.0, head.Y + 0.8), 1.1, 0.9);
-        DrawEar(dc, f.Main, bunnyInnerEar, new Point(head.X - 2.0, head.Y - 4.0),
+        DrawEar(dc, fur.Main, bunnyInnerEar, new Point(head.X - 2.0, head.Y - 4.0),
             -20.0 - 15.0 * stretch + 14.0 * bunny.EarTwitch);
 
         dc.Pop();
@@ -124,7 +124,7 @@ internal sealed partial class SceneRenderer
         matrix.Translate(sheep.X, sheep.GroundY);
         dc.PushTransform(new MatrixTransform(matrix));
         double gait = sheep.WalkPhase;
-        double sway = Math.Sin(gait) * 3.2; // each leg swings fore and aft
+        double sway = Math.Sin(gait) * Sheep.LegSwing; // each leg swings fore and aft
         bool walking = sheep.State == SheepState.Walking;
         // The two diagonal pairs use opposite halves of the cosine, so only one pair is off the
         // ground at a time. A sheep that is not walking keeps all four feet down.
@@ -433,7 +433,7 @@ internal sealed partial class SceneRenderer
     private static readonly Geometry FishTail = Shape("M -7.5,0 L -13.5,-4.2 L -12,0 L -13.5,4.2 Z");
 
     // The puffs of a round crown, each with its layer.
-    private static readonly (double Cx, double Hw, double Hh, int Stool)[] RoundCrown =
+    private static readonly (double X, double Y, double Radius, int Shade)[] RoundCrown =
     {
         (0, -80, 34, 0), (-26, -68, 24, 0), (26, -66, 25, 0),
         (0, -62, 22, 1),
@@ -451,7 +451,7 @@ internal sealed partial class SceneRenderer
     private static readonly Geometry FrogFoot = Shape("M 0.6,0 L -5.2,-2.6 L -4.4,-0.9 L -5.6,0 L -4.4,0.9 L -5.2,2.6 Z");
 
     // The bunnies' three coats, each as a pair of shades.
-    private static readonly (string Dark, string Light)[] BunnyFurColors =
+    private static readonly (string Main, string Dark)[] BunnyFurColors =
     {
         ("#A98C6E", "#8C7257"),
         ("#9C9A94", "#7E7C77"),

@@ -869,12 +869,6 @@ namespace TelraDor.Providers
         }
 
         /// <summary>
-        /// True only when the condition's CURRENT settings are number filter settings.
-        /// </summary>
-        private static bool NumericColumn(BaseFilterSettings settings) =>
-            settings is NumberFilterSettings;
-
-        /// <summary>
         /// What the condition's <see cref="TextFilterSettings"/> currently hold, ready for
         /// <see cref="OaxCheckedCondition.CaseSensitive"/> - null when the condition is not a
         /// text filter at all, or when the option is off.

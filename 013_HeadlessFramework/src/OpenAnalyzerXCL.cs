@@ -483,6 +483,13 @@ internal class OpenAnalyzerXCL {
 
 
 
+		// An unknown mode is a usage error, shown with the help like a wrong number of arguments.
+		if (mode == Mode.None) {
+			WriteConsoleOutput(GetHelpInfo(Application.LanguageHandler.AllText.Messages.Errors.T_HeadlessModeWrongNumParams));
+			Environment.Exit(1);
+			return;
+		}
+
 		// resolve the project file path
 		projectFilePath = CheckAndFixProjectFilePath(projectFilePath, wd_from_arg);
 
@@ -1443,12 +1450,14 @@ internal class OpenAnalyzerXCL {
 											// ----------------
 											// remove existing copy if 'FilePathToResult' was = "*.zip"
 
-											if (targetPath.EndsWith(".zip", StringComparison.OrdinalIgnoreCase)) {
-												// For a ".zip" target, the old archive is removed
-												// and the extension stripped; it is added back when
-												// compressing. Example: target "out/report.zip" with
-												// compression gives "out/report.zip" holding one
-												// entry named "report".
+											if (fileSetup.CompressAfterExport && targetPath.EndsWith(".zip", StringComparison.OrdinalIgnoreCase)) {
+												// A compressing setup adds ".zip" to the target, so
+												// the old archive is removed and that extension
+												// stripped; it is added back when compressing, and a
+												// source that is already a zip is copied to the
+												// stripped name. Example: target "out/report.zip"
+												// with compression gives "out/report.zip" holding
+												// one entry named "report".
 												if (File.Exists(targetPath)) {
 													File.Delete(targetPath);
 												}

@@ -79,11 +79,14 @@ public class ExportTests
         var (project, node, _) = Sales(dir);
         CliFixture.AddResult(node, new TextResult("Note", new TextDataObject("a\nb"), null, project));
         var textSetup = new ProjectResultExportSetupText { ResultReference = new PropertyReference("imp", "Note"), CompressAfterExport = true };
+        File.WriteAllText(Path.Combine(dir.Path, "source.zip"), "zipped");
+        CliFixture.AddResult(node, new FileReferenceResult("Archive", new FileReferenceDataObject(Path.Combine(dir.Path, "source.zip")), null, project));
 
         JsonElement report = Export(project,
             new ProjectResultExportSetupTable { ResultReference = new PropertyReference("imp", "Sales"), Type = ProjectResultExportSetupTableType.CSV, CompressAfterExport = true },
             textSetup,
-            new ProjectResultExportSetupText { ResultReference = new PropertyReference("imp", "NotRun") });
+            new ProjectResultExportSetupText { ResultReference = new PropertyReference("imp", "NotRun") },
+            new ProjectResultExportSetupFile { ResultReference = new PropertyReference("imp", "Archive"), FilePath = "source.zip" });
 
         using (ZipArchive archive = ZipFile.OpenRead(Path.Combine(dir.Path, "Sales.csv.zip")))
         {
@@ -95,6 +98,8 @@ public class ExportTests
             Assert.Equal("a\nb", reader.ReadToEnd());
         }
         Assert.Equal((3, 2), (textSetup.Length, textSetup.RowCount));
+        // without compression a .zip target keeps its extension
+        Assert.Equal("zipped", File.ReadAllText(Path.Combine(dir.Path, "Archive.zip")));
 
         JsonElement missing = report.GetProperty("exportResults")[2];
         Assert.False(missing.GetProperty("resultAvailable").GetBoolean());
